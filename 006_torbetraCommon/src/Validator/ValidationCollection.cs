@@ -1,0 +1,770 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DevExpress.XtraRichEdit;
+using System.Windows.Forms;
+using DevExpress.XtraRichEdit.API.Native;
+using DevExpress.XtraEditors.DXErrorProvider;
+using torbetra.Common.ControlModel;
+using torbetra.Common.Control;
+using torbetra.Utils;
+using System.Xml.Xsl;
+using System.Data;
+using System.IO;
+using Document_Submitter;
+using utils;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using ElectroSignature;
+using torbetra.Send.Actions;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
+
+namespace torbetra.Common.Validator
+{
+    /// <summary>
+    /// Коллекция валидаторов
+    /// </summary>
+    public static class ValidationCollection
+    {
+        /// <summary>
+        /// Список валидаторов
+        /// key - guid основного окна
+        /// </summary>
+        private static Dictionary<string, List<ValidationItem>> validations = new Dictionary<string, List<ValidationItem>>();
+
+        /// <summary>
+        /// стиралость всех валидаторов
+        /// </summary>
+        public static void Clear()
+        {
+            validations.Clear();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
+        /// <summary>
+        /// Удаление валидаторов
+        /// для основного окна
+        /// </summary>
+        /// <param name="guid">идентификатор основного окна</param>
+        public static void ReInit(string guid)
+        {
+            ///Проверяем существование валидаторов
+            if (validations.ContainsKey(guid))
+            {
+                var validation = validations[guid];
+                validation.Clear();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        /// <summary>
+        /// Удаление всех валидаторов
+        /// связанных с данным окном
+        /// </summary>
+        /// <param name="guid">идентификатор основного окна</param>
+        public static void RemoveWindow(string guid)
+        {
+            if (validations.ContainsKey(guid))
+                validations.Remove(guid);
+        }
+
+        /// <summary>
+        /// Удаление валидаторов
+        /// для страницы
+        /// </summary>
+        /// <param name="page">страница</param>
+        public static void RemovePage(Page page)
+        {
+            string guid;
+
+            if (page is Report)
+                guid = (page as Report).guid;
+            else
+                if (page.Root is Report)
+                    guid = (page.Root as Report).guid;
+                else
+                    return;
+
+            if (validations.ContainsKey(guid))
+            {
+                List<ValidationItem> validation = validations[guid];
+
+                var vitems =
+                    from item in validation.Cast<ValidationItem>()
+                    where item.page == page
+                    select item;
+
+                foreach (var item in vitems.ToList<ValidationItem>())
+                {
+                    validation.Remove(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Добавление объекта в список валидаторов
+        /// </summary>
+        /// <param name="control">элемент редактирования</param>
+        /// <param name="provider">провайдер</param>
+        public static void AddProvider(BaseControl control, DXErrorProvider provider)
+        {
+            string guid = (control.Root as Report).guid;
+
+            if (!validations.ContainsKey(guid))
+                validations.Add(guid, new List<ValidationItem>());
+
+            List<ValidationItem> _validations = validations[guid];
+
+            ValidationItem validation = (from _item in _validations.Where(x => x.control == control)
+                                         select _item).FirstOrDefault();
+
+            if (validation != null)
+            {
+                _validations.Remove(validation);
+            }
+
+            _validations.Add(new ValidationItem { control = control, provider = provider, page = control.ParentPage, type = ValidationItemType.provider });
+        }
+
+        /// <summary>
+        /// Добавление объекта в список валидаторов
+        /// </summary>
+        /// <param name="control">элемент управления</param>
+        /// <param name="grid">грид</param>
+        public static void AddGrid(IGrid control, BaseGrid grid)
+        {
+            string guid = (grid.Root as Report).guid;
+
+            if (!validations.ContainsKey(guid))
+                validations.Add(guid, new List<ValidationItem>());
+
+            List<ValidationItem> _validations = validations[guid];
+
+            ValidationItem validation = (from _item in _validations.Where(x => x.control == grid)
+                                         select _item).FirstOrDefault();
+
+            if (validation != null)
+            {
+                _validations.Remove(validation);
+            }
+            if (grid.metagrid == null)
+            {
+                _validations.Add(new ValidationItem { control = grid, page = grid.ParentPage, type = ValidationItemType.grid, grid = control });
+            }
+            else
+            {
+                _validations.Add(new ValidationItem { control = grid, page = grid.metagrid.ParentPage, type = ValidationItemType.grid, grid = control });
+            }
+        }
+
+        /// <summary>
+        /// Получить информацию об ошибках
+        /// </summary>
+        /// <param name="guid">идентификатор основного окна</param>
+        /// <param name="page">страница, если 0 то все страницы</param>
+        /// <returns>список ошибок</returns>
+        public static List<CustomErrorInfo> GetError(string guid, Page page = null, bool SavingInProgress = false)
+        {
+            bool? _visibleParentControl = null;
+
+            int i = 2;
+            ///Проверяем существование валидаторов
+            if (!validations.ContainsKey(guid))
+            {
+                return new List<CustomErrorInfo>();
+            }
+
+            ///Если нет опр страницы,
+            ///выбираем все валидаторы для окна
+            ///A если есть то выбираем только ее
+            var validations_current = validations[guid];
+            List<ValidationItem> _validations = new List<ValidationItem>();
+
+            List<CustomErrorInfo> aaa = new List<CustomErrorInfo>();
+            if (page != null)
+            {
+                foreach (var item in validations_current)
+                {
+                    if (item.page == page)
+                    {
+                        _validations.Add(item);
+                    }
+                }
+            }
+            else
+            {
+                _validations = validations_current;
+            }
+
+            foreach (var item in _validations)
+            {
+                _visibleParentControl = ReportUtils.CheckVisibilityOfParent(item.control.Parent);
+
+                if (_visibleParentControl == null || (_visibleParentControl == true))
+                {
+                    if (item.control is SimpleEdit)
+                    {
+                        string str = "";
+                        if ((item.control as SimpleEdit).EditValue != null)
+                        {
+                            str = (item.control as SimpleEdit).EditValue.ToString();
+                        }
+                        if (((item.control as SimpleEdit).EditorValidators).Count() > 0)
+                        {
+                            CustomErrorInfo aa = null;
+                            string sss = "";
+                            foreach (IValidationItem a in (item.control as SimpleEdit).EditorValidators)
+                            {
+                                string b = a.Execute(str);
+                                if (b != null && b.Length > 0)
+                                {
+                                    if (sss.Length == 0) sss += b; else sss += ";" + b;
+                                    aa = new CustomErrorInfo();
+                                    aa.bs = item.control;
+                                    aa.error = b;
+                                    aa.page = item.page;
+                                    aa.control = null;
+                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                }
+                            }
+                            if (aa != null)
+                            {
+                                aaa.Add(aa);
+                            }
+                        }
+
+                        ///Валидация формата дат в уведомлениях
+                        if ((item.control as SimpleEdit).DataType == SimpleDataType.DateTime)
+                        {
+                            if (item.control.Parent.Name == "ВыявлениеУстранениеНарушения")
+                            {
+                                if ((item.control as SimpleEdit).Text.Length > 0)
+                                {
+                                    if ((item.control as SimpleEdit).Name.StartsWith("ДатаВыявления"))
+                                    {
+                                        var parentBase = item.control.Parent;
+                                        var otherEdit = parentBase.Children.Where(x =>
+                                        {
+                                            if (x.Name.StartsWith("ДатаСовершения"))
+                                            {
+                                                return true;
+                                            }
+                                            else
+                                                return false;
+                                        }).SingleOrDefault<BaseControl>();
+                                        if (otherEdit != null)
+                                        {
+                                            DateTime dt_edit;
+                                            DateTime dt_other;
+                                            if (DateTime.TryParse((item.control as SimpleEdit).Text, out dt_edit) & DateTime.TryParse((otherEdit as SimpleEdit).Text, out dt_other))
+                                            {
+                                                if (dt_edit.CompareTo(dt_other) < 0)
+                                                {
+                                                    CustomErrorInfo aa = null;
+                                                    aa = new CustomErrorInfo();
+                                                    aa.bs = item.control;
+                                                    aa.error = "Дата Выявления РАНЬШЕ Даты Нарушения";
+                                                    aa.page = item.page;
+                                                    aa.control = null;
+                                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                                    aaa.Add(aa);
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            CustomErrorInfo aa = null;
+                                            aa = new CustomErrorInfo();
+                                            aa.bs = item.control;
+                                            aa.error = "Не найден компонент ДатаСовершения";
+                                            aa.page = item.page;
+                                            aa.control = null;
+                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            aaa.Add(aa);
+                                        }
+                                    }
+                                    else if ((item.control as SimpleEdit).Name.StartsWith("ДатаУведомленияОВыявлении"))
+                                    {
+                                        var parentBase = item.control.Parent;
+                                        var otherEdit = parentBase.Children.Where(x =>
+                                        {
+                                            if (x.Name.StartsWith("ДатаВыявления"))
+                                            {
+                                                return true;
+                                            }
+                                            else
+                                                return false;
+                                        }).SingleOrDefault<BaseControl>();
+                                        if (otherEdit != null)
+                                        {
+                                            DateTime dt_edit;
+                                            DateTime dt_other;
+                                            if (DateTime.TryParse((item.control as SimpleEdit).Text, out dt_edit) & DateTime.TryParse((otherEdit as SimpleEdit).Text, out dt_other))
+                                            {
+                                                if (dt_edit.CompareTo(dt_other) < 0)
+                                                {
+                                                    CustomErrorInfo aa = null;
+                                                    aa = new CustomErrorInfo();
+                                                    aa.bs = item.control;
+                                                    aa.error = "Дата Уведомления о Выявлении РАНЬШЕ Даты Выявления";
+                                                    aa.page = item.page;
+                                                    aa.control = null;
+                                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                                    aaa.Add(aa);
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            CustomErrorInfo aa = null;
+                                            aa = new CustomErrorInfo();
+                                            aa.bs = item.control;
+                                            aa.error = "Не найден компонент ДатаВыявления";
+                                            aa.page = item.page;
+                                            aa.control = null;
+                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            aaa.Add(aa);
+                                        }
+                                    }
+                                    else if ((item.control as SimpleEdit).Name.StartsWith("ДатаУстранения"))
+                                    {
+                                        var parentBase = item.control.Parent;
+                                        var otherEdit = parentBase.Children.Where(x =>
+                                        {
+                                            if (x.Name.StartsWith("ДатаУведомленияОВыявлении"))
+                                            {
+                                                return true;
+                                            }
+                                            else
+                                                return false;
+                                        }).SingleOrDefault<BaseControl>();
+                                    }
+                                    else if ((item.control as SimpleEdit).Name.StartsWith("ДатаУведомленияУстранения"))
+                                    {
+                                        var parentBase = item.control.Parent;
+                                        var otherEdit = parentBase.Children.Where(x =>
+                                        {
+                                            if (x.Name.StartsWith("ДатаУстранения"))
+                                            {
+                                                return true;
+                                            }
+                                            else
+                                                return false;
+                                        }).SingleOrDefault<BaseControl>();
+                                        if (otherEdit != null)
+                                        {
+                                            DateTime dt_edit;
+                                            DateTime dt_other;
+                                            if (DateTime.TryParse((item.control as SimpleEdit).Text, out dt_edit) & DateTime.TryParse((otherEdit as SimpleEdit).Text, out dt_other))
+                                            {
+                                                if (dt_edit.CompareTo(dt_other) < 0)
+                                                {
+                                                    CustomErrorInfo aa = null;
+                                                    aa = new CustomErrorInfo();
+                                                    aa.bs = item.control;
+                                                    aa.error = "Дата Уведомления об Устранении РАНЬШЕ Дата Устранения";
+                                                    aa.page = item.page;
+                                                    aa.control = null;
+                                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                                    aaa.Add(aa);
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            CustomErrorInfo aa = null;
+                                            aa = new CustomErrorInfo();
+                                            aa.bs = item.control;
+                                            aa.error = "Не найден компонент ДатаУстранения";
+                                            aa.page = item.page;
+                                            aa.control = null;
+                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            aaa.Add(aa);
+                                        }
+                                    }
+                                }
+                            }
+                            else if ((item.control as SimpleEdit).IsDateBirthControlled)// Если это поле ДатаРождения
+                            {
+                                var parentBase = item.control.Parent;
+                                //Ищем поле ДатаВыдачи - с кем надо сравнить
+                                var otherEdit = parentBase.Children.Where(x =>
+                                {
+                                    if (x.Name.Contains("ДатаВыдачи"))
+                                    {
+                                        return true;
+                                    }
+                                    else
+                                    {
+                                        return false;
+                                    }
+                                }).SingleOrDefault<BaseControl>();
+                                ///Если найдено (ок)
+                                if (otherEdit != null)
+                                {
+                                    DateTime dt_edit;
+                                    DateTime dt_other;
+                                    //Даты пытаемся спарсить и сразу сравниваем
+                                    if (DateTime.TryParse((item.control as SimpleEdit).Text, out dt_edit) & DateTime.TryParse((otherEdit as SimpleEdit).Text, out dt_other))
+                                    {
+                                        if (!(dt_edit.CompareTo(dt_other) < 0))
+                                        {
+                                            CustomErrorInfo aa = null;
+                                            aa = new CustomErrorInfo();
+                                            aa.bs = item.control;
+                                            aa.error = "Дата рождения должна быть РАНЬШЕ (меньше) Даты Выдачи";
+                                            aa.page = item.page;
+                                            aa.control = null;
+                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            aaa.Add(aa);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else if ((item.control is Grid) && (item.control as Grid).IsMandatoryToFill && item.page._visible == true)
+                    {
+                        Grid what = (item.control as Grid);
+                        torbetraGrid whataetp = item.grid as torbetraGrid;
+                        if (whataetp != null)
+                        {
+                            whataetp.RefreshAllFormulas(refreshCurCellValue: SavingInProgress);
+                            ErrorInfo errorInfo = whataetp.GetErrorInfo();
+                            if (errorInfo != null)
+                            {
+                                CustomErrorInfo aa = new CustomErrorInfo();
+                                aa.bs = item.control;
+                                aa.error = errorInfo.ErrorText;
+                                aa.page = item.page;
+                                aa.control = null;
+                                aaa.Add(aa);
+                            }
+                        }
+                        switch (what.Caption)
+                        {
+                            case "Основные показатели деятельности микрофинансовой организации":
+                                if (what.thisGrid.Rows[14].Cells[2].EditValue != null)
+                                {
+                                    Utils.Utils.Cell_36 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[14].Cells[2].EditValue.ToString()); //Раздел 2 - 2.6.3 - колонка 3   
+                                }
+                                if (what.thisGrid.Rows[10].Cells[2].EditValue != null)
+                                {
+                                    Utils.Utils.Cell_2531 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[10].Cells[2].EditValue.ToString());//Раздел 2 - 2.5.3.1 - колонка 3
+                                }
+                                if (what.thisGrid.Rows[15].Cells[2].EditValue != null)
+                                {
+                                    Utils.Utils.Cell_2631 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[15].Cells[2].EditValue.ToString());//Раздел 2 - 2.6.3.1 - колонка 3
+                                }
+                                i--;
+                                break;
+                            case "Показатели":
+                                if (what.thisGrid.Rows[0].Cells[3].EditValue != null)
+                                {
+                                    Utils.Utils.Cell_37 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[0].Cells[3].EditValue.ToString());//Раздел 5 - В нулевой строке - колонка 4
+                                }
+                                i--;
+                                break;
+                            default:
+                                break;
+                        }
+                        if (i == 0 && !Utils.Utils.CellComparison) 
+                        {
+                            CustomErrorInfo a = new CustomErrorInfo();
+                            a.bs = item.control;
+                            a.error = "Раздел 2. Значение показателя в строке 2.6.3 должно быть больше или равно сумме значений показателей всех строк таблицы 'Раздел 5. Средневзвешенные значения полной стоимости потребительских микрозаймов' (колонка <<Общая сумма предоставленных потребительских микрозаймов за квартал (тыс. руб.)>>)";
+                            a.page = item.page;
+                            a.control = null;
+                            a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
+                            aaa.Add(a);
+                        }
+                        if (Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 <= 0) 
+                        {
+                            CustomErrorInfo a = new CustomErrorInfo();
+                            a.bs = item.control;
+                            a.error = "если п.2.5.3.1 >0 то и п.2.6.3.1 должен быть больше нуля";
+                            a.page = item.page;
+                            a.control = null;
+                            a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
+                            aaa.Add(a);
+                        }
+                        else if (Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 > 0) 
+                        {
+                            if (Utils.Utils.Cell_2631/Utils.Utils.Cell_2531 > 45) 
+                            {
+                                CustomErrorInfo a = new CustomErrorInfo();
+                                a.bs = item.control;
+                                a.error = "значение показателя в строке 2.6.3.1 деленное на значение показателя в строке 2.5.3.1 должно быть меньше или равно 45";
+                                a.page = item.page;
+                                a.control = null;
+                                a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
+                                aaa.Add(a);
+                            }
+                        }
+                    }
+                    else if (item.control is GridAddedRow)
+                    {
+                        var ga = item.control as GridAddedRow;
+                        var aga = item.grid as torbetraGridAddedRow;
+                        if (aga != null && aga.gv.RowCount > 0)
+                        {
+                            aga.RefreshAllFormulas(null, SavingInProgress);
+                            ErrorInfo errorInfo = aga.GetErrorInfo();
+                            if (errorInfo != null)
+                            {
+                                CustomErrorInfo aa = new CustomErrorInfo();
+                                aa.bs = item.control;
+                                aa.error = errorInfo.ErrorText;
+                                aa.page = item.page;
+                                aa.control = null;
+                                aaa.Add(aa);
+                            }
+                        }
+                        try // метод Data - после обновления может глючить
+                        {
+                            if ((item.control as GridAddedRow).Data.Rows.Count == 0 && aga.IsMandatoryToFill && item.page._visible == true)
+                            {
+                                CustomErrorInfo aa = new CustomErrorInfo();
+                                aa.bs = item.control;
+                                aa.error = "Таблица должна быть заполнена (нет ни одной строки)";
+                                aa.page = item.page;
+                                aa.control = null;
+                                aaa.Add(aa);
+                            }
+                            ///////Обработка для Перечня
+                            if (ga.Caption.StartsWith("Перечень", StringComparison.CurrentCultureIgnoreCase))
+                            {
+                                var report = item.control.RootPage as Report;
+
+                                int filledRows = 0;
+                                foreach (DataRow row in ga.Data.Rows)
+                                {
+                                    //Считаем не пустые строки
+                                    if (!string.IsNullOrWhiteSpace(row.ItemArray[0].ToString()))
+                                    {
+                                        filledRows++;
+                                    }
+                                }
+
+                                if (report.AttachFile && report.AttachFileIsMandatory && report.File.Count < 1)
+                                {
+                                    CustomErrorInfo aa = new CustomErrorInfo();
+                                    aa.bs = item.control;
+                                    aa.error = "Не прикреплён ни один файл к отчёту";
+                                    aa.page = item.page;
+                                    aa.control = null;
+                                    aaa.Add(aa);
+                                }
+
+                                if (report.File.Count != filledRows)
+                                {
+                                    CustomErrorInfo aa = new CustomErrorInfo();
+                                    aa.bs = item.control;
+                                    aa.error = "Количество прикреплённых к отчёту файлов не соответствует перечню документов";
+                                    aa.page = item.page;
+                                    aa.control = null;
+                                    aaa.Add(aa);
+                                }
+                            }
+                        }
+                        catch
+                        {
+                            CustomErrorInfo aa = new CustomErrorInfo();
+                            aa.bs = item.control;
+                            aa.error = "Таблица должна быть заполнена";
+                            aa.page = item.page;
+                            aa.control = null;
+                            aaa.Add(aa);
+                        }
+                    }
+
+                    //--------КОМБОБОКСЫ--------//
+                    else if (item.control is ComboBox && (item.control as ComboBox).IsMandatoryToFill)
+                    {
+                        if ((item.control as ComboBox).EditValue == null || ((item.control as ComboBox).EditValue.ToString() == ""))
+                        {
+                            CustomErrorInfo aa = new CustomErrorInfo();
+                            aa.bs = item.control;
+                            aa.error = "Значение должно быть установлено ComboBox";
+                            aa.page = item.page;
+                            aa.control = null;
+                            aaa.Add(aa);
+                        }
+                        if (Regex.IsMatch((item.control as ComboBox).Name.ToString(), (@"\bdpfx.*")) || (item.control as ComboBox).Name == "ПоСостояниюКвартал")
+                        {
+                            if (((item.control as ComboBox).EditorValidators).Count() > 0)
+                            {
+                                CustomErrorInfo aa = null;
+                                string sss = "";
+                                foreach (IValidationItem a in (item.control as ComboBox).EditorValidators)
+                                {
+                                    string b = a.Execute(item.control as ComboBox);
+                                    if (b != null && b.Length > 0)
+                                    {
+                                        if (sss.Length == 0) sss += b; else sss += ";" + b;
+                                        aa = new CustomErrorInfo();
+                                        aa.bs = item.control;
+                                        aa.error = sss;
+                                        aa.page = item.page;
+                                        aa.control = null;
+                                        aa.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
+                                    }
+                                }
+                                if (aa != null)
+                                {
+                                    aaa.Add(aa);
+                                }
+                                else
+                                { // сбрасываем ошибки в наборах со справочниками (dpfx-***): если установлен в норме
+                                    if ((item.control as ComboBox).Name == "ПоСостояниюКвартал") 
+                                    {
+                                        (item.control as ComboBox).PerfomEditValueChanged();
+                                    }
+                                }
+                            }
+                        }
+                        ///Валидация формата дат в поле с месяцем для Б276
+                        if ((item.control as ComboBox).Name.StartsWith("МесяцПредставления"))
+                        {
+                            var parentBase = item.control.Parent;
+                            var otherComboBox = parentBase.Children.Where(x =>
+                            {
+                                if (x.Name.StartsWith("ГодПредставления"))
+                                {
+                                    return true;
+                                }
+                                else
+                                    return false;
+                            }).SingleOrDefault<BaseControl>();
+
+                            if (otherComboBox != null)
+                            {
+                                var text = (item.control as ComboBox).Text; // число месяца и год
+                                var text1 = (otherComboBox as SimpleEdit).Text; // год
+                                DateTime dt_now;
+                                DateTime thisMonthStart = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                                var dt_try = DateTime.TryParse("01 " + text + " " + text1, out dt_now);
+                                if (!dt_try)
+                                {
+                                    CustomErrorInfo aa = null;
+                                    aa = new CustomErrorInfo();
+                                    aa.bs = item.control;
+                                    aa.error = "в полях МесяцПредставления и ГодПредставления не опознана дата";
+                                    aa.page = item.page;
+                                    aa.control = null;
+                                    aa.sEditValue = ((item.control as ComboBox).Text.Length == 0 ? "(пусто)" : (item.control as ComboBox).Text);
+                                    aaa.Add(aa);
+                                }
+                                else if (dt_now.CompareTo(thisMonthStart) > 0)// валидация на то что отчётный период не может быть позже сегодняшней даты
+                                {
+                                    CustomErrorInfo aa = null;
+                                    aa = new CustomErrorInfo();
+                                    aa.bs = item.control;
+                                    aa.error = "в полях МесяцПредставления и ГодПредставления дата ПОЗЖЕ чем СЕГОДНЯ";
+                                    aa.page = item.page;
+                                    aa.control = null;
+                                    aa.sEditValue = ((item.control as ComboBox).Text.Length == 0 ? "(пусто)" : (item.control as ComboBox).Text);
+                                    aaa.Add(aa);
+                                }
+                            }
+                        }
+                        ///Валидация для Информации о направленном предписании 724.1
+                        if ((item.control as ComboBox).Name.StartsWith("ОснованиеНаправления"))
+                        {
+                            if (((item.control as ComboBox).EditorValidators).Count() > 0)
+                            {
+                                CustomErrorInfo aa = null;
+                                string sss = "";
+                                foreach (IValidationItem a in (item.control as ComboBox).EditorValidators)
+                                {
+                                    string b = a.Execute(item.control as ComboBox);
+                                    if (b != null && b.Length > 0)
+                                    {
+                                        if (sss.Length == 0) sss += b; else sss += ";" + b;
+                                        aa = new CustomErrorInfo();
+                                        aa.bs = item.control;
+                                        aa.error = sss;
+                                        aa.page = item.page;
+                                        aa.control = null;
+                                        aa.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
+                                    }
+                                }
+                                if (aa != null)
+                                {
+                                    aaa.Add(aa);
+                                }
+                                else
+                                { // сбрасываем ошибки в наборах со справочниками (dpfx-***): если установлен в норме
+                                    if ((item.control as ComboBox).Name == "ПоСостояниюКвартал")
+                                    {
+                                        (item.control as ComboBox).PerfomEditValueChanged();
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+            List<CustomErrorInfo> rrr = aaa.OrderBy(item => item.page.Name).ToList();
+
+            return rrr;
+        }
+
+        private static void InitValidators(Report report)
+        {
+            ReportUtils.DoAction(report.Children, x =>
+            {
+                if (x is SimpleEdit)
+                {
+                    SimpleEditorValidation.AddValidation(x as SimpleEdit);
+                }
+            });
+        }
+        /// <summary>
+        /// Проверка на наличие ошибок
+        /// </summary>
+        /// <param name="guid">идентификатор основного окна</param>
+        /// <param name="page">страница, если 0 то все страницы</param>
+        /// <returns>наличие ошибок</returns>
+        public static bool ExistsError(string guid, Page page = null)
+        {
+            if (!validations.ContainsKey(guid))
+                return false;
+
+            var validations_current = validations[guid];
+            List<ValidationItem> _validations;
+            if (page != null)
+            {
+                _validations = (from item in validations_current.Cast<ValidationItem>()
+                                where item.page == page
+                                select item).ToList();
+            }
+            else _validations = validations_current;
+
+            foreach (var item in _validations)
+            {
+                ///Если валидируемое поле находится на видимой вкладке
+                if (item.page.tlItem.Visible == true)
+                {
+                    if ((item.control is SimpleRichEdit) && (item.control as SimpleRichEdit).IsMandatoryToFill)
+                    {
+                        if ((item.control as SimpleRichEdit).EditValue == null || (item.control as SimpleRichEdit).EditValue.ToString() == "")
+                            return true;
+                    }
+                    if (item.HasError())
+                    {
+                        if (item.GetError() != null)
+                            return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace torbetra.Common.View
+{
+	public class PageViewInfoCollectionChangeEventArgs
+	{
+        public PageViewInfo page;
+        public ChangeType type;
+	}
+}
