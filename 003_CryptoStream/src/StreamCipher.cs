@@ -126,7 +126,8 @@ namespace CryptoStream
       {
         using (var destination = File.Create(pathEncr))
         {
-          Encrypt(personalCert, source, destination);
+          if (!Encrypt(personalCert, source, destination))
+            throw new Exception("Ошибка шифрования пакета");
         }
       }
     }
@@ -185,7 +186,8 @@ namespace CryptoStream
       base64 = Convert.ToBase64String(certificate.Export(X509ContentType.Cert), Base64FormattingOptions.InsertLineBreaks);
       destinations.X509Certificate[1] = base64;
 
-      XmlFactory.Serialize(filePath: certificatesListPath, o: destinations, fileName: certificatesListFile, makeParentDirectory: true); 
+      Directory.CreateDirectory(certificatesListPath);
+      XmlFactory.Serialize(certificatesListPath, destinations, certificatesListFile, true);
     }
     /// <summary>
     /// Searches the current user's personal store by subject name, including certificates that are

@@ -98,6 +98,7 @@ namespace SOAPWebHTTP
                 else
                 {
                     BaseAddress = ReadSetting("BaseAddress");
+                    url = BaseAddress;
                     username = ReadSetting("username");
                     password = ReadSetting("password");
                     filePath = ReadSetting("filePath");

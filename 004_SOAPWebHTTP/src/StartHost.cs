@@ -1,3 +1,6 @@
+using System;
+using System.Configuration;
+
 namespace SOAPWebHTTP
 {
     internal static class StartHost
@@ -5,6 +8,15 @@ namespace SOAPWebHTTP
         private static void Main(string[] args)
         {
             SOAPHTTPClient client = new SOAPHTTPClient();
+            string file = args.Length > 0 ? args[0] : ConfigurationManager.AppSettings["filePath"];
+            try
+            {
+                Console.WriteLine(client.Download(file));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
         }
 
 
