@@ -28,6 +28,14 @@ namespace CryptoStream
             public CRYPTOAPI_BLOB Parameters;
         }
 
+        /// <summary>CRYPT_ALGORITHM_IDENTIFIER as CERT_INFO holds it: the OID stays a pointer, copied as it is.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct CRYPT_ALGORITHM_IDENTIFIER_PTR
+        {
+            public IntPtr pszObjId;
+            public CRYPTOAPI_BLOB Parameters;
+        }
+
         [StructLayout(LayoutKind.Sequential)]
         public struct CRYPT_BIT_BLOB
         {
@@ -39,7 +47,7 @@ namespace CryptoStream
         [StructLayout(LayoutKind.Sequential)]
         public struct CERT_PUBLIC_KEY_INFO
         {
-            public CRYPT_ALGORITHM_IDENTIFIER Algorithm;
+            public CRYPT_ALGORITHM_IDENTIFIER_PTR Algorithm;
             public CRYPT_BIT_BLOB PublicKey;
         }
 
@@ -58,7 +66,7 @@ namespace CryptoStream
         {
             public int dwVersion;
             public CRYPTOAPI_BLOB SerialNumber;
-            public CRYPT_ALGORITHM_IDENTIFIER SignatureAlgorithm;
+            public CRYPT_ALGORITHM_IDENTIFIER_PTR SignatureAlgorithm;
             public CRYPTOAPI_BLOB Issuer;
             public System.Runtime.InteropServices.ComTypes.FILETIME NotBefore;
             public System.Runtime.InteropServices.ComTypes.FILETIME NotAfter;
