@@ -141,7 +141,7 @@ namespace torbetra.Common
 
                                 try
                                 {
-                                    if ((cell.FormulaType == FormulaType.Validate) && (cell.CellValidating.ComparisonValueType == ComparisonValueTypes.ExpressionOrReferenceValue) && ((cell.CellValidating.FormulaForValidating ?? string.Empty) != string.Empty))
+                                    if ((cell.FormulaType == FormulaType.Validate) && (cell.CellValidating.ComparisonValueType == ComparisonValueType.Formula) && ((cell.CellValidating.FormulaForValidating ?? string.Empty) != string.Empty))
                                     {
                                         Formulas.Add(cell.CellValidating.FormulaForValidating, cell);
                                     }

@@ -6,6 +6,7 @@ using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.Localization;
 using DevExpress.XtraPrinting.Preview;
 using DevExpress.XtraPrintingLinks;
+using Link = DevExpress.XtraPrinting.Link;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -2372,7 +2373,7 @@ namespace torbetra.Common
                     {
                         decimal decValue = 0;
                         CalcEngine.CalcEngine ce = new CalcEngine.CalcEngine();
-                        decValue = (decimal)ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate();
+                        decValue = Convert.ToDecimal(ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate());
                         value = decValue.ToString().Trim();
                     }
                     if (g.Type == GridCellType.Double)

@@ -269,7 +269,10 @@ namespace torbetra.Common
 
         public static void RefreshModelsList()
         {
-           
+            BackgroundWorker bw = new BackgroundWorker();
+            bw.DoWork += bw_DoWork;
+            bw.RunWorkerAsync();
+            autoEvent.WaitOne();
         }
 
         static void bw_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)

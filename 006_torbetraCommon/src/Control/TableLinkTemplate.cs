@@ -1,5 +1,6 @@
 using torbetra.Common.ControlModel;
 using DevExpress.XtraPrinting;
+using Link = DevExpress.XtraPrinting.Link;
 using System;
 using System.Data;
 using System.Drawing;

@@ -202,6 +202,12 @@ namespace torbetra.Common.ControlModel
             base.SetItem(index, item);
         }
 
+        /// <summary>Таблицы как список элементов формы</summary>
+        public System.Collections.Generic.List<BaseControl> ToList()
+        {
+            return this.Cast<BaseControl>().ToList();
+        }
+
         /// <summary>
         /// The new collection keeps the same owner, so InsertItem attaches the cloned tables to
         /// that owner.

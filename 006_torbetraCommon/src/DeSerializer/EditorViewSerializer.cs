@@ -10,7 +10,7 @@ using System.Xml;
 using torbetra.Common;
 using torbetra.Common.ControlModel;
 using torbetra.Common.Mediator;
-using torbetra.Common.ModelConfig;
+using static torbetra.Common.ModelConfig;
 using torbetra.Common.Serializer;
 using torbetra.Common.View;
 using BaseControl = torbetra.Common.ControlModel.BaseControl;
@@ -137,7 +137,7 @@ namespace DeSerializer
       var path =string.Empty;
       //ищем модель данных не по пути, а по параметрам
       var modelInfo = AppGlobal.Instance.Config.ListModelInfo.Find(new ModelInfoSearcher(name,"",version,name).Condition_Save);
-      path = modelInfo != null ? modelInfo.Path : string.Empty;
+      path = modelInfo.Path != null ? modelInfo.Path : string.Empty;
        if (!File.Exists(path))
 	    {
 	      MessageBox.Show("Данный документ не может быть открыт, так как не удалось найти " +

@@ -14,6 +14,8 @@ using DevExpress.XtraRichEdit;
 using torbetra.Common.Serializer;
 using System.Linq;
 using System.Data;
+using ComboBox = torbetra.Common.ControlModel.ComboBox;
+using MemoEdit = torbetra.Common.ControlModel.MemoEdit;
 
 namespace torbetra.Common.Mediator
 {

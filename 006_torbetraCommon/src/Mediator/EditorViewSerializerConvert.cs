@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using DevExpress.XtraRichEdit;
 using System.Data;
+using ComboBox = torbetra.Common.ControlModel.ComboBox;
 
 namespace torbetra.Common.Mediator
 {

@@ -6,7 +6,7 @@ namespace torbetra.Common.Validator
 {
   public class CustomErrorInfo
   {
-    public Control control { get; set; }
+    public System.Windows.Forms.Control control { get; set; }
     public torbetra.Common.ControlModel.BaseControl bs { get; set; }
     public ErrorType type { get; set; }
     public string error { get; set; }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.XtraRichEdit;
 using System.Windows.Forms;
-using DevExpress.XtraRichEdit.API.Native;
 using DevExpress.XtraEditors.DXErrorProvider;
 using torbetra.Common.ControlModel;
 using torbetra.Common.Control;
@@ -11,15 +10,12 @@ using torbetra.Utils;
 using System.Xml.Xsl;
 using System.Data;
 using System.IO;
-using Document_Submitter;
-using utils;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using ElectroSignature;
-using torbetra.Send.Actions;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
+using ComboBox = torbetra.Common.ControlModel.ComboBox;
 
 namespace torbetra.Common.Validator
 {

@@ -1,7 +1,6 @@
 using torbetra.Common.ControlModel;
 using torbetra.Common.Validator;
 using torbetra.Utils;
-using torbetra.XMLUtils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
@@ -10,6 +9,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
+using ComboBox = torbetra.Common.ControlModel.ComboBox;
 
 namespace torbetra.Common.View
 {

@@ -1,0 +1,33 @@
+/*
+ * Аргументы событий модели формы.
+ */
+using System;
+using System.Windows.Forms;
+using torbetra.Common.ControlModel;
+
+namespace torbetra.Common.View
+{
+    /// <summary>Элемент, добавляемый в форму или удаляемый из неё</summary>
+    public class torbetraControlsEventHandlerArgs : EventArgs
+    {
+        public BaseControl control;
+    }
+
+    /// <summary>Справочник метаданных формы</summary>
+    public class MetaDataListAddedEventArgs : EventArgs
+    {
+        public DictionaryList newItem;
+    }
+
+    /// <summary>Изменение набора показанных страниц</summary>
+    public enum ChangeType { Add, Remove }
+
+    /// <summary>
+    /// Окно редактора отчёта. Здесь - то, что вызывают сериализаторы; остальное окно
+    /// добавляется вместе с ним (EditorView).
+    /// </summary>
+    public interface IEditorWindow
+    {
+        ScrollableControl GetPage(Page page);
+    }
+}
