@@ -18,6 +18,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
+using X509Certificate2UI = CertificatePicker.X509Certificate2UI;
 using CryptoStream.Properties;
 
 namespace CryptoStream

@@ -11,6 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.Xml;
 using System.Windows.Forms;
+using X509Certificate2UI = CertificatePicker.X509Certificate2UI;
 
 namespace torbetra.ElectroSignature
 {

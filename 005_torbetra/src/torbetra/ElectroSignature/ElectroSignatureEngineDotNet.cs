@@ -69,7 +69,7 @@ public class ElectroSignatureEngine
             }
             // Read only after the inner using block has disposed the ZIP stream, because disposal
             // writes the central directory that completes the archive.
-            body = memoryStream.GetBuffer();
+            body = memoryStream.ToArray();
             // Example: 'report.xml' becomes 'report.zip', the name under which the inner archive
             // is stored in the outer one.
             name = Path.ChangeExtension(name, "zip");
@@ -93,7 +93,7 @@ public class ElectroSignatureEngine
                     zipStream.PutNextEntry(sigEntry);
                     zipStream.Write(signature, 0, signature.Length);
                 }
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         else

@@ -2,9 +2,9 @@
  * Second version of the signing engine, built on DotNetZip (Ionic.Zip) instead of SharpZipLib.
  * Sign wraps a report in a one-entry ZIP, signs that ZIP through CryptoProElectroSignatureModule,
  * and packs the ZIP and its detached signature into an outer archive. AddSign reads an archive,
- * collects the entries whose extension is exactly '.sig' and the body they name, and rewrites the
- * archive with those signatures. Decompress extracts one entry into memory, and Unzip returns the
- * bytes of an archive's first entry.
+ * collects the entries whose extension is exactly '.sig' and the body they name, signs the body
+ * again and rewrites the archive with those signatures and the new one. Decompress extracts one
+ * entry into memory, and Unzip returns the bytes of an archive's first entry.
  */
 using System;
 using System.Collections.Generic;
@@ -52,7 +52,7 @@ namespace torbetra.ElectroSignature
                 }
                 // Taken after the inner using block has disposed the ZIP stream, which completes
                 // the archive.
-                body = memoryStream.GetBuffer();
+                body = memoryStream.ToArray();
                 // Example: 'report.xml' becomes 'report.zip', the name of the inner archive inside
                 // the outer one.
                 name = Path.ChangeExtension(name, "zip");
@@ -76,7 +76,7 @@ namespace torbetra.ElectroSignature
                         zipStream.PutNextEntry(name + ".sig1");
                         zipStream.Write(signature, 0, signature.Length);
                     }
-                    return memoryStream.GetBuffer();
+                    return memoryStream.ToArray();
                 }
             }
             else
@@ -119,6 +119,7 @@ namespace torbetra.ElectroSignature
                         throw new InvalidOperationException("Файл отчета не найден");
                     exsitedSignature = Decompress(zipFile, sigZipEntry);
                     body = Decompress(zipFile, bodyZipEntry);
+                    unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
                 }
                 if (unzippedSignature != null)
                 {
@@ -145,7 +146,7 @@ namespace torbetra.ElectroSignature
                             zipStream.PutNextEntry(newSigName);
                             zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
                         }
-                        return outputStream.GetBuffer();
+                        return outputStream.ToArray();
                     }
                 }
                 else
