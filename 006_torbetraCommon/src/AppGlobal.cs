@@ -2,6 +2,8 @@
  * Общие настройки программы: список моделей, маски и данные организации.
  */
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 
 namespace torbetra.Common
 {
@@ -63,6 +65,28 @@ namespace torbetra.Common
         }
 
         public List<OrganizationDataInfo> ListOrganizationDataInfo { get; set; }
+
+        const string ConfigFileName = "OrganizationConfig.xml";
+
+        public string GetConfigFilePath()
+        {
+            return Path.Combine(torbetra.Utils.Config.GetAppPath(), ConfigFileName);
+        }
+
+        public void Save()
+        {
+            using (FileStream fs = new FileStream(GetConfigFilePath(), FileMode.Create))
+                new XmlSerializer(typeof(OrganizationDataConfig)).Serialize(fs, this);
+        }
+
+        public void Load()
+        {
+            var path = GetConfigFilePath();
+            if (!File.Exists(path))
+                return;
+            using (FileStream fs = new FileStream(path, FileMode.Open))
+                ListOrganizationDataInfo = ((OrganizationDataConfig)new XmlSerializer(typeof(OrganizationDataConfig)).Deserialize(fs)).ListOrganizationDataInfo;
+        }
 
         public class OrganizationDataInfo
         {

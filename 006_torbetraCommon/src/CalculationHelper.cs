@@ -356,7 +356,7 @@ namespace torbetra.Common
             string value = "''";
             if (cell.FormulaType == FormulaType.Calculate)
             {
-                value = CalculateFormula(cell.FormulaForCalculating, false, 0);
+                value = CalculateFormula(cell.FormulaForCalculating, false, cell.MaxFloatLength);
             }
             else if (cell.FormulaType == FormulaType.Validate && (cell.CellValidating.FormulaForValidating ?? string.Empty) != string.Empty)
             {

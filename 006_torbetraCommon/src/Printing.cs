@@ -1875,13 +1875,13 @@ namespace torbetra.Common
                     break;
                 case PrintItemType.Element:
                 case PrintItemType.Template:
-                    PrintElementContext el = new PrintElementContext(pi);
+                    PrintElementContext elItem = new PrintElementContext(pi);
                     PrintElementContext[] grListPrintElementContext = listPrintElementContext
                             .Where(lpec => lpec.Option.ElementName == pi.ElementName)
                             .ToArray();
                     if (grListPrintElementContext == null || grListPrintElementContext.Count() == 0)
                     {
-                        listPrintElementContext.Add(el);
+                        listPrintElementContext.Add(elItem);
                     }
                     break;
             }

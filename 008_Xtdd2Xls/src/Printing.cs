@@ -8,7 +8,6 @@ using System.Drawing;
 using torbetra.Common.Control;
 using System.Drawing.Printing;
 using DevExpress.XtraPrintingLinks;
-using DevExpress.Data.Access;
 using torbetra.Common;
 using torbetra.Common.ControlModel;
 using Page = torbetra.Common.ControlModel.Page;

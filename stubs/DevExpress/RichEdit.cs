@@ -18,6 +18,7 @@ namespace DevExpress.XtraRichEdit
         public RichEditControl()
         {
             Controls.Add(box);
+            box.TextChanged += (s, e) => OnTextChanged(e); // typing changes the control's Text
         }
 
         /// <summary>The document's plain text.</summary>

@@ -56,7 +56,7 @@ namespace DevExpress.XtraEditors
             Properties.Changed += (s, e) => ApplyProperties();
             Height = 20;
             Controls.Add(box);
-            box.TextChanged += (s, e) => { if (!updating) base.EditValue = box.Text; };
+            box.TextChanged += (s, e) => { if (!updating) base.EditValue = ParseText(box.Text); };
         }
 
         public RepositoryItemTextEdit Properties { get; }
@@ -75,11 +75,18 @@ namespace DevExpress.XtraEditors
             set
             {
                 base.EditValue = value;
+                if (Equals(ParseText(box.Text), value)) return; // the text typed already gives this value
                 updating = true;
-                box.Text = value == null ? "" : Convert.ToString(value);
+                box.Text = FormatValue(value);
                 updating = false;
             }
         }
+
+        /// <summary>The value the typed text gives (typed editors: a number or a date; text that is none stays text).</summary>
+        protected virtual object ParseText(string text) { return text; }
+
+        /// <summary>The text shown for a value.</summary>
+        protected virtual string FormatValue(object value) { return value == null ? "" : Convert.ToString(value); }
 
         protected virtual void ApplyProperties()
         {

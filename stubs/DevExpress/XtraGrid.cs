@@ -126,7 +126,7 @@ namespace DevExpress.XtraGrid
                     Name = column.Name ?? column.FieldName,
                     DataPropertyName = column.FieldName,
                     HeaderText = column.Caption ?? column.FieldName,
-                    Width = Math.Max(column.Width, 2),
+                    Width = Math.Max(column.Width, 5), // 5: the smallest width DataGridViewColumn takes (MinimumWidth)
                     Tag = column
                 };
                 var edit = column.ColumnEdit;

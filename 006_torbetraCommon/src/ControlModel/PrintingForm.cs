@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization;
+using torbetra.Common.Control;
 
 namespace torbetra.Common.ControlModel
 {
@@ -43,6 +44,7 @@ namespace torbetra.Common.ControlModel
     {
         private List<PrintItem> _collectionItems;
         private List<PrintItem> _printItems;
+        private PrintTableCollection _printTableCollectionItems;
 
         [DataMember] public PrintItemType ItemType { get; set; }
         [DataMember] public PrintTableItemType TableItemType { get; set; }
@@ -77,6 +79,13 @@ namespace torbetra.Common.ControlModel
         {
             get { return _printItems ?? (_printItems = new List<PrintItem>()); }
             set { _printItems = value; }
+        }
+
+        [DataMember]
+        public PrintTableCollection PrintTableCollectionItems
+        {
+            get { return _printTableCollectionItems ?? (_printTableCollectionItems = new PrintTableCollection()); }
+            set { _printTableCollectionItems = value; }
         }
     }
 }

@@ -93,6 +93,7 @@ namespace torbetra.Common.Mediator
             w.ExportToExcel += new EventHandler(v_ExportToExcel);
             w.AboutProgram += new EventHandler(v_AboutProgram);
             w.ShowPersonalPolitics += new EventHandler(v_ShowPersonalPolitics);
+            w.Help += new EventHandler(v_HelpForm);
             w.NetworkSettings += new EventHandler(v_NetworkSettings);
             w.Save += new EventHandler(v_Save);
             w.LoadFile += new EventHandler(v_LoadFile);
@@ -576,7 +577,7 @@ namespace torbetra.Common.Mediator
                 }
                 else
                 {
-                    string str = ofd.FileName.Remove(0,ofd.FileName.LastIndexOf("\\")+1);
+                    string str = Path.GetFileName(ofd.FileName);
                     if (str.Length > 100)
                     {
                         MessageBox.Show("Разрешенная длина имени файла отчета НЕ БОЛЕЕ 100 символов\nПожалуйста переименуйте файл или выберите другой", 

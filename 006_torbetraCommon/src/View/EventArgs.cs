@@ -21,13 +21,4 @@ namespace torbetra.Common.View
 
     /// <summary>Изменение набора показанных страниц</summary>
     public enum ChangeType { Add, Remove }
-
-    /// <summary>
-    /// Окно редактора отчёта. Здесь - то, что вызывают сериализаторы; остальное окно
-    /// добавляется вместе с ним (EditorView).
-    /// </summary>
-    public interface IEditorWindow
-    {
-        ScrollableControl GetPage(Page page);
-    }
 }

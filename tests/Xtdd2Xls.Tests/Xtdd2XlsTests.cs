@@ -1,0 +1,75 @@
+// Job 27: Xtdd2Xls's Program writes a report's values to .xls or shows them in the preview; job 10: the
+// editor's "Экспорт XTDD в Excel" runs it from its dialog.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using torbetra.Common.View;
+using Xunit;
+
+namespace torbetra.Common.Tests
+{
+    public class Xtdd2XlsTests : IDisposable
+    {
+        private readonly PrintingAnswers answers = new PrintingAnswers();
+
+        public void Dispose() => answers.Dispose();
+
+        private static void Main(params string[] args) =>
+            typeof(Xtdd2Xls.XtddFile).Assembly.GetType("Xtdd2Xls.Program")
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+
+        private static void AssertValues(string text)
+        {
+            Assert.Contains("ПРИМЕР ОТЧЁТА", text);
+            Assert.Contains("ИНН: 7707083893", text);
+            Assert.Contains("Сумма активов, тыс. руб.: 1234.5", text);
+            Assert.Contains("Показатель: Итого", text);
+            Assert.Contains("Значение, тыс. руб.: 1400,75", text);
+            Assert.Contains("Иванов И.И. | 1980-05-17 | 55000,5 | 12 | Да", text);
+            Assert.Contains("Тула, ул. Ленина, 1", text);
+        }
+
+        [Fact]
+        public void Job27_TheReportsValuesGoToTheXlsOrWithoutItToThePreview()
+        {
+            SampleModel.RussianCulture();
+            string xtdd = PrintingAnswers.FilledFile();
+            string xls = PrintingAnswers.Temp(".xls");
+
+            Main(xtdd, xls);
+            AssertValues(PrintingAnswers.Cells(xls));
+
+            Main(xtdd);
+            AssertValues(answers.Previews.Single());
+        }
+
+        [Fact]
+        public void Job10_TheEditorExportsAnXtddToExcelThroughXtdd2Xls()
+        {
+            SampleModel.RussianCulture();
+            AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
+            AppGlobal.Instance.Config.Save();
+            string xtdd = PrintingAnswers.FilledFile();
+            string xls = PrintingAnswers.Temp(".xls");
+            string log = null;
+            answers.Other = form =>
+            {
+                form.Controls.Find("tbXtdd", true).Single().Text = xtdd;
+                form.Controls.Find("tbXls", true).Single().Text = xls;
+                ((Button)form.Controls.Find("btnExport", true).Single()).PerformClick();
+                log = form.Controls.Find("tbLog", true).Single().Text;
+            };
+            using (EditorView view = EditorApp.Start(new string[0]))
+            {
+                view.Show();
+                view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
+                    .Single(m => m.Text == "Экспорт XTDD в Excel...").PerformClick();
+            }
+
+            Assert.Contains("Successfuly exported", log);
+            AssertValues(PrintingAnswers.Cells(xls));
+        }
+    }
+}

@@ -1,0 +1,375 @@
+// The editor's window as the start joins it (EditorApp.Start: EditorView + EditorMediator): jobs 1-6,
+// 26 and 3a raised from the window's menu and buttons, the modal dialogs answered by Dialogs below.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using DevExpress.XtraEditors;
+using torbetra.Common.Control;
+using torbetra.Common.ControlModel;
+using torbetra.Common.View;
+using torbetra.Common.View.Dialog;
+using Xunit;
+using XtddSerializer = torbetra.Common.Mediator.EditorViewSerializer;
+using Page = torbetra.Common.ControlModel.Page;
+using ComboBox = torbetra.Common.ControlModel.ComboBox;
+using MemoEdit = torbetra.Common.ControlModel.MemoEdit;
+
+namespace torbetra.Common.Tests
+{
+    public class EditorWindowTests : IDisposable
+    {
+        private readonly Dialogs dialogs = new Dialogs();
+        private readonly List<EditorView> views = new List<EditorView>();
+
+        public void Dispose()
+        {
+            dialogs.Dispose();
+            foreach (var v in views) v.Dispose();
+        }
+
+        private static string Temp(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
+
+        /// <summary>The program's start, its window shown</summary>
+        private EditorView Start(params string[] args)
+        {
+            SampleModel.RussianCulture();
+            var view = EditorApp.Start(args);
+            views.Add(view);
+            view.Show();
+            Application.DoEvents();
+            return view;
+        }
+
+        private static void Menu(EditorView view, string menu, string item)
+        {
+            var top = view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == menu);
+            top.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == item).PerformClick();
+        }
+
+        private EditorView NewReport()
+        {
+            var view = Start();
+            Menu(view, "Файл", "Создать");
+            return view;
+        }
+
+        /// <summary>The editor of a control on its page, found as the user sees it</summary>
+        private static System.Windows.Forms.Control EditorOf(EditorView view, string name)
+        {
+            return view.splitterControl.Panel2.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>Types text into a control's editor</summary>
+        private static void Type(EditorView view, string name, string text)
+        {
+            var edit = (torbetraBaseEdit)EditorOf(view, name);
+            edit.Editor.Controls.OfType<TextBox>().Single().Text = text;
+        }
+
+        private static T Get<T>(EditorView view, string name) where T : BaseControl => SampleModel.Get<T>(view.Report, name);
+
+        private static string FilledFile(Action<Report> change = null)
+        {
+            var report = SampleModel.Filled();
+            change?.Invoke(report);
+            string file = Temp(".xtdd");
+            var settings = new XmlWriterSettings { Encoding = report.SerialaizerConfig.GetEncoding(), Indent = true };
+            using (var writer = XmlWriter.Create(file, settings))
+                new XtddSerializer().Serialize(writer, report, report.SerialaizerConfig);
+            return file;
+        }
+
+        [Fact]
+        public void Job1_StartFindsTheShippedModelAndOpensTheFileNamedOnTheCommandLine()
+        {
+            var view = Start();
+            Assert.Contains(AppGlobal.Instance.Config.ListModelInfo, m => Path.GetFileName(m.Path) == "ОтчетПример.aff");
+            Assert.Null(view.Report);
+            Assert.Same(view, EditorApp.MainView);
+
+            var opened = Start(FilledFile());
+            Assert.Equal("ООО \"Пример\"", Get<SimpleEdit>(opened, "НаименованиеОрганизации").EditValue);
+            Assert.Same(opened.Report, opened.CurrentPage);
+            Assert.True(opened.GetPage(opened.Report).Visible);
+            Assert.Empty(dialogs.Messages);
+        }
+
+        [Fact]
+        public void Job2_NewReportFromTheSampleModelShowsItsPagesAndTheFirstPage()
+        {
+            var view = NewReport();
+
+            Assert.Equal("ОтчетПример", view.Report.Name);
+            Assert.Equal("1.0", view.Report.ModelVersionNumber);
+            Assert.Contains("Пример отчёта", view.Title);
+            Assert.Same(view.Report, view.tlControls.FocusedNode.Tag);
+            Assert.NotNull(Get<Page>(view, "Титул").tlItem);
+            Assert.True(view.GetPage(view.Report).Visible);
+            Assert.False(view.SaveButton.Enabled);
+        }
+
+        [Fact]
+        public void Job3_ValuesTypedInTheWindowLandInTheModelAndDependentsFollow()
+        {
+            var view = NewReport();
+            view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
+            Assert.True(view.GetPage(Get<Page>(view, "Титул")).Visible);
+
+            Type(view, "НаименованиеОрганизации", "ООО Ромашка");
+            Type(view, "ОтчетнаяДата", "30.09.2026");
+            Type(view, "КоличествоРаботников", "25");
+            Type(view, "СуммаАктивов", "1234,5");
+            Assert.Equal("ООО Ромашка", Get<SimpleEdit>(view, "НаименованиеОрганизации").EditValue);
+            Assert.Equal(new DateTime(2026, 9, 30), Get<SimpleEdit>(view, "ОтчетнаяДата").EditValue);
+            Assert.Equal(25L, Get<SimpleEdit>(view, "КоличествоРаботников").EditValue);
+            Assert.Equal(1234.5, Get<SimpleEdit>(view, "СуммаАктивов").EditValue);
+            Assert.Equal("ООО Ромашка", Get<SimpleEdit>(view, "НаименованиеДляПодписи").EditValue);
+            Assert.Equal("ООО Ромашка", ((torbetraBaseEdit)EditorOf(view, "НаименованиеДляПодписи")).Editor.EditValue);
+            Assert.True(view.Report.ReportChange);
+            Assert.True(view.SaveButton.Enabled);
+
+            var issuer = Get<MetaConrol>(view, "БлокЭмитента");
+            Assert.False(issuer.Panel.Visible);
+            ((CheckEdit)((torbetraBaseEdit)EditorOf(view, "ЯвляетсяЭмитентом")).Editor).Checked = true;
+            Assert.Equal(true, Get<SimpleEdit>(view, "ЯвляетсяЭмитентом").EditValue);
+            Assert.True(issuer.Panel.Visible);
+
+            var combo = (ComboBoxEdit)((torbetraBaseEdit)EditorOf(view, "ВидОрганизации")).Editor;
+            combo.EditValue = combo.Properties.Items.Cast<torbetraComboBoxItem>().Single(i => i.ID == "2");
+            Assert.Equal("2", ((torbetraComboBoxItem)Get<ComboBox>(view, "ВидОрганизации").EditValue).ID);
+            Assert.True(Get<MetaConrol>(view, "БлокСтраховщика").Visible);
+
+            view.tlControls.FocusedNode = Get<Page>(view, "Примечания").tlItem;
+            ((torbetraBaseEdit)EditorOf(view, "Комментарий")).Editor.Controls.OfType<TextBox>().Single().Text = "строка";
+            ((torbetraRichEdit)EditorOf(view, "Пояснения")).Editor.Controls.OfType<RichTextBox>().Single().Text = "пояснение";
+            Assert.Equal("строка", Get<MemoEdit>(view, "Комментарий").EditValue);
+            Assert.Equal("пояснение", Get<SimpleRichEdit>(view, "Пояснения").EditValue);
+
+            Get<SimpleEdit>(view, "ИНН").EditValue = "7707083893";
+            Assert.Equal("7707083893", ((torbetraBaseEdit)EditorOf(view, "ИНН")).Editor.EditValue);
+        }
+
+        [Fact]
+        public void Job3a_ClearingTheCurrentPageAndFillingItsEmptyNumbersWithZeros()
+        {
+            var view = Start(FilledFile(r => ((Grid)SampleModel.Get<MetaGrid>(r, "СоставнаяТаблица").Tables[0]).Data.Rows[0][0] = DBNull.Value));
+            view.tlControls.FocusedNode = Get<Page>(view, "Показатели").tlItem;
+            Menu(view, "Лист", "Заполнить пустые ячейки нулями");
+            Assert.Equal("0", ((Grid)Get<MetaGrid>(view, "СоставнаяТаблица").Tables[0]).Data.Rows[0][0].ToString());
+
+            view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
+            Menu(view, "Лист", "Очистить лист");
+            Assert.Equal("", Get<SimpleEdit>(view, "НаименованиеОрганизации").Text);
+            Assert.Equal("", ((torbetraBaseEdit)EditorOf(view, "НаименованиеОрганизации")).Editor.Text);
+            Assert.True(view.GetPage(Get<Page>(view, "Титул")).Visible);
+            Assert.NotNull(Get<Page>(view, "Примечания").tlItem.TreeList());
+            Assert.True(view.SaveButton.Enabled);
+        }
+
+        [Fact]
+        public void Job4_OpenASavedReport()
+        {
+            var view = Start();
+            dialogs.Files.Enqueue(FilledFile());
+            Menu(view, "Файл", "Открыть...");
+
+            Assert.Equal("ОтчетПример", view.Report.Name);
+            Assert.Equal(new DateTime(2026, 9, 30), Get<SimpleEdit>(view, "ОтчетнаяДата").EditValue);
+            Assert.Equal("30.09.2026", ((torbetraBaseEdit)EditorOf(view, "ОтчетнаяДата")).Editor.Text);
+            Assert.Equal("Страховая организация", ((torbetraBaseEdit)EditorOf(view, "ВидОрганизации")).Editor.Text);
+            Assert.False(view.SaveButton.Enabled);
+        }
+
+        [Fact]
+        public void Job5_SaveAsProposesTheStandardNameAndWritesTheReport()
+        {
+            var view = NewReport();
+            view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
+            Type(view, "ОтчетнаяДата", "30.09.2026");
+            Type(view, "НаименованиеОрганизации", "ООО Ромашка");
+            string file = Temp(".xtdd");
+            dialogs.Files.Enqueue(file);
+            dialogs.Answer = DialogResult.Yes; // "Все равно продолжить?"
+            Menu(view, "Файл", "Сохранить как...");
+
+            Assert.Equal("ОтчетПример_30.09.2026", dialogs.Proposed.Single());
+            Assert.Contains("ООО Ромашка", File.ReadAllText(file));
+            Assert.False(view.SaveButton.Enabled);
+
+            var copy = new XtddSerializer().Deserialize(file, (torbetra.Common.Mediator.EditorMediator)null);
+            Assert.Equal(new DateTime(2026, 9, 30), SampleModel.Get<SimpleEdit>(copy, "ОтчетнаяДата").EditValue);
+        }
+
+        [Fact]
+        public void Job6_CheckShowsTheErrorAndItsPageThenPassesWhenFilled()
+        {
+            var view = NewReport();
+            view.ValidateButton.PerformClick();
+            Assert.Contains("Отчетная дата", dialogs.Messages.Single());
+            Assert.Same(Get<Page>(view, "Титул"), view.CurrentPage);
+            Assert.Same(Get<Page>(view, "Титул").tlItem, view.tlControls.FocusedNode);
+
+            var filled = Start(FilledFile());
+            filled.ValidateButton.PerformClick();
+            Assert.Equal("Проверка прошла успешно! Ошибок нет!", dialogs.Messages.Last());
+            Assert.Same(filled.Report, filled.CurrentPage);
+        }
+
+        [Fact]
+        public void Job26_AnUnreadableFileIsShownInTheErrorForm()
+        {
+            string file = Temp(".xtdd");
+            File.WriteAllText(file, "не отчёт");
+            var view = Start(file);
+
+            Assert.Contains(typeof(torbetra.Utils.ErrorForm), dialogs.Forms);
+            Assert.Null(view.Report);
+        }
+
+        [Fact]
+        public void SaveRefusesAnEmptyReport()
+        {
+            var view = Start();
+            Menu(view, "Файл", "Сохранить");
+            view.SaveButton.PerformClick();
+            Assert.Equal("Невозможно сохранить пустой отчет", dialogs.Messages.Single());
+            Assert.Empty(dialogs.Proposed);
+        }
+
+        [Fact]
+        public void CheckOfTheWholeReportShowsTheFirstErrorsPage()
+        {
+            var view = Start(FilledFile(r => SampleModel.Get<SimpleEdit>(r, "НаименованиеОрганизации").EditValue = null));
+            var notes = Get<Page>(view, "Примечания");
+            view.tlControls.FocusedNode = notes.tlItem;
+            Menu(view, "Проверка", "Проверить текущий лист");
+            Assert.Equal("Проверка прошла успешно! Ошибок нет!", dialogs.Messages.Last());
+            Assert.Same(notes, view.CurrentPage);
+
+            Menu(view, "Проверка", "Проверить отчёт");
+            Assert.Contains("Полное наименование организации", dialogs.Messages.Last());
+            Assert.Same(Get<Page>(view, "Титул"), view.CurrentPage);
+            Assert.Same(Get<Page>(view, "Титул").tlItem, view.tlControls.FocusedNode);
+        }
+
+        [Fact]
+        public void SavedReportIsUnchangedAndSaveThenWritesWithoutAsking()
+        {
+            string file = FilledFile();
+            var view = Start(file);
+            view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
+            Type(view, "НаименованиеОрганизации", "ООО Ромашка");
+            dialogs.Files.Enqueue(file);
+            view.SaveButton.PerformClick();
+            Assert.False(view.Report.ReportChange);
+            Assert.False(view.SaveButton.Enabled);
+
+            Type(view, "НаименованиеОрганизации", "ООО Лютик");
+            Assert.True(view.SaveButton.Enabled);
+            view.SaveButton.PerformClick();
+
+            Assert.Single(dialogs.Proposed);
+            Assert.False(view.SaveButton.Enabled);
+            Assert.Contains("ООО Лютик", File.ReadAllText(file));
+        }
+    }
+
+    internal static class TreeNodeExtensions
+    {
+        /// <summary>The tree the node is shown in (null: taken out of the tree)</summary>
+        public static object TreeList(this DevExpress.XtraTreeList.Nodes.TreeListNode node) =>
+            node.GetType().GetProperty("TreeList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(node);
+    }
+
+    /// <summary>
+    /// Answers the modal dialogs the program opens: message boxes (their text kept in Messages, answered
+    /// with Answer), file dialogs (the proposed name kept, answered with the next of Files or cancelled),
+    /// the model choice (the sample model), other forms closed (their types kept in Forms).
+    /// </summary>
+    internal sealed class Dialogs : IDisposable
+    {
+        private readonly Timer timer = new Timer { Interval = 100 };
+        private bool busy;
+        private readonly HashSet<Form> answered = new HashSet<Form>();
+        public readonly List<string> Messages = new List<string>();
+        public readonly List<string> Proposed = new List<string>();
+        public readonly List<Type> Forms = new List<Type>();
+        public readonly Queue<string> Files = new Queue<string>();
+        public DialogResult Answer = DialogResult.OK;
+
+        public Dialogs()
+        {
+            timer.Tick += (s, e) => Tick();
+            timer.Start();
+        }
+
+        private static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c)
+        {
+            foreach (System.Windows.Forms.Control k in c.Controls)
+            {
+                yield return k;
+                foreach (var x in All(k)) yield return x;
+            }
+        }
+
+        /// <summary>Clicks after the tick, so that a dialog the click opens is answered too</summary>
+        private static void Click(Form form, Button button) => form.BeginInvoke((Action)button.PerformClick);
+
+        private static void Click(Form form, params string[] texts) => Click(form, All(form).OfType<Button>().First(b => texts.Contains(b.Text)));
+
+        private void Tick()
+        {
+            if (busy) return;
+            busy = true;
+            try
+            {
+                foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    string kind = form.GetType().Name;
+                    if (!All(form).OfType<Button>().Any() || answered.Contains(form)) continue; // not laid out yet, or answered
+                    answered.Add(form);
+                    if (kind == "MessageBoxForm")
+                    {
+                        Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                        var buttons = All(form).OfType<Button>().ToList();
+                        var yes = buttons.FirstOrDefault(b => b.Text == Answer.ToString()) ?? buttons.First();
+                        Click(form, yes);
+                    }
+                    else if (kind == "DialogForm")
+                    {
+                        var name = All(form).OfType<System.Windows.Forms.ComboBox>().Where(c => c.GetType() == typeof(System.Windows.Forms.ComboBox)).ElementAt(1);
+                        Proposed.Add(name.Text);
+                        if (Files.Count == 0) { Click(form, "Cancel"); continue; }
+                        name.Text = Files.Dequeue();
+                        Click(form, "Save", "Open");
+                    }
+                    else if (form is SelectModelFormDialog)
+                    {
+                        var list = All(form).OfType<ListBox>().Single();
+                        list.SelectedItem = list.Items.Cast<object>().First(i => i.ToString().StartsWith("Пример отчёта"));
+                        form.DialogResult = DialogResult.OK;
+                    }
+                    else
+                    {
+                        Forms.Add(form.GetType());
+                        form.Close();
+                    }
+                }
+            }
+            finally
+            {
+                busy = false;
+            }
+        }
+
+        public void Dispose()
+        {
+            timer.Stop();
+            timer.Dispose();
+        }
+    }
+}

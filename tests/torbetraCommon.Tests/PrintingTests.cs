@@ -1,0 +1,159 @@
+// Jobs 7, 8, 9 through the window's menu as the program's start joins it (EditorApp.Start), then the
+// print template's branches of the sample model and FormatDoubleForPrint.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using torbetra.Common.ControlModel;
+using torbetra.Common.View;
+using Xunit;
+using Page = torbetra.Common.ControlModel.Page;
+
+namespace torbetra.Common.Tests
+{
+    public class PrintingTests : IDisposable
+    {
+        private readonly PrintingAnswers answers = new PrintingAnswers();
+        private readonly List<EditorView> views = new List<EditorView>();
+
+        public void Dispose()
+        {
+            answers.Dispose();
+            foreach (var v in views) v.Dispose();
+        }
+
+        private EditorView Open(Action<Report> change = null)
+        {
+            SampleModel.RussianCulture();
+            AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
+            AppGlobal.Instance.Config.Save();
+            var view = EditorApp.Start(new[] { PrintingAnswers.FilledFile(change) });
+            views.Add(view);
+            view.Show();
+            Application.DoEvents();
+            return view;
+        }
+
+        private static void Menu(EditorView view, string item) =>
+            view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
+                .Single(m => m.Text == item).PerformClick();
+
+        /// <summary>Exports through the window's menu into a new file and returns its name</summary>
+        private string Export(EditorView view, string item, string ext)
+        {
+            string file = PrintingAnswers.Temp(ext);
+            answers.Files.Enqueue(file);
+            Menu(view, item);
+            Assert.True(File.Exists(file), string.Join("; ", answers.Messages));
+            return file;
+        }
+
+        [Fact]
+        public void Job7_CheckProtocolIsWrittenAsPdf()
+        {
+            var view = Open();
+            DateTime start = DateTime.Now.AddSeconds(-1);
+
+            Menu(view, "Протокол проверки (PDF)");
+
+            string pdf = new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.pdf").Where(f => f.LastWriteTime >= start)
+                .OrderByDescending(f => f.LastWriteTime).First().FullName;
+            string text = PrintingAnswers.PdfText(pdf);
+            Assert.Contains("Протокол проверки контрольных соотношений", text);
+            Assert.Contains("Контроль 13.", text);
+            Assert.Contains("Верно.", text);
+        }
+
+        [Fact]
+        public void Job8_ExportOfAllPagesUsesTheTemplateAndOfTheCurrentPageThePlainLayout()
+        {
+            var view = Open();
+
+            string pdf = PrintingAnswers.PdfText(Export(view, "Экспорт в PDF...", ".pdf"));
+            string rtf = PrintingAnswers.RtfText(Export(view, "Экспорт в RTF...", ".rtf"));
+            string xls = PrintingAnswers.Cells(Export(view, "Экспорт в Excel...", ".xls"));
+            foreach (string text in new[] { pdf, rtf, xls })
+            {
+                Assert.Contains("Полное наименование организации: ООО \"Пример\"", text);
+                Assert.Contains("1 400,75", text);
+                Assert.Contains("7707083893 / 1027700132195", text);
+                Assert.Contains("Тула, ул. Ленина, 1", text);
+            }
+            Assert.Contains("Иванов И.И. | 17.05.1980 | 55 000,5 | Руководитель", xls.Replace("|        ", "| "));
+            Assert.Contains("Вы хотите открыть этот файл?", answers.Messages);
+
+            answers.Selected = true;
+            view.tlControls.FocusedNode = SampleModel.Get<Page>(view.Report, "Показатели").tlItem;
+            string page = PrintingAnswers.PdfText(Export(view, "Экспорт в PDF...", ".pdf"));
+            Assert.Contains("Основные показатели", page);
+            Assert.Contains("1 400,75", page);
+            Assert.Contains("Специалист", page);
+            Assert.DoesNotContain("ООО \"Пример\"", page);
+        }
+
+        [Fact]
+        public void Job9_PrintShowsThePreviewOfTheTemplateOrOfTheCurrentPage()
+        {
+            var view = Open();
+
+            Menu(view, "Печать...");
+            answers.Selected = true;
+            view.tlControls.FocusedNode = SampleModel.Get<Page>(view.Report, "Титул").tlItem;
+            Menu(view, "Печать...");
+
+            Assert.Equal(2, answers.Previews.Count);
+            Assert.Contains("ИНН / ОГРН | 7707083893 / 1027700132195", answers.Previews[0]);
+            Assert.Contains("Филиал: Филиал в Твери; адрес:", answers.Previews[0]);
+            Assert.Contains("Отчетная дата: 30.09.2026", answers.Previews[1]);
+            Assert.DoesNotContain("Основные показатели", answers.Previews[1]);
+        }
+
+        [Fact]
+        public void TemplateBreaksPagesTurnsLandscapeForItsTablesAndPrintsEachAddedPage()
+        {
+            var view = Open();
+
+            string pdf = Export(view, "Экспорт в PDF...", ".pdf");
+
+            Assert.Equal(new[] { "portrait", "portrait", "landscape", "portrait" }, PrintingAnswers.PdfPages(pdf));
+            string[] pages = PrintingAnswers.PdfText(pdf).Split('\f');
+            Assert.Contains("Наименование организатора торговли: ПАО Биржа", pages[0]);
+            Assert.Contains("Количество работников", pages[1]);
+            Assert.Contains("Комментарий: Первая строка", pages[1]);
+            Assert.Contains("Организатор торговли", pages[2]);
+            Assert.Contains("Петров П.П.", pages[2]);
+            Assert.Contains("Филиал: ; адрес: Тула, ул. Ленина, 1", pages[3]);
+        }
+
+        [Fact]
+        public void ElementsAndRowsOfAHiddenBlockAreLeftOut()
+        {
+            var view = Open(r => SampleModel.Get<SimpleEdit>(r, "ЯвляетсяЭмитентом").EditValue = false);
+
+            Menu(view, "Печать...");
+
+            string preview = answers.Previews.Single();
+            Assert.Contains("ИНН / ОГРН", preview);
+            Assert.DoesNotContain("Наименование организатора торговли", preview);
+            Assert.DoesNotContain("Организатор торговли", preview);
+            Assert.DoesNotContain("ПАО Биржа", preview);
+        }
+
+        [Fact]
+        public void FormatDoubleForPrintGroupsThousandsAndKeepsTheFieldsDecimals()
+        {
+            SampleModel.RussianCulture();
+            Assert.Equal("1 234 567", Printing.FormatDoubleForPrint("1234567"));
+            Assert.Equal("1 234 567,891", Printing.FormatDoubleForPrint("1234567,891"));
+            Assert.Equal("", Printing.FormatDoubleForPrint(""));
+
+            Assert.Equal("1 000,50", Printing.FormatDoubleForPrint("1000,5", null, 2).Trim());
+            Assert.Equal("1 000,5", Printing.FormatDoubleForPrint("1 000,5", null, 3).Trim());
+            Assert.Equal("1 000,123456789", Printing.FormatDoubleForPrint("1000,123456789", null, 0).Trim());
+            Assert.Equal("1000,50", Printing.FormatDoubleForPrint("1000,5", "0.00", 0));
+            Assert.Equal("н/д", Printing.FormatDoubleForPrint("н/д", null, 2));
+            Assert.Equal("", Printing.FormatDoubleForPrint(null, null, 2));
+        }
+    }
+}
