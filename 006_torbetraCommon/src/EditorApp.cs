@@ -44,6 +44,7 @@ namespace torbetra.Common
                 using (var fs = new FileStream(maskFile, FileMode.Open, FileAccess.Read))
                     AppGlobal.Instance.MaskConfig = (MaskConfig)new XmlSerializer(typeof(MaskConfig)).Deserialize(fs);
             AppGlobal.Instance.OrganizationConfig.Load();
+            View.Dialog.DialogHelper.ApplyProxySettings();
             ReportUtils.RefreshModelsList();
 
             DevExpress.XtraEditors.Controls.Localizer.Active = new RussianControlsLocalizer();
