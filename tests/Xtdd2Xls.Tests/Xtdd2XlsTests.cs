@@ -64,8 +64,7 @@ namespace torbetra.Common.Tests
             using (EditorView view = EditorApp.Start(new string[0]))
             {
                 view.Show();
-                view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
-                    .Single(m => m.Text == "Экспорт XTDD в Excel...").PerformClick();
+                EditorWindows.Menu(view, "Экспорт XTDD в Excel...");
             }
 
             Assert.Contains("Successfuly exported", log);

@@ -20,32 +20,9 @@ using XtddSerializer = torbetra.Common.Mediator.EditorViewSerializer;
 
 namespace torbetra.Common.Tests
 {
-    public class DialogTests : IDisposable
+    public class DialogTests : EditorWindows
     {
         private const int Port = 8768;
-        private readonly List<EditorView> views = new List<EditorView>();
-
-        public void Dispose()
-        {
-            foreach (var v in views) v.Dispose();
-        }
-
-        /// <summary>The program's start, its window shown</summary>
-        private EditorView Start(params string[] args)
-        {
-            SampleModel.RussianCulture();
-            var view = EditorApp.Start(args);
-            views.Add(view);
-            view.Show();
-            Application.DoEvents();
-            return view;
-        }
-
-        private static void Menu(EditorView view, string menu, string item)
-        {
-            var top = view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == menu);
-            top.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == item).PerformClick();
-        }
 
         /// <summary>Models folder for a test; the saved one is put back after it</summary>
         private static void WithModelsPath(string path, Action act)

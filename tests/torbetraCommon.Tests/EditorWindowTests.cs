@@ -20,35 +20,17 @@ using MemoEdit = torbetra.Common.ControlModel.MemoEdit;
 
 namespace torbetra.Common.Tests
 {
-    public class EditorWindowTests : IDisposable
+    public class EditorWindowTests : EditorWindows
     {
         private readonly Dialogs dialogs = new Dialogs();
-        private readonly List<EditorView> views = new List<EditorView>();
 
-        public void Dispose()
+        public override void Dispose()
         {
             dialogs.Dispose();
-            foreach (var v in views) v.Dispose();
+            base.Dispose();
         }
 
-        private static string Temp(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
-
-        /// <summary>The program's start, its window shown</summary>
-        private EditorView Start(params string[] args)
-        {
-            SampleModel.RussianCulture();
-            var view = EditorApp.Start(args);
-            views.Add(view);
-            view.Show();
-            Application.DoEvents();
-            return view;
-        }
-
-        private static void Menu(EditorView view, string menu, string item)
-        {
-            var top = view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == menu);
-            top.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == item).PerformClick();
-        }
+        private static string Temp(string ext) => PrintingAnswers.Temp(ext);
 
         private EditorView NewReport()
         {
@@ -72,16 +54,7 @@ namespace torbetra.Common.Tests
 
         private static T Get<T>(EditorView view, string name) where T : BaseControl => SampleModel.Get<T>(view.Report, name);
 
-        private static string FilledFile(Action<Report> change = null)
-        {
-            var report = SampleModel.Filled();
-            change?.Invoke(report);
-            string file = Temp(".xtdd");
-            var settings = new XmlWriterSettings { Encoding = report.SerialaizerConfig.GetEncoding(), Indent = true };
-            using (var writer = XmlWriter.Create(file, settings))
-                new XtddSerializer().Serialize(writer, report, report.SerialaizerConfig);
-            return file;
-        }
+        private static string FilledFile(Action<Report> change = null) => PrintingAnswers.FilledFile(change);
 
         [Fact]
         public void Job1_StartFindsTheShippedModelAndOpensTheFileNamedOnTheCommandLine()
@@ -290,86 +263,43 @@ namespace torbetra.Common.Tests
     /// with Answer), file dialogs (the proposed name kept, answered with the next of Files or cancelled),
     /// the model choice (the sample model), other forms closed (their types kept in Forms).
     /// </summary>
-    internal sealed class Dialogs : IDisposable
+    internal sealed class Dialogs : ModalAnswers
     {
-        private readonly Timer timer = new Timer { Interval = 100 };
-        private bool busy;
         private readonly HashSet<Form> answered = new HashSet<Form>();
-        public readonly List<string> Messages = new List<string>();
         public readonly List<string> Proposed = new List<string>();
         public readonly List<Type> Forms = new List<Type>();
-        public readonly Queue<string> Files = new Queue<string>();
         public DialogResult Answer = DialogResult.OK;
-
-        public Dialogs()
-        {
-            timer.Tick += (s, e) => Tick();
-            timer.Start();
-        }
-
-        private static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c)
-        {
-            foreach (System.Windows.Forms.Control k in c.Controls)
-            {
-                yield return k;
-                foreach (var x in All(k)) yield return x;
-            }
-        }
 
         /// <summary>Clicks after the tick, so that a dialog the click opens is answered too</summary>
         private static void Click(Form form, Button button) => form.BeginInvoke((Action)button.PerformClick);
 
-        private static void Click(Form form, params string[] texts) => Click(form, All(form).OfType<Button>().First(b => texts.Contains(b.Text)));
-
-        private void Tick()
+        protected override void Respond(Form form, string kind)
         {
-            if (busy) return;
-            busy = true;
-            try
+            if (!All(form).OfType<Button>().Any() || answered.Contains(form)) return; // not laid out yet, or answered
+            answered.Add(form);
+            if (kind == "MessageBoxForm")
             {
-                foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
-                {
-                    string kind = form.GetType().Name;
-                    if (!All(form).OfType<Button>().Any() || answered.Contains(form)) continue; // not laid out yet, or answered
-                    answered.Add(form);
-                    if (kind == "MessageBoxForm")
-                    {
-                        Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                        var buttons = All(form).OfType<Button>().ToList();
-                        var yes = buttons.FirstOrDefault(b => b.Text == Answer.ToString()) ?? buttons.First();
-                        Click(form, yes);
-                    }
-                    else if (kind == "DialogForm")
-                    {
-                        var name = All(form).OfType<System.Windows.Forms.ComboBox>().Where(c => c.GetType() == typeof(System.Windows.Forms.ComboBox)).ElementAt(1);
-                        Proposed.Add(name.Text);
-                        if (Files.Count == 0) { Click(form, "Cancel"); continue; }
-                        name.Text = Files.Dequeue();
-                        Click(form, "Save", "Open");
-                    }
-                    else if (form is SelectModelFormDialog)
-                    {
-                        var list = All(form).OfType<ListBox>().Single();
-                        list.SelectedItem = list.Items.Cast<object>().First(i => i.ToString().StartsWith("Пример отчёта"));
-                        form.DialogResult = DialogResult.OK;
-                    }
-                    else
-                    {
-                        Forms.Add(form.GetType());
-                        form.Close();
-                    }
-                }
+                Click(form, Message(form, Answer.ToString()));
             }
-            finally
+            else if (kind == "DialogForm")
             {
-                busy = false;
+                var name = FileName(form);
+                Proposed.Add(name.Text);
+                if (Files.Count == 0) { Click(form, ButtonOf(form, "Cancel")); return; }
+                name.Text = Files.Dequeue();
+                Click(form, ButtonOf(form, "Save", "Open"));
             }
-        }
-
-        public void Dispose()
-        {
-            timer.Stop();
-            timer.Dispose();
+            else if (form is SelectModelFormDialog)
+            {
+                var list = All(form).OfType<ListBox>().Single();
+                list.SelectedItem = list.Items.Cast<object>().First(i => i.ToString().StartsWith("Пример отчёта"));
+                form.DialogResult = DialogResult.OK;
+            }
+            else
+            {
+                Forms.Add(form.GetType());
+                form.Close();
+            }
         }
     }
 }

@@ -16,13 +16,8 @@ using XtddSerializer = torbetra.Common.Mediator.EditorViewSerializer;
 
 namespace torbetra.Common.Tests
 {
-    internal sealed class PrintingAnswers : IDisposable
+    internal sealed class PrintingAnswers : ModalAnswers
     {
-        private readonly Timer timer = new Timer { Interval = 100 };
-        private bool busy;
-        /// <summary>Files given to the save dialogs, in order</summary>
-        public readonly Queue<string> Files = new Queue<string>();
-        public readonly List<string> Messages = new List<string>();
         /// <summary>The .xls cells of each preview shown (the preview's document exported)</summary>
         public readonly List<string> Previews = new List<string>();
         /// <summary>Pick "selected section" in the export and print dialogs</summary>
@@ -30,76 +25,38 @@ namespace torbetra.Common.Tests
         /// <summary>Answers any other window (e.g. ExportXTDDtoExcelDialog); the window is closed after it</summary>
         public Action<Form> Other;
 
-        public PrintingAnswers()
+        protected override void Respond(Form form, string kind)
         {
-            timer.Tick += (s, e) => Tick();
-            timer.Start();
-        }
-
-        private static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c)
-        {
-            foreach (System.Windows.Forms.Control k in c.Controls)
+            if (kind == "MessageBoxForm")
             {
-                yield return k;
-                foreach (var x in All(k)) yield return x;
+                Message(form, "No").PerformClick();
             }
-        }
-
-        private static void Click(Form form, string text) => All(form).OfType<Button>().First(b => b.Text == text).PerformClick();
-
-        private void Tick()
-        {
-            if (busy) return;
-            busy = true;
-            try
+            else if (kind == "DialogForm")
             {
-                foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
-                {
-                    string kind = form.GetType().Name;
-                    if (kind == "MessageBoxForm")
-                    {
-                        Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                        var buttons = All(form).OfType<Button>().ToList();
-                        (buttons.FirstOrDefault(b => b.Text == "No") ?? buttons.First()).PerformClick();
-                    }
-                    else if (kind == "DialogForm")
-                    {
-                        var name = All(form).OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1);
-                        if (Files.Count == 0) { Click(form, "Cancel"); continue; }
-                        name.Text = Files.Dequeue();
-                        Click(form, "Save");
-                    }
-                    else if (kind == "ExportDialog" || kind == "PrintDialog")
-                    {
-                        ((RadioButton)form.Controls.Find(Selected ? "rbSelected" : "rbAll", true).Single()).Checked = true;
-                        Click(form, kind == "ExportDialog" ? "Экспорт" : "Печать");
-                    }
-                    else if (kind == "PrintPreviewRibbonFormEx")
-                    {
-                        var ps = (PrintingSystem)form.GetType().GetField("ps", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                        string xls = Temp(".xls");
-                        ps.ExportToXls(xls);
-                        Previews.Add(Cells(xls));
-                        form.Close();
-                    }
-                    else
-                    {
-                        if (kind == "ErrorForm") Messages.Add(string.Join(" ", new[] { "teMessage", "meStackTrace" }.Select(f => ((System.Windows.Forms.Control)form.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text)));
-                        Other?.Invoke(form);
-                        form.Close();
-                    }
-                }
+                var name = FileName(form);
+                if (Files.Count == 0) { ButtonOf(form, "Cancel").PerformClick(); return; }
+                name.Text = Files.Dequeue();
+                ButtonOf(form, "Save").PerformClick();
             }
-            finally
+            else if (kind == "ExportDialog" || kind == "PrintDialog")
             {
-                busy = false;
+                ((RadioButton)form.Controls.Find(Selected ? "rbSelected" : "rbAll", true).Single()).Checked = true;
+                ButtonOf(form, kind == "ExportDialog" ? "Экспорт" : "Печать").PerformClick();
             }
-        }
-
-        public void Dispose()
-        {
-            timer.Stop();
-            timer.Dispose();
+            else if (kind == "PrintPreviewRibbonFormEx")
+            {
+                var ps = (PrintingSystem)form.GetType().GetField("ps", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                string xls = Temp(".xls");
+                ps.ExportToXls(xls);
+                Previews.Add(Cells(xls));
+                form.Close();
+            }
+            else
+            {
+                if (kind == "ErrorForm") Messages.Add(string.Join(" ", new[] { "teMessage", "meStackTrace" }.Select(f => ((System.Windows.Forms.Control)form.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text)));
+                Other?.Invoke(form);
+                form.Close();
+            }
         }
 
         public static string Temp(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);

@@ -12,15 +12,14 @@ using Page = torbetra.Common.ControlModel.Page;
 
 namespace torbetra.Common.Tests
 {
-    public class PrintingTests : IDisposable
+    public class PrintingTests : EditorWindows
     {
         private readonly PrintingAnswers answers = new PrintingAnswers();
-        private readonly List<EditorView> views = new List<EditorView>();
 
-        public void Dispose()
+        public override void Dispose()
         {
             answers.Dispose();
-            foreach (var v in views) v.Dispose();
+            base.Dispose();
         }
 
         private EditorView Open(Action<Report> change = null)
@@ -28,16 +27,8 @@ namespace torbetra.Common.Tests
             SampleModel.RussianCulture();
             AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
             AppGlobal.Instance.Config.Save();
-            var view = EditorApp.Start(new[] { PrintingAnswers.FilledFile(change) });
-            views.Add(view);
-            view.Show();
-            Application.DoEvents();
-            return view;
+            return Start(PrintingAnswers.FilledFile(change));
         }
-
-        private static void Menu(EditorView view, string item) =>
-            view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
-                .Single(m => m.Text == item).PerformClick();
 
         /// <summary>Exports through the window's menu into a new file and returns its name</summary>
         private string Export(EditorView view, string item, string ext)
