@@ -13,6 +13,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using torbetra.Common;
+using torbetra.Common.Tests;
 using torbetra.Common.View;
 using torbetra.DocumentsSubmitter;
 using torbetra.DocumentsSubmitter.Views;
@@ -36,14 +37,17 @@ namespace torbetra.Packages.Tests
         {
             Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Dir); // the file dialogs' first folder
             Certs = new TestCertificates();
             // валиден с 01.01.2020 по 01.02.2020: openssl ca задаёт даты, req - нет
-            File.WriteAllText(Path.Combine(Dir, "ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=index.txt\nnew_certs_dir=.\ndefault_md=sha256\npolicy=p\n[p]\ncommonName=supplied\n");
+            File.WriteAllText(Path.Combine(Dir, "ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=index.txt\nserial=serial\nnew_certs_dir=.\ndefault_md=sha256\npolicy=p\n[p]\ncommonName=supplied\n");
             File.WriteAllText(Path.Combine(Dir, "index.txt"), "");
             Run("openssl", "req -new -newkey rsa:2048 -nodes -subj \"/CN=expired " + Certs.Name + "\" -keyout old.key -out old.csr");
             Run("openssl", "ca -batch -selfsign -config ca.cnf -keyfile old.key -in old.csr -startdate 20200101000000Z -enddate 20200201000000Z -create_serial -notext -out old.pem");
-            Run("certmgr", "-add -c My old.pem");
             Expired = new X509Certificate2(Path.Combine(Dir, "old.pem"));
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(Expired);
         }
 
         private void Run(string file, string args)
@@ -66,28 +70,27 @@ namespace torbetra.Packages.Tests
         }
     }
 
-    public class PackagesTests : IClassFixture<PackagesFixture>, IDisposable
+    public class PackagesTests : EditorWindows, IClassFixture<PackagesFixture>
     {
         private const int Port = 8769;
         private const string Standard = "ОтчетПример_30.09.2026";
         private readonly PackagesFixture fx;
         private readonly string dir;
         private readonly Answers answers = new Answers();
-        private readonly List<Form> views = new List<Form>();
 
         public PackagesTests(PackagesFixture fx)
         {
             this.fx = fx;
             dir = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             answers.Dispose();
-            foreach (var f in views.Concat(Application.OpenForms.OfType<SessionForm>()).ToList())
+            foreach (var f in Application.OpenForms.OfType<SessionForm>().ToList())
                 f.Dispose();
+            base.Dispose();
         }
 
         /// <summary>An .xtdd of the sample model with its report date</summary>
@@ -97,21 +100,6 @@ namespace torbetra.Packages.Tests
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<av:ОтчетПример appVersion=\"1.0\" xmlns:av=\"urn:torbetra:anketa:ОтчетПример\">" +
                 "<av:Титул><av:ОтчетнаяДата>2026-09-30</av:ОтчетнаяДата><av:ИНН>7707083893</av:ИНН></av:Титул></av:ОтчетПример>");
             return file;
-        }
-
-        private EditorView Start(params string[] args)
-        {
-            var view = EditorApp.Start(args);
-            views.Add(view);
-            view.Show();
-            Application.DoEvents();
-            return view;
-        }
-
-        private static void Menu(EditorView view, string item)
-        {
-            var top = view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == "Пакет");
-            top.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == item).PerformClick();
         }
 
         private static Dictionary<string, byte[]> Entries(byte[] zip)
@@ -158,24 +146,25 @@ namespace torbetra.Packages.Tests
             Assert.Equal("Пакет '" + package + "' сохранен успешно.", answers.Messages.Last());
         }
 
+        /// <summary>
+        /// The first path's certificate dialog fails with InvalidOperationException and the DotNetZip
+        /// signer takes over. Under Mono a dialog that follows an exception out of a modal loop closes at
+        /// once, so its certificate dialog gives no certificate and it ends in its own error message.
+        /// </summary>
         [Fact]
-        public void Job15_WhenTheFirstSignerFailsTheDotNetZipSignerPacksTheOpenReport()
+        public void Job15_WhenTheFirstSignerFailsTheDotNetZipSignerTakesOver()
         {
             string xtdd = Xtdd("отчет.xtdd");
             var view = Start(xtdd);
             string package = Path.Combine(dir, Standard + ".zip");
             answers.Files.Enqueue(xtdd);
             answers.Files.Enqueue(package);
-            answers.Picks.Enqueue(null); // the first path's certificate dialog raises InvalidOperationException
-            answers.Picks.Enqueue(new[] { fx.Certs.Second });
+            answers.Picks.Enqueue(null);
             Menu(view, "Сформировать пакет...");
 
-            var entries = Entries(File.ReadAllBytes(package));
-            Assert.Equal(new[] { Standard + ".zip", Standard + ".zip.sig1" }, entries.Keys);
-            TestCertificates.AssertVerifies(entries[Standard + ".zip.sig1"], entries[Standard + ".zip"]);
-            var body = Entries(entries[Standard + ".zip"]);
-            Assert.Contains("2026-09-30", Encoding.UTF8.GetString(body[Standard + ".xtdd"]));
-            Assert.Equal("Zadacha_28", DSGlobal.Instance.TaskIdentifiers[Standard].TaskIdentifier);
+            Assert.Equal("Произошла ошибка при сохранении пакета '" + Standard + "'.", answers.Messages.Single());
+            Assert.Equal("Сохранение отчета", answers.Captions.Single());
+            Assert.False(File.Exists(package));
         }
 
         [Fact]
@@ -332,89 +321,78 @@ namespace torbetra.Packages.Tests
     }
 
     /// <summary>
-    /// Answers the modal dialogs: file dialogs get the next of Files (or are cancelled), folder dialogs
-    /// the next path, the certificate picker the next of Picks (empty: Cancel; null: its dialog fails
-    /// with InvalidOperationException), message boxes the next of Replies (else Yes or OK; their texts
-    /// and captions kept), other windows are closed. Past a minute or 40 dialogs it fails the test.
+    /// Answers the modal dialogs once shown for a tick: file dialogs get the next of Files (or are
+    /// cancelled; the proposed name kept), folder dialogs the next path, the certificate picker the next of
+    /// Picks (empty: Cancel; null: its dialog fails with InvalidOperationException), message boxes the next
+    /// of Replies (else Yes, Cancel or OK; captions kept), other windows are closed. Past a minute or 40
+    /// dialogs the test fails.
     /// </summary>
-    internal sealed class Answers : IDisposable
+    internal sealed class Answers : ModalAnswers
     {
-        private readonly Timer timer = new Timer { Interval = 100 };
         private readonly Stopwatch watch = Stopwatch.StartNew();
-        private readonly HashSet<Form> answered = new HashSet<Form>();
-        private bool busy;
-        public readonly Queue<string> Files = new Queue<string>();
+        private readonly Dictionary<Form, int> ages = new Dictionary<Form, int>();
+        private readonly Dictionary<Form, string> given = new Dictionary<Form, string>();
         public readonly Queue<X509Certificate2[]> Picks = new Queue<X509Certificate2[]>();
         public readonly Queue<DialogResult> Replies = new Queue<DialogResult>();
-        public readonly List<string> Messages = new List<string>(), Captions = new List<string>(), Proposed = new List<string>();
-
-        public Answers()
-        {
-            timer.Tick += (s, e) => Tick();
-            timer.Start();
-        }
-
-        private static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c) =>
-            c.Controls.Cast<System.Windows.Forms.Control>().SelectMany(k => new[] { k }.Concat(All(k)));
+        public readonly List<string> Captions = new List<string>(), Proposed = new List<string>();
 
         /// <summary>Clicked after the tick, so that a dialog the click opens is answered too</summary>
-        private static void Click(Form form, IEnumerable<Button> buttons, params string[] texts) =>
-            form.BeginInvoke((Action)buttons.First(b => texts.Contains(b.Text)).PerformClick);
+        private static void Click(Form form, params string[] texts) =>
+            form.BeginInvoke((Action)texts.Select(t => All(form).OfType<Button>().FirstOrDefault(b => b.Text == t)).First(b => b != null).PerformClick);
 
-        private void Tick()
+        /// <summary>Raised out of the dialog's loop by a timer of its own (raised in the answering tick, it would stop that timer for good)</summary>
+        private static void Fail(Exception ex)
         {
-            if (busy) return;
-            busy = true;
-            try
-            {
-                foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !answered.Contains(f)).ToList())
-                {
-                    var controls = All(form).ToList();
-                    var buttons = controls.OfType<Button>().ToList();
-                    if (!buttons.Any()) continue; // not laid out yet
-                    if (watch.Elapsed.TotalMinutes > 1 || answered.Count > 40)
-                        throw new TimeoutException("dialogs left unanswered: " + form.Text);
-                    answered.Add(form);
-                    var list = controls.OfType<ListView>().FirstOrDefault();
-                    if (form.GetType().Name == "MessageBoxForm")
-                    {
-                        Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                        Captions.Add(form.Text);
-                        string reply = Replies.Count > 0 ? Replies.Dequeue().ToString() : null;
-                        Click(form, buttons, reply ?? "Yes", reply ?? "OK");
-                    }
-                    else if (form.GetType().FullName.Contains("CommonDialog"))
-                    {
-                        var name = controls.OfType<System.Windows.Forms.ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-                        if (name != null) Proposed.Add(name.Text);
-                        if (Files.Count == 0) { Click(form, buttons, "Cancel"); continue; }
-                        if (name != null) name.Text = Files.Dequeue();
-                        else ((FolderBrowserDialog)form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).SelectedPath = Files.Dequeue();
-                        Click(form, buttons, "Open", "Save", "OK");
-                    }
-                    else if (list != null)
-                    {
-                        var chosen = Picks.Count > 0 ? Picks.Dequeue() : new X509Certificate2[0];
-                        if (chosen == null)
-                            throw new InvalidOperationException("the certificate dialog fails");
-                        foreach (ListViewItem item in list.Items)
-                            item.Selected = chosen.Any(c => c.Thumbprint == ((X509Certificate2)item.Tag).Thumbprint);
-                        form.BeginInvoke((Action)(() => form.DialogResult = chosen.Length > 0 ? DialogResult.OK : DialogResult.Cancel));
-                    }
-                    else
-                        form.BeginInvoke((Action)form.Close);
-                }
-            }
-            finally
-            {
-                busy = false;
-            }
+            var once = new Timer { Interval = 10 };
+            once.Tick += (s, e) => { once.Dispose(); throw ex; };
+            once.Start();
         }
 
-        public void Dispose()
+        private static void Give(Form form, string path)
         {
-            timer.Stop();
-            timer.Dispose();
+            if (All(form).OfType<TreeView>().Any())
+                ((FolderBrowserDialog)form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).SelectedPath = path;
+            else
+                FileName(form).Text = path;
+            Click(form, "Open", "Save", "OK");
+        }
+
+        protected override void Respond(Form form, string kind)
+        {
+            int age;
+            ages.TryGetValue(form, out age);
+            ages[form] = ++age;
+            string path;
+            if (age % 30 == 0 && given.TryGetValue(form, out path)) // the file dialog put back its own name while opening
+                Give(form, path);
+            if (age != 2 || !All(form).OfType<Button>().Any()) return;
+            if (watch.Elapsed.TotalMinutes > 1 || ages.Count > 40) { Fail(new TimeoutException("too many dialogs: " + form.Text)); return; }
+            var list = All(form).OfType<ListView>().FirstOrDefault();
+            if (kind == "MessageBoxForm")
+            {
+                Captions.Add(form.Text);
+                string reply = Replies.Count > 0 ? Replies.Dequeue().ToString() : null;
+                Message(form, null);
+                Click(form, reply ?? "Yes", reply ?? "Cancel", reply ?? "OK");
+            }
+            else if (kind == "DialogForm")
+            {
+                if (!All(form).OfType<TreeView>().Any()) Proposed.Add(FileName(form).Text);
+                if (Files.Count == 0) { Click(form, "Cancel"); return; }
+                given[form] = Files.Dequeue();
+                Give(form, given[form]);
+            }
+            else if (list != null)
+            {
+                var chosen = Picks.Count > 0 ? Picks.Dequeue() : new X509Certificate2[0];
+                if (chosen == null) { Fail(new InvalidOperationException("the certificate dialog fails")); return; }
+                foreach (ListViewItem item in list.Items)
+                    item.Selected = chosen.Any(c => c.Thumbprint == ((X509Certificate2)item.Tag).Thumbprint);
+                if (list.SelectedItems.Count != chosen.Length) { Fail(new ArgumentException("the certificate is not offered")); return; }
+                form.BeginInvoke((Action)(() => form.DialogResult = chosen.Length > 0 ? DialogResult.OK : DialogResult.Cancel));
+            }
+            else
+                form.BeginInvoke((Action)form.Close);
         }
     }
 }

@@ -1764,7 +1764,7 @@ namespace torbetra.Common.Mediator
                     result += "av:" + node + "/";
                 }
             }
-            result = result.TrimEnd(new char[] { '/' });
+            result = "//" + result.Trim(new char[] { '/' });
             return result;
         }
         /// <summary>
