@@ -50,15 +50,7 @@ namespace torbetra.Packages.Tests
             store.Add(Expired);
         }
 
-        private void Run(string file, string args)
-        {
-            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardError = true });
-            var errors = p.StandardError.ReadToEndAsync();
-            string output = p.StandardOutput.ReadToEnd() + errors.Result;
-            p.WaitForExit();
-            if (p.ExitCode != 0)
-                throw new InvalidOperationException(file + " " + args + ": " + output);
-        }
+        private void Run(string file, string args) => TestCertificates.Run(file, args, Dir);
 
         public void Dispose()
         {

@@ -62,9 +62,9 @@ namespace torbetra.Tests
             }
         }
 
-        private static void Run(string file, string args)
+        internal static void Run(string file, string args, string workingDirectory = "")
         {
-            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = workingDirectory, RedirectStandardOutput = true, RedirectStandardError = true });
             var errors = p.StandardError.ReadToEndAsync();
             string output = p.StandardOutput.ReadToEnd() + errors.Result;
             p.WaitForExit();
