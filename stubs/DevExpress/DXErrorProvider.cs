@@ -33,7 +33,7 @@ namespace DevExpress.XtraEditors.DXErrorProvider
 
         public bool HasErrors
         {
-            get { return errors.Values.Any(e => !string.IsNullOrEmpty(e.ErrorText)); }
+            get { return errors.Count > 0; }
         }
 
         public void SetError(Control control, string errorText)
@@ -61,7 +61,7 @@ namespace DevExpress.XtraEditors.DXErrorProvider
 
         public IList<Control> GetControlsWithError()
         {
-            return errors.Where(e => !string.IsNullOrEmpty(e.Value.ErrorText)).Select(e => e.Key).ToList();
+            return errors.Keys.ToList();
         }
 
         public void ClearErrors()

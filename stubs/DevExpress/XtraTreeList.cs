@@ -4,6 +4,7 @@
 // by the tree itself (OwnerDrawText) with the appearance that NodeCellStyle and CustomDrawNodeCell give.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.Utils;
@@ -240,13 +241,8 @@ namespace DevExpress.XtraTreeList
                 Appearance.Row.Font, Appearance.Row.BackColor, Appearance.Row.ForeColor,
                 Appearance.SelectedRow.Font, Appearance.SelectedRow.BackColor, Appearance.SelectedRow.ForeColor
             };
-            if (drawnAppearance != null)
-                for (int i = 0; i < now.Length; i++)
-                    if (!ReferenceEquals(now[i], drawnAppearance[i]) && !Equals(now[i], drawnAppearance[i]))
-                    {
-                        Invalidate();
-                        break;
-                    }
+            if (drawnAppearance != null && !now.SequenceEqual(drawnAppearance))
+                Invalidate();
             drawnAppearance = now;
         }
 

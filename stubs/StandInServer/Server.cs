@@ -199,8 +199,7 @@ namespace StandInServer
                         answerFiles.Add(new Dictionary<string, object> { { "Id", fileId }, { "Name", file["Name"] } });
                     }
                     messages[messageId] = ids;
-                    Directory.CreateDirectory(Path.Combine(Folder, messageId));
-                    File.WriteAllBytes(Path.Combine(Folder, messageId, "message.json"), body);
+                    Keep(messageId, "message.json", body);
 
                     var answer = new object[] { new Dictionary<string, object> { { "Id", messageId }, { "Files", answerFiles } } };
                     Answer(response, 200, "application/json; charset=utf-8", json.Serialize(answer));
