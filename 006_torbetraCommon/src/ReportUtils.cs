@@ -269,10 +269,7 @@ namespace torbetra.Common
 
         public static void RefreshModelsList()
         {
-            BackgroundWorker bw = new BackgroundWorker();
-            bw.DoWork += bw_DoWork;
-            bw.RunWorkerAsync();
-            autoEvent.WaitOne();
+            bw_DoWork(null, null);
         }
 
         static void bw_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -386,6 +383,12 @@ $destinationFolder.CopyHere($zipPackage.Items(),256+16)
             }
             else
                 return new DictionaryListItem() { Active = true, Code = "", Description = "" };
+        }
+
+        /// <summary>Код выбранного значения справочника, иначе само значение текстом</summary>
+        public static string GetValueCode(object value)
+        {
+            return value is torbetraComboBoxItem || value is DictionaryListItem ? GetComboBoxValue(value).Code : value.ToString();
         }
 
         /// <summary>

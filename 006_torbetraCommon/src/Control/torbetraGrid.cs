@@ -52,15 +52,11 @@ namespace torbetra.Common.Control
         /// </summary>
         public void Configure(torbetraGrid grid)
         {
-            model.GridPage = model.ParentPage == null ? "" : model.ParentPage.Name;
-            CalculationHelper.AddToCollection(model, model.Data);
-            Utils.Utils.dctWorkbook[TableHelper.Key(model)] = grid;
-            if (model.Root is Report) ValidationCollection.AddGrid(grid, model);
+            TableHelper.Register(model, grid, CalculationHelper);
             model.Data.ColumnChanged -= Data_ColumnChanged;
             model.Data.ColumnChanged += Data_ColumnChanged;
             model.Refreshing -= Model_Refreshing;
             model.Refreshing += Model_Refreshing;
-            ReadCells();
             RefreshAllFormulas();
         }
 
@@ -97,8 +93,8 @@ namespace torbetra.Common.Control
             int r = model.Data.Rows.IndexOf(e.Row);
             int c = e.Column.Ordinal;
             if (r < 0 || r >= model.Rows.Count || c >= model.Rows[r].Cells.Count) return;
-            ReadCell(model.Rows[r].Cells[c], e.ProposedValue);
-            if (!calculating) RefreshAllFormulas();
+            if (calculating) ReadCell(model.Rows[r].Cells[c], e.ProposedValue);
+            else RefreshAllFormulas();
         }
 
         private void Model_Refreshing(object sender, EventArgs e)
@@ -187,10 +183,7 @@ namespace torbetra.Common.Control
             Controls.Add(buttons);
             Height += buttons.Height;
 
-            model.GridPage = model.ParentPage == null ? "" : model.ParentPage.Name;
-            CalculationHelper.AddToCollection(model, model.Data);
-            Utils.Utils.dctWorkbook[TableHelper.Key(model)] = this;
-            if (model.Root is Report) ValidationCollection.AddGrid(this, model);
+            TableHelper.Register(model, this, CalculationHelper);
             model.Data.ColumnChanged += (s, e) => { if (!calculating) RefreshAllFormulas(this); };
             model.Data.RowDeleted += (s, e) => { if (!calculating) RefreshAllFormulas(this); };
             RefreshAllFormulas(this);
@@ -384,6 +377,17 @@ namespace torbetra.Common.Control
         public static string Key(BaseGrid grid)
         {
             return string.Format("[{0}]{1}", grid.GridPage, grid.Name);
+        }
+
+        /// <summary>
+        /// Заносит редактор таблицы в реестр таблиц, в расчёт формул и в проверку отчёта
+        /// </summary>
+        public static void Register(BaseGrid grid, IGrid editor, CalculationHelper calculation)
+        {
+            grid.GridPage = grid.ParentPage == null ? "" : grid.ParentPage.Name;
+            calculation.AddToCollection(grid, grid.Data);
+            Utils.Utils.dctWorkbook[Key(grid)] = editor;
+            if (grid.Root is Report) ValidationCollection.AddGrid(editor, grid);
         }
 
         public static void Unregister(BaseGrid grid, object editor)

@@ -200,6 +200,12 @@ namespace torbetra.Common.ControlModel
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Повторно сообщает об изменении значения</summary>
+        public void PerfomEditValueChanged()
+        {
+            NotifyPropertyChanged("EditValue");
+        }
+
         public virtual bool CanContains(Type t)
         {
             return false;
@@ -245,8 +251,7 @@ namespace torbetra.Common.ControlModel
         /// </summary>
         internal virtual IEnumerable<BaseControl> OwnedControls()
         {
-            var metaGrid = this as MetaGrid;
-            return metaGrid == null ? Children : Children.Concat(metaGrid.Tables);
+            return Children;
         }
 
         /// <summary>

@@ -81,7 +81,6 @@ namespace torbetra.Common.ControlModel
             foreach (var column in Columns)
             {
                 var c = (GridColumn)column.Clone();
-                c.grid = copy;
                 c.Parent = copy;
                 copy._columns.Add(c);
             }
@@ -89,13 +88,11 @@ namespace torbetra.Common.ControlModel
             foreach (var row in Rows)
             {
                 var r = (GridRow)row.Clone();
-                r.Grid = copy;
                 r.Parent = copy;
                 r.Cells = new ControlCollection<GridCellItem>();
                 for (int i = 0; i < row.Cells.Count; i++)
                 {
                     var cell = (GridCellItem)row.Cells[i].Clone();
-                    cell.Grid = copy;
                     cell.Row = r;
                     cell.Parent = copy;
                     cell.Column = i < copy._columns.Count ? copy._columns[i] : cell.Column;
@@ -103,6 +100,7 @@ namespace torbetra.Common.ControlModel
                 }
                 copy._rows.Add(r);
             }
+            ReportUtils.NormalizeGrid(copy);
             copy.Data = Data == null ? null : Data.Copy();
             copy.DataValidating = null;
             return copy;

@@ -214,16 +214,13 @@ namespace torbetra.Common.ControlModel
             int number = Children.Count;
             while (Children.Any(c => c.Name == template.Name + "$" + number)) number++;
             string postfix = "$" + number;
-            var page = (BaseControl)template.Clone(this);
-            page.Name += postfix;
+            var page = (BaseControl)template.Clone();
+            ReportUtils.RenameChildren(new List<BaseControl> { page }, postfix, postfix, number);
             if (page is Page)
             {
-                (page as Page).ParentPrefix += postfix;
-                (page as Page).Index = number;
                 (page as Page).Visible_Page = true;
                 (page as Page).IsShownPanel = true;
             }
-            ReportUtils.RenameChildren(page.Children, postfix, postfix, number);
             AddChildren(page, Root as Report);
             if (index >= 1 && index < Children.Count - 1)
             {

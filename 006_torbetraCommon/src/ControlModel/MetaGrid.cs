@@ -100,6 +100,11 @@ namespace torbetra.Common.ControlModel
 
 
 
+        internal override System.Collections.Generic.IEnumerable<BaseControl> OwnedControls()
+        {
+            return Children.Concat(Tables);
+        }
+
         public override object Clone()
         {
             var newObj = (MetaGrid)this.MemberwiseClone();

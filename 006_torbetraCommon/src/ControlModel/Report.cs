@@ -167,8 +167,7 @@ namespace torbetra.Common.ControlModel
             if (value == null || value == DBNull.Value) return false;
             if (meta.type == TypeControl.check)
                 return value.ToString().Trim() == meta.IsChecked.ToString();
-            string code = ReportUtils.GetComboBoxValue(value).Code;
-            if (!(value is torbetraComboBoxItem) && !(value is DictionaryListItem)) code = value.ToString();
+            string code = ReportUtils.GetValueCode(value);
             return meta.Items != null && meta.Items.Contains((code ?? "").Trim());
         }
     }

@@ -59,12 +59,6 @@ namespace torbetra.Common.ControlModel
         [Category("Привязка")]
         [DataMember]
         public string SourceControlName { get; set; }
-
-        /// <summary>Повторно сообщает об изменении значения</summary>
-        public void PerfomEditValueChanged()
-        {
-            NotifyPropertyChanged("EditValue");
-        }
     }
 
     [DataContract]

@@ -9,11 +9,8 @@ namespace torbetra.Common.Serializer
 {
     public class EditorViewAlternateSerializer
     {
-        private readonly string fileName;
-
         public EditorViewAlternateSerializer(string fileName)
         {
-            this.fileName = fileName;
         }
 
         /// <summary>

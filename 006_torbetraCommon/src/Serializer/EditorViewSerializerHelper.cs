@@ -24,11 +24,8 @@ namespace torbetra.Common.Serializer
     {
         public const string Yes = "Да";
         public const string No = "Нет";
-        private readonly string ns;
-
         public YesNoClass(string ns)
         {
-            this.ns = ns;
         }
 
         public YesNoClass(string ns, bool value) : this(ns)

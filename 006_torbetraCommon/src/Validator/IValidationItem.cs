@@ -81,9 +81,7 @@ namespace torbetra.Common.Validator
         {
             object editValue = value is BaseControl ? (value as BaseControl).EditValue : value;
             if (editValue == null) return null;
-            string selected = (editValue is torbetraComboBoxItem || editValue is DictionaryListItem)
-                ? ReportUtils.GetComboBoxValue(editValue).Code
-                : editValue.ToString();
+            string selected = ReportUtils.GetValueCode(editValue);
             if (selected == code && report != null && report.File.Count < 1)
                 return message;
             return null;
