@@ -14,6 +14,10 @@ namespace torbetra.Common.Tests
     {
         private readonly PrintingAnswers answers = new PrintingAnswers();
 
+        // settings of its own: the other test runs write theirs at the same time
+        static Xtdd2XlsTests() =>
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "xtdd2xls_tests_config_" + System.Diagnostics.Process.GetCurrentProcess().Id));
+
         public void Dispose() => answers.Dispose();
 
         private static void Main(params string[] args) =>
