@@ -94,15 +94,6 @@ namespace torbetra.Packages.Tests
             return file;
         }
 
-        private static Dictionary<string, byte[]> Entries(byte[] zip)
-        {
-            using (var archive = new ZipArchive(new MemoryStream(zip)))
-                return archive.Entries.ToDictionary(e => e.FullName, e =>
-                {
-                    using (var s = e.Open()) { var m = new MemoryStream(); s.CopyTo(m); return m.ToArray(); }
-                });
-        }
-
         private static string Zip(string file, params string[] namesAndTexts)
         {
             using (var archive = ZipFile.Open(file, ZipArchiveMode.Create))
@@ -130,7 +121,7 @@ namespace torbetra.Packages.Tests
             string package = SavePacket(Start(), xtdd);
 
             Assert.Equal(Standard + ".zip", answers.Proposed.Last());
-            var entries = Entries(File.ReadAllBytes(package));
+            var entries = TestCertificates.Entries(File.ReadAllBytes(package));
             Assert.Equal(new[] { Standard + ".xtdd", Standard + ".xtdd.sig" }, entries.Keys);
             Assert.True(XNode.DeepEquals(XDocument.Load(xtdd).Root, XDocument.Parse(Encoding.UTF8.GetString(entries[Standard + ".xtdd"])).Root));
             TestCertificates.AssertVerifies(entries[Standard + ".xtdd.sig"], entries[Standard + ".xtdd"]);
@@ -168,10 +159,10 @@ namespace torbetra.Packages.Tests
             answers.Picks.Enqueue(new[] { fx.Certs.First });
             Menu(Start(), "Сформировать архив из нескольких отчётов...");
 
-            var entries = Entries(File.ReadAllBytes(archive));
+            var entries = TestCertificates.Entries(File.ReadAllBytes(archive));
             Assert.Equal(new[] { "архив_Archive.xtdd", "архив_Archive.xtdd.sig" }, entries.Keys);
             TestCertificates.AssertVerifies(entries["архив_Archive.xtdd.sig"], entries["архив_Archive.xtdd"]);
-            var inner = Entries(entries["архив_Archive.xtdd"]);
+            var inner = TestCertificates.Entries(entries["архив_Archive.xtdd"]);
             Assert.Equal(new[] { "a.xtdd", "b.xtdd" }, inner.Keys.OrderBy(k => k));
             Assert.Equal(File.ReadAllBytes(b), inner["b.xtdd"]);
         }
@@ -194,7 +185,7 @@ namespace torbetra.Packages.Tests
             Menu(Start(), "Добавить доверенность (МЧД)...");
 
             Assert.Equal("Доверенность к отчету успешно добавлена", answers.Messages.Last());
-            var entries = Entries(File.ReadAllBytes(package));
+            var entries = TestCertificates.Entries(File.ReadAllBytes(package));
             Assert.Equal(new[] { "r.xtdd", "r.xtdd.sig", "мчд.xml", "мчд.xml.sig" }, entries.Keys);
             Assert.Equal(File.ReadAllBytes(mchd + ".sig"), entries["мчд.xml.sig"]);
             Assert.True(DSGlobal.Instance.TaskIdentifiers["пакет"].ContainsPowerOfAttorney);
@@ -236,7 +227,7 @@ namespace torbetra.Packages.Tests
             Menu(Start(), "Добавить подпись...");
 
             Assert.Equal("Подпись к сообщению успешно добавлена", answers.Messages.Last());
-            var entries = Entries(File.ReadAllBytes(package));
+            var entries = TestCertificates.Entries(File.ReadAllBytes(package));
             Assert.Equal(new[] { "r.xtdd", "r.xtdd.sig", "r.xtdd.sig1" }, entries.Keys);
             TestCertificates.AssertVerifies(entries["r.xtdd.sig1"], body);
         }
@@ -287,7 +278,7 @@ namespace torbetra.Packages.Tests
                 Assert.True(form.Send(), form.Outcome);
                 string message = File.ReadAllText(Directory.GetFiles(server.Folder, "message.json", SearchOption.AllDirectories).Single());
                 Assert.Contains("Zadacha_28", message);
-                Assert.Equal(Entries(File.ReadAllBytes(package))[Standard + ".xtdd.sig"],
+                Assert.Equal(TestCertificates.Entries(File.ReadAllBytes(package))[Standard + ".xtdd.sig"],
                     File.ReadAllBytes(Directory.GetFiles(server.Folder, Standard + ".xtdd.sig", SearchOption.AllDirectories).Single()));
                 form.Dispose();
 

@@ -21,16 +21,6 @@ namespace torbetra.Tests
             this.certs = certs;
         }
 
-        /// <summary>Entries of an archive read by another ZIP reader (System.IO.Compression).</summary>
-        private static Dictionary<string, byte[]> Entries(byte[] zip)
-        {
-            using (var archive = new ZipArchive(new MemoryStream(zip)))
-                return archive.Entries.ToDictionary(e => e.FullName, e =>
-                {
-                    using (var s = e.Open()) { var m = new MemoryStream(); s.CopyTo(m); return m.ToArray(); }
-                });
-        }
-
         private static byte[] Zip(params string[] namesAndTexts)
         {
             var m = new MemoryStream();
@@ -50,7 +40,7 @@ namespace torbetra.Tests
         [Fact]
         public void SignArchivePacksBodyAndItsSignature()
         {
-            var entries = Entries(SignedPackage());
+            var entries = TestCertificates.Entries(SignedPackage());
             Assert.Equal(new[] { "report_01.01.2024.xtdd", "report_01.01.2024.xtdd.sig" }, entries.Keys);
             Assert.Equal(Report, entries["report_01.01.2024.xtdd"]);
             AssertVerifies(entries["report_01.01.2024.xtdd.sig"], Report);
@@ -76,7 +66,7 @@ namespace torbetra.Tests
             AnswerPicker(certs.Second);
             var once = engine.AddSign(package);
             AnswerPicker(certs.First);
-            var twice = Entries(engine.AddSign(once));
+            var twice = TestCertificates.Entries(engine.AddSign(once));
             Assert.Equal(new[] { "report_01.01.2024.xtdd", "report_01.01.2024.xtdd.sig", "report_01.01.2024.xtdd.sig1", "report_01.01.2024.xtdd.sig2" }, twice.Keys);
             foreach (var sig in twice.Keys.Skip(1))
                 AssertVerifies(twice[sig], Report);
@@ -116,7 +106,7 @@ namespace torbetra.Tests
 
             var result = ElectroSignatureEngine.AddFilesToArchive(package, new List<string> { mchd, mchd + ".sig" });
 
-            var entries = Entries(result);
+            var entries = TestCertificates.Entries(result);
             Assert.Equal(new[] { "report_01.01.2024.xtdd", "report_01.01.2024.xtdd.sig", "mchd.xml", "mchd.xml.sig" }, entries.Keys);
             Assert.Equal(File.ReadAllBytes(mchd), entries["mchd.xml"]);
             Assert.True(ElectroSignatureEngine.ArchiveContaintsPowerOfAttorney(result));

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
@@ -124,6 +126,16 @@ namespace torbetra.Tests
             var cms = new SignedCms(new ContentInfo(content), true);
             cms.Decode(signature);
             cms.CheckSignature(true);
+        }
+
+        /// <summary>Entries of an archive read by another ZIP reader (System.IO.Compression).</summary>
+        public static Dictionary<string, byte[]> Entries(byte[] zip)
+        {
+            using (var archive = new ZipArchive(new MemoryStream(zip)))
+                return archive.Entries.ToDictionary(e => e.FullName, e =>
+                {
+                    using (var s = e.Open()) { var m = new MemoryStream(); s.CopyTo(m); return m.ToArray(); }
+                });
         }
     }
 }

@@ -42,12 +42,7 @@ namespace torbetra.Common.Tests
             }
         }
 
-        private static string TempDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        private static string TempDir() => PrintingAnswers.TempDir();
 
         /// <summary>
         /// When a visible form matching <paramref name="match"/> opens, runs <paramref name="answer"/> on it;
@@ -243,20 +238,10 @@ namespace torbetra.Common.Tests
         private const string OldModel = "ОтчетОДеятельностиСельхозКПК_2_16_3_1.aff";
         private const string NewModel = "ОКУД0420816_ОтчетОДеятельностиСельхозКПК_2_16_3_1.aff";
 
-        private static Report LoadModel(string file)
-        {
-            SampleModel.RussianCulture();
-            using (var reader = new XmlTextReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file)))
-                return new FormSerializer().Deserialize(reader, true);
-        }
-
         /// <summary>An .xtdd of the old model version, filled in.</summary>
         private static string OldPacket(string dir)
         {
-            var old = LoadModel(OldModel);
-            old.InitSouceMetaControlHandler();
-            old.InitialDefaultValues();
-            SampleModel.ShowPages(old);
+            var old = SampleModel.Fresh(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, OldModel));
             SampleModel.Get<SimpleEdit>(old, "ОтчетнаяДата").EditValue = new DateTime(2026, 9, 30);
             SampleModel.Get<SimpleEdit>(old, "НаименованиеКооператива").EditValue = "СКПК \"Нива\"";
             SampleModel.Get<SimpleEdit>(old, "ИНН").EditValue = "7707083893";
@@ -266,10 +251,7 @@ namespace torbetra.Common.Tests
             loans.Data = SampleModel.RowsData(loans);
             loans.Data.Rows.Add("Петров П.П.", 150000.5);
             loans.Data.Rows.Add("Сидоров С.С.", 80000.0);
-            string file = Path.Combine(dir, "отчет.xtdd");
-            var settings = new XmlWriterSettings { Encoding = old.SerialaizerConfig.GetEncoding(), Indent = true };
-            new XtddSerializer().Serialize(XmlWriter.Create(file, settings), old, old.SerialaizerConfig);
-            return file;
+            return PrintingAnswers.Save(old, Path.Combine(dir, "отчет.xtdd"));
         }
 
         /// <summary>

@@ -30,8 +30,6 @@ namespace torbetra.Common.Tests
             base.Dispose();
         }
 
-        private static string Temp(string ext) => PrintingAnswers.Temp(ext);
-
         private EditorView NewReport()
         {
             var view = Start();
@@ -54,8 +52,6 @@ namespace torbetra.Common.Tests
 
         private static T Get<T>(EditorView view, string name) where T : BaseControl => SampleModel.Get<T>(view.Report, name);
 
-        private static string FilledFile(Action<Report> change = null) => PrintingAnswers.FilledFile(change);
-
         [Fact]
         public void Job1_StartFindsTheShippedModelAndOpensTheFileNamedOnTheCommandLine()
         {
@@ -64,7 +60,7 @@ namespace torbetra.Common.Tests
             Assert.Null(view.Report);
             Assert.Same(view, EditorApp.MainView);
 
-            var opened = Start(FilledFile());
+            var opened = Start(PrintingAnswers.FilledFile());
             Assert.Equal("ООО \"Пример\"", Get<SimpleEdit>(opened, "НаименованиеОрганизации").EditValue);
             Assert.Same(opened.Report, opened.CurrentPage);
             Assert.True(opened.GetPage(opened.Report).Visible);
@@ -129,7 +125,7 @@ namespace torbetra.Common.Tests
         [Fact]
         public void Job3a_ClearingTheCurrentPageAndFillingItsEmptyNumbersWithZeros()
         {
-            var view = Start(FilledFile(r => ((Grid)SampleModel.Get<MetaGrid>(r, "СоставнаяТаблица").Tables[0]).Data.Rows[0][0] = DBNull.Value));
+            var view = Start(PrintingAnswers.FilledFile(r => ((Grid)SampleModel.Get<MetaGrid>(r, "СоставнаяТаблица").Tables[0]).Data.Rows[0][0] = DBNull.Value));
             view.tlControls.FocusedNode = Get<Page>(view, "Показатели").tlItem;
             Menu(view, "Лист", "Заполнить пустые ячейки нулями");
             Assert.Equal("0", ((Grid)Get<MetaGrid>(view, "СоставнаяТаблица").Tables[0]).Data.Rows[0][0].ToString());
@@ -147,7 +143,7 @@ namespace torbetra.Common.Tests
         public void Job4_OpenASavedReport()
         {
             var view = Start();
-            dialogs.Files.Enqueue(FilledFile());
+            dialogs.Files.Enqueue(PrintingAnswers.FilledFile());
             Menu(view, "Файл", "Открыть...");
 
             Assert.Equal("ОтчетПример", view.Report.Name);
@@ -164,7 +160,7 @@ namespace torbetra.Common.Tests
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
             Type(view, "ОтчетнаяДата", "30.09.2026");
             Type(view, "НаименованиеОрганизации", "ООО Ромашка");
-            string file = Temp(".xtdd");
+            string file = PrintingAnswers.Temp(".xtdd");
             dialogs.Files.Enqueue(file);
             dialogs.Answer = DialogResult.Yes; // "Все равно продолжить?"
             Menu(view, "Файл", "Сохранить как...");
@@ -186,7 +182,7 @@ namespace torbetra.Common.Tests
             Assert.Same(Get<Page>(view, "Титул"), view.CurrentPage);
             Assert.Same(Get<Page>(view, "Титул").tlItem, view.tlControls.FocusedNode);
 
-            var filled = Start(FilledFile());
+            var filled = Start(PrintingAnswers.FilledFile());
             filled.ValidateButton.PerformClick();
             Assert.Equal("Проверка прошла успешно! Ошибок нет!", dialogs.Messages.Last());
             Assert.Same(filled.Report, filled.CurrentPage);
@@ -195,7 +191,7 @@ namespace torbetra.Common.Tests
         [Fact]
         public void Job26_AnUnreadableFileIsShownInTheErrorForm()
         {
-            string file = Temp(".xtdd");
+            string file = PrintingAnswers.Temp(".xtdd");
             File.WriteAllText(file, "не отчёт");
             var view = Start(file);
 
@@ -216,7 +212,7 @@ namespace torbetra.Common.Tests
         [Fact]
         public void CheckOfTheWholeReportShowsTheFirstErrorsPage()
         {
-            var view = Start(FilledFile(r => SampleModel.Get<SimpleEdit>(r, "НаименованиеОрганизации").EditValue = null));
+            var view = Start(PrintingAnswers.FilledFile(r => SampleModel.Get<SimpleEdit>(r, "НаименованиеОрганизации").EditValue = null));
             var notes = Get<Page>(view, "Примечания");
             view.tlControls.FocusedNode = notes.tlItem;
             Menu(view, "Проверка", "Проверить текущий лист");
@@ -232,7 +228,7 @@ namespace torbetra.Common.Tests
         [Fact]
         public void SavedReportIsUnchangedAndSaveThenWritesWithoutAsking()
         {
-            string file = FilledFile();
+            string file = PrintingAnswers.FilledFile();
             var view = Start(file);
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
             Type(view, "НаименованиеОрганизации", "ООО Ромашка");

@@ -83,7 +83,7 @@ namespace torbetra.Common.Tests
             timer.Dispose();
         }
 
-        protected static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c)
+        internal static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c)
         {
             foreach (System.Windows.Forms.Control k in c.Controls)
             {

@@ -17,15 +17,7 @@ namespace torbetra.Common.Tests
 {
     public class ModelJobsTests
     {
-        private static string Temp(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
-
-        private static string Save(Report report)
-        {
-            string file = Temp(".xtdd");
-            var settings = new XmlWriterSettings { Encoding = report.SerialaizerConfig.GetEncoding(), Indent = true };
-            new XtddSerializer().Serialize(XmlWriter.Create(file, settings), report, report.SerialaizerConfig);
-            return file;
-        }
+        private static string Save(Report report) => PrintingAnswers.Save(report, PrintingAnswers.Temp(".xtdd"));
 
         private static void ScanModels()
         {
@@ -91,7 +83,7 @@ namespace torbetra.Common.Tests
         {
             var filled = SampleModel.Filled();
             var title = filled.Get<Page>("Титул");
-            string file = Temp(".xtdd");
+            string file = PrintingAnswers.Temp(".xtdd");
             new XtddSerializer().Serialize(XmlWriter.Create(file), title, filled.SerialaizerConfig);
 
             var fresh = SampleModel.Load();
@@ -138,10 +130,5 @@ namespace torbetra.Common.Tests
 
             Assert.Equal("АО \"Новое\"", report.Get<SimpleEdit>("НаименованиеДляПодписи").EditValue);
         }
-    }
-
-    internal static class ReportExtensions
-    {
-        public static T Get<T>(this Report report, string name) where T : BaseControl => SampleModel.Get<T>(report, name);
     }
 }

@@ -61,16 +61,28 @@ namespace torbetra.Common.Tests
 
         public static string Temp(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
 
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>The report written to file as the editor writes it</summary>
+        public static string Save(torbetra.Common.ControlModel.Report report, string file)
+        {
+            var settings = new XmlWriterSettings { Encoding = report.SerialaizerConfig.GetEncoding(), Indent = true };
+            using (var writer = XmlWriter.Create(file, settings))
+                new XtddSerializer().Serialize(writer, report, report.SerialaizerConfig);
+            return file;
+        }
+
         /// <summary>The sample report filled in and written as the editor writes it</summary>
         public static string FilledFile(Action<torbetra.Common.ControlModel.Report> change = null)
         {
             var report = SampleModel.Filled();
             change?.Invoke(report);
-            string file = Temp(".xtdd");
-            var settings = new XmlWriterSettings { Encoding = report.SerialaizerConfig.GetEncoding(), Indent = true };
-            using (var writer = XmlWriter.Create(file, settings))
-                new XtddSerializer().Serialize(writer, report, report.SerialaizerConfig);
-            return file;
+            return Save(report, Temp(".xtdd"));
         }
 
         public static string Run(string program, string args)

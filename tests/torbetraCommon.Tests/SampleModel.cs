@@ -23,14 +23,24 @@ namespace torbetra.Common.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
         }
 
-        public static Report Load()
+        public static Report Load(string file = null)
         {
             RussianCulture();
-            using (var reader = new XmlTextReader(Path_))
+            using (var reader = new XmlTextReader(file ?? Path_))
                 return new FormSerializer().Deserialize(reader, true);
         }
 
-        public static T Get<T>(Report report, string name) where T : BaseControl
+        /// <summary>A new report from the model (the sample one by default), unfilled</summary>
+        public static Report Fresh(string file = null)
+        {
+            var report = Load(file);
+            report.InitSouceMetaControlHandler();
+            report.InitialDefaultValues();
+            ShowPages(report);
+            return report;
+        }
+
+        public static T Get<T>(this Report report, string name) where T : BaseControl
         {
             BaseControl found = null;
             ReportUtils.DoAction(report.Children, x => { if (x.Name == name && found == null) found = x; });

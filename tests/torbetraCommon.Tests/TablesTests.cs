@@ -85,7 +85,7 @@ namespace torbetra.Common.Tests
         /// <summary>The table editor the window placed on the page</summary>
         private static T Editor<T>(EditorView view, Page page) where T : System.Windows.Forms.Control
         {
-            return Answers.All(view.GetPage(page)).OfType<T>().First();
+            return ModalAnswers.All(view.GetPage(page)).OfType<T>().First();
         }
 
         // ---- CalculationHelper's rules over tables made here: one column, rows Cell_1..Cell_n ----
@@ -236,7 +236,7 @@ namespace torbetra.Common.Tests
                     foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !(f is EditorView)).ToList())
                     {
                         Seen.Add(form.Text);
-                        var controls = All(form).ToList();
+                        var controls = ModalAnswers.All(form).ToList();
                         var buttons = controls.OfType<Button>().ToList();
                         if (form.GetType().FullName.Contains("CommonDialog"))
                         {
@@ -262,15 +262,6 @@ namespace torbetra.Common.Tests
                 if (dialog != null) dialog.SelectedPath = path;
             }
 
-            public static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control c)
-            {
-                foreach (System.Windows.Forms.Control k in c.Controls)
-                {
-                    yield return k;
-                    foreach (var d in All(k)) yield return d;
-                }
-            }
-
             public void Dispose()
             {
                 timer.Stop();
@@ -278,31 +269,11 @@ namespace torbetra.Common.Tests
             }
         }
 
-        private static string TempDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        private static string TempDir() => PrintingAnswers.TempDir();
 
-        private static string SaveReport(Report report, string dir)
-        {
-            string file = Path.Combine(dir, "отчет.xtdd");
-            var settings = new XmlWriterSettings { Encoding = report.SerialaizerConfig.GetEncoding(), Indent = true };
-            using (var writer = XmlWriter.Create(file, settings))
-                new XtddSerializer().Serialize(writer, report, report.SerialaizerConfig);
-            return file;
-        }
+        private static string SaveReport(Report report, string dir) => PrintingAnswers.Save(report, Path.Combine(dir, "отчет.xtdd"));
 
-        /// <summary>The sample model as a new report from it is, unfilled</summary>
-        private static Report Fresh()
-        {
-            var report = SampleModel.Load();
-            report.InitSouceMetaControlHandler();
-            report.InitialDefaultValues();
-            SampleModel.ShowPages(report);
-            return report;
-        }
+        private static Report Fresh() => SampleModel.Fresh();
 
         /// <summary>The editor started on the file, as EditorApp.Main starts it, showing the page</summary>
         private static EditorView Start(string file, string page)
@@ -318,11 +289,7 @@ namespace torbetra.Common.Tests
             return view;
         }
 
-        private static void Menu(EditorView view, string item)
-        {
-            view.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
-                .Single(i => i.Text == item).PerformClick();
-        }
+        private static void Menu(EditorView view, string item) => EditorWindows.Menu(view, item);
 
         [Fact]
         public void Job13_PageTablesGoToCsvAndBackIntoAnEmptiedPage()
