@@ -54,12 +54,11 @@ namespace DevExpress.XtraPrinting
 
         static void DrawPdfPage(XGraphics gfx, DocumentPage page, int number, int total, Dictionary<string, XFont> fonts)
         {
-            float clientWidth = page.Size.Width - page.MarginLeft - page.MarginRight;
-            DrawPdfArea(gfx, page.Header, number, total, new RectangleF(page.MarginLeft, 0, clientWidth, page.MarginTop), fonts);
-            DrawPdfArea(gfx, page.Footer, number, total, new RectangleF(page.MarginLeft, page.Size.Height - page.MarginBottom, clientWidth, page.MarginBottom), fonts);
+            DrawPdfArea(gfx, page.Header, number, total, page.HeaderRect, fonts);
+            DrawPdfArea(gfx, page.Footer, number, total, page.FooterRect, fonts);
             foreach (TextBrick b in page.Bricks)
             {
-                RectangleF r = new RectangleF(b.Rect.X + page.MarginLeft, b.Rect.Y + page.MarginTop, b.Rect.Width, b.Rect.Height);
+                RectangleF r = page.Place(b);
                 if (b.BackColor.A > 0)
                     gfx.DrawRectangle(new XSolidBrush(XColor.FromArgb(b.BackColor.ToArgb())), r.X, r.Y, r.Width, r.Height);
                 if (b.Text.Length > 0)
@@ -67,20 +66,17 @@ namespace DevExpress.XtraPrinting
                 if (b.HasBorders)
                 {
                     XPen pen = new XPen(XColor.FromArgb(b.BorderColor.ToArgb()), b.BorderWidth);
-                    if ((b.Sides & BorderSide.Left) != 0) gfx.DrawLine(pen, r.Left, r.Top, r.Left, r.Bottom);
-                    if ((b.Sides & BorderSide.Top) != 0) gfx.DrawLine(pen, r.Left, r.Top, r.Right, r.Top);
-                    if ((b.Sides & BorderSide.Right) != 0) gfx.DrawLine(pen, r.Right, r.Top, r.Right, r.Bottom);
-                    if ((b.Sides & BorderSide.Bottom) != 0) gfx.DrawLine(pen, r.Left, r.Bottom, r.Right, r.Bottom);
+                    foreach (float[] l in b.BorderLines(r))
+                        gfx.DrawLine(pen, l[0], l[1], l[2], l[3]);
                 }
             }
         }
 
         static void DrawPdfArea(XGraphics gfx, PageArea area, int number, int total, RectangleF r, Dictionary<string, XFont> fonts)
         {
-            StringAlignment[] places = { StringAlignment.Near, StringAlignment.Center, StringAlignment.Far };
-            for (int i = 0; i < area.Content.Count && i < places.Length; i++)
+            for (int i = 0; i < area.Content.Count && i < PageRenderer.Places.Length; i++)
                 DrawPdfText(gfx, TextLayout.PageInfo(area.Content[i], number.ToString(), total.ToString()), GetXFont(PageRenderer.HeaderFont, fonts),
-                    XColors.Black, r, places[i], PageRenderer.LineAlignment(area.LineAlignment));
+                    XColors.Black, r, PageRenderer.Places[i], PageRenderer.LineAlignment(area.LineAlignment));
         }
 
         // The text wrapped to the rectangle's width and placed in it as the string format says.

@@ -131,12 +131,11 @@ namespace DevExpress.XtraPrinting.Preview
             int number, total;
             ps.Numbering(page, out number, out total);
             g.FillRectangle(Brushes.White, 0, 0, page.Size.Width, page.Size.Height);
-            float clientWidth = page.Size.Width - page.MarginLeft - page.MarginRight;
-            DrawArea(g, page.Header, number, total, new RectangleF(page.MarginLeft, 0, clientWidth, page.MarginTop));
-            DrawArea(g, page.Footer, number, total, new RectangleF(page.MarginLeft, page.Size.Height - page.MarginBottom, clientWidth, page.MarginBottom));
+            DrawArea(g, page.Header, number, total, page.HeaderRect);
+            DrawArea(g, page.Footer, number, total, page.FooterRect);
             foreach (TextBrick b in page.Bricks)
             {
-                RectangleF r = new RectangleF(b.Rect.X + page.MarginLeft, b.Rect.Y + page.MarginTop, b.Rect.Width, b.Rect.Height);
+                RectangleF r = page.Place(b);
                 if (b.BackColor.A > 0)
                     using (Brush back = new SolidBrush(b.BackColor))
                         g.FillRectangle(back, r);
@@ -146,21 +145,19 @@ namespace DevExpress.XtraPrinting.Preview
                         g.DrawString(b.Text, font, fore, r, b.Format);
                 if (b.HasBorders)
                     using (Pen pen = new Pen(b.BorderColor, b.BorderWidth))
-                    {
-                        if ((b.Sides & BorderSide.Left) != 0) g.DrawLine(pen, r.Left, r.Top, r.Left, r.Bottom);
-                        if ((b.Sides & BorderSide.Top) != 0) g.DrawLine(pen, r.Left, r.Top, r.Right, r.Top);
-                        if ((b.Sides & BorderSide.Right) != 0) g.DrawLine(pen, r.Right, r.Top, r.Right, r.Bottom);
-                        if ((b.Sides & BorderSide.Bottom) != 0) g.DrawLine(pen, r.Left, r.Bottom, r.Right, r.Bottom);
-                    }
+                        foreach (float[] l in b.BorderLines(r))
+                            g.DrawLine(pen, l[0], l[1], l[2], l[3]);
             }
         }
 
+        /// <summary>Where a page header's or footer's first, second and third texts stand.</summary>
+        internal static readonly StringAlignment[] Places = { StringAlignment.Near, StringAlignment.Center, StringAlignment.Far };
+
         static void DrawArea(Graphics g, PageArea area, int number, int total, RectangleF r)
         {
-            StringAlignment[] places = { StringAlignment.Near, StringAlignment.Center, StringAlignment.Far };
             using (Font font = WorldFont(HeaderFont))
-                for (int i = 0; i < area.Content.Count && i < places.Length; i++)
-                    using (StringFormat format = new StringFormat { Alignment = places[i], LineAlignment = LineAlignment(area.LineAlignment) })
+                for (int i = 0; i < area.Content.Count && i < Places.Length; i++)
+                    using (StringFormat format = new StringFormat { Alignment = Places[i], LineAlignment = LineAlignment(area.LineAlignment) })
                         g.DrawString(TextLayout.PageInfo(area.Content[i], number.ToString(), total.ToString()), font, Brushes.Black, r, format);
         }
 
