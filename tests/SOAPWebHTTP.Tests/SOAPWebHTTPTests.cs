@@ -50,7 +50,6 @@ namespace SOAPWebHTTP.Tests
                 StandardOutputEncoding = Encoding.UTF8,
                 WorkingDirectory = Path.GetDirectoryName(exe),
             };
-            start.EnvironmentVariables["LANG"] = "C.UTF-8";
             using (var process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd();

@@ -38,7 +38,6 @@ namespace torbetra.Common.Tests
         [Fact]
         public void Job27_TheReportsValuesGoToTheXlsOrWithoutItToThePreview()
         {
-            SampleModel.RussianCulture();
             string xtdd = PrintingAnswers.FilledFile();
             string xls = PrintingAnswers.Temp(".xls");
 
@@ -52,7 +51,6 @@ namespace torbetra.Common.Tests
         [Fact]
         public void Job10_TheEditorExportsAnXtddToExcelThroughXtdd2Xls()
         {
-            SampleModel.RussianCulture();
             AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
             AppGlobal.Instance.Config.Save();
             string xtdd = PrintingAnswers.FilledFile();

@@ -21,7 +21,6 @@ namespace torbetra.Common.Tests
         /// <summary>The program's start, its window shown</summary>
         protected EditorView Start(params string[] args)
         {
-            SampleModel.RussianCulture();
             var view = EditorApp.Start(args);
             views.Add(view);
             view.Show();

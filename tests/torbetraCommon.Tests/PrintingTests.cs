@@ -24,7 +24,6 @@ namespace torbetra.Common.Tests
 
         private EditorView Open(Action<Report> change = null)
         {
-            SampleModel.RussianCulture();
             AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
             AppGlobal.Instance.Config.Save();
             return Start(PrintingAnswers.FilledFile(change));
@@ -134,7 +133,6 @@ namespace torbetra.Common.Tests
         [Fact]
         public void FormatDoubleForPrintGroupsThousandsAndKeepsTheFieldsDecimals()
         {
-            SampleModel.RussianCulture();
             Assert.Equal("1 234 567", Printing.FormatDoubleForPrint("1234567"));
             Assert.Equal("1 234 567,891", Printing.FormatDoubleForPrint("1234567,891"));
             Assert.Equal("", Printing.FormatDoubleForPrint(""));

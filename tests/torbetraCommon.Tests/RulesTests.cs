@@ -27,7 +27,6 @@ namespace torbetra.Common.Tests
         [Fact]
         public void FileNameFormatterPutsTheDateIntoTheFirstMask()
         {
-            SampleModel.RussianCulture();
             var f = new FileNameDateTimeStampFormatter();
             var date = new DateTime(2026, 3, 31);
             Assert.Equal("А_31.03.2026", string.Format(f, "{0:А_dd.mm.yyyy_Б}", date));

@@ -2,10 +2,8 @@
 // editor's window leaves it.
 using System;
 using System.Data;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml;
 using DevExpress.XtraTreeList.Nodes;
 using torbetra.Common.ControlModel;
@@ -18,14 +16,8 @@ namespace torbetra.Common.Tests
         public static string Dir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Models");
         public static string Path_ => Path.Combine(Dir, "ОтчетПример.aff");
 
-        public static void RussianCulture()
-        {
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
-        }
-
         public static Report Load(string file = null)
         {
-            RussianCulture();
             using (var reader = new XmlTextReader(file ?? Path_))
                 return new FormSerializer().Deserialize(reader, true);
         }

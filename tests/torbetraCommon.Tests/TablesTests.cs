@@ -113,7 +113,6 @@ namespace torbetra.Common.Tests
 
         private static Page NewPage()
         {
-            SampleModel.RussianCulture();
             Utils.Utils.dctWorkbook.Clear();
             var report = new Report { Name = "Отчет" };
             var page = new Page { Name = "Стр" };
@@ -278,7 +277,6 @@ namespace torbetra.Common.Tests
         /// <summary>The editor started on the file, as EditorApp.Main starts it, showing the page</summary>
         private static EditorView Start(string file, string page)
         {
-            SampleModel.RussianCulture();
             // settings of its own (not those of other runs on this machine), the models folder set to the shipped models
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "tables_tests_config_" + System.Diagnostics.Process.GetCurrentProcess().Id));
             AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;

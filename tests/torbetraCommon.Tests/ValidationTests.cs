@@ -58,7 +58,6 @@ namespace torbetra.Common.Tests
         [Fact]
         public void DateRulesCompareNeighbouringDates()
         {
-            SampleModel.RussianCulture();
             var report = new Report { Name = "Проверка" };
             report.Root = report;
             var breach = new Page { Name = "ВыявлениеУстранениеНарушения" };
