@@ -48,7 +48,7 @@ namespace CertificatePicker
 
                 var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top };
                 var cancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Top };
-                var buttons = new Panel { Dock = DockStyle.Bottom, Height = 36 };
+                var buttons = new Panel { Dock = DockStyle.Bottom, Height = 36, Width = form.ClientSize.Width };
                 cancel.Location = new Point(form.ClientSize.Width - cancel.Width - 8, 6);
                 ok.Location = new Point(cancel.Left - ok.Width - 8, 6);
                 buttons.Controls.Add(ok);

@@ -44,10 +44,10 @@ namespace torbetra.Common.View.Dialog
                 })
             };
             btnClose = new Button { Name = "btnClose", Text = "Закрыть", Location = new Point(397, 322), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, DialogResult = DialogResult.Cancel };
+            ClientSize = new Size(484, 357);
             Controls.AddRange(new System.Windows.Forms.Control[] { txtHelp, btnClose });
 
             CancelButton = btnClose;
-            ClientSize = new Size(484, 357);
             MinimizeBox = false;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;

@@ -38,10 +38,10 @@ namespace torbetra.Common.View.Dialog
             btnOk = new Button { Name = "btnOk", Text = "Сохранить", Location = new Point(316, 282), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
             btnCancel = new Button { Name = "btnCancel", Text = "Отмена", Location = new Point(397, 282), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, DialogResult = DialogResult.Cancel };
             btnOk.Click += new EventHandler(btnOk_Click);
+            ClientSize = new Size(484, 317);
             Controls.AddRange(new System.Windows.Forms.Control[] { grid, btnOk, btnCancel });
 
             CancelButton = btnCancel;
-            ClientSize = new Size(484, 317);
             MinimizeBox = false;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
