@@ -63,10 +63,5 @@ namespace DevExpress.XtraEditors.DXErrorProvider
         {
             return errors.Keys.ToList();
         }
-
-        public void ClearErrors()
-        {
-            errors.Clear();
-        }
     }
 }

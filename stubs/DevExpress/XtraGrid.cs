@@ -312,15 +312,6 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// <summary>The grid's view: its rows are the rows of the grid's data source.</summary>
     public class GridView : ColumnView
     {
-        public GridView() { }
-
-        /// <summary>A view of gridControl; the grid's main view when it has none.</summary>
-        public GridView(GridControl gridControl)
-        {
-            GridControl = gridControl;
-            if (gridControl != null && gridControl.MainView == null) gridControl.MainView = this;
-        }
-
         public GridViewAppearances Appearance { get; } = new GridViewAppearances();
         public GridViewPrintAppearances AppearancePrint { get; } = new GridViewPrintAppearances();
         public int ColumnPanelRowHeight { get; set; } = -1;

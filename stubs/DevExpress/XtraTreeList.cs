@@ -76,13 +76,6 @@ namespace DevExpress.XtraTreeList
 
         public TreeListAppearanceCollection Appearance { get; } = new TreeListAppearanceCollection();
 
-        /// <summary>The images GetStateImage picks by index.</summary>
-        public new ImageList StateImageList
-        {
-            get { return ImageList; }
-            set { ImageList = value; }
-        }
-
         public TreeListNode FocusedNode
         {
             get { return focusedNode; }

@@ -51,8 +51,8 @@ namespace torbetra.Common.Tests
                 Assert.Equal(2, rowsEditor.gv.RowCount);
 
                 var meta = Editor<torbetraMetaGrid>(view, page);
-                ((Grid)meta.model.Tables[0]).Data.Rows[0][0] = "77";
-                ((torbetraGridAddedRow)meta.Editors[1]).AddRow()[0] = "примечание";
+                meta.Controls.OfType<torbetraGrid>().Single().model.Data.Rows[0][0] = "77";
+                meta.Controls.OfType<torbetraGridAddedRow>().Single().AddRow()[0] = "примечание";
 
                 var branches = SampleModel.Get<GridAddedPage>(view.Report, "Филиалы");
                 view.ShowPage(branches.ParentPage);

@@ -339,12 +339,8 @@ namespace torbetra.Common.Control
     /// </summary>
     public partial class torbetraMetaGrid : XtraUserControl
     {
-        public MetaGrid model;
-        public readonly System.Collections.Generic.List<System.Windows.Forms.Control> Editors = new System.Collections.Generic.List<System.Windows.Forms.Control>();
-
         public torbetraMetaGrid(MetaGrid grid)
         {
-            model = grid;
             int top = 0;
             if (!grid.HideCaption)
             {
@@ -364,7 +360,6 @@ namespace torbetra.Common.Control
                 top += editor.Height;
                 width = Math.Max(width, editor.Width);
                 Controls.Add(editor);
-                Editors.Add(editor);
             }
             Size = new Size(Math.Max(width, 100), top);
         }

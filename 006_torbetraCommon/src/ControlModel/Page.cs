@@ -34,11 +34,6 @@ namespace torbetra.Common.ControlModel
             get { return "Страница {0}"; }
         }
 
-        public override bool CanContains(System.Type t)
-        {
-            return t != typeof(Report);
-        }
-
         [Browsable(false)]
         public bool IsShownPanel
         {

@@ -218,12 +218,6 @@ namespace torbetra.Common.View
             get { return panelFile; }
         }
 
-        /// <summary>Модель формы окна (работа с текущей страницей)</summary>
-        public EditorModel EditorModel
-        {
-            get { return editorModel; }
-        }
-
         public Page CurrentPage
         {
             get { return editorModel.CurrentPage; }
