@@ -10,6 +10,7 @@ using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using torbetra.Common.Control;
 using torbetra.Common.ControlModel;
 using torbetra.Common.Properties;
 using torbetra.Common.Serializer;
@@ -271,26 +272,30 @@ namespace torbetra.Common.Tests
         {
             string dir = TempDir();
             string packet = OldPacket(dir);
-            var view = Start();
-            Converting(() =>
-            {
-                WhenOpen<ConvertPacket>(f =>
-                {
-                    Find<TextBox>(f, "txtFile").Text = packet;
-                    WhenOpen(m => m.GetType().Name == "MessageBoxForm", m => { m.Close(); f.Close(); });
-                    Find<Button>(f, "btnConvert").PerformClick();
-                });
-                Menu(view, "Пакет", "Конвертировать пакет...");
-            });
-
             string models = Path.Combine(dir, "models");
             Directory.CreateDirectory(models);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, NewModel), Path.Combine(models, NewModel));
+            // a fresh install: its models folder empty, the editor takes the models shipped with it
             WithModelsPath(models, () =>
             {
-                var opened = Start(Path.Combine(dir, "отчет_конверт.xtdd"));
-                Assert.Equal("2.16.3", opened.Report.SerialaizerConfig.appVersion);
-                Assert.Equal("7707083893", SampleModel.Get<SimpleEdit>(opened.Report, "ИНН").EditValue);
+                var view = Start();
+                Converting(() =>
+                {
+                    WhenOpen<ConvertPacket>(f =>
+                    {
+                        Find<TextBox>(f, "txtFile").Text = packet;
+                        WhenOpen(m => m.GetType().Name == "MessageBoxForm", m => { m.Close(); f.Close(); });
+                        Find<Button>(f, "btnConvert").PerformClick();
+                    });
+                    Menu(view, "Пакет", "Конвертировать пакет...");
+                });
+
+                using (var dialogs = new Dialogs())
+                {
+                    dialogs.Files.Enqueue(Path.Combine(dir, "отчет_конверт.xtdd"));
+                    Menu(view, "Файл", "Открыть...");
+                }
+                Assert.Equal("2.16.3", view.Report.SerialaizerConfig.appVersion);
+                Assert.Equal("7707083893", ((torbetraBaseEdit)EditorOf(view, "ИНН")).Editor.Text);
             });
         }
 

@@ -37,12 +37,6 @@ namespace torbetra.Common.Tests
             return view;
         }
 
-        /// <summary>The editor of a control on its page, found as the user sees it</summary>
-        private static System.Windows.Forms.Control EditorOf(EditorView view, string name)
-        {
-            return view.splitterControl.Panel2.Controls.Find(name, true).Single();
-        }
-
         /// <summary>Types text into a control's editor</summary>
         private static void Type(EditorView view, string name, string text)
         {

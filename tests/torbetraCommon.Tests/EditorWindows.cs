@@ -28,6 +28,12 @@ namespace torbetra.Common.Tests
             return view;
         }
 
+        /// <summary>The editor of a control on its page, found as the user sees it</summary>
+        protected static System.Windows.Forms.Control EditorOf(EditorView view, string name)
+        {
+            return view.splitterControl.Panel2.Controls.Find(name, true).Single();
+        }
+
         internal static void Menu(EditorView view, string menu, string item)
         {
             var top = view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == menu);
