@@ -81,18 +81,29 @@ namespace DevExpress.XtraGrid
             else ApplyView();
         }
 
-        /// <summary>Reads the data source anew.</summary>
+        /// <summary>Shows the data source's values anew; rows and columns stay (they follow the data source's and the view's changes).</summary>
         public void RefreshDataSource()
         {
-            ForceInitialize();
-            if (DataSource != null && BindingContext != null)
-                (BindingContext[DataSource, DataMember] as CurrencyManager)?.Refresh();
+            if (mainView == null) ForceInitialize();
+            Invalidate();
         }
 
         protected override void OnDataSourceChanged(EventArgs e)
         {
             base.OnDataSourceChanged(e);
             ForceInitialize();
+        }
+
+        /// <summary>
+        /// An edited value is written before the current cell moves: the program's answer to it may reset the
+        /// rows (AcceptChanges), and the move then goes on from the cell that was left.
+        /// </summary>
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+        {
+            var left = CurrentCellAddress;
+            if (IsCurrentCellInEditMode && EndEdit() && CurrentCellAddress != left)
+                base.SetCurrentCellAddressCore(left.X, left.Y, setAnchorCellAddress, false, false);
+            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
         }
 
         protected override void OnHandleCreated(EventArgs e)

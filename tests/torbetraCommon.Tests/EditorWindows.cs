@@ -1,9 +1,11 @@
 // What the window tests share: the program's start with its window shown and closed after the test,
-// the menu's items clicked, and the timer of the test thread that answers the modal windows.
+// the menu's items clicked, the window's message loop run with keys typed, and the timer of the test
+// thread that answers the modal windows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using torbetra.Common.View;
 
@@ -38,6 +40,49 @@ namespace torbetra.Common.Tests
         internal static void Menu(EditorView view, string item) =>
             view.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
                 .Single(m => m.Text == item).PerformClick();
+
+        /// <summary>
+        /// Runs the window's message loop as the program's Main does (Application.Run), a step a tick, and closes the
+        /// window after the last. A string step is typed with the keyboard into the focused control, a key a tick
+        /// (SendKeys' notation: Enter and Tab reach the grids through the loop, as dialog keys); a failed step is thrown.
+        /// </summary>
+        internal static void Run(Form view, params object[] steps)
+        {
+            var queue = new Queue<object>(new object[] { (Action)(() => InputFocus(view)) }.Concat(steps.SelectMany(step =>
+                step is string ? Regex.Matches((string)step, @"\{[^}]+\}|.").Cast<Match>().Select(m => (object)m.Value) : new[] { step })));
+            Exception failed = null;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                try
+                {
+                    var step = queue.Dequeue();
+                    if (step is string) SendKeys.Send((string)step);
+                    else ((Action)step)();
+                }
+                catch (Exception x)
+                {
+                    failed = x;
+                    queue.Clear();
+                }
+                if (queue.Count > 0) timer.Start();
+                else view.Close();
+            };
+            timer.Start();
+            try { Application.Run(view); }
+            finally { timer.Dispose(); }
+            if (failed != null) throw failed;
+        }
+
+        /// <summary>The X input focus given to the window, as a window manager gives it on a click (Xvfb has none; SendKeys types into the focused window)</summary>
+        private static void InputFocus(Form form)
+        {
+            var x11 = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            var flags = BindingFlags.NonPublic | BindingFlags.Static;
+            var focus = x11.GetMethod("XSetInputFocus", flags);
+            focus.Invoke(null, new[] { x11.GetField("DisplayHandle", flags).GetValue(null), form.Handle, Enum.ToObject(focus.GetParameters()[2].ParameterType, 1), IntPtr.Zero });
+        }
     }
 
     /// <summary>

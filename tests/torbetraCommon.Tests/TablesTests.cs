@@ -82,6 +82,29 @@ namespace torbetra.Common.Tests
             Assert.Equal("примечание", ((GridAddedRow)metaCopy.Tables[1]).Data.Rows[0][0]);
         }
 
+        [Fact]
+        public void Job3_ValuesTypedIntoAFixedTableAreCommittedWithEnterAndSavedWithTheirTotal()
+        {
+            string saved = Path.Combine(TempDir(), "введено.xtdd");
+            using (var answers = new Answers())
+            {
+                var view = Start(SaveReport(Fresh(), TempDir()), "Показатели");
+                var gc = SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей").gc;
+                EditorWindows.Run(view, Click(gc, 1, 0), "1000,5{ENTER}400,25{ENTER}",
+                    (Action)(() => Assert.Equal(new System.Drawing.Point(1, 2), gc.CurrentCellAddress)),
+                    (Action)(() => answers.Paths.Enqueue(saved)), (Action)(() => Menu(view, "Сохранить как...")));
+            }
+            var grid = SampleModel.Get<Grid>(new XtddSerializer().Deserialize(saved, (EditorMediator)null), "ТаблицаПоказателей");
+            Assert.Equal(new object[] { "1000,5", "400,25", "1400,75" }, grid.Data.Rows.Cast<DataRow>().Select(r => r[1]));
+        }
+
+        /// <summary>A click on the table's cell: it becomes current and the table takes the focus</summary>
+        private static Action Click(DataGridView gc, int column, int row) => () =>
+        {
+            gc.CurrentCell = gc[column, row];
+            gc.Focus();
+        };
+
         /// <summary>The table editor the window placed on the page</summary>
         private static T Editor<T>(EditorView view, Page page) where T : System.Windows.Forms.Control
         {
