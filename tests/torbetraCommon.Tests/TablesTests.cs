@@ -98,6 +98,36 @@ namespace torbetra.Common.Tests
             Assert.Equal(new object[] { "1000,5", "400,25", "1400,75" }, grid.Data.Rows.Cast<DataRow>().Select(r => r[1]));
         }
 
+        [Fact]
+        public void Job3_ARowAddedToWorkersIsTypedCellByCellAndTheEnabledSaveWritesIt()
+        {
+            string dir = TempDir();
+            string saved = Path.Combine(dir, "работники.xtdd");
+            bool saveEnabled = false;
+            using (var answers = new Answers())
+            {
+                var view = Start(SaveReport(Fresh(), dir), "Показатели");
+                var rows = Editor<torbetraGridAddedRow>(view, view.CurrentPage);
+                EditorWindows.Run(view, (Action)(() => ModalAnswers.All(rows).OfType<Button>().First(b => b.Text == "Добавить строку").PerformClick()),
+                    Click(rows.model.gc, 0, 0), "Ivanov{TAB}17.05.1980{TAB}55000,5{TAB}12{ENTER}",
+                    (Action)(() => saveEnabled = view.SaveButton.Enabled), (Action)(() => answers.Paths.Enqueue(saved)), (Action)(() => view.SaveButton.PerformClick()));
+            }
+            Assert.True(saveEnabled);
+            var people = SampleModel.Get<GridAddedRow>(new XtddSerializer().Deserialize(saved, (EditorMediator)null), "ТаблицаРаботников");
+            Assert.Equal(new object[] { "Ivanov", new DateTime(1980, 5, 17), 55000.5, 12L, DBNull.Value, DBNull.Value }, people.Data.Rows.Cast<DataRow>().Single().ItemArray);
+        }
+
+        [Fact]
+        public void Job3_ANonNumberTypedIntoADoubleCellIsRefused()
+        {
+            var view = Start(SaveReport(Fresh(), TempDir()), "Показатели");
+            var grid = SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей");
+            bool editing = false;
+            EditorWindows.Run(view, Click(grid.gc, 1, 0), "abc{ENTER}", (Action)(() => editing = grid.gc.IsCurrentCellInEditMode), "{ESC}");
+            Assert.True(editing);
+            Assert.Equal(DBNull.Value, grid.Data.Rows[0][1]);
+        }
+
         /// <summary>A click on the table's cell: it becomes current and the table takes the focus</summary>
         private static Action Click(DataGridView gc, int column, int row) => () =>
         {

@@ -42,6 +42,7 @@ namespace torbetra.Common.Control
                 view.Columns.Add(new GridViewColumn { FieldName = model.Data.Columns[i].ColumnName, Name = model.Columns[i].Name, Caption = model.Columns[i].Caption, Width = model.Columns[i].WidthColumn > 0 ? model.Columns[i].WidthColumn : 100, Visible = true });
             model.gc.DataSource = model.Data;
             model.gc.CellBeginEdit += (s, e) => e.Cancel = !IsEditable(e.RowIndex, e.ColumnIndex);
+            model.gc.CellValidating += (s, e) => e.Cancel = !Fits(e.RowIndex, e.ColumnIndex, e.FormattedValue);
             TableHelper.Place(this, model, model.gc, model.Rows.Count);
             Configure(this);
         }
@@ -65,6 +66,20 @@ namespace torbetra.Common.Control
             if (row < 0 || row >= model.Rows.Count || column < 0 || column >= model.Rows[row].Cells.Count) return false;
             var cell = model.Rows[row].Cells[column];
             return cell.Type != GridCellType.Label && cell.Type != GridCellType.FixedValue && cell.FormulaType != FormulaType.Calculate;
+        }
+
+        /// <summary>Значение годится ячейке (пустое - любой), как его пропускает редактор ячейки её типа</summary>
+        private bool Fits(int row, int column, object value)
+        {
+            string text = value == null ? "" : value.ToString().Trim();
+            if (text == "" || row >= model.Rows.Count || column >= model.Rows[row].Cells.Count) return true;
+            var type = model.Rows[row].Cells[column].Type;
+            double number;
+            long integer;
+            DateTime date;
+            return type == GridCellType.Double ? double.TryParse(text, out number)
+                : type == GridCellType.Integer ? long.TryParse(text, out integer)
+                : type != GridCellType.Date || DateTime.TryParse(text, out date);
         }
 
         /// <summary>Значения Data - в EditValue ячеек</summary>
@@ -94,7 +109,11 @@ namespace torbetra.Common.Control
             int c = e.Column.Ordinal;
             if (r < 0 || r >= model.Rows.Count || c >= model.Rows[r].Cells.Count) return;
             if (calculating) ReadCell(model.Rows[r].Cells[c], e.ProposedValue);
-            else RefreshAllFormulas();
+            else
+            {
+                TableHelper.MarkChanged(model);
+                RefreshAllFormulas();
+            }
         }
 
         private void Model_Refreshing(object sender, EventArgs e)
@@ -184,8 +203,8 @@ namespace torbetra.Common.Control
             Height += buttons.Height;
 
             TableHelper.Register(model, this, CalculationHelper);
-            model.Data.ColumnChanged += (s, e) => { if (!calculating) RefreshAllFormulas(this); };
-            model.Data.RowDeleted += (s, e) => { if (!calculating) RefreshAllFormulas(this); };
+            model.Data.ColumnChanged += (s, e) => Changed();
+            model.Data.RowDeleted += (s, e) => Changed();
             RefreshAllFormulas(this);
         }
 
@@ -206,8 +225,16 @@ namespace torbetra.Common.Control
             foreach (var column in model.Columns.Where(c => c.Type == GridCellType.Label && model.Data.Columns.Contains(c.Name)))
                 row[column.Name] = column.TextLabel;
             model.Data.Rows.Add(row);
-            RefreshAllFormulas(this);
+            Changed();
             return row;
+        }
+
+        /// <summary>Правка таблицы: отчёт изменён, формулы пересчитаны</summary>
+        private void Changed()
+        {
+            if (calculating) return;
+            TableHelper.MarkChanged(model);
+            RefreshAllFormulas(this);
         }
 
         /// <summary>Удаляет строку index</summary>
@@ -396,6 +423,13 @@ namespace torbetra.Common.Control
             string key = Key(grid);
             if (Utils.Utils.dctWorkbook.TryGetValue(key, out registered) && registered == editor)
                 Utils.Utils.dctWorkbook.Remove(key);
+        }
+
+        /// <summary>Правка таблицы отмечает отчёт изменённым</summary>
+        public static void MarkChanged(BaseGrid grid)
+        {
+            var report = grid.Root as Report;
+            if (report != null) report.ReportChange = true;
         }
 
         /// <summary>Data таблицы с постоянными строками: надписи - подписи ячеек, остальное пусто</summary>
