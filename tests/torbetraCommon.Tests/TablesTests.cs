@@ -128,6 +128,39 @@ namespace torbetra.Common.Tests
             Assert.Equal(DBNull.Value, grid.Data.Rows[0][1]);
         }
 
+        [Fact]
+        public void Job3a_AClearedFixedTableKeepsItsRowsAndCaptionsAndIsSaved()
+        {
+            string saved = Path.Combine(TempDir(), "очищено.xtdd");
+            using (var answers = new Answers())
+            {
+                var view = Start(SaveReport(SampleModel.Filled(), TempDir()), "Показатели");
+                Menu(view, "Очистить лист");
+                Assert.Equal(3, SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей").gc.RowCount);
+                answers.Paths.Enqueue(saved);
+                Menu(view, "Сохранить как...");
+                view.Close();
+            }
+            var grid = SampleModel.Get<Grid>(new XtddSerializer().Deserialize(saved, (EditorMediator)null), "ТаблицаПоказателей");
+            Assert.Equal(new object[] { "Выручка", "Расходы", "Итого" }, grid.Data.Rows.Cast<DataRow>().Select(r => r[0]));
+            Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, grid.Data.Rows.Cast<DataRow>().Select(r => r[1]).Take(2));
+        }
+
+        [Fact]
+        public void Job3_TheInsurerPageUnderAMetaControlFollowsTheOrganizationKindInTheTree()
+        {
+            var view = Start(SaveReport(Fresh(), TempDir()), "Титул");
+            var node = SampleModel.Get<Page>(view.Report, "СведенияСтраховщика").tlItem;
+            var kind = (DevExpress.XtraEditors.ComboBoxEdit)ModalAnswers.All(view.GetPage(view.CurrentPage)).OfType<torbetraBaseEdit>().Single(e => e.Name == "ВидОрганизации").Editor;
+            var items = kind.Properties.Items.Cast<torbetraComboBoxItem>().ToList();
+            Assert.False(node.Visible);
+            kind.EditValue = items.Single(i => i.ID == "2");
+            Assert.True(node.Visible);
+            kind.EditValue = items.First(i => i.ID != "2");
+            Assert.False(node.Visible);
+            view.Close();
+        }
+
         /// <summary>A click on the table's cell: it becomes current and the table takes the focus</summary>
         private static Action Click(DataGridView gc, int column, int row) => () =>
         {

@@ -71,6 +71,14 @@ namespace torbetra.Common.ControlModel
             return Children.Concat(Columns).Concat(Rows).Concat(Rows.SelectMany(r => r.Cells));
         }
 
+        /// <summary>Очищаются значения ячеек; строки и подписи (ячейки-надписи) остаются</summary>
+        public override void ClearProperty()
+        {
+            for (int r = 0; Data != null && r < Rows.Count && r < Data.Rows.Count; r++)
+                for (int c = 0; c < Rows[r].Cells.Count && c < Data.Columns.Count; c++)
+                    if (Rows[r].Cells[c].Type != GridCellType.Label) Data.Rows[r][c] = DBNull.Value;
+        }
+
         /// <summary>
         /// Копия таблицы со своими колонками, строками, ячейками и данными
         /// </summary>

@@ -184,10 +184,15 @@ namespace torbetra.Common.View
                     meta.Panel = metaFlow;
                     flow.Controls.Add(metaFlow);
                     AddEditors(metaFlow, meta.Children, unsubscribe);
-                    metaFlow.Visible = meta.Visible;
+                    Action follow = () =>
+                    {
+                        metaFlow.Visible = meta.Visible;
+                        foreach (var page in meta.Children.OfType<Page>().Where(p => p.tlItem != null)) page.tlItem.Visible = meta.Visible;
+                    };
+                    follow();
                     PropertyChangedEventHandler visibleChanged = (s, e) =>
                     {
-                        if (e.PropertyName == "Visible") metaFlow.Visible = meta.Visible;
+                        if (e.PropertyName == "Visible") follow();
                     };
                     meta.PropertyChanged += visibleChanged;
                     unsubscribe.Add(() => meta.PropertyChanged -= visibleChanged);
