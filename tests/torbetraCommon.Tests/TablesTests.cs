@@ -82,6 +82,92 @@ namespace torbetra.Common.Tests
             Assert.Equal("примечание", ((GridAddedRow)metaCopy.Tables[1]).Data.Rows[0][0]);
         }
 
+        [Fact]
+        public void Job3_ValuesTypedIntoAFixedTableAreCommittedWithEnterAndSavedWithTheirTotal()
+        {
+            string saved = Path.Combine(TempDir(), "введено.xtdd");
+            using (var answers = new Answers())
+            {
+                var view = Start(SaveReport(Fresh(), TempDir()), "Показатели");
+                var gc = SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей").gc;
+                EditorWindows.Run(view, Click(gc, 1, 0), "1000,5{ENTER}400,25{ENTER}",
+                    (Action)(() => Assert.Equal(new System.Drawing.Point(1, 2), gc.CurrentCellAddress)),
+                    (Action)(() => answers.Paths.Enqueue(saved)), (Action)(() => Menu(view, "Сохранить как...")));
+            }
+            var grid = SampleModel.Get<Grid>(new XtddSerializer().Deserialize(saved, (EditorMediator)null), "ТаблицаПоказателей");
+            Assert.Equal(new object[] { "1000,5", "400,25", "1400,75" }, grid.Data.Rows.Cast<DataRow>().Select(r => r[1]));
+        }
+
+        [Fact]
+        public void Job3_ARowAddedToWorkersIsTypedCellByCellAndTheEnabledSaveWritesIt()
+        {
+            string dir = TempDir();
+            string saved = Path.Combine(dir, "работники.xtdd");
+            bool saveEnabled = false;
+            using (var answers = new Answers())
+            {
+                var view = Start(SaveReport(Fresh(), dir), "Показатели");
+                var rows = Editor<torbetraGridAddedRow>(view, view.CurrentPage);
+                EditorWindows.Run(view, (Action)(() => ModalAnswers.All(rows).OfType<Button>().First(b => b.Text == "Добавить строку").PerformClick()),
+                    Click(rows.model.gc, 0, 0), "Ivanov{TAB}17.05.1980{TAB}55000,5{TAB}12{ENTER}",
+                    (Action)(() => saveEnabled = view.SaveButton.Enabled), (Action)(() => answers.Paths.Enqueue(saved)), (Action)(() => view.SaveButton.PerformClick()));
+            }
+            Assert.True(saveEnabled);
+            var people = SampleModel.Get<GridAddedRow>(new XtddSerializer().Deserialize(saved, (EditorMediator)null), "ТаблицаРаботников");
+            Assert.Equal(new object[] { "Ivanov", new DateTime(1980, 5, 17), 55000.5, 12L, DBNull.Value, DBNull.Value }, people.Data.Rows.Cast<DataRow>().Single().ItemArray);
+        }
+
+        [Fact]
+        public void Job3_ANonNumberTypedIntoADoubleCellIsRefused()
+        {
+            var view = Start(SaveReport(Fresh(), TempDir()), "Показатели");
+            var grid = SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей");
+            bool editing = false;
+            EditorWindows.Run(view, Click(grid.gc, 1, 0), "abc{ENTER}", (Action)(() => editing = grid.gc.IsCurrentCellInEditMode), "{ESC}");
+            Assert.True(editing);
+            Assert.Equal(DBNull.Value, grid.Data.Rows[0][1]);
+        }
+
+        [Fact]
+        public void Job3a_AClearedFixedTableKeepsItsRowsAndCaptionsAndIsSaved()
+        {
+            string saved = Path.Combine(TempDir(), "очищено.xtdd");
+            using (var answers = new Answers())
+            {
+                var view = Start(SaveReport(SampleModel.Filled(), TempDir()), "Показатели");
+                Menu(view, "Очистить лист");
+                Assert.Equal(3, SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей").gc.RowCount);
+                answers.Paths.Enqueue(saved);
+                Menu(view, "Сохранить как...");
+                view.Close();
+            }
+            var grid = SampleModel.Get<Grid>(new XtddSerializer().Deserialize(saved, (EditorMediator)null), "ТаблицаПоказателей");
+            Assert.Equal(new object[] { "Выручка", "Расходы", "Итого" }, grid.Data.Rows.Cast<DataRow>().Select(r => r[0]));
+            Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, grid.Data.Rows.Cast<DataRow>().Select(r => r[1]).Take(2));
+        }
+
+        [Fact]
+        public void Job3_TheInsurerPageUnderAMetaControlFollowsTheOrganizationKindInTheTree()
+        {
+            var view = Start(SaveReport(Fresh(), TempDir()), "Титул");
+            var node = SampleModel.Get<Page>(view.Report, "СведенияСтраховщика").tlItem;
+            var kind = (DevExpress.XtraEditors.ComboBoxEdit)ModalAnswers.All(view.GetPage(view.CurrentPage)).OfType<torbetraBaseEdit>().Single(e => e.Name == "ВидОрганизации").Editor;
+            var items = kind.Properties.Items.Cast<torbetraComboBoxItem>().ToList();
+            Assert.False(node.Visible);
+            kind.EditValue = items.Single(i => i.ID == "2");
+            Assert.True(node.Visible);
+            kind.EditValue = items.First(i => i.ID != "2");
+            Assert.False(node.Visible);
+            view.Close();
+        }
+
+        /// <summary>A click on the table's cell: it becomes current and the table takes the focus</summary>
+        private static Action Click(DataGridView gc, int column, int row) => () =>
+        {
+            gc.CurrentCell = gc[column, row];
+            gc.Focus();
+        };
+
         /// <summary>The table editor the window placed on the page</summary>
         private static T Editor<T>(EditorView view, Page page) where T : System.Windows.Forms.Control
         {
