@@ -149,7 +149,9 @@ namespace torbetra.Common.Tests
         [Fact]
         public void Job3_TheInsurerPageUnderAMetaControlFollowsTheOrganizationKindInTheTree()
         {
-            var view = Start(SaveReport(Fresh(), TempDir()), "Титул");
+            var view = Start(null, null);
+            using (new Dialogs()) Menu(view, "Создать");
+            view.ShowPage(SampleModel.Get<Page>(view.Report, "Титул"));
             var node = SampleModel.Get<Page>(view.Report, "СведенияСтраховщика").tlItem;
             var kind = (DevExpress.XtraEditors.ComboBoxEdit)ModalAnswers.All(view.GetPage(view.CurrentPage)).OfType<torbetraBaseEdit>().Single(e => e.Name == "ВидОрганизации").Editor;
             var items = kind.Properties.Items.Cast<torbetraComboBoxItem>().ToList();
@@ -367,9 +369,9 @@ namespace torbetra.Common.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "tables_tests_config_" + System.Diagnostics.Process.GetCurrentProcess().Id));
             AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
             AppGlobal.Instance.Config.Save();
-            var view = EditorApp.Start(new[] { file });
+            var view = EditorApp.Start(file == null ? new string[0] : new[] { file });
             view.Show();
-            view.ShowPage(SampleModel.Get<Page>(view.Report, page));
+            if (page != null) view.ShowPage(SampleModel.Get<Page>(view.Report, page));
             return view;
         }
 

@@ -454,6 +454,8 @@ namespace torbetra.Common.Mediator
                     foreach (var control2 in control.Children)
                     {
                         CreateTreeListControl(control2, parentNode, IsDesigner);
+                        // страница скрытого MetaConrol скрыта и в дереве
+                        if (control2 is Page && control2.tlItem != null && !(control as MetaConrol).Visible) control2.tlItem.Visible = false;
                     }
                 }
                 if (IsDesigner)
