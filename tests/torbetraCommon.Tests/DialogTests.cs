@@ -210,8 +210,9 @@ namespace torbetra.Common.Tests
             {
                 WhenOpen<Organization>(f =>
                 {
-                    Find<DataGridView>(f, "grid").Rows.Add("Председатель", "Смирнова А.В.");
-                    Find<Button>(f, "btnOk").PerformClick();
+                    Find<DataGridView>(f, "grid").Rows.Add("Руководитель", "Смирнова А.В.");
+                    Find<DataGridView>(f, "grid").Rows.Add("Телефон", "+7 495 111-22-33");
+                    ModalAnswers.All(f).OfType<Button>().Single(b => b.Text == "Сохранить").PerformClick();
                 });
                 Menu(view, "Сервис", "Данные организации...");
 
@@ -219,13 +220,12 @@ namespace torbetra.Common.Tests
                 WithModelsPath(SampleModel.Dir, () =>
                 {
                     var printed = Start(PrintingAnswers.FilledFile());
-                    printed.Report.PrintingForm.PrintItems.Add(new PrintItem { ItemType = PrintItemType.Template, TextTemplate = "Председатель правления: {0}", Values = new[] { "#Председатель" }, TextSize = 10 });
                     using (var answers = new PrintingAnswers())
                     {
                         string pdf = PrintingAnswers.Temp(".pdf");
                         answers.Files.Enqueue(pdf);
                         Menu(printed, "Файл", "Экспорт в PDF...");
-                        Assert.Contains("Председатель правления: Смирнова А.В.", PrintingAnswers.PdfText(pdf));
+                        Assert.Contains("Руководитель: Смирнова А.В., телефон: +7 495 111-22-33", PrintingAnswers.PdfText(pdf));
                     }
                 });
             }

@@ -55,7 +55,7 @@ namespace torbetra.Common.Tests
             Assert.Same(view, EditorApp.MainView);
 
             var opened = Start(PrintingAnswers.FilledFile());
-            Assert.Equal("ООО \"Пример\"", Get<SimpleEdit>(opened, "НаименованиеОрганизации").EditValue);
+            Assert.Equal("ООО \"Пример\"", Get<SimpleEdit>(opened, "ПолноеНаименованиеОрганизации").EditValue);
             Assert.Same(opened.Report, opened.CurrentPage);
             Assert.True(opened.GetPage(opened.Report).Visible);
             Assert.Empty(dialogs.Messages);
@@ -82,11 +82,11 @@ namespace torbetra.Common.Tests
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
             Assert.True(view.GetPage(Get<Page>(view, "Титул")).Visible);
 
-            Type(view, "НаименованиеОрганизации", "ООО Ромашка");
+            Type(view, "ПолноеНаименованиеОрганизации", "ООО Ромашка");
             Type(view, "ОтчетнаяДата", "30.09.2026");
             Type(view, "КоличествоРаботников", "25");
             Type(view, "СуммаАктивов", "1234,5");
-            Assert.Equal("ООО Ромашка", Get<SimpleEdit>(view, "НаименованиеОрганизации").EditValue);
+            Assert.Equal("ООО Ромашка", Get<SimpleEdit>(view, "ПолноеНаименованиеОрганизации").EditValue);
             Assert.Equal(new DateTime(2026, 9, 30), Get<SimpleEdit>(view, "ОтчетнаяДата").EditValue);
             Assert.Equal(25L, Get<SimpleEdit>(view, "КоличествоРаботников").EditValue);
             Assert.Equal(1234.5, Get<SimpleEdit>(view, "СуммаАктивов").EditValue);
@@ -101,9 +101,9 @@ namespace torbetra.Common.Tests
             Assert.Equal(true, Get<SimpleEdit>(view, "ЯвляетсяЭмитентом").EditValue);
             Assert.True(issuer.Panel.Visible);
 
-            var combo = (ComboBoxEdit)((torbetraBaseEdit)EditorOf(view, "ВидОрганизации")).Editor;
+            var combo = (ComboBoxEdit)((torbetraBaseEdit)EditorOf(view, "ВидОтчитывающейсяОрганизации")).Editor;
             combo.EditValue = combo.Properties.Items.Cast<torbetraComboBoxItem>().Single(i => i.ID == "2");
-            Assert.Equal("2", ((torbetraComboBoxItem)Get<ComboBox>(view, "ВидОрганизации").EditValue).ID);
+            Assert.Equal("2", ((torbetraComboBoxItem)Get<ComboBox>(view, "ВидОтчитывающейсяОрганизации").EditValue).ID);
             Assert.True(Get<MetaConrol>(view, "БлокСтраховщика").Visible);
 
             view.tlControls.FocusedNode = Get<Page>(view, "Примечания").tlItem;
@@ -112,8 +112,8 @@ namespace torbetra.Common.Tests
             Assert.Equal("строка", Get<MemoEdit>(view, "Комментарий").EditValue);
             Assert.Equal("пояснение", Get<SimpleRichEdit>(view, "Пояснения").EditValue);
 
-            Get<SimpleEdit>(view, "ИНН").EditValue = "7707083893";
-            Assert.Equal("7707083893", ((torbetraBaseEdit)EditorOf(view, "ИНН")).Editor.EditValue);
+            Get<SimpleEdit>(view, "ИНН1").EditValue = "7707083893";
+            Assert.Equal("7707083893", ((torbetraBaseEdit)EditorOf(view, "ИНН1")).Editor.EditValue);
         }
 
         [Fact]
@@ -126,8 +126,8 @@ namespace torbetra.Common.Tests
 
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
             Menu(view, "Лист", "Очистить лист");
-            Assert.Equal("", Get<SimpleEdit>(view, "НаименованиеОрганизации").Text);
-            Assert.Equal("", ((torbetraBaseEdit)EditorOf(view, "НаименованиеОрганизации")).Editor.Text);
+            Assert.Equal("", Get<SimpleEdit>(view, "ПолноеНаименованиеОрганизации").Text);
+            Assert.Equal("", ((torbetraBaseEdit)EditorOf(view, "ПолноеНаименованиеОрганизации")).Editor.Text);
             Assert.True(view.GetPage(Get<Page>(view, "Титул")).Visible);
             Assert.NotNull(Get<Page>(view, "Примечания").tlItem.TreeList());
             Assert.True(view.SaveButton.Enabled);
@@ -143,7 +143,7 @@ namespace torbetra.Common.Tests
             Assert.Equal("ОтчетПример", view.Report.Name);
             Assert.Equal(new DateTime(2026, 9, 30), Get<SimpleEdit>(view, "ОтчетнаяДата").EditValue);
             Assert.Equal("30.09.2026", ((torbetraBaseEdit)EditorOf(view, "ОтчетнаяДата")).Editor.Text);
-            Assert.Equal("Страховая организация", ((torbetraBaseEdit)EditorOf(view, "ВидОрганизации")).Editor.Text);
+            Assert.Equal("Страховая организация", ((torbetraBaseEdit)EditorOf(view, "ВидОтчитывающейсяОрганизации")).Editor.Text);
             Assert.False(view.SaveButton.Enabled);
         }
 
@@ -153,7 +153,7 @@ namespace torbetra.Common.Tests
             var view = NewReport();
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
             Type(view, "ОтчетнаяДата", "30.09.2026");
-            Type(view, "НаименованиеОрганизации", "ООО Ромашка");
+            Type(view, "ПолноеНаименованиеОрганизации", "ООО Ромашка");
             string file = PrintingAnswers.Temp(".xtdd");
             dialogs.Files.Enqueue(file);
             dialogs.Answer = DialogResult.Yes; // "Все равно продолжить?"
@@ -206,7 +206,7 @@ namespace torbetra.Common.Tests
         [Fact]
         public void CheckOfTheWholeReportShowsTheFirstErrorsPage()
         {
-            var view = Start(PrintingAnswers.FilledFile(r => SampleModel.Get<SimpleEdit>(r, "НаименованиеОрганизации").EditValue = null));
+            var view = Start(PrintingAnswers.FilledFile(r => SampleModel.Get<SimpleEdit>(r, "ПолноеНаименованиеОрганизации").EditValue = null));
             var notes = Get<Page>(view, "Примечания");
             view.tlControls.FocusedNode = notes.tlItem;
             Menu(view, "Проверка", "Проверить текущий лист");
@@ -225,13 +225,13 @@ namespace torbetra.Common.Tests
             string file = PrintingAnswers.FilledFile();
             var view = Start(file);
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
-            Type(view, "НаименованиеОрганизации", "ООО Ромашка");
+            Type(view, "ПолноеНаименованиеОрганизации", "ООО Ромашка");
             dialogs.Files.Enqueue(file);
             view.SaveButton.PerformClick();
             Assert.False(view.Report.ReportChange);
             Assert.False(view.SaveButton.Enabled);
 
-            Type(view, "НаименованиеОрганизации", "ООО Лютик");
+            Type(view, "ПолноеНаименованиеОрганизации", "ООО Лютик");
             Assert.True(view.SaveButton.Enabled);
             view.SaveButton.PerformClick();
 

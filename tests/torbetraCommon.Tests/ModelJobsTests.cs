@@ -51,13 +51,13 @@ namespace torbetra.Common.Tests
 
             Assert.NotNull(copy);
             Assert.Equal(new DateTime(2026, 9, 30), copy.Get<SimpleEdit>("ОтчетнаяДата").EditValue);
-            Assert.Equal("ООО \"Пример\"", copy.Get<SimpleEdit>("НаименованиеОрганизации").EditValue);
-            Assert.Equal("7707083893", copy.Get<SimpleEdit>("ИНН").EditValue);
+            Assert.Equal("ООО \"Пример\"", copy.Get<SimpleEdit>("ПолноеНаименованиеОрганизации").EditValue);
+            Assert.Equal("7707083893", copy.Get<SimpleEdit>("ИНН1").EditValue);
             Assert.Equal(25L, copy.Get<SimpleEdit>("КоличествоРаботников").EditValue);
             Assert.Equal(1234.5, copy.Get<SimpleEdit>("СуммаАктивов").EditValue);
             Assert.Equal(true, copy.Get<SimpleEdit>("ЯвляетсяЭмитентом").EditValue);
             Assert.Equal("ПАО Биржа", copy.Get<SimpleEdit>("НаименованиеОргТорг").EditValue);
-            Assert.Equal("2", ((torbetraComboBoxItem)copy.Get<ComboBox>("ВидОрганизации").EditValue).ID);
+            Assert.Equal("2", ((torbetraComboBoxItem)copy.Get<ComboBox>("ВидОтчитывающейсяОрганизации").EditValue).ID);
             Assert.Equal("3947", copy.Get<SimpleEdit>("РегНомерСтраховщика").EditValue);
             Assert.Equal("Первая строка\r\nВторая строка", copy.Get<MemoEdit>("Комментарий").EditValue);
             Assert.Equal("Пояснения к отчёту", copy.Get<SimpleRichEdit>("Пояснения").EditValue.ToString().Trim());
@@ -91,8 +91,8 @@ namespace torbetra.Common.Tests
             XtddSerializer.config = fresh.SerialaizerConfig;
             new XtddSerializer().Deserialize(file, fresh.Get<Page>("Титул"));
 
-            Assert.Equal("ООО \"Пример\"", fresh.Get<SimpleEdit>("НаименованиеОрганизации").EditValue);
-            Assert.Equal("1027700132195", fresh.Get<SimpleEdit>("ОГРН").EditValue);
+            Assert.Equal("ООО \"Пример\"", fresh.Get<SimpleEdit>("ПолноеНаименованиеОрганизации").EditValue);
+            Assert.Equal("1027700132195", fresh.Get<SimpleEdit>("ОГРН1").EditValue);
             Assert.Equal("Первая строка\r\nВторая строка", fresh.Get<MemoEdit>("Комментарий").EditValue);
             Assert.Null(fresh.Get<SimpleEdit>("РегНомерСтраховщика").EditValue);
         }
@@ -113,7 +113,7 @@ namespace torbetra.Common.Tests
             xml.MoveToContent();
             reader.Deserialize(xml, older, file);
 
-            Assert.Equal("7707083893", older.Get<SimpleEdit>("ИНН").EditValue);
+            Assert.Equal("7707083893", older.Get<SimpleEdit>("ИНН1").EditValue);
             Assert.Equal(true, older.Get<SimpleEdit>("ЯвляетсяЭмитентом").EditValue);
             Assert.Equal("Филиал в Твери", older.Get<SimpleEdit>("НаименованиеФилиала$1").EditValue);
             Assert.Equal(2, older.Get<GridAddedRow>("ТаблицаРаботников").Data.Rows.Count);
@@ -126,7 +126,7 @@ namespace torbetra.Common.Tests
             var report = SampleModel.Filled();
             EditorMediator.dependantControls.Init(report);
 
-            report.Get<SimpleEdit>("НаименованиеОрганизации").EditValue = "АО \"Новое\"";
+            report.Get<SimpleEdit>("ПолноеНаименованиеОрганизации").EditValue = "АО \"Новое\"";
 
             Assert.Equal("АО \"Новое\"", report.Get<SimpleEdit>("НаименованиеДляПодписи").EditValue);
         }

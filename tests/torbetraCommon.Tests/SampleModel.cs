@@ -57,15 +57,15 @@ namespace torbetra.Common.Tests
             ShowPages(r);
 
             Get<SimpleEdit>(r, "ОтчетнаяДата").EditValue = new DateTime(2026, 9, 30);
-            Get<SimpleEdit>(r, "НаименованиеОрганизации").EditValue = "ООО \"Пример\"";
-            Get<SimpleEdit>(r, "ИНН").EditValue = "7707083893";
-            Get<SimpleEdit>(r, "ОГРН").EditValue = "1027700132195";
+            Get<SimpleEdit>(r, "ПолноеНаименованиеОрганизации").EditValue = "ООО \"Пример\"";
+            Get<SimpleEdit>(r, "ИНН1").EditValue = "7707083893";
+            Get<SimpleEdit>(r, "ОГРН1").EditValue = "1027700132195";
             Get<SimpleEdit>(r, "ОКАТО").EditValue = "45286555000";
             Get<SimpleEdit>(r, "КоличествоРаботников").EditValue = 25L;
             Get<SimpleEdit>(r, "СуммаАктивов").EditValue = 1234.5;
             Get<SimpleEdit>(r, "ЯвляетсяЭмитентом").EditValue = true;
             Get<SimpleEdit>(r, "НаименованиеОргТорг").EditValue = "ПАО Биржа";
-            Get<ComboBox>(r, "ВидОрганизации").EditValue = new torbetraComboBoxItem { ID = "2", Name = "Страховая организация" };
+            Get<ComboBox>(r, "ВидОтчитывающейсяОрганизации").EditValue = new torbetraComboBoxItem { ID = "2", Name = "Страховая организация" };
             Get<SimpleEdit>(r, "РегНомерСтраховщика").EditValue = "3947";
             Get<MemoEdit>(r, "Комментарий").EditValue = "Первая строка\r\nВторая строка";
             Get<SimpleRichEdit>(r, "Пояснения").EditValue = "Пояснения к отчёту";

@@ -38,20 +38,20 @@ namespace torbetra.Common.Tests
             Register(report);
             Assert.Empty(Errors(report));
 
-            report.Get<SimpleEdit>("НаименованиеОрганизации").EditValue = null;
-            report.Get<SimpleEdit>("ИНН").EditValue = "7707083894";
-            report.Get<SimpleEdit>("ОГРН").EditValue = "1027700132194";
+            report.Get<SimpleEdit>("ПолноеНаименованиеОрганизации").EditValue = null;
+            report.Get<SimpleEdit>("ИНН1").EditValue = "7707083894";
+            report.Get<SimpleEdit>("ОГРН1").EditValue = "1027700132194";
             report.Get<SimpleEdit>("ОКАТО").EditValue = "000";
             report.Get<SimpleEdit>("КоличествоРаботников").EditValue = 123456L;
-            report.Get<ComboBox>("ВидОрганизации").EditValue = null;
+            report.Get<ComboBox>("ВидОтчитывающейсяОрганизации").EditValue = null;
             var errors = Errors(report);
 
-            Assert.Equal(EmptyValidationItem.ErrorText, errors["НаименованиеОрганизации"]);
-            Assert.Equal("ИНН указан неверно", errors["ИНН"]);
-            Assert.Equal("ОГРН указан неверно!", errors["ОГРН"]);
+            Assert.Equal(EmptyValidationItem.ErrorText, errors["ПолноеНаименованиеОрганизации"]);
+            Assert.Equal("ИНН указан неверно", errors["ИНН1"]);
+            Assert.Equal("ОГРН указан неверно!", errors["ОГРН1"]);
             Assert.Equal("ОКАТО указан неверно!", errors["ОКАТО"]);
             Assert.Equal("Количество работников - не более 5 цифр", errors["КоличествоРаботников"]);
-            Assert.Equal("Значение должно быть установлено ComboBox", errors["ВидОрганизации"]);
+            Assert.Equal("Значение должно быть установлено ComboBox", errors["ВидОтчитывающейсяОрганизации"]);
             Assert.Equal(6, errors.Count);
         }
 

@@ -174,7 +174,7 @@ namespace torbetra.Common.ControlModel
         }
 
         /// <summary>
-        /// Текст значения
+        /// Текст значения (у значения справочника - его код)
         /// </summary>
         [Browsable(false)]
         public virtual string Text
@@ -184,8 +184,7 @@ namespace torbetra.Common.ControlModel
                 object value = EditValue;
                 if (value == null || value == DBNull.Value) return string.Empty;
                 if (value is DateTime) return ((DateTime)value).ToString("dd.MM.yyyy");
-                if (value is DictionaryListItem) return (value as DictionaryListItem).Description ?? string.Empty;
-                return value.ToString();
+                return ReportUtils.GetValueCode(value) ?? string.Empty;
             }
         }
 
