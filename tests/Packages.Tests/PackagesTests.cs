@@ -90,7 +90,7 @@ namespace torbetra.Packages.Tests
         {
             string file = Path.Combine(dir, name);
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<av:ОтчетПример appVersion=\"1.0\" xmlns:av=\"urn:torbetra:anketa:ОтчетПример\">" +
-                "<av:Титул><av:ОтчетнаяДата>2026-09-30</av:ОтчетнаяДата><av:ИНН>7707083893</av:ИНН></av:Титул></av:ОтчетПример>");
+                "<av:Титул><av:ОтчетнаяДата>2026-09-30</av:ОтчетнаяДата><av:ИНН1>7707083893</av:ИНН1></av:Титул></av:ОтчетПример>");
             return file;
         }
 
