@@ -182,6 +182,59 @@ namespace torbetra.Common.Tests
             Assert.Same(filled.Report, filled.CurrentPage);
         }
 
+        /// <summary>The check protocol written from the window's menu, read back from its PDF</summary>
+        private static string Protocol(EditorView view)
+        {
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            Menu(view, "Протокол проверки (PDF)");
+            return PrintingAnswers.PdfText(new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.pdf").Where(f => f.LastWriteTime >= start)
+                .OrderByDescending(f => f.LastWriteTime).First().FullName);
+        }
+
+        /// <summary>The numbers of the controls the protocol does not find right</summary>
+        private static int[] Failed(string protocol) =>
+            Enumerable.Range(1, 13).Where(i => !System.Text.RegularExpressions.Regex.IsMatch(protocol, "Контроль " + i + @"\.\W*Верно\.")).ToArray();
+
+        [Fact]
+        public void Job7_CheckProtocolOfANewReportNamesItsWrongControls()
+        {
+            var view = NewReport();
+            var report = view.Report;
+            view.ShowPage(Get<Page>(view, "Титул"));
+            foreach (var name in new[] { "РегНомерСопроводПисьма", "ПолноеНаименованиеОрганизации", "МестонахождениеОрганизации", "АдресСайтаОрганизации",
+                "ФИОРуковод", "ДолжностьРуковод", "ФИООтветственногоЛица", "ДолжностьОтветственногоЛица", "КонтактТелОтветстЛица", "АдресЭлПочты",
+                "НаименАудитОрг", "НаименованиеСРОАудит", "ФамилияИнициалыАудит", "НомерКвалАтт", "МнениеАудит", "АдресСтраницыСайтаОрг", "ОрганизацияМатеринскоеПредпр" })
+                Get<SimpleEdit>(view, name).EditValue = "Заполнено";
+            Get<SimpleEdit>(view, "ОГРН1").EditValue = "1027700132195";
+            Get<SimpleEdit>(view, "ИНН1").EditValue = "7707083893";
+            Get<SimpleEdit>(view, "ОГРН2").EditValue = "1027700132195";
+            Get<SimpleEdit>(view, "РегистрНомерЗаписиАудитОрг").EditValue = "12345678901";
+            Get<SimpleEdit>(view, "ДатаСопроводительногоПисьма").EditValue = new DateTime(2026, 10, 1);
+            Get<SimpleEdit>(view, "ОтчетнаяДата").EditValue = new DateTime(2026, 9, 30);
+            Get<SimpleEdit>(view, "ДатаПодписанияОтчетности").EditValue = new DateTime(2026, 10, 5);
+            Get<SimpleEdit>(view, "ДатаАудитЗакл").EditValue = new DateTime(2026, 10, 10);
+            Get<SimpleEdit>(view, "ДатаПредставленияУчастникам").EditValue = new DateTime(2026, 10, 15);
+            Get<ComboBox>(view, "ВидОтчитывающейсяОрганизации").EditValue = new torbetraComboBoxItem { ID = "1", Name = "Кредитная организация" };
+            Get<GridAddedRow>(view, "Таблица_СоставОтчетности").Data.Rows.Add("Отчёт");
+            ((GridAddedRow)Get<MetaGrid>(view, "Таблица_ИнфОргГрупп").Tables[1]).Data.Rows.Add("1", "2", "3", "4", "5", "6", "", "кредитная организация");
+
+            string right = Protocol(view);
+            Assert.Contains("Протокол проверки контрольных соотношений", right);
+            Assert.True(Failed(right).Length == 0, right);
+
+            Get<SimpleEdit>(view, "ОГРН1").EditValue = "1027700132194";
+            Get<SimpleEdit>(view, "ИНН1").EditValue = "7707083890";
+            Get<SimpleEdit>(view, "ФИОРуковод").EditValue = null;
+            Get<SimpleEdit>(view, "ДатаПодписанияОтчетности").EditValue = new DateTime(2026, 9, 1);
+            Get<SimpleEdit>(view, "ДатаАудитЗакл").EditValue = new DateTime(2026, 9, 2);
+            Get<SimpleEdit>(view, "ДатаПредставленияУчастникам").EditValue = new DateTime(2026, 9, 3);
+
+            string wrong = Protocol(view);
+            Assert.Equal(new[] { 1, 3, 4, 6 }, Failed(wrong));
+            Assert.Contains("В строке 7 неверно указан ОГРН.", wrong);
+            Assert.Contains("В строке 8 неверно указан ИНН.", wrong);
+        }
+
         [Fact]
         public void Job26_AnUnreadableFileIsShownInTheErrorForm()
         {

@@ -1,4 +1,4 @@
-// Jobs 7, 8, 9 through the window's menu as the program's start joins it (EditorApp.Start), then the
+// Jobs 8, 9 through the window's menu as the program's start joins it (EditorApp.Start), then the
 // print template's branches of the sample model and FormatDoubleForPrint.
 using System;
 using System.Collections.Generic;
@@ -37,22 +37,6 @@ namespace torbetra.Common.Tests
             Menu(view, item);
             Assert.True(File.Exists(file), string.Join("; ", answers.Messages));
             return file;
-        }
-
-        [Fact]
-        public void Job7_CheckProtocolIsWrittenAsPdf()
-        {
-            var view = Open();
-            DateTime start = DateTime.Now.AddSeconds(-1);
-
-            Menu(view, "Протокол проверки (PDF)");
-
-            string pdf = new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.pdf").Where(f => f.LastWriteTime >= start)
-                .OrderByDescending(f => f.LastWriteTime).First().FullName;
-            string text = PrintingAnswers.PdfText(pdf);
-            Assert.Contains("Протокол проверки контрольных соотношений", text);
-            Assert.Contains("Контроль 13.", text);
-            Assert.Contains("Верно.", text);
         }
 
         [Fact]

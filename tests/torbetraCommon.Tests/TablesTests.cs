@@ -153,7 +153,7 @@ namespace torbetra.Common.Tests
             using (new Dialogs()) Menu(view, "Создать");
             view.ShowPage(SampleModel.Get<Page>(view.Report, "Титул"));
             var node = SampleModel.Get<Page>(view.Report, "СведенияСтраховщика").tlItem;
-            var kind = (DevExpress.XtraEditors.ComboBoxEdit)ModalAnswers.All(view.GetPage(view.CurrentPage)).OfType<torbetraBaseEdit>().Single(e => e.Name == "ВидОрганизации").Editor;
+            var kind = (DevExpress.XtraEditors.ComboBoxEdit)ModalAnswers.All(view.GetPage(view.CurrentPage)).OfType<torbetraBaseEdit>().Single(e => e.Name == "ВидОтчитывающейсяОрганизации").Editor;
             var items = kind.Properties.Items.Cast<torbetraComboBoxItem>().ToList();
             Assert.False(node.Visible);
             kind.EditValue = items.Single(i => i.ID == "2");

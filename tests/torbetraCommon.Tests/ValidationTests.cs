@@ -133,25 +133,5 @@ namespace torbetra.Common.Tests
             mask.Mask = @"^\d+$";
             Assert.Equal("Пользовательский", mask.MaskType);
         }
-
-        [Fact]
-        public void ProtocolOfControlRatios()
-        {
-            var controls = new List<BaseControl>
-            {
-                new SimpleEdit { Name = "ОГРН1", EditValue = "1027700132195" },
-                new SimpleEdit { Name = "ИНН1", EditValue = "7707083894" },
-                new SimpleEdit { Name = "РегистрНомерЗаписиАудитОрг", EditValue = "12345678901" },
-                new SimpleEdit { Name = "ОрганизацияМатеринскоеПредпр" },
-            };
-
-            string protocol = ProtoValidator.ProcessReport(controls);
-
-            Assert.Contains("Протокол проверки контрольных соотношений", protocol);
-            Assert.Contains("║Контроль 3. ║Верно.", protocol);
-            Assert.Contains("║Контроль 4. ║В строке 8 неверно указан ИНН.", protocol);
-            Assert.Contains("║Контроль 9. ║Верно.", protocol);
-            Assert.Contains("║Контроль 12.║Верно.", protocol);
-        }
     }
 }
