@@ -199,7 +199,6 @@ namespace torbetra.Common.Tests
         public void Job7_CheckProtocolOfANewReportNamesItsWrongControls()
         {
             var view = NewReport();
-            var report = view.Report;
             view.ShowPage(Get<Page>(view, "Титул"));
             foreach (var name in new[] { "РегНомерСопроводПисьма", "ПолноеНаименованиеОрганизации", "МестонахождениеОрганизации", "АдресСайтаОрганизации",
                 "ФИОРуковод", "ДолжностьРуковод", "ФИООтветственногоЛица", "ДолжностьОтветственногоЛица", "КонтактТелОтветстЛица", "АдресЭлПочты",
