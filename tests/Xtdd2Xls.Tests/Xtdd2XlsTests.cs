@@ -33,6 +33,8 @@ namespace torbetra.Common.Tests
             Assert.Contains("Значение, тыс. руб.: 1400,75", text);
             Assert.Contains("Иванов И.И. | 1980-05-17 | 55000,5 | 12 | Да", text);
             Assert.Contains("Тула, ул. Ленина, 1", text);
+            Assert.Contains("Имя загруженного файла: уведомление.xml", text);
+            Assert.Contains("17 | 0", text);
         }
 
         [Fact]

@@ -86,6 +86,11 @@ namespace torbetra.Common.Tests
             var part2 = (GridAddedRow)meta.Tables[1];
             part2.Data = RowsData(part2);
             part2.Data.Rows.Add("примечание");
+
+            Get<SimpleEdit>(r, "ES").EditValue = "уведомление.xml";
+            var notice = Get<GridAddedRow>(r, "ERRORS_ES");
+            notice.Data = RowsData(notice);
+            notice.Data.Rows.Add("17", 0L);
             return r;
         }
 
