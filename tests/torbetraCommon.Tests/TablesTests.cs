@@ -467,7 +467,7 @@ namespace torbetra.Common.Tests
         }
 
         [Fact]
-        public void Job12_APageSavedAsASectionLoadsIntoANewReport()
+        public void Job12_APageSavedAsASectionLoadsIntoANewReportThatIsSavedToAFileOfItsOwn()
         {
             string dir = TempDir();
             string section = Path.Combine(dir, "раздел.xtdd");
@@ -478,14 +478,25 @@ namespace torbetra.Common.Tests
                 Menu(view, "Сохранить раздел...");
                 view.Close();
                 Assert.Contains("ТаблицаПоказателей", File.ReadAllText(section));
-
-                view = Start(SaveReport(Fresh(), TempDir()), "Показатели");
-                answers.Paths.Enqueue(section);
-                Menu(view, "Загрузить раздел...");
-                Assert.Equal("1400,75", SampleModel.Get<Grid>(view.Report, "ТаблицаПоказателей").Data.Rows[2][1]);
-                Assert.Equal("Петров П.П.", SampleModel.Get<GridAddedRow>(view.Report, "ТаблицаРаботников").Data.Rows[1][0]);
-                view.Close();
             }
+
+            byte[] model = File.ReadAllBytes(SampleModel.Path_);
+            var created = Start(null, null);
+            using (new Dialogs()) Menu(created, "Создать");
+            created.ShowPage(SampleModel.Get<Page>(created.Report, "Показатели"));
+            string saved = Path.Combine(dir, "новый.xtdd");
+            using (var answers = new Answers())
+            {
+                answers.Paths.Enqueue(section);
+                Menu(created, "Загрузить раздел...");
+                answers.Paths.Enqueue(saved);
+                created.SaveButton.PerformClick();
+                created.Close();
+            }
+            Assert.Equal(model, File.ReadAllBytes(SampleModel.Path_));
+            var report = new XtddSerializer().Deserialize(saved, (EditorMediator)null);
+            Assert.Equal("1400,75", SampleModel.Get<Grid>(report, "ТаблицаПоказателей").Data.Rows[2][1]);
+            Assert.Equal("Петров П.П.", SampleModel.Get<GridAddedRow>(report, "ТаблицаРаботников").Data.Rows[1][0]);
         }
 
         [Fact]

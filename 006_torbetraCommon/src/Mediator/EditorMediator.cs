@@ -370,7 +370,7 @@ namespace torbetra.Common.Mediator
                             pmanager.DisposePage(x as Common.ControlModel.Page);
                         }
                     });
-                    Report.EditorSave = true;
+                    Report.EditorSave = Report_FileName.Length > 0;
                 }
                 catch (Exception ex)
                 {
