@@ -56,7 +56,8 @@ namespace DevExpress.XtraEditors
             Properties.Changed += (s, e) => ApplyProperties();
             Height = 20;
             Controls.Add(box);
-            box.TextChanged += (s, e) => { if (!updating) base.EditValue = ParseText(box.Text); };
+            box.TextChanged += (s, e) => { object value = ParseText(box.Text); if (!updating && value != NotTaken) base.EditValue = value; };
+            box.Leave += (s, e) => { if (ParseText(box.Text) == NotTaken) { updating = true; box.Text = FormatValue(EditValue); updating = false; } };
         }
 
         public RepositoryItemTextEdit Properties { get; }
@@ -82,7 +83,10 @@ namespace DevExpress.XtraEditors
             }
         }
 
-        /// <summary>The value the typed text gives (typed editors: a number or a date; text that is none stays text).</summary>
+        /// <summary>What ParseText gives for text the editor can't hold: the value stays, the text goes back to it when the editor is left.</summary>
+        protected static readonly object NotTaken = new object();
+
+        /// <summary>The value the typed text gives (typed editors: a number or a date, else NotTaken).</summary>
         protected virtual object ParseText(string text) { return text; }
 
         /// <summary>The text shown for a value.</summary>

@@ -18,7 +18,7 @@ namespace DevExpress.XtraEditors
             DateTime date;
             if (DateTime.TryParseExact(text.Trim(), new[] { "dd.MM.yyyy", "d.M.yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return date;
-            return text;
+            return NotTaken;
         }
 
         protected override string FormatValue(object value)
@@ -43,11 +43,11 @@ namespace DevExpress.XtraEditors
             {
                 double d;
                 if (double.TryParse(t.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return d;
-                return text;
+                return NotTaken;
             }
             long l;
             if (long.TryParse(t, NumberStyles.Integer, CultureInfo.InvariantCulture, out l)) return l;
-            return text;
+            return NotTaken;
         }
 
         protected override string FormatValue(object value)

@@ -153,6 +153,8 @@ namespace torbetra.Common.Tests
             var view = NewReport();
             view.tlControls.FocusedNode = Get<Page>(view, "Титул").tlItem;
             Type(view, "ОтчетнаяДата", "30.09.2026");
+            Type(view, "ОтчетнаяДата", "31.02.2026"); // no such date, a number field takes no letters: neither is kept
+            Type(view, "СуммаАктивов", "abc");
             Type(view, "ПолноеНаименованиеОрганизации", "ООО Ромашка");
             string file = PrintingAnswers.Temp(".xtdd");
             dialogs.Files.Enqueue(file);
@@ -165,6 +167,7 @@ namespace torbetra.Common.Tests
 
             var copy = new XtddSerializer().Deserialize(file, (torbetra.Common.Mediator.EditorMediator)null);
             Assert.Equal(new DateTime(2026, 9, 30), SampleModel.Get<SimpleEdit>(copy, "ОтчетнаяДата").EditValue);
+            Assert.Null(SampleModel.Get<SimpleEdit>(copy, "СуммаАктивов").EditValue);
         }
 
         [Fact]
