@@ -82,7 +82,7 @@ namespace torbetra.Common.Tests
         }
 
         [Fact]
-        public void Job21_ModelsAreFetchedFromTheStandInAndRescanned()
+        public void Job21_AfterTheNetworkSettingsAreSavedModelsAreFetchedFromTheStandInAndRescanned()
         {
             string root = TempDir();
             string served = Path.Combine(root, "served");
@@ -93,9 +93,14 @@ namespace torbetra.Common.Tests
             var view = Start();
             try
             {
-                Settings.Default.ModelsUrl = server.Prefix + "models/";
+                // the models' address by default at the stand-in, not read yet as after a start
+                Settings.Default.Properties["ModelsUrl"].DefaultValue = server.Prefix + "models/";
+                Settings.Default.Reload();
+                WhenOpen<ProxyServerDialog>(f => Find<Button>(f, "btnOk").PerformClick());
+                Menu(view, "Сервис", "Настройки сети...");
                 view.SetTitleNetworkError();
-                WithModelsPath(Path.Combine(root, "models"), () => Menu(view, "Сервис", "Обновить модели"));
+                using (new Dialogs()) // an error window, if any, is closed
+                    WithModelsPath(Path.Combine(root, "models"), () => Menu(view, "Сервис", "Обновить модели"));
 
                 string fetched = Path.Combine(root, "models", "ОтчетПример.aff");
                 Assert.Equal(File.ReadAllBytes(SampleModel.Path_), File.ReadAllBytes(fetched));

@@ -1,6 +1,6 @@
 /*
- * Настройки сети программы (прокси-сервер) и адрес моделей в интернете; хранятся в настройках
- * пользователя между запусками.
+ * Настройки сети программы (прокси-сервер), хранятся в настройках пользователя между запусками,
+ * и адрес моделей в интернете - настройка программы (при сохранении настроек не записывается).
  */
 namespace torbetra.Common.Properties {
     
@@ -36,7 +36,7 @@ namespace torbetra.Common.Properties {
         }
         
         /// <summary>Адрес каталога моделей на сервере (список файлов - по строке на файл)</summary>
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8765/models/")]
         public string ModelsUrl {
             get { return ((string)(this["ModelsUrl"])); }
