@@ -102,8 +102,8 @@ namespace torbetra.Common.Tests
             Assert.True(issuer.Panel.Visible);
 
             var combo = (ComboBoxEdit)((torbetraBaseEdit)EditorOf(view, "ВидОтчитывающейсяОрганизации")).Editor;
-            combo.EditValue = combo.Properties.Items.Cast<torbetraComboBoxItem>().Single(i => i.ID == "2");
-            Assert.Equal("2", ((torbetraComboBoxItem)Get<ComboBox>(view, "ВидОтчитывающейсяОрганизации").EditValue).ID);
+            combo.EditValue = combo.Properties.Items.Cast<torbetraComboBoxItem>().Single(i => i.ID == "1");
+            Assert.Equal("1", ((torbetraComboBoxItem)Get<ComboBox>(view, "ВидОтчитывающейсяОрганизации").EditValue).ID);
             Assert.True(Get<MetaConrol>(view, "БлокСтраховщика").Visible);
 
             view.tlControls.FocusedNode = Get<Page>(view, "Примечания").tlItem;
@@ -216,7 +216,9 @@ namespace torbetra.Common.Tests
             Get<SimpleEdit>(view, "ДатаПодписанияОтчетности").EditValue = new DateTime(2026, 10, 5);
             Get<SimpleEdit>(view, "ДатаАудитЗакл").EditValue = new DateTime(2026, 10, 10);
             Get<SimpleEdit>(view, "ДатаПредставленияУчастникам").EditValue = new DateTime(2026, 10, 15);
-            Get<ComboBox>(view, "ВидОтчитывающейсяОрганизации").EditValue = new torbetraComboBoxItem { ID = "1", Name = "Кредитная организация" };
+            var kind = (ComboBoxEdit)((torbetraBaseEdit)EditorOf(view, "ВидОтчитывающейсяОрганизации")).Editor;
+            kind.EditValue = kind.Properties.Items.Cast<torbetraComboBoxItem>().Single(i => i.Name == "Страховая организация");
+            Get<SimpleEdit>(view, "РегНомерСтрахОрг2").EditValue = "3947";
             Get<GridAddedRow>(view, "Таблица_СоставОтчетности").Data.Rows.Add("Отчёт");
             ((GridAddedRow)Get<MetaGrid>(view, "Таблица_ИнфОргГрупп").Tables[1]).Data.Rows.Add("1", "2", "3", "4", "5", "6", "", "кредитная организация");
 

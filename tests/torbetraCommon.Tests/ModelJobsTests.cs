@@ -57,7 +57,7 @@ namespace torbetra.Common.Tests
             Assert.Equal(1234.5, copy.Get<SimpleEdit>("СуммаАктивов").EditValue);
             Assert.Equal(true, copy.Get<SimpleEdit>("ЯвляетсяЭмитентом").EditValue);
             Assert.Equal("ПАО Биржа", copy.Get<SimpleEdit>("НаименованиеОргТорг").EditValue);
-            Assert.Equal("2", ((torbetraComboBoxItem)copy.Get<ComboBox>("ВидОтчитывающейсяОрганизации").EditValue).ID);
+            Assert.Equal("1", ((torbetraComboBoxItem)copy.Get<ComboBox>("ВидОтчитывающейсяОрганизации").EditValue).ID);
             Assert.Equal("3947", copy.Get<SimpleEdit>("РегНомерСтраховщика").EditValue);
             Assert.Equal("Первая строка\r\nВторая строка", copy.Get<MemoEdit>("Комментарий").EditValue);
             Assert.Equal("Пояснения к отчёту", copy.Get<SimpleRichEdit>("Пояснения").EditValue.ToString().Trim());

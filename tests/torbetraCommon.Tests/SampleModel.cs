@@ -65,7 +65,7 @@ namespace torbetra.Common.Tests
             Get<SimpleEdit>(r, "СуммаАктивов").EditValue = 1234.5;
             Get<SimpleEdit>(r, "ЯвляетсяЭмитентом").EditValue = true;
             Get<SimpleEdit>(r, "НаименованиеОргТорг").EditValue = "ПАО Биржа";
-            Get<ComboBox>(r, "ВидОтчитывающейсяОрганизации").EditValue = new torbetraComboBoxItem { ID = "2", Name = "Страховая организация" };
+            Get<ComboBox>(r, "ВидОтчитывающейсяОрганизации").EditValue = new torbetraComboBoxItem { ID = "1", Name = "Страховая организация" };
             Get<SimpleEdit>(r, "РегНомерСтраховщика").EditValue = "3947";
             Get<MemoEdit>(r, "Комментарий").EditValue = "Первая строка\r\nВторая строка";
             Get<SimpleRichEdit>(r, "Пояснения").EditValue = "Пояснения к отчёту";

@@ -156,9 +156,9 @@ namespace torbetra.Common.Tests
             var kind = (DevExpress.XtraEditors.ComboBoxEdit)ModalAnswers.All(view.GetPage(view.CurrentPage)).OfType<torbetraBaseEdit>().Single(e => e.Name == "ВидОтчитывающейсяОрганизации").Editor;
             var items = kind.Properties.Items.Cast<torbetraComboBoxItem>().ToList();
             Assert.False(node.Visible);
-            kind.EditValue = items.Single(i => i.ID == "2");
+            kind.EditValue = items.Single(i => i.ID == "6");
             Assert.True(node.Visible);
-            kind.EditValue = items.First(i => i.ID != "2");
+            kind.EditValue = items.Single(i => i.ID == "2");
             Assert.False(node.Visible);
             view.Close();
         }
