@@ -420,10 +420,10 @@ namespace torbetra.Common.Control
                 Utils.Utils.dctWorkbook.Remove(key);
         }
 
-        /// <summary>Правка таблицы отмечает отчёт изменённым</summary>
-        public static void MarkChanged(BaseGrid grid)
+        /// <summary>Правка элемента (поля, таблицы) отмечает отчёт изменённым</summary>
+        public static void MarkChanged(BaseControl control)
         {
-            var report = grid.Root as Report;
+            var report = control.Root as Report;
             if (report != null) report.ReportChange = true;
         }
 

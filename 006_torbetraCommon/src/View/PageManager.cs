@@ -330,8 +330,7 @@ namespace torbetra.Common.View
 
         private void MarkChanged(BaseControl control)
         {
-            var report = control.Root as Report;
-            if (!generating && report != null) report.ReportChange = true;
+            if (!generating) TableHelper.MarkChanged(control);
         }
     }
 }
