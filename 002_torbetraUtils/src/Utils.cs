@@ -177,10 +177,10 @@ namespace torbetra.Utils
             {
                 Match m2 = Regex.Match(sCode, @"^[TТСC](?<index>\d{1,3}).*", RegexOptions.IgnoreCase);
                 sCodeResult = "T" + m2.Groups["index"].ToString();
-                if (sCode.StartsWith("T"))
+                if (Regex.IsMatch(sCode, "^[TТ]", RegexOptions.IgnoreCase))
                     sCodeResult = "T" + m2.Groups["index"].ToString();
                 else
-                    sCodeResult = "С" + m2.Groups["index"].ToString();
+                    sCodeResult = "C" + m2.Groups["index"].ToString();
 
                 int i = sCodeResult.Length;
                 while (i >= 2)
@@ -380,7 +380,7 @@ namespace torbetra.Utils
             if (namePostfixDown == null && namePostfixTop == null)
                 return true;
 
-            return namePostfixDown.StartsWith(namePostfixTop);
+            return namePostfixDown.StartsWith(namePostfixTop ?? "");
         }
 
         public static void ControlsDoAction(Control ctrl, Action<Control> action)

@@ -18,6 +18,10 @@ namespace torbetra.Utils.Tests
             Assert.Contains("Приволжском", Utils.GetDivByCode("С59-7/12"));
             Assert.Equal("", Utils.GetDivByCode("99"));
             Assert.Equal("", Utils.GetDivByCode("ABC"));
+            // territorial codes typed with the Cyrillic Т or in lower case, and C59 without a dash
+            Assert.Equal("Отделение по Белгородской обл. ГУ Банка России по ЦФО", Utils.GetDivByCode("Т114"));
+            Assert.Equal("ГУ Банка России по ЦФО", Utils.GetDivByCode("t1-5"));
+            Assert.Contains("Центральном", Utils.GetDivByCode("C59/3"));
 
             Assert.Equal("Поле", Utils.GetFieldName("Поле$1$2"));
             Assert.Equal("$1$2", Utils.GetNamePostfix("Поле$1$2"));
@@ -25,6 +29,7 @@ namespace torbetra.Utils.Tests
             Assert.Equal("1$2", Utils.GetColumnName("Поле$1$2"));
             Assert.True(Utils.InTree("A$1", "B$1$3"));
             Assert.False(Utils.InTree("A$1", "B"));
+            Assert.True(Utils.InTree("A", "B$1"));
         }
 
         [Fact]
