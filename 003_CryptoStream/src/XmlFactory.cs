@@ -24,7 +24,7 @@ namespace CryptoStream
             try
             {
 
-                using (FileStream fs = new FileStream(filename, FileMode.Open))
+                using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     XmlSerializer xmlser = new XmlSerializer(typeof(T));
                     result = (T)xmlser.Deserialize(fs);
@@ -47,7 +47,7 @@ namespace CryptoStream
         public static T DeserializeObject<T>(string fileName)
         {
             if (string.IsNullOrWhiteSpace(fileName)) { return default(T); }
-            using (var stream = new FileStream(fileName, FileMode.Open))
+            using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 return (T)serializer.Deserialize(stream);
@@ -97,7 +97,7 @@ namespace CryptoStream
             XmlRootAttribute root = new XmlRootAttribute();
             XmlSerializer deserializer = new XmlSerializer(typeof(T));
 
-            FileStream stream = new FileStream(path, FileMode.Open);
+            FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
             System.Xml.XmlReader reader = System.Xml.XmlReader.Create(stream);
             config = (T)deserializer.Deserialize(reader);
             stream.Close();
@@ -193,6 +193,7 @@ namespace CryptoStream
                 {
 
                     Console.WriteLine(e.Message);
+                    throw;
                 }
 
             }

@@ -28,12 +28,20 @@ namespace torbetra.Utils.Tests
             Assert.Equal(3, XmlFactory.DeserializeObject<Settings>(file).Count);
             Assert.Equal("Отчёт", XmlFactory.Deserialize<Settings>(file).Name);
             Assert.Null(XmlFactory.DeserializeObject<Settings>(" "));
+            using (File.OpenRead(file)) // held open for reading elsewhere (as root a read-only file can't show it): loading only reads
+            {
+                Assert.Equal(3, XmlFactory.LoadFromFile<Settings>(file).Count);
+                Assert.Equal(3, XmlFactory.DeserializeObject<Settings>(file).Count);
+                Assert.Equal(3, XmlFactory.Deserialize<Settings>(file).Count);
+            }
 
             string dir = Path.GetDirectoryName(file);
             byte[] written = XmlFactory.Serialize(dir, data, Path.GetFileName(file), true);
             Assert.Equal(written, File.ReadAllBytes(file));
             Assert.Equal(3, new XmlFactory().LoadFromFile<Settings>(written).Count);
             Assert.Equal("Отчёт", new XmlFactory().LoadFromFile<Settings>(XmlFactory.Serialize(data)).Name);
+            // a file that can't be written is an error, not the bytes as if saved
+            Assert.ThrowsAny<IOException>(() => XmlFactory.Serialize(Path.Combine(dir, Guid.NewGuid().ToString()), data, "x.xml", true));
             File.Delete(file);
         }
 
