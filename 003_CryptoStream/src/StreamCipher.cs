@@ -496,6 +496,8 @@ namespace CryptoStream
           }
 
         }
+        // CryptoAPI calls the callback delegate from every CryptMsgUpdate, so it must live until the last one.
+        GC.KeepAlive(StreamInfoStruct.pfnStreamOutput);
 
         // Set only after every block has been accepted, so any failure above leaves the result
         // false.
