@@ -39,9 +39,9 @@ namespace SOAPWebHTTP
                 {
                     var wsdlDocument = XDocument.Load(WSDLPath);
                     var wsdlNamespace = (XNamespace)"http://schemas.xmlsoap.org/wsdl/soap/";
-                    this.action = wsdlDocument.Root.Descendants(wsdlNamespace + "operation")
+                    action = wsdlDocument.Root.Descendants(wsdlNamespace + "operation")
                                .Where(el => el.Attribute("soapAction").Value.EndsWith(Method))
-                               .FirstOrDefault().Value;
+                               .FirstOrDefault().Attribute("soapAction").Value;
 
                     return action;
                 }
@@ -138,6 +138,7 @@ namespace SOAPWebHTTP
             string authInfo = "Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(username+":"+password));
             webRequest.AuthenticationLevel = AuthenticationLevel.MutualAuthRequested;
             webRequest.Headers.Add("Authorization", authInfo);
+            webRequest.Headers.Add("SOAPAction", "\"" + action + "\"");
 
             return webRequest;
         }

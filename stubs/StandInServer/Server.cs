@@ -110,7 +110,7 @@ namespace StandInServer
             }
 
             if (soap)
-                SubmitAuth(body, response);
+                SubmitAuth(request.Headers["SOAPAction"], body, response);
             else
                 Gateway(request.HttpMethod, path.Substring(RestBase.Length).Trim('/').Split('/'), body, response);
         }
@@ -127,8 +127,9 @@ namespace StandInServer
             catch (FormatException) { return false; }
         }
 
-        // SOAP SubmitAuth: name and base64 body of a file; answers its new id, or a message when the file can't be taken.
-        private void SubmitAuth(byte[] body, HttpListenerResponse response)
+        // SOAP SubmitAuth (a SOAP 1.1 call names its method in the SOAPAction header): name and base64 body of a file;
+        // answers its new id, or a message when the file can't be taken.
+        private void SubmitAuth(string soapAction, byte[] body, HttpListenerResponse response)
         {
             XElement submit;
             try
@@ -136,7 +137,7 @@ namespace StandInServer
                 submit = XDocument.Load(new MemoryStream(body)).Descendants(Urn + "SubmitAuth").FirstOrDefault();
             }
             catch (Exception) { submit = null; }
-            if (submit == null)
+            if (submit == null || !(soapAction ?? "").Trim('"').EndsWith("/SubmitAuth"))
             {
                 Answer(response, 500, "text/xml; charset=utf-8", SoapEnvelope(new XElement(SoapEnv + "Fault",
                     new XElement("faultcode", "soap:Client"), new XElement("faultstring", "SubmitAuth request expected"))));
