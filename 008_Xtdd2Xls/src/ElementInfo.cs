@@ -168,7 +168,7 @@ namespace Xtdd2Xls
             if (sequence != null && sequence.Items.Count > 1)
             {
                 string[] splitted = (sequence.Items[0] as XmlSchemaElement).Name.Split('_');
-                string name = "";
+                string name = string.Join("_", splitted.Take(splitted.Length - 1));
                 int num;
 
                 if (!int.TryParse(splitted.Last(), out num))

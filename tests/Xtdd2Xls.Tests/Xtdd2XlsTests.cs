@@ -48,6 +48,15 @@ namespace torbetra.Common.Tests
 
             Main(xtdd);
             AssertValues(answers.Previews.Single());
+
+            // a page whose first field's name ends in _1 is no grid: its fields reach the .xls
+            string dir = PrintingAnswers.TempDir();
+            File.WriteAllText(Path.Combine(dir, "Разделы.xsd"), "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' xmlns='urn:t' targetNamespace='urn:t' elementFormDefault='qualified'>"
+                + "<xs:element name='Отчет'><xs:complexType><xs:sequence><xs:element name='Раздел_1' type='xs:string'/><xs:element name='Итог' type='xs:string'/></xs:sequence></xs:complexType></xs:element></xs:schema>");
+            xtdd = Path.Combine(dir, "р.xtdd");
+            File.WriteAllText(xtdd, "<Отчет xmlns='urn:t' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:schemaLocation='urn:t Разделы.xsd'><Раздел_1>сорок два</Раздел_1><Итог>сто</Итог></Отчет>");
+            Main(xtdd, xls);
+            Assert.Contains("сорок два", PrintingAnswers.Cells(xls));
         }
 
         [Fact]
