@@ -4,6 +4,7 @@ namespace Xtdd2Xls
 {
     class Program
     {
+        [STAThread]
         static void Main(string[] args)
         {
             try
