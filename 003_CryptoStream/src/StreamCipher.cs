@@ -123,7 +123,7 @@ namespace CryptoStream
 
       var message = File.ReadAllBytes(pathSource);
       // The source must already exist; File.Create truncates any existing file at pathEncr.
-      using (var source = File.Open(pathSource, FileMode.Open))
+      using (var source = File.Open(pathSource, FileMode.Open, FileAccess.Read))
       {
         using (var destination = File.Create(pathEncr))
         {
