@@ -42,18 +42,21 @@ namespace torbetra.Common.Serializer
     public torbetra.Common.ControlModel.Report Deserialize(string source)
     {
       NetDataContractSerializer serializer = new NetDataContractSerializer();
+      serializer.Binder = new ModelBinder();
       return (torbetra.Common.ControlModel.Report)serializer.ReadObject(XmlReader.Create(new StringReader(source)));
     }
 
     public torbetra.Common.ControlModel.Report Deserialize(TextReader source)
     {
       NetDataContractSerializer serializer = new NetDataContractSerializer();
+      serializer.Binder = new ModelBinder();
       return (torbetra.Common.ControlModel.Report)serializer.ReadObject(XmlReader.Create(source));
     }
 
     public torbetra.Common.ControlModel.Report Deserialize(XmlTextReader source,bool NormalizeGrid)
     {
       NetDataContractSerializer serializer = new NetDataContractSerializer();
+      serializer.Binder = new ModelBinder();
      torbetra.Common.ControlModel.Report  report=  (torbetra.Common.ControlModel.Report)serializer.ReadObject(source);
       if (NormalizeGrid)
       {
@@ -61,6 +64,30 @@ namespace torbetra.Common.Serializer
         ReportUtils.NormalizeGrid(report.Children);
       }
       return report;
+    }
+
+    /// <summary>
+    /// Типы, которые читаются из файла формы: классы модели (сборка torbetraCommon), их списки и массивы,
+    /// простые типы, строки и перечисления; любой другой тип, названный в данных, не создается.
+    /// </summary>
+    private class ModelBinder : SerializationBinder
+    {
+      public override System.Type BindToType(string assemblyName, string typeName)
+      {
+        System.Type type = System.Type.GetType(typeName + ", " + (assemblyName == "0" ? typeof(object).Assembly.FullName : assemblyName), true);
+        if (!Allowed(type))
+          throw new SerializationException("Недопустимый тип в файле формы: " + typeName);
+        return type;
+      }
+
+      private static bool Allowed(System.Type type)
+      {
+        if (type.IsArray)
+          return Allowed(type.GetElementType());
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+          return Allowed(type.GetGenericArguments()[0]);
+        return type.Assembly == typeof(FormSerializer).Assembly || type.IsPrimitive || type.IsEnum || type == typeof(string);
+      }
     }
   }
 }
