@@ -11,8 +11,8 @@ namespace DeSerializer
         public Dictionary<string, Dictionary<string, string>> GetParents { 
             get {
                 lControlParents.Clear();
-                lparents.Add("ControlType", ControlType);
-                lparents.Add("ControlEditValue", ControlEditValue);
+                lparents["ControlType"] = ControlType;
+                lparents["ControlEditValue"] = ControlEditValue;
                 lControlParents.Add(ControlName, lparents);
                 return lControlParents;
             }
@@ -36,7 +36,7 @@ namespace DeSerializer
                 string cn = cell.Row.Name +";"+ cell.Column.Name +";"+ cell.Row.Grid.Name;
                 BaseControl parent2 = cell.Row.Grid ;
                 while (parent2.Parent != null) {
-                    cn = cn +";"+ parent2.Parent;
+                    cn = cn +";"+ parent2.Parent.Name;
                 	parent2 = parent2.Parent;
                 }
                 lparents.Add( cell.Name,  cn) ;
