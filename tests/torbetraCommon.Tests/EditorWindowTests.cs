@@ -145,6 +145,12 @@ namespace torbetra.Common.Tests
             Assert.Equal("30.09.2026", ((torbetraBaseEdit)EditorOf(view, "ОтчетнаяДата")).Editor.Text);
             Assert.Equal("Страховая организация", ((torbetraBaseEdit)EditorOf(view, "ВидОтчитывающейсяОрганизации")).Editor.Text);
             Assert.False(view.SaveButton.Enabled);
+
+            dialogs.Files.Enqueue(ModelJobsTests.EmptyNotesFile());
+            Menu(view, "Файл", "Открыть...");
+            Assert.Null(Get<MemoEdit>(view, "Комментарий").EditValue);
+            Assert.Null(Get<SimpleRichEdit>(view, "Пояснения").EditValue);
+            Assert.Equal("Расходы", Get<Grid>(view, "ТаблицаПоказателей").Data.Rows[1][0].ToString());
         }
 
         [Fact]

@@ -19,6 +19,14 @@ namespace torbetra.Common.Tests
     {
         private static string Save(Report report) => PrintingAnswers.Save(report, PrintingAnswers.Temp(".xtdd"));
 
+        /// <summary>The sample report saved with its memo and rich text as empty elements (&lt;av:Комментарий /&gt;)</summary>
+        internal static string EmptyNotesFile()
+        {
+            string file = PrintingAnswers.FilledFile();
+            File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"<av:(Комментарий|Пояснения)>[^<]*</av:\1>", "<av:$1 />"));
+            return file;
+        }
+
         private static void ScanModels()
         {
             AppGlobal.Instance.Config.ModelsPath = SampleModel.Dir;
@@ -90,6 +98,7 @@ namespace torbetra.Common.Tests
             fresh.InitSouceMetaControlHandler();
             XtddSerializer.config = fresh.SerialaizerConfig;
             new XtddSerializer().Deserialize(file, fresh.Get<Page>("Титул"));
+            Assert.DoesNotContain(file, PrintingAnswers.Run("ls", "-l /proc/" + System.Diagnostics.Process.GetCurrentProcess().Id + "/fd"));
 
             Assert.Equal("ООО \"Пример\"", fresh.Get<SimpleEdit>("ПолноеНаименованиеОрганизации").EditValue);
             Assert.Equal("1027700132195", fresh.Get<SimpleEdit>("ОГРН1").EditValue);

@@ -106,6 +106,7 @@ namespace torbetra.Common.Mediator
             catch (Exception)
             {
                 flag = false;
+                reader.Close();
             }
             return flag;
         }
@@ -118,7 +119,8 @@ namespace torbetra.Common.Mediator
             }
             try
             {
-                this.DeserPage(this.CreateXmlReader(fileName), report, report.Children);
+                using (XmlReader reader = this.CreateXmlReader(fileName))
+                    this.DeserPage(reader, report, report.Children);
             }
             catch (Exception ex)
             {
@@ -1270,6 +1272,7 @@ namespace torbetra.Common.Mediator
             if (emptyElement)
             {
                 editor.EditValue = null;
+                reader.Read();
 
             }
             else
@@ -1295,6 +1298,7 @@ namespace torbetra.Common.Mediator
             if (emptyElement)
             {
                 editor.EditValue = null;
+                reader.Read();
             }
             else
             {

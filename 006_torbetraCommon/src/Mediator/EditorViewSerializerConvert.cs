@@ -1307,6 +1307,7 @@ namespace torbetra.Common.Mediator
                 if (IsEmpty)
                 {
                     editor.EditValue = null;                // Инициализируем контрад нулем
+                    reader.Read();
                     return;
                 }
                 switch ((editor as SimpleEdit).DataType)
@@ -1363,6 +1364,7 @@ namespace torbetra.Common.Mediator
                 if (IsEmpty)
                 {
                     editor.EditValue = null;                // Инициализируем контрад нулем
+                    reader.Read();
                     return;
                 }
                 string str = reader.ReadElementContentAsString();
@@ -1387,6 +1389,7 @@ namespace torbetra.Common.Mediator
                 if (IsEmpty)
                 {
                     editor.EditValue = null;                // Инициализируем контрад нулем
+                    reader.Read();
                     return;
                 }
                 string Xml = reader.ReadElementContentAsString();
