@@ -127,6 +127,13 @@ namespace torbetra.Common.Tests
             Assert.Equal("Филиал в Твери", older.Get<SimpleEdit>("НаименованиеФилиала$1").EditValue);
             Assert.Equal(2, older.Get<GridAddedRow>("ТаблицаРаботников").Data.Rows.Count);
             Assert.Contains(DeSerializer.EditorViewSerializer.lcp, d => d.ContainsKey("ОтчетнаяДата"));
+
+            // the reader's own entry point finds the model by the file, empty memo and rich text elements read past
+            DeSerializer.EditorViewSerializer.newReport = null;
+            using (new PrintingAnswers())
+                current = new DeSerializer.EditorViewSerializer().Deserialize(EmptyNotesFile(), (EditorMediator)null);
+            Assert.Null(current.Get<MemoEdit>("Комментарий").EditValue);
+            Assert.Equal(2, current.Get<GridAddedRow>("ТаблицаРаботников").Data.Rows.Count);
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace DeSerializer
 	    alternateSerializer = new EditorViewAlternateSerializer(FileName);
             lcp.Clear();
 
-            var newReport = FindModel(new System.IO.FileInfo(FileName));
+            newReport = FindModel(new System.IO.FileInfo(FileName));
 	   if (newReport != null)
 	    {
 	      newReport.InitSouceMetaControlHandler();
@@ -107,7 +107,8 @@ namespace DeSerializer
 	  {
 	    try
 	    {
-	      DeserPage(CreateXmlReader(fileName), report, report.Children);
+	      using (var reader = CreateXmlReader(fileName))
+	        DeserPage(reader, report, report.Children);
 	    }
 	    catch (Exception ex)
 	    {
@@ -794,6 +795,7 @@ namespace DeSerializer
 	      if (isEmptyPage)
 	      {
 	        editor.EditValue = null;
+	        reader.Read();
 	      }
 	      else
 	      {
@@ -823,6 +825,7 @@ namespace DeSerializer
 	        if (isEmptyPage)
 	        {
 	            editor.EditValue = null;
+	            reader.Read();
 	        }
 	        else
 	        {
