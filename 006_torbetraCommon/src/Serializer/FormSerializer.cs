@@ -68,10 +68,14 @@ namespace torbetra.Common.Serializer
 
     /// <summary>
     /// Типы, которые читаются из файла формы: классы модели (сборка torbetraCommon), их списки и массивы,
-    /// простые типы, строки и перечисления; любой другой тип, названный в данных, не создается.
+    /// простые типы, строки, перечисления и типы каркаса, которые называют члены модели; любой другой тип,
+    /// названный в данных, не создается.
     /// </summary>
     private class ModelBinder : SerializationBinder
     {
+      private static readonly System.Type[] FrameworkTypes = { typeof(System.Drawing.Font), typeof(System.Text.RegularExpressions.Regex),
+        typeof(System.TimeSpan), typeof(System.Collections.Specialized.StringCollection), typeof(System.Collections.ArrayList) };
+
       public override System.Type BindToType(string assemblyName, string typeName)
       {
         System.Type type = System.Type.GetType(typeName + ", " + (assemblyName == "0" ? typeof(object).Assembly.FullName : assemblyName), true);
@@ -86,7 +90,8 @@ namespace torbetra.Common.Serializer
           return Allowed(type.GetElementType());
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
           return Allowed(type.GetGenericArguments()[0]);
-        return type.Assembly == typeof(FormSerializer).Assembly || type.IsPrimitive || type.IsEnum || type == typeof(string);
+        return type.Assembly == typeof(FormSerializer).Assembly || type.IsPrimitive || type.IsEnum || type == typeof(string)
+          || System.Array.IndexOf(FrameworkTypes, type) >= 0;
       }
     }
   }
