@@ -183,6 +183,15 @@ namespace torbetra.Common.Tests
             filled.ValidateButton.PerformClick();
             Assert.Equal("Проверка прошла успешно! Ошибок нет!", dialogs.Messages.Last());
             Assert.Same(filled.Report, filled.CurrentPage);
+
+            // ОГРН of a wrong length (one digit while typing, two, 25), then a right 15-digit ОГРНИП
+            filled.ShowPage(Get<Page>(filled, "Титул"));
+            foreach (var ogrn in new[] { "5", "11", "1027700132195027700132195", "304500116000202" })
+            {
+                Get<SimpleEdit>(filled, "ОГРН1").EditValue = ogrn;
+                filled.ValidateButton.PerformClick();
+                Assert.Contains(ogrn.Length == 15 ? "Ошибок нет" : "ОГРН указан неверно", dialogs.Messages.Last());
+            }
         }
 
         /// <summary>The check protocol written from the window's menu, read back from its PDF</summary>

@@ -46,7 +46,7 @@ namespace torbetra.Common.Validator
                                         , "6000000000000" , "7000000000000" , "8000000000000" , "9000000000000" ,"0555555555555" };
 
                 IEnumerable<string> wr = cOgrnNotOk.Where(e => e == strOgrn);
-                if (wr != null && wr.Count() > 0)
+                if ((strOgrn.Length != 13 && strOgrn.Length != 15) || (wr != null && wr.Count() > 0))
                 {
                     if (editor != null)
                     {
@@ -60,9 +60,9 @@ namespace torbetra.Common.Validator
 
                 var chk = int.Parse(strOgrn.ToCharArray()[strOgrn.Length - 1].ToString());
 
-                var small = Convert.ToInt32(long.Parse(shortOGRN) % 11);
+                var small = Convert.ToInt32(long.Parse(shortOGRN) % (strOgrn.Length == 15 ? 13 : 11));
 
-                if (small == 10) small = 0;
+                if (small >= 10) small %= 10;
                 if (small == chk)
                 {
                     if (editor != null)
