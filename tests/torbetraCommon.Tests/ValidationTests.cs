@@ -85,6 +85,25 @@ namespace torbetra.Common.Tests
             var errors = Errors(report);
             Assert.Equal("Дата Выявления РАНЬШЕ Даты Нарушения", errors["ДатаВыявления"]);
             Assert.Equal("Дата рождения должна быть РАНЬШЕ (меньше) Даты Выдачи", errors["ДатаРождения"]);
+
+            // section 2's rule of a microfinance report: on its own table only, with the values of this check
+            var main = new Grid { Name = "Раздел2", Caption = "Основные показатели деятельности микрофинансовой организации", IsMandatoryToFill = true };
+            for (int r = 0; r < 16; r++)
+            {
+                var row = new GridRow();
+                for (int c = 0; c < 3; c++) row.Cells.Add(new GridCellItem());
+                main.Rows.Add(row);
+            }
+            person.AddChildren(main, report);
+            person.AddChildren(new Grid { Name = "Прочее", IsMandatoryToFill = true }, report);
+            foreach (var grid in person.Children.OfType<BaseGrid>()) ValidationCollection.AddGrid(null, grid);
+            main.Rows[10].Cells[2].EditValue = "5";
+            main.Rows[15].Cells[2].EditValue = "10";
+            Assert.Equal(2, Errors(report).Count);
+            main.Rows[15].Cells[2].EditValue = null;
+            errors = Errors(report);
+            Assert.Equal("если п.2.5.3.1 >0 то и п.2.6.3.1 должен быть больше нуля", errors["Раздел2"]);
+            Assert.Equal(3, errors.Count);
         }
 
         [Fact]

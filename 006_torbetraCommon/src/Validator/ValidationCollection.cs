@@ -168,6 +168,7 @@ namespace torbetra.Common.Validator
             bool? _visibleParentControl = null;
 
             int i = 2;
+            Utils.Utils.Cell_2531 = Utils.Utils.Cell_2631 = Utils.Utils.Cell_36 = Utils.Utils.Cell_37 = 0;
             ///Проверяем существование валидаторов
             if (!validations.ContainsKey(guid))
             {
@@ -478,7 +479,7 @@ namespace torbetra.Common.Validator
                             a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
                             aaa.Add(a);
                         }
-                        if (Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 <= 0) 
+                        if (what.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 <= 0) 
                         {
                             CustomErrorInfo a = new CustomErrorInfo();
                             a.bs = item.control;
@@ -488,7 +489,7 @@ namespace torbetra.Common.Validator
                             a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
                             aaa.Add(a);
                         }
-                        else if (Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 > 0) 
+                        else if (what.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 > 0) 
                         {
                             if (Utils.Utils.Cell_2631/Utils.Utils.Cell_2531 > 45) 
                             {
