@@ -188,7 +188,7 @@ namespace torbetra.Common.Tests
             filled.ShowPage(Get<Page>(filled, "Титул"));
             foreach (var ogrn in new[] { "5", "11", "1027700132195027700132195", "304500116000202" })
             {
-                Get<SimpleEdit>(filled, "ОГРН1").EditValue = ogrn;
+                Type(filled, "ОГРН1", ogrn);
                 filled.ValidateButton.PerformClick();
                 Assert.Contains(ogrn.Length == 15 ? "Ошибок нет" : "ОГРН указан неверно", dialogs.Messages.Last());
             }
