@@ -53,6 +53,13 @@ namespace torbetra.Common.Tests
             Assert.Equal("Количество работников - не более 5 цифр", errors["КоличествоРаботников"]);
             Assert.Equal("Значение должно быть установлено ComboBox", errors["ВидОтчитывающейсяОрганизации"]);
             Assert.Equal(6, errors.Count);
+
+            // a field's editor shown before another field gets its rules (as a file is read): its wrong ИНН does not colour that editor
+            var shown = new torbetraBaseEdit(new DevExpress.XtraEditors.TextEdit());
+            SimpleEditorValidation.AddValidation(report.Get<SimpleEdit>("ПолноеНаименованиеОрганизации"), shown, null);
+            SimpleEditorValidation.AddValidation(report.Get<SimpleEdit>("ИНН1"));
+            Errors(report);
+            Assert.NotEqual(System.Drawing.Color.Red, shown.Editor.BackColor);
         }
 
         [Fact]

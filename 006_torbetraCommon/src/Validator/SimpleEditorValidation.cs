@@ -49,6 +49,7 @@ namespace torbetra.Common.Validator
 
         public static void AddValidation(SimpleEdit se)
         {
+            xeditor = null;
             if (se.IsMandatoryToFill)
             {
                 AddValidationOnMandatoryFill(se);
