@@ -150,6 +150,7 @@ namespace torbetra.Common.Tests
             var mask = new MaskItem { MaskType = "Индекс" };
             Assert.Equal(@"^\d{6}$", mask.Mask);
             Assert.Equal(@"\d{6}$", new MaskItem { Mask = @"(\d{6}$)" }.ToXSDPattern());
+            Assert.Equal(@"(\d{2})|(\d{4})", new MaskItem { Mask = @"(\d{2})|(\d{4})" }.ToXSDPattern());
 
             var rule = new RegexValidationItem(mask);
             Assert.Null(rule.Execute("123456"));

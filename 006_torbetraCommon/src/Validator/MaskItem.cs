@@ -23,7 +23,7 @@ namespace torbetra.Common.Validator
         public string ToXSDPattern()
         {
             if (string.IsNullOrEmpty(Mask)) return Mask;
-            string res = Mask; Regex regex = new Regex("^\\(.*\\)$");
+            string res = Mask; Regex regex = new Regex("^\\((?>[^()]|(?<o>\\()|(?<-o>\\)))*(?(o)(?!))\\)$");
             if (regex.IsMatch(res))
             {
                 res = res.Substring(1);
