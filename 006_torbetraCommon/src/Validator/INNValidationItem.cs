@@ -57,7 +57,7 @@ namespace torbetra.Common.Validator
                 }
                 return "ИНН должен содержать либо 10 либо 12 цифр или фразу \"не присвоен\" в любом регистре слитно или раздельно";
             }
-            else if (!decimal.TryParse(localValue, out parsedDec))
+            else if (!decimal.TryParse(localValue, out parsedDec) || !localValue.All(char.IsDigit))
             {
                 if (editor != null)
                 {
