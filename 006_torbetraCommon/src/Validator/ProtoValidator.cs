@@ -305,7 +305,7 @@ namespace torbetra.Common.Validator
             {
                 if (!string.IsNullOrEmpty(bcs[24].Text))
                 {
-                    error = 11 == bcs[24].Text.Length ? ErrNo : Err09;
+                    error = 11 == bcs[24].Text.Length && bcs[24].Text.All(char.IsDigit) ? ErrNo : Err09;
                 }
             }
             catch (Exception exc)
@@ -467,17 +467,17 @@ namespace torbetra.Common.Validator
         private static bool IsOgrnValid(string ogrn)
         {
             // Проверка на нуль и цифруза
-            if (string.IsNullOrEmpty(ogrn) || ogrn.ToCharArray().Any(item => !char.IsDigit(item)))
+            if (string.IsNullOrEmpty(ogrn) || (ogrn.Length != 13 && ogrn.Length != 15) || ogrn.ToCharArray().Any(item => !char.IsDigit(item)))
             {
                 return false;
             }
 
             string t1 = ogrn.Substring(0, ogrn.Length - 1);
             var t11 = int.Parse(ogrn.ToCharArray()[ogrn.Length - 1].ToString(CultureInfo.InvariantCulture));
-            var t12 = Convert.ToInt32(long.Parse(t1) % 11);
-            if (t12 == 10)
+            var t12 = Convert.ToInt32(long.Parse(t1) % (ogrn.Length == 15 ? 13 : 11));
+            if (t12 >= 10)
             {
-                t12 = 0;
+                t12 %= 10;
             }
 
             if (t12 == t11)
