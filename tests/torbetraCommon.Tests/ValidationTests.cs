@@ -53,6 +53,13 @@ namespace torbetra.Common.Tests
             Assert.Equal("Количество работников - не более 5 цифр", errors["КоличествоРаботников"]);
             Assert.Equal("Значение должно быть установлено ComboBox", errors["ВидОтчитывающейсяОрганизации"]);
             Assert.Equal(6, errors.Count);
+
+            // a field's editor shown before another field gets its rules (as a file is read): its wrong ИНН does not colour that editor
+            var shown = new torbetraBaseEdit(new DevExpress.XtraEditors.TextEdit());
+            SimpleEditorValidation.AddValidation(report.Get<SimpleEdit>("ПолноеНаименованиеОрганизации"), shown, null);
+            SimpleEditorValidation.AddValidation(report.Get<SimpleEdit>("ИНН1"));
+            Errors(report);
+            Assert.NotEqual(System.Drawing.Color.Red, shown.Editor.BackColor);
         }
 
         [Fact]
@@ -85,6 +92,25 @@ namespace torbetra.Common.Tests
             var errors = Errors(report);
             Assert.Equal("Дата Выявления РАНЬШЕ Даты Нарушения", errors["ДатаВыявления"]);
             Assert.Equal("Дата рождения должна быть РАНЬШЕ (меньше) Даты Выдачи", errors["ДатаРождения"]);
+
+            // section 2's rule of a microfinance report: on its own table only, with the values of this check
+            var main = new Grid { Name = "Раздел2", Caption = "Основные показатели деятельности микрофинансовой организации", IsMandatoryToFill = true };
+            for (int r = 0; r < 16; r++)
+            {
+                var row = new GridRow();
+                for (int c = 0; c < 3; c++) row.Cells.Add(new GridCellItem());
+                main.Rows.Add(row);
+            }
+            person.AddChildren(main, report);
+            person.AddChildren(new Grid { Name = "Прочее", IsMandatoryToFill = true }, report);
+            foreach (var grid in person.Children.OfType<BaseGrid>()) ValidationCollection.AddGrid(null, grid);
+            main.Rows[10].Cells[2].EditValue = "5";
+            main.Rows[15].Cells[2].EditValue = "10";
+            Assert.Equal(2, Errors(report).Count);
+            main.Rows[15].Cells[2].EditValue = null;
+            errors = Errors(report);
+            Assert.Equal("если п.2.5.3.1 >0 то и п.2.6.3.1 должен быть больше нуля", errors["Раздел2"]);
+            Assert.Equal(3, errors.Count);
         }
 
         [Fact]
@@ -124,6 +150,7 @@ namespace torbetra.Common.Tests
             var mask = new MaskItem { MaskType = "Индекс" };
             Assert.Equal(@"^\d{6}$", mask.Mask);
             Assert.Equal(@"\d{6}$", new MaskItem { Mask = @"(\d{6}$)" }.ToXSDPattern());
+            Assert.Equal(@"(\d{2})|(\d{4})", new MaskItem { Mask = @"(\d{2})|(\d{4})" }.ToXSDPattern());
 
             var rule = new RegexValidationItem(mask);
             Assert.Null(rule.Execute("123456"));
