@@ -82,6 +82,12 @@ namespace torbetra.Tests
 
             AnswerPicker(certs.First);
             AssertVerifies(module.AddSign(Report, null), Report);
+            // a co-signature keeps the message's signer
+            AnswerPicker(certs.First);
+            var both = module.AddSign(Report, signature);
+            AssertVerifies(both, Report);
+            cms.Decode(both);
+            Assert.Equal(new[] { certs.First, certs.Second }.Select(c => c.Thumbprint).OrderBy(t => t), cms.SignerInfos.Cast<SignerInfo>().Select(s => s.Certificate.Thumbprint).OrderBy(t => t));
         }
 
         [Fact]

@@ -50,7 +50,8 @@ namespace torbetra.ElectroSignature
         }
 
         /// <summary>
-        /// Signs src the same way as Sign; msg is not used and the splash is not closed here.
+        /// Signs src the same way as Sign; a signed message msg, when given, keeps its signatures and
+        /// gets the new one added; the splash is not closed here.
         /// </summary>
         public byte[] AddSign(byte[] src, byte[] msg)
         {
@@ -59,6 +60,8 @@ namespace torbetra.ElectroSignature
                 return null;
             ContentInfo content = new ContentInfo(src);
             SignedCms signedCms = new SignedCms(content, true);
+            if (msg != null)
+                signedCms.Decode(msg);
             CmsSigner cmsSigner = new CmsSigner(cert);
             try
             {
@@ -104,6 +107,7 @@ namespace torbetra.ElectroSignature
             X509Certificate2Collection certificates = store.Certificates;
             // Cancelling the dialog gives an empty collection, which is turned into null.
             X509Certificate2Collection filter = X509Certificate2UI.SelectFromCollection(certificates, "Выбор секретного ключа по сертификату", "Выберите сертификат соответствующий Вашему секретному ключу.", X509SelectionFlag.SingleSelection);
+            store.Close();
             if (filter.Count == 0)
             {
                 return null;
