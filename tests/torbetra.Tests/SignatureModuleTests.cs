@@ -28,10 +28,16 @@ namespace torbetra.Tests
             var body = new byte[300000];
             new Random(2).NextBytes(body);
             AnswerPicker(certs.First);
-            var package = ElectroSignatureEngine.LoadArchiveData(new ElectroSignatureEngineIonic().Sign("pkg.xtdd", body));
+            var signed = new ElectroSignatureEngineIonic().Sign("pkg.xtdd", body);
+            var package = ElectroSignatureEngine.LoadArchiveData(signed);
             Assert.Equal(new[] { "pkg.zip", "pkg.zip.sig1" }, package.Select(e => e.Filename));
             AssertVerifies(package[1].Data, package[0].Data);
             Assert.Equal(body, ElectroSignatureEngine.LoadArchiveData(package[0].Data).Single().Data);
+            // AddSign takes the '.sig1' that Sign writes
+            AnswerPicker(certs.Second);
+            var added = ElectroSignatureEngine.LoadArchiveData(new ElectroSignatureEngineIonic().AddSign(signed));
+            Assert.Equal(new[] { "pkg.zip", "pkg.zip.sig1", "pkg.zip1.sig1" }, added.Select(e => e.Filename));
+            AssertVerifies(added[2].Data, package[0].Data);
         }
 
         [Fact]
@@ -48,12 +54,12 @@ namespace torbetra.Tests
         }
 
         [Fact]
-        public void IonicAddSignTakesOnlySigEntries()
+        public void IonicAddSignNeedsSignatureAndBody()
         {
             var engine = new ElectroSignatureEngineIonic();
-            var noSig = Assert.Throws<InvalidOperationException>(() => engine.AddSign(Zip("r.xtdd", "r.xtdd.sig1")));
+            var noSig = Assert.Throws<InvalidOperationException>(() => engine.AddSign(Zip("r.xtdd", "r.xtdd.p7s")));
             Assert.Equal("Файл подписи .sigN не найден", noSig.Message);
-            var noBody = Assert.Throws<InvalidOperationException>(() => engine.AddSign(Zip("r.xtdd", "r.xtdd.sig1", "other.sig")));
+            var noBody = Assert.Throws<InvalidOperationException>(() => engine.AddSign(Zip("r.xtdd", "other.sig")));
             Assert.Equal("Файл отчета не найден", noBody.Message);
         }
 

@@ -2,7 +2,7 @@
  * Second version of the signing engine, built on DotNetZip (Ionic.Zip) instead of SharpZipLib.
  * Sign wraps a report in a one-entry ZIP, signs that ZIP through CryptoProElectroSignatureModule,
  * and packs the ZIP and its detached signature into an outer archive. AddSign reads an archive,
- * collects the entries whose extension is exactly '.sig' and the body they name, signs the body
+ * collects the entries whose extension starts with '.sig' and the body they name, signs the body
  * again and rewrites the archive with those signatures and the new one. Decompress extracts one
  * entry into memory, and Unzip returns the bytes of an archive's first entry.
  */
@@ -98,16 +98,16 @@ namespace torbetra.ElectroSignature
                 {
                     foreach (ZipEntry entry in zipFile)
                     {
-                        // Exact comparison, unlike the SharpZipLib engine: entries such as '.sig1'
-                        // are not treated as signatures here.
-                        if (Path.GetExtension(entry.FileName).ToLower() == ".sig")
+                        // Extensions starting with '.sig' count, so '.sig1' written by Sign is taken
+                        // as a signature too.
+                        if (Path.GetExtension(entry.FileName).ToLower().StartsWith(".sig"))
                         {
                             byte[] s = Decompress(zipFile, entry);
                             existingSignatures.Add(s);
                             sigEntries.Add(entry);
                         }
                     }
-                    // Rejects an archive without any '.sig' entry before looking for the body.
+                    // Rejects an archive without any signature entry before looking for the body.
                     if (sigEntries.Count == 0)
                         throw new InvalidOperationException("Файл подписи .sigN не найден");
                     sigZipEntry = sigEntries[0];
