@@ -52,10 +52,16 @@ namespace torbetra.Tests
             var body = new byte[300000];
             new Random(1).NextBytes(body);
             AnswerPicker(certs.First);
-            var package = ElectroSignatureEngine.LoadArchiveData(new ElectroSignatureEngine().Sign("big.xtdd", body));
+            var signed = new ElectroSignatureEngine().Sign("big.xtdd", body);
+            var package = ElectroSignatureEngine.LoadArchiveData(signed);
             Assert.Equal(new[] { "big.zip", "big.zip.sig1" }, package.Select(e => e.Filename));
             AssertVerifies(package[1].Data, package[0].Data);
             Assert.Equal(body, ElectroSignatureEngine.LoadArchiveData(package[0].Data).Single().Data);
+            // the old AddSign signs it again
+            AnswerPicker(certs.Second);
+            var added = ElectroSignatureEngine.LoadArchiveData(new ElectroSignatureEngine().AddSign_OLD(signed));
+            Assert.Equal(new[] { "big.zip", "big.zip.sig1", "big.zip1.sig1" }, added.Select(e => e.Filename));
+            AssertVerifies(added[2].Data, package[0].Data);
         }
 
         [Fact]
@@ -89,6 +95,9 @@ namespace torbetra.Tests
             Assert.Null(new ElectroSignatureEngine().SignArchive("r.zip", Report));
             AnswerPicker();
             Assert.Null(CryptoProElectroSignatureModule.GetSignerCertCollection());
+            var package = SignedPackage();
+            AnswerPicker();
+            Assert.Null(new ElectroSignatureEngine().AddSign(package));
         }
 
         [Fact]

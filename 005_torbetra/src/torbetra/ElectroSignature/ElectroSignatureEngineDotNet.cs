@@ -183,6 +183,7 @@ public class ElectroSignatureEngine
                     throw new InvalidOperationException("Файл отчета не найден");
                 exsitedSignature = Decompress(zipFile, sigZipEntry);
                 body = Decompress(zipFile, bodyZipEntry);
+                unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
             }
         }
         if (unzippedSignature != null)
@@ -211,7 +212,7 @@ public class ElectroSignatureEngine
                         zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
                     }
                 }
-                return memoryStream.GetBuffer();
+                return memoryStream.ToArray();
             }
         }
         else
@@ -402,13 +403,14 @@ public class ElectroSignatureEngine
                 body = Decompress(zipFile, bodyZipEntry);
 
                 // Signs the decompressed body again as a separate detached signature that does not
-                // depend on earlier signatures; the module does not use the second argument.
+                // depend on earlier signatures; the second argument null gives a message of its own.
                 newSignature = _defaultSignatureModule.AddSign(body, null);
+                if (newSignature == null)
+                    return null;
                 // Example: with 'report.xtdd.sig' as the first signature and one signature present
                 // this gives 'report.xtdd.sig1', and with two present 'report.xtdd.sig2'.
                 signFilename = Path.GetFileNameWithoutExtension(filename) + ".sig" + sigEntries.Count;
-                // If no certificate was chosen, nothing is added and the archive below is rebuilt
-                // with only the signatures it already had.
+                // If no certificate was chosen, null was returned above and nothing is rewritten.
                 if (newSignature != null)
                 {
                     var sigENtry = new ZipEntry(signFilename);
