@@ -88,6 +88,7 @@ namespace torbetra.ElectroSignature
 
             if (cert == null)
             {
+                cpStore.Close();
                 throw new Exception(string.Format("Сертификат для {0} не найден", CertID));
             }
             cpStore.Close();
