@@ -224,12 +224,20 @@ namespace torbetra.Packages.Tests
             File.WriteAllBytes(package, new ElectroSignatureEngine().SignArchive("r.zip", body));
             answers.Files.Enqueue(package);
             answers.Picks.Enqueue(new[] { fx.Certs.Second });
-            Menu(Start(), "Добавить подпись...");
+            var view = Start();
+            Menu(view, "Добавить подпись...");
 
             Assert.Equal("Подпись к сообщению успешно добавлена", answers.Messages.Last());
             var entries = TestCertificates.Entries(File.ReadAllBytes(package));
             Assert.Equal(new[] { "r.xtdd", "r.xtdd.sig", "r.xtdd.sig1" }, entries.Keys);
             TestCertificates.AssertVerifies(entries["r.xtdd.sig1"], body);
+
+            byte[] signed = File.ReadAllBytes(package);
+            answers.Files.Enqueue(package);
+            answers.Picks.Enqueue(new X509Certificate2[0]); // the choice is cancelled
+            Menu(view, "Добавить подпись...");
+            Assert.Equal("Невозможно добавить подпись к пакету", answers.Messages.Last());
+            Assert.Equal(signed, File.ReadAllBytes(package));
         }
 
         /// <summary>

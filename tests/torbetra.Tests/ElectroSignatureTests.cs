@@ -95,9 +95,6 @@ namespace torbetra.Tests
             Assert.Null(new ElectroSignatureEngine().SignArchive("r.zip", Report));
             AnswerPicker();
             Assert.Null(CryptoProElectroSignatureModule.GetSignerCertCollection());
-            var package = SignedPackage();
-            AnswerPicker();
-            Assert.Null(new ElectroSignatureEngine().AddSign(package));
         }
 
         [Fact]
