@@ -116,6 +116,12 @@ namespace torbetra.Tests
             Assert.Equal(new[] { "report_01.01.2024.xtdd", "report_01.01.2024.xtdd.sig", "mchd.xml", "mchd.xml.sig" }, entries.Keys);
             Assert.Equal(File.ReadAllBytes(mchd), entries["mchd.xml"]);
             Assert.True(ElectroSignatureEngine.ArchiveContaintsPowerOfAttorney(result));
+            // a further signature keeps it
+            foreach (var addSign in new Func<byte[], byte[]>[] { new ElectroSignatureEngine().AddSign, new ElectroSignatureEngine().AddSign_OLD, new ElectroSignatureEngineIonic().AddSign })
+            {
+                AnswerPicker(certs.Second);
+                Assert.Equal(entries["mchd.xml"], TestCertificates.Entries(addSign(result))["mchd.xml"]);
+            }
             Directory.Delete(dir, true);
         }
 

@@ -156,6 +156,7 @@ public class ElectroSignatureEngine
         ZipEntry bodyZipEntry = null;
         var sigEntries = new List<ZipEntry>();
         var existingSignatures = new List<byte[]>();
+        var otherEntries = new List<ZipEntryData>();
         using (var memoryStream = new MemoryStream(zipBytes))
         {
             using (var zipFile = new ZipFile(memoryStream))
@@ -170,6 +171,8 @@ public class ElectroSignatureEngine
                         existingSignatures.Add(s);
                         sigEntries.Add(entry);
                     }
+                    else
+                        otherEntries.Add(new ZipEntryData() { Filename = entry.Name, Data = Decompress(zipFile, entry) });
                 }
                 // An archive without any signature entry is rejected before any body lookup.
                 if (sigEntries.Count == 0)
@@ -181,6 +184,9 @@ public class ElectroSignatureEngine
                 bodyZipEntry = zipFile.GetEntry(Path.GetFileNameWithoutExtension(sigZipEntry.Name));
                 if (bodyZipEntry == null)
                     throw new InvalidOperationException("Файл отчета не найден");
+                // Entries other than the body and the signatures (e.g. a power of attorney) are
+                // written again after the new signature.
+                otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.Name);
                 exsitedSignature = Decompress(zipFile, sigZipEntry);
                 body = Decompress(zipFile, bodyZipEntry);
                 unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
@@ -210,6 +216,11 @@ public class ElectroSignatureEngine
                         newEntry = new ZipEntry(newSigName);
                         zipStream.PutNextEntry(newEntry);
                         zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
+                    }
+                    foreach (var other in otherEntries)
+                    {
+                        zipStream.PutNextEntry(new ZipEntry(other.Filename));
+                        zipStream.Write(other.Data, 0, other.Data.Length);
                     }
                 }
                 return memoryStream.ToArray();
@@ -365,6 +376,7 @@ public class ElectroSignatureEngine
         ZipEntry bodyZipEntry = null;
         var sigEntries = new List<ZipEntry>();
         var existingSignatures = new List<byte[]>();
+        var otherEntries = new List<ZipEntryData>();
         string signFilename="";
         using (var memoryStream = new MemoryStream(zipBytes))
         {
@@ -372,7 +384,7 @@ public class ElectroSignatureEngine
             {
                 // Classifies entries: an extension containing '.sig' marks a signature, an
                 // extension containing '.xtdd' marks the body, and if several '.xtdd' entries
-                // exist the last one read wins.
+                // exist the last one read wins; any other entry (e.g. a power of attorney) is kept.
                 foreach (ZipEntry entry in zipFile)
                 {
                     string ext = Path.GetExtension(entry.Name).ToLower();
@@ -388,6 +400,8 @@ public class ElectroSignatureEngine
                             {
                                 bodyZipEntry = entry;
                             }
+                            else
+                                otherEntries.Add(new ZipEntryData() { Filename = entry.Name, Data = Decompress(zipFile, entry) });
                     }
                 }
                 // Both a signature and a body must be present, otherwise InvalidOperationException
@@ -420,7 +434,7 @@ public class ElectroSignatureEngine
             }
         }
         // Output order: body first, then the signatures in the order they were read, with the new
-        // one last.
+        // one last, then the other entries.
         using (var outputStream = new MemoryStream())
         {
             using (var zipStream = new ZipOutputStream(outputStream))
@@ -440,6 +454,12 @@ public class ElectroSignatureEngine
                     zipStream.PutNextEntry(sigEntry);
                     byte[] signatureData = existingSignatures[i];
                     zipStream.Write(signatureData, 0, signatureData.Length);
+                    zipStream.CloseEntry();
+                }
+                foreach (var other in otherEntries)
+                {
+                    zipStream.PutNextEntry(new ZipEntry(other.Filename));
+                    zipStream.Write(other.Data, 0, other.Data.Length);
                     zipStream.CloseEntry();
                 }
                 // Trims the reserved length before disposal writes the central directory.

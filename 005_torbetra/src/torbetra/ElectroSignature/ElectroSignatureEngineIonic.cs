@@ -3,8 +3,9 @@
  * Sign wraps a report in a one-entry ZIP, signs that ZIP through CryptoProElectroSignatureModule,
  * and packs the ZIP and its detached signature into an outer archive. AddSign reads an archive,
  * collects the entries whose extension starts with '.sig' and the body they name, signs the body
- * again and rewrites the archive with those signatures and the new one. Decompress extracts one
- * entry into memory, and Unzip returns the bytes of an archive's first entry.
+ * again and rewrites the archive with those signatures, the new one and its other entries.
+ * Decompress extracts one entry into memory, and Unzip returns the bytes of an archive's first
+ * entry.
  */
 using System;
 using System.Collections.Generic;
@@ -92,6 +93,7 @@ namespace torbetra.ElectroSignature
             ZipEntry bodyZipEntry = null;
             var sigEntries = new List<ZipEntry>();
             var existingSignatures = new List<byte[]>();
+            var otherEntries = new List<ZipEntryData>();
             using (var memoryStream = new MemoryStream(zipBytes))
             {
                 using (var zipFile = ZipFile.Read(memoryStream))
@@ -106,6 +108,8 @@ namespace torbetra.ElectroSignature
                             existingSignatures.Add(s);
                             sigEntries.Add(entry);
                         }
+                        else
+                            otherEntries.Add(new ZipEntryData() { Filename = entry.FileName, Data = Decompress(zipFile, entry) });
                     }
                     // Rejects an archive without any signature entry before looking for the body.
                     if (sigEntries.Count == 0)
@@ -117,6 +121,9 @@ namespace torbetra.ElectroSignature
                     bodyZipEntry = zipFile[Path.GetFileNameWithoutExtension(sigZipEntry.FileName)];
                     if (bodyZipEntry == null)
                         throw new InvalidOperationException("Файл отчета не найден");
+                    // Entries other than the body and the signatures (e.g. a power of attorney)
+                    // are written again after the new signature.
+                    otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.FileName);
                     exsitedSignature = Decompress(zipFile, sigZipEntry);
                     body = Decompress(zipFile, bodyZipEntry);
                     unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
@@ -145,6 +152,11 @@ namespace torbetra.ElectroSignature
                             ////////////////Новая подпись
                             zipStream.PutNextEntry(newSigName);
                             zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
+                            foreach (var other in otherEntries)
+                            {
+                                zipStream.PutNextEntry(other.Filename);
+                                zipStream.Write(other.Data, 0, other.Data.Length);
+                            }
                         }
                         return outputStream.ToArray();
                     }
