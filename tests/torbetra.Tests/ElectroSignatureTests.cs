@@ -52,10 +52,16 @@ namespace torbetra.Tests
             var body = new byte[300000];
             new Random(1).NextBytes(body);
             AnswerPicker(certs.First);
-            var package = ElectroSignatureEngine.LoadArchiveData(new ElectroSignatureEngine().Sign("big.xtdd", body));
+            var signed = new ElectroSignatureEngine().Sign("big.xtdd", body);
+            var package = ElectroSignatureEngine.LoadArchiveData(signed);
             Assert.Equal(new[] { "big.zip", "big.zip.sig1" }, package.Select(e => e.Filename));
             AssertVerifies(package[1].Data, package[0].Data);
             Assert.Equal(body, ElectroSignatureEngine.LoadArchiveData(package[0].Data).Single().Data);
+            // the old AddSign signs it again
+            AnswerPicker(certs.Second);
+            var added = ElectroSignatureEngine.LoadArchiveData(new ElectroSignatureEngine().AddSign_OLD(signed));
+            Assert.Equal(new[] { "big.zip", "big.zip.sig1", "big.zip1.sig1" }, added.Select(e => e.Filename));
+            AssertVerifies(added[2].Data, package[0].Data);
         }
 
         [Fact]
@@ -110,6 +116,12 @@ namespace torbetra.Tests
             Assert.Equal(new[] { "report_01.01.2024.xtdd", "report_01.01.2024.xtdd.sig", "mchd.xml", "mchd.xml.sig" }, entries.Keys);
             Assert.Equal(File.ReadAllBytes(mchd), entries["mchd.xml"]);
             Assert.True(ElectroSignatureEngine.ArchiveContaintsPowerOfAttorney(result));
+            // a further signature keeps it
+            foreach (var addSign in new Func<byte[], byte[]>[] { new ElectroSignatureEngine().AddSign, new ElectroSignatureEngine().AddSign_OLD, new ElectroSignatureEngineIonic().AddSign })
+            {
+                AnswerPicker(certs.Second);
+                Assert.Equal(entries["mchd.xml"], TestCertificates.Entries(addSign(result))["mchd.xml"]);
+            }
             Directory.Delete(dir, true);
         }
 
