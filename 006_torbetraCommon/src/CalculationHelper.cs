@@ -1114,6 +1114,11 @@ namespace torbetra.Common
 
             string sCellFrom = rm.Groups["cellfrom"].ToString();
             string sCellTo = rm.Groups["cellto"].ToString();
+            if (int.Parse(sCellFrom.Substring("Cell_".Length)) > int.Parse(sCellTo.Substring("Cell_".Length)))
+            {
+                sCellFrom = rm.Groups["cellto"].ToString();
+                sCellTo = rm.Groups["cellfrom"].ToString();
+            }
 
 
             //Если в формуле ссылка наодну и тужу же таблицу используем каждый раз ПОЛНУЮ ссылку
@@ -1252,6 +1257,10 @@ namespace torbetra.Common
                                     sFormula = sFormula + "0" + ",";
                                 }
                             }
+                        }
+                        else
+                        {
+                            return "NaN";
                         }
 
                     }

@@ -235,7 +235,9 @@ namespace torbetra.Common.Tests
                 ("SUM(Cell_1:Cell_3)", 2),
                 ("Cell_2*3", 0),
                 ("Вторая!Cell_1+Cell_1", 2),
-                ("SUM(Работники!$Оклад)", 2));
+                ("SUM(Работники!$Оклад)", 2),
+                ("SUM(Cell_3:Cell_1)", 2),
+                ("AVG(Работники!Cell_1:Cell_2)", 2));
             var editor = new torbetraGrid(grid);
             grid.Data.Rows[0][0] = "1";
             grid.Data.Rows[1][0] = "2,5";
@@ -246,6 +248,8 @@ namespace torbetra.Common.Tests
             Assert.Equal(11.0, Value(grid, 6));
             Assert.Equal(350.5, Value(grid, 7));
             Assert.Equal("6,5", grid.Data.Rows[3][0]);
+            Assert.Equal(6.5, Value(grid, 8));
+            Assert.Null(Value(grid, 9));
 
             other.Data.Rows[0][0] = "20";
             editor.RefreshAllFormulas();
