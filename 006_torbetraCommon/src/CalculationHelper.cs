@@ -135,19 +135,19 @@ namespace torbetra.Common
                     {
                         foreach (GridCellItem cell in row.Cells)
                         {
-                            if (!Cells.ContainsKey(cell.Name))
+                            if (!Cells.ContainsKey(cell.Name) || Cells[cell.Name] == cell)
                             {
-                                Cells.Add(cell.Name, cell);
+                                Cells[cell.Name] = cell;
 
                                 try
                                 {
                                     if ((cell.FormulaType == FormulaType.Validate) && (cell.CellValidating.ComparisonValueType == ComparisonValueType.Formula) && ((cell.CellValidating.FormulaForValidating ?? string.Empty) != string.Empty))
                                     {
-                                        Formulas.Add(cell.CellValidating.FormulaForValidating, cell);
+                                        Formulas.Add(cell.Name, cell);
                                     }
                                     else if ((cell.FormulaType == FormulaType.Calculate) && ((cell.FormulaForCalculating ?? string.Empty) != string.Empty))
                                     {
-                                        Formulas.Add(cell.FormulaForCalculating, cell);
+                                        Formulas.Add(cell.Name, cell);
                                     }
                                 }
                                 catch (Exception e)
@@ -323,7 +323,7 @@ namespace torbetra.Common
 
         public void UpdateTotal(object sender, System.Threading.CancellationTokenSource ctokensource = null)
         {
-            _ctokensourcegrid = ctokensource;
+            _ctokensourcegrid = ctokensource ?? new System.Threading.CancellationTokenSource();
             _ctokengrid = _ctokensourcegrid.Token;
             UpdateTotalAsync(sender);
         }
@@ -379,7 +379,9 @@ namespace torbetra.Common
                 }
                 catch (System.Exception)
                 {
-
+                    if ((cell.FormulaType == FormulaType.Calculate))
+                        return;
+                    doublenum = double.NaN;
                 }
 
 
@@ -760,10 +762,11 @@ namespace torbetra.Common
                     break;
 
                 case "MUL":
+                    dblResult = arrayFromResult.Count() > 0 ? 1 : 0;
                     foreach (string str in arrayFromResult)
                     {
                         double num = Utils.Utils.ConvertToDoubleGl(str);
-                        dblResult = dblResult == 0 ? num : dblResult * num;
+                        dblResult *= num;
                     }
                     break;
 
@@ -961,7 +964,8 @@ namespace torbetra.Common
             }
             else
             {
-                value_gridorgriddt = Utils.Utils.dctWorkbook.Where(wb => wb.Key.EndsWith(sWorkSheetNoPage)).SingleOrDefault().Value;
+                var found = Utils.Utils.dctWorkbook.Where(wb => wb.Key.EndsWith(sWorkSheetNoPage)).ToList();
+                value_gridorgriddt = found.Count == 1 ? found[0].Value : null;
             }
 
             if (value_gridorgriddt == null)
@@ -1140,7 +1144,8 @@ namespace torbetra.Common
             }
             else
             {
-                value = Utils.Utils.dctWorkbook.Where(wb => { if (wb.Key.EndsWith(sWorkSheetFromNoPage)) { trimRegex = new Regex(@"(?<page>[^\[\]]+)"); rm = trimRegex.Match(wb.Key); if (rm.Groups["page"].Success) { sPage = rm.Groups["page"].Value; } return true; } else { return false; } }).SingleOrDefault().Value;
+                var found = Utils.Utils.dctWorkbook.Where(wb => { if (wb.Key.EndsWith(sWorkSheetFromNoPage)) { trimRegex = new Regex(@"(?<page>[^\[\]]+)"); rm = trimRegex.Match(wb.Key); if (rm.Groups["page"].Success) { sPage = rm.Groups["page"].Value; } return true; } else { return false; } }).ToList();
+                value = found.Count == 1 ? found[0].Value : null;
                 if (value == null)
                 {
                     return "NaN";
@@ -1287,7 +1292,7 @@ namespace torbetra.Common
 
         private string ReplaceOneColumn_GridAddedRow(string sFormula)
         {
-            Regex FormulaWorkBookPageSheetCell = new Regex(@"(?<sheet>\w+!)*(?<column>\$\S+[^)+-]){1}");
+            Regex FormulaWorkBookPageSheetCell = new Regex(@"(?<sheet>\w+!)*(?<column>\$\S*[^)+-]){1}");
             Match m = FormulaWorkBookPageSheetCell.Match(sFormula);
 
             string sWorkSheetName = m.Groups["sheet"].ToString().TrimEnd(" !".ToCharArray());
@@ -1313,7 +1318,8 @@ namespace torbetra.Common
             }
             else
             {
-                value_gridorgriddt = Utils.Utils.dctWorkbook.Where(wb => wb.Key.Contains(sWorkSheetNoPage)).SingleOrDefault().Value;
+                var found = Utils.Utils.dctWorkbook.Where(wb => wb.Key.Contains(sWorkSheetNoPage)).ToList();
+                value_gridorgriddt = found.Count == 1 ? found[0].Value : null;
                 if (value_gridorgriddt == null)
                 {
                     return "NaN";
@@ -1322,7 +1328,7 @@ namespace torbetra.Common
             }
 
             string sCell = m.Groups["column"].ToString();
-            FormulaWorkBookPageSheetCell = new Regex(@"^\$\d+$");
+            FormulaWorkBookPageSheetCell = new Regex(@"^\d+$");
             gar = (value_gridorgriddt as torbetraGridAddedRow);
 
             sCell = sCell.Trim("$ ".ToCharArray());
@@ -1362,7 +1368,7 @@ namespace torbetra.Common
                 {
                     if (isnum)
                     {
-                        double snum1 = (row[j] == DBNull.Value) ? 0 : Convert.ToDouble(row[j], System.Globalization.CultureInfo.CurrentCulture);
+                        double snum1 = (row[j - 1] == DBNull.Value) ? 0 : Convert.ToDouble(row[j - 1], System.Globalization.CultureInfo.CurrentCulture);
                         snum1 = Math.Round(snum1, cellfloatlength, MidpointRounding.AwayFromZero);
                         sPostFormula = sPostFormula + snum1.ToString().Replace(",", ".");
                     }

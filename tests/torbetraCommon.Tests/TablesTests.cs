@@ -237,7 +237,10 @@ namespace torbetra.Common.Tests
                 ("Вторая!Cell_1+Cell_1", 2),
                 ("SUM(Работники!$Оклад)", 2),
                 ("SUM(Cell_3:Cell_1)", 2),
-                ("AVG(Работники!Cell_1:Cell_2)", 2));
+                ("AVG(Работники!Cell_1:Cell_2)", 2),
+                ("SUM(Работники!$2)", 2),
+                ("Cell_2*3", 0),
+                ("MUL(Cell_1:Cell_3)", 2));
             var editor = new torbetraGrid(grid);
             grid.Data.Rows[0][0] = "1";
             grid.Data.Rows[1][0] = "2,5";
@@ -250,10 +253,14 @@ namespace torbetra.Common.Tests
             Assert.Equal("6,5", grid.Data.Rows[3][0]);
             Assert.Equal(6.5, Value(grid, 8));
             Assert.Null(Value(grid, 9));
+            Assert.Equal(3.0, Value(grid, 10));
+            Assert.Equal(8.0, Value(grid, 11));
 
             other.Data.Rows[0][0] = "20";
             editor.RefreshAllFormulas();
             Assert.Equal(21.0, Value(grid, 6));
+            grid.Data.Rows[0][0] = "0";
+            Assert.Equal(0.0, Value(grid, 12));
         }
 
         [Fact]
@@ -264,7 +271,15 @@ namespace torbetra.Common.Tests
                 (null, 2),
                 ("IF(Cell_1>2,100,200)", 0),
                 ("Нет!Cell_1+1", 2),
-                ("IF(Cell_1>2,Cell_1*2,0)", 0));
+                ("IF(Cell_1>2,Cell_1*2,0)", 0),
+                ("Cell_1>2", 0),
+                ("Общая!Cell_1+1", 2));
+            foreach (var name in new[] { "Стр2", "Стр3" })
+            {
+                var other = new Page { Name = name };
+                (page.Root as Report).AddChildren(other, page.Root as Report);
+                new torbetraGrid(Table(other, "Общая", (null, 2)));
+            }
             var editor = new torbetraGrid(grid);
 
             grid.Data.Rows[0][0] = "1";
@@ -276,6 +291,8 @@ namespace torbetra.Common.Tests
 
             Assert.Null(Value(grid, 3));
             Assert.Equal(DBNull.Value, grid.Data.Rows[2][0]);
+            Assert.Null(Value(grid, 5));
+            Assert.Null(Value(grid, 6));
         }
 
         [Fact]
