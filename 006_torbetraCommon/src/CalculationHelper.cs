@@ -463,8 +463,8 @@ namespace torbetra.Common
                 mRange = FormulaRange.Match(sFormula);
                 if (mRange.Success) //Если это ячейка
                 {
-                    sFormula = Regex.Replace(sFormula, string.Format("\\{0}\\b",
-                        mRange.Groups["fvalue"].Value), ReplaceOneCell_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
+                    sFormula = Regex.Replace(sFormula, string.Format("{0}\\b",
+                        Regex.Escape(mRange.Groups["fvalue"].Value)), ReplaceOneCell_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
 
                     string strResult = CalculateFormula_GridAddedRow(column, sFormula, OnlyExpandFormula, iMaxFloatLength, row);
 
@@ -888,10 +888,11 @@ namespace torbetra.Common
                     break;
 
                 case "MUL":
+                    dblResult = arrayFromResult.Count() > 0 ? 1 : 0;
                     foreach (string str in arrayFromResult)
                     {
                         double num = Utils.Utils.ConvertToDoubleGl(str);
-                        dblResult = dblResult == 0 ? num : dblResult * num;
+                        dblResult *= num;
                     }
                     sFormula = dblResult.ToString();
                     break;
@@ -1021,7 +1022,7 @@ namespace torbetra.Common
             Match m = FormulaWorkBookPageSheetCell.Match(sFormula);
 
             var cellname = m.Groups["cell"].ToString();
-            var cellwithoutdollar = sFormula.Substring(1);
+            var cellwithoutdollar = cellname.Substring(1);
 
             bool isnum = int.TryParse(cellwithoutdollar, out int j);
 

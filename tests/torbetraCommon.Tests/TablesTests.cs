@@ -304,6 +304,7 @@ namespace torbetra.Common.Tests
             rows.Columns.Add(new GridAddedRowColumn { Name = "Премия", Type = GridCellType.Integer, Grid = rows });
             rows.Columns.Add(new GridAddedRowColumn { Name = "Всего", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "$1+$2" });
             rows.Columns.Add(new GridAddedRowColumn { Name = "Проверка", Type = GridCellType.String, Grid = rows, FormulaType = FormulaType.Validate, Formulae = "IF($2>$1,'Премия больше оклада','NOP')" });
+            rows.Columns.Add(new GridAddedRowColumn { Name = "Произведение", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "MUL(Работники!$1,$2)" });
             page.AddChildren(rows, page.Root as Report);
             var editor = new torbetraGridAddedRow(rows);
 
@@ -316,11 +317,14 @@ namespace torbetra.Common.Tests
 
             Assert.Equal(120L, first[2]);
             Assert.Equal(15L, second[2]);
+            Assert.Equal(2000L, first[4]);
             Assert.Null(editor.GetErrorInfo());
 
             second[1] = 50L;
             Assert.Equal(60L, second[2]);
             Assert.Equal("Премия больше оклада", editor.GetErrorInfo().ErrorText);
+            second[0] = 0L;
+            Assert.Equal(0L, second[4]);
         }
 
         // ---- Through the window: the editor started on a saved report, dialogs answered ----
