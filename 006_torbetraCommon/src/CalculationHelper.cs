@@ -347,7 +347,7 @@ namespace torbetra.Common
             foreach (KeyValuePair<string, GridCellItem> keyvalue in Formulas)
             {
                 RecalcCellValue(keyvalue.Value);
-                System.Console.WriteLine("Расчет формулы {0} в ячейке {1}", keyvalue.Key, keyvalue.Value);
+                System.Console.WriteLine("Расчет формулы ячейки {0}: {1}", keyvalue.Key, keyvalue.Value);
             }
         }
 
