@@ -450,8 +450,8 @@ namespace torbetra.Common
 
             if (mRange.Success) //Если это диапазон ячеек
             {
-                sFormula = Regex.Replace(sFormula, string.Format("\\{0}\\b",
-                    mRange.Groups["fvalue"].Value), ReplaceCellsRange_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
+                sFormula = Regex.Replace(sFormula, string.Format("{0}\\b",
+                    Regex.Escape(mRange.Groups["fvalue"].Value)), ReplaceCellsRange_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
 
                 string strResult = CalculateFormula_GridAddedRow(column, sFormula, OnlyExpandFormula, iMaxFloatLength, row);
 
@@ -1287,6 +1287,13 @@ namespace torbetra.Common
             Regex trimRegex = new Regex(@"(?<fval>(?<sheetfrom>\w+!)*(?<cellfrom>\$\d+)\s*[:]\s*(?<sheetto>\w+!)*(?<cellto>\$\d+))");
 
             MatchCollection rm = trimRegex.Matches(sFormula);
+            int cellnumber = int.Parse(rm[0].Groups["cellfrom"].Value.Substring(1));
+            int cellnumberto = int.Parse(rm[0].Groups["cellto"].Value.Substring(1));
+            sFormula = "";
+            for (int k = Math.Min(cellnumber, cellnumberto); k <= Math.Max(cellnumber, cellnumberto); k++)
+            {
+                sFormula = sFormula + ReplaceOneCell_GridAddedRow(column, "$" + k, row) + ",";
+            }
 
             return sFormula.TrimEnd(",".ToCharArray());
         }

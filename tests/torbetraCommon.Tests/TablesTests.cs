@@ -305,6 +305,7 @@ namespace torbetra.Common.Tests
             rows.Columns.Add(new GridAddedRowColumn { Name = "Всего", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "$1+$2" });
             rows.Columns.Add(new GridAddedRowColumn { Name = "Проверка", Type = GridCellType.String, Grid = rows, FormulaType = FormulaType.Validate, Formulae = "IF($2>$1,'Премия больше оклада','NOP')" });
             rows.Columns.Add(new GridAddedRowColumn { Name = "Произведение", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "MUL(Работники!$1,$2)" });
+            rows.Columns.Add(new GridAddedRowColumn { Name = "Сумма", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "SUM($1:$2)" });
             page.AddChildren(rows, page.Root as Report);
             var editor = new torbetraGridAddedRow(rows);
 
@@ -318,6 +319,7 @@ namespace torbetra.Common.Tests
             Assert.Equal(120L, first[2]);
             Assert.Equal(15L, second[2]);
             Assert.Equal(2000L, first[4]);
+            Assert.Equal(120L, first[5]);
             Assert.Null(editor.GetErrorInfo());
 
             second[1] = 50L;
