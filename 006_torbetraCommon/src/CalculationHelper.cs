@@ -135,19 +135,19 @@ namespace torbetra.Common
                     {
                         foreach (GridCellItem cell in row.Cells)
                         {
-                            if (!Cells.ContainsKey(cell.Name))
+                            if (!Cells.ContainsKey(cell.Name) || Cells[cell.Name] == cell)
                             {
-                                Cells.Add(cell.Name, cell);
+                                Cells[cell.Name] = cell;
 
                                 try
                                 {
                                     if ((cell.FormulaType == FormulaType.Validate) && (cell.CellValidating.ComparisonValueType == ComparisonValueType.Formula) && ((cell.CellValidating.FormulaForValidating ?? string.Empty) != string.Empty))
                                     {
-                                        Formulas.Add(cell.CellValidating.FormulaForValidating, cell);
+                                        Formulas.Add(cell.Name, cell);
                                     }
                                     else if ((cell.FormulaType == FormulaType.Calculate) && ((cell.FormulaForCalculating ?? string.Empty) != string.Empty))
                                     {
-                                        Formulas.Add(cell.FormulaForCalculating, cell);
+                                        Formulas.Add(cell.Name, cell);
                                     }
                                 }
                                 catch (Exception e)
@@ -323,7 +323,7 @@ namespace torbetra.Common
 
         public void UpdateTotal(object sender, System.Threading.CancellationTokenSource ctokensource = null)
         {
-            _ctokensourcegrid = ctokensource;
+            _ctokensourcegrid = ctokensource ?? new System.Threading.CancellationTokenSource();
             _ctokengrid = _ctokensourcegrid.Token;
             UpdateTotalAsync(sender);
         }
@@ -347,7 +347,7 @@ namespace torbetra.Common
             foreach (KeyValuePair<string, GridCellItem> keyvalue in Formulas)
             {
                 RecalcCellValue(keyvalue.Value);
-                System.Console.WriteLine("Расчет формулы {0} в ячейке {1}", keyvalue.Key, keyvalue.Value);
+                System.Console.WriteLine("Расчет формулы ячейки {0}: {1}", keyvalue.Key, keyvalue.Value);
             }
         }
 
@@ -379,7 +379,9 @@ namespace torbetra.Common
                 }
                 catch (System.Exception)
                 {
-
+                    if ((cell.FormulaType == FormulaType.Calculate))
+                        return;
+                    doublenum = double.NaN;
                 }
 
 
@@ -448,8 +450,8 @@ namespace torbetra.Common
 
             if (mRange.Success) //Если это диапазон ячеек
             {
-                sFormula = Regex.Replace(sFormula, string.Format("\\{0}\\b",
-                    mRange.Groups["fvalue"].Value), ReplaceCellsRange_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
+                sFormula = Regex.Replace(sFormula, string.Format("{0}\\b",
+                    Regex.Escape(mRange.Groups["fvalue"].Value)), ReplaceCellsRange_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
 
                 string strResult = CalculateFormula_GridAddedRow(column, sFormula, OnlyExpandFormula, iMaxFloatLength, row);
 
@@ -461,8 +463,8 @@ namespace torbetra.Common
                 mRange = FormulaRange.Match(sFormula);
                 if (mRange.Success) //Если это ячейка
                 {
-                    sFormula = Regex.Replace(sFormula, string.Format("\\{0}\\b",
-                        mRange.Groups["fvalue"].Value), ReplaceOneCell_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
+                    sFormula = Regex.Replace(sFormula, string.Format("{0}\\b",
+                        Regex.Escape(mRange.Groups["fvalue"].Value)), ReplaceOneCell_GridAddedRow(column, mRange.Groups["fvalue"].Value, row));
 
                     string strResult = CalculateFormula_GridAddedRow(column, sFormula, OnlyExpandFormula, iMaxFloatLength, row);
 
@@ -760,10 +762,11 @@ namespace torbetra.Common
                     break;
 
                 case "MUL":
+                    dblResult = arrayFromResult.Count() > 0 ? 1 : 0;
                     foreach (string str in arrayFromResult)
                     {
                         double num = Utils.Utils.ConvertToDoubleGl(str);
-                        dblResult = dblResult == 0 ? num : dblResult * num;
+                        dblResult *= num;
                     }
                     break;
 
@@ -885,10 +888,11 @@ namespace torbetra.Common
                     break;
 
                 case "MUL":
+                    dblResult = arrayFromResult.Count() > 0 ? 1 : 0;
                     foreach (string str in arrayFromResult)
                     {
                         double num = Utils.Utils.ConvertToDoubleGl(str);
-                        dblResult = dblResult == 0 ? num : dblResult * num;
+                        dblResult *= num;
                     }
                     sFormula = dblResult.ToString();
                     break;
@@ -961,7 +965,8 @@ namespace torbetra.Common
             }
             else
             {
-                value_gridorgriddt = Utils.Utils.dctWorkbook.Where(wb => wb.Key.EndsWith(sWorkSheetNoPage)).SingleOrDefault().Value;
+                var found = Utils.Utils.dctWorkbook.Where(wb => wb.Key.EndsWith(sWorkSheetNoPage)).ToList();
+                value_gridorgriddt = found.Count == 1 ? found[0].Value : null;
             }
 
             if (value_gridorgriddt == null)
@@ -1017,7 +1022,7 @@ namespace torbetra.Common
             Match m = FormulaWorkBookPageSheetCell.Match(sFormula);
 
             var cellname = m.Groups["cell"].ToString();
-            var cellwithoutdollar = sFormula.Substring(1);
+            var cellwithoutdollar = cellname.Substring(1);
 
             bool isnum = int.TryParse(cellwithoutdollar, out int j);
 
@@ -1114,6 +1119,11 @@ namespace torbetra.Common
 
             string sCellFrom = rm.Groups["cellfrom"].ToString();
             string sCellTo = rm.Groups["cellto"].ToString();
+            if (int.Parse(sCellFrom.Substring("Cell_".Length)) > int.Parse(sCellTo.Substring("Cell_".Length)))
+            {
+                sCellFrom = rm.Groups["cellto"].ToString();
+                sCellTo = rm.Groups["cellfrom"].ToString();
+            }
 
 
             //Если в формуле ссылка наодну и тужу же таблицу используем каждый раз ПОЛНУЮ ссылку
@@ -1135,7 +1145,8 @@ namespace torbetra.Common
             }
             else
             {
-                value = Utils.Utils.dctWorkbook.Where(wb => { if (wb.Key.EndsWith(sWorkSheetFromNoPage)) { trimRegex = new Regex(@"(?<page>[^\[\]]+)"); rm = trimRegex.Match(wb.Key); if (rm.Groups["page"].Success) { sPage = rm.Groups["page"].Value; } return true; } else { return false; } }).SingleOrDefault().Value;
+                var found = Utils.Utils.dctWorkbook.Where(wb => { if (wb.Key.EndsWith(sWorkSheetFromNoPage)) { trimRegex = new Regex(@"(?<page>[^\[\]]+)"); rm = trimRegex.Match(wb.Key); if (rm.Groups["page"].Success) { sPage = rm.Groups["page"].Value; } return true; } else { return false; } }).ToList();
+                value = found.Count == 1 ? found[0].Value : null;
                 if (value == null)
                 {
                     return "NaN";
@@ -1253,6 +1264,10 @@ namespace torbetra.Common
                                 }
                             }
                         }
+                        else
+                        {
+                            return "NaN";
+                        }
 
                     }
 
@@ -1272,13 +1287,20 @@ namespace torbetra.Common
             Regex trimRegex = new Regex(@"(?<fval>(?<sheetfrom>\w+!)*(?<cellfrom>\$\d+)\s*[:]\s*(?<sheetto>\w+!)*(?<cellto>\$\d+))");
 
             MatchCollection rm = trimRegex.Matches(sFormula);
+            int cellnumber = int.Parse(rm[0].Groups["cellfrom"].Value.Substring(1));
+            int cellnumberto = int.Parse(rm[0].Groups["cellto"].Value.Substring(1));
+            sFormula = "";
+            for (int k = Math.Min(cellnumber, cellnumberto); k <= Math.Max(cellnumber, cellnumberto); k++)
+            {
+                sFormula = sFormula + ReplaceOneCell_GridAddedRow(column, "$" + k, row) + ",";
+            }
 
             return sFormula.TrimEnd(",".ToCharArray());
         }
 
         private string ReplaceOneColumn_GridAddedRow(string sFormula)
         {
-            Regex FormulaWorkBookPageSheetCell = new Regex(@"(?<sheet>\w+!)*(?<column>\$\S+[^)+-]){1}");
+            Regex FormulaWorkBookPageSheetCell = new Regex(@"(?<sheet>\w+!)*(?<column>\$\S*[^)+-]){1}");
             Match m = FormulaWorkBookPageSheetCell.Match(sFormula);
 
             string sWorkSheetName = m.Groups["sheet"].ToString().TrimEnd(" !".ToCharArray());
@@ -1304,7 +1326,8 @@ namespace torbetra.Common
             }
             else
             {
-                value_gridorgriddt = Utils.Utils.dctWorkbook.Where(wb => wb.Key.Contains(sWorkSheetNoPage)).SingleOrDefault().Value;
+                var found = Utils.Utils.dctWorkbook.Where(wb => wb.Key.Contains(sWorkSheetNoPage)).ToList();
+                value_gridorgriddt = found.Count == 1 ? found[0].Value : null;
                 if (value_gridorgriddt == null)
                 {
                     return "NaN";
@@ -1313,7 +1336,7 @@ namespace torbetra.Common
             }
 
             string sCell = m.Groups["column"].ToString();
-            FormulaWorkBookPageSheetCell = new Regex(@"^\$\d+$");
+            FormulaWorkBookPageSheetCell = new Regex(@"^\d+$");
             gar = (value_gridorgriddt as torbetraGridAddedRow);
 
             sCell = sCell.Trim("$ ".ToCharArray());
@@ -1353,7 +1376,7 @@ namespace torbetra.Common
                 {
                     if (isnum)
                     {
-                        double snum1 = (row[j] == DBNull.Value) ? 0 : Convert.ToDouble(row[j], System.Globalization.CultureInfo.CurrentCulture);
+                        double snum1 = (row[j - 1] == DBNull.Value) ? 0 : Convert.ToDouble(row[j - 1], System.Globalization.CultureInfo.CurrentCulture);
                         snum1 = Math.Round(snum1, cellfloatlength, MidpointRounding.AwayFromZero);
                         sPostFormula = sPostFormula + snum1.ToString().Replace(",", ".");
                     }

@@ -235,7 +235,12 @@ namespace torbetra.Common.Tests
                 ("SUM(Cell_1:Cell_3)", 2),
                 ("Cell_2*3", 0),
                 ("Вторая!Cell_1+Cell_1", 2),
-                ("SUM(Работники!$Оклад)", 2));
+                ("SUM(Работники!$Оклад)", 2),
+                ("SUM(Cell_3:Cell_1)", 2),
+                ("AVG(Работники!Cell_1:Cell_2)", 2),
+                ("SUM(Работники!$2)", 2),
+                ("Cell_2*3", 0),
+                ("MUL(Cell_1:Cell_3)", 2));
             var editor = new torbetraGrid(grid);
             grid.Data.Rows[0][0] = "1";
             grid.Data.Rows[1][0] = "2,5";
@@ -246,10 +251,16 @@ namespace torbetra.Common.Tests
             Assert.Equal(11.0, Value(grid, 6));
             Assert.Equal(350.5, Value(grid, 7));
             Assert.Equal("6,5", grid.Data.Rows[3][0]);
+            Assert.Equal(6.5, Value(grid, 8));
+            Assert.Null(Value(grid, 9));
+            Assert.Equal(3.0, Value(grid, 10));
+            Assert.Equal(8.0, Value(grid, 11));
 
             other.Data.Rows[0][0] = "20";
             editor.RefreshAllFormulas();
             Assert.Equal(21.0, Value(grid, 6));
+            grid.Data.Rows[0][0] = "0";
+            Assert.Equal(0.0, Value(grid, 12));
         }
 
         [Fact]
@@ -260,7 +271,15 @@ namespace torbetra.Common.Tests
                 (null, 2),
                 ("IF(Cell_1>2,100,200)", 0),
                 ("Нет!Cell_1+1", 2),
-                ("IF(Cell_1>2,Cell_1*2,0)", 0));
+                ("IF(Cell_1>2,Cell_1*2,0)", 0),
+                ("Cell_1>2", 0),
+                ("Общая!Cell_1+1", 2));
+            foreach (var name in new[] { "Стр2", "Стр3" })
+            {
+                var other = new Page { Name = name };
+                (page.Root as Report).AddChildren(other, page.Root as Report);
+                new torbetraGrid(Table(other, "Общая", (null, 2)));
+            }
             var editor = new torbetraGrid(grid);
 
             grid.Data.Rows[0][0] = "1";
@@ -272,6 +291,8 @@ namespace torbetra.Common.Tests
 
             Assert.Null(Value(grid, 3));
             Assert.Equal(DBNull.Value, grid.Data.Rows[2][0]);
+            Assert.Null(Value(grid, 5));
+            Assert.Null(Value(grid, 6));
         }
 
         [Fact]
@@ -283,6 +304,8 @@ namespace torbetra.Common.Tests
             rows.Columns.Add(new GridAddedRowColumn { Name = "Премия", Type = GridCellType.Integer, Grid = rows });
             rows.Columns.Add(new GridAddedRowColumn { Name = "Всего", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "$1+$2" });
             rows.Columns.Add(new GridAddedRowColumn { Name = "Проверка", Type = GridCellType.String, Grid = rows, FormulaType = FormulaType.Validate, Formulae = "IF($2>$1,'Премия больше оклада','NOP')" });
+            rows.Columns.Add(new GridAddedRowColumn { Name = "Произведение", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "MUL(Работники!$1,$2)" });
+            rows.Columns.Add(new GridAddedRowColumn { Name = "Сумма", Type = GridCellType.Integer, Grid = rows, FormulaType = FormulaType.Calculate, Formulae = "SUM($1:$2)" });
             page.AddChildren(rows, page.Root as Report);
             var editor = new torbetraGridAddedRow(rows);
 
@@ -295,11 +318,15 @@ namespace torbetra.Common.Tests
 
             Assert.Equal(120L, first[2]);
             Assert.Equal(15L, second[2]);
+            Assert.Equal(2000L, first[4]);
+            Assert.Equal(120L, first[5]);
             Assert.Null(editor.GetErrorInfo());
 
             second[1] = 50L;
             Assert.Equal(60L, second[2]);
             Assert.Equal("Премия больше оклада", editor.GetErrorInfo().ErrorText);
+            second[0] = 0L;
+            Assert.Equal(0L, second[4]);
         }
 
         // ---- Through the window: the editor started on a saved report, dialogs answered ----
