@@ -333,8 +333,8 @@ namespace torbetra.Common
                                     {
                                         string pname = p.Name;
                                         Match pgrid = Regex.Match(pname, "(?<page>(\\$\\d{1,3})+)", RegexOptions.IgnoreCase);
-                                        sCurrentPage = pgrid.Groups["page"].ToString();
-                                        ctrl_list.AddRange(GetChildrenGridAddedPage(c as GridAddedPage, (ctrl as Page).Index, sCurrentPage));
+                                        string sGridPage = pgrid.Groups["page"].ToString();
+                                        ctrl_list.AddRange(GetChildrenGridAddedPage(c as GridAddedPage, ctrl is Page ? (ctrl as Page).Index : index_page, sGridPage));
                                     }
                                 }
                                 else
@@ -521,7 +521,7 @@ namespace torbetra.Common
                                     }
                                     else
                                     {
-                                        if (row.Cells[i].Value.StartsWith("$") && !row.Cells[i].Value.Contains(':'))
+                                        if (row.Cells[i].Value != null && row.Cells[i].Value.StartsWith("$") && !row.Cells[i].Value.Contains(':'))
                                         {
                                             if (grid == null)
                                             {
@@ -693,7 +693,7 @@ namespace torbetra.Common
                             {
                                 for (int i = 0; i < context.Values.Length; i++)
                                 {
-                                    if (context.Values[i].ToString().Trim().Length == 0) context.Values[i] = "";
+                                    if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) context.Values[i] = "";
                                 }
                                 textvalue = string.Format(context.Option.TextTemplate, context.Values);
                             }
@@ -726,7 +726,7 @@ namespace torbetra.Common
                                             }
                                         }
                                     }
-                                    if (context.Values[i].ToString().Trim().Length == 0) sValues[i] = "";
+                                    if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) sValues[i] = "";
                                 }
                                 st = string.Format(context.Option.TextTemplate, sValues);
                             }
@@ -1425,7 +1425,6 @@ namespace torbetra.Common
                 CompositeLink MPage = new CompositeLink(printingSystem);
                 MPage.Landscape = false;
                 MPage.PaperKind = PaperKind.A4;
-                MPage.CreateDocument(false);
                 if (Report.PrintingForm.ShowTitle)
                 {
                     MPage.Links.Add(new TextLink(new string('\n', 5), "Times New Roman", 11));
@@ -1436,6 +1435,7 @@ namespace torbetra.Common
                     MPage.Links.Add(link1);
                     MPage.Links.Add(new TextLink(new string('\n', 5), "Times New Roman", 11));
                 }
+                MPage.CreateDocument(false);
                 bool IsLandscapeCurrent = printContext[0].Option.IsLandscape;
                 List<CompositeLink> links = new List<CompositeLink>();
                 CompositeLink MainPage = new CompositeLink(new PrintingSystem());
@@ -1708,7 +1708,8 @@ namespace torbetra.Common
                                             .Where(x => x.Name == printelement.TableName + sCurrentPage)
                                             .ToArray();
                                             PrintElementContext cel = new PrintElementContext(printelement);
-                                            cel.ctrl_collection = gpCollecItems[0] as GridAddedPage;
+                                            if (gpCollecItems.Length > 0)
+                                                cel.ctrl_collection = gpCollecItems[0] as GridAddedPage;
                                             AddPageElement(cel, MainPage, cel.ctrl_collection, 0, sCurrentPage);
                                             break;
                                     }
@@ -2076,7 +2077,7 @@ namespace torbetra.Common
                                                 );
                                         }
                                     }
-                                    if (row.Cells[i].Value.StartsWith("$") && row.Cells[i].Value.Contains(':'))
+                                    if (row.Cells[i].Value != null && row.Cells[i].Value.StartsWith("$") && row.Cells[i].Value.Contains(':'))
                                     {
                                         string[] sTableName_sCellName = row.Cells[i].Value.Split(':');
                                         string cell = sTableName_sCellName[0];

@@ -87,17 +87,31 @@ namespace torbetra.Common.Tests
         public void TemplateBreaksPagesTurnsLandscapeForItsTablesAndPrintsEachAddedPage()
         {
             var view = Open();
+            // Lines a template may hold: a table row's value from the organisation's data, a cell without a value.
+            var items = view.Report.PrintingForm.PrintItems;
+            items[5].PrintItems[2].Values[0] = "#Телефон";
+            items[7].PrintTableCollectionItems[0].Rows[3].Cells[0].Value = null;
+            // The first added page's group holds a table of added pages before the page's fields; the template prints it too.
+            var group = new MetaConrol { Name = "Группа$1" };
+            var nested = new GridAddedPage { Name = "Вложенные$1" };
+            nested.Children.AddRange(new BaseControl[] { new GridPage { Name = "Вложенная$1" }, new GridPage { Name = "Вложенная$1$1" } });
+            group.Children.Add(nested);
+            SampleModel.Get<GridAddedPage>(view.Report, "Филиалы").Pages[0].Children.Insert(0, group);
+            items[8].CollectionItems.Add(new PrintItem { ItemType = PrintItemType.CollectionItem, TableName = "Вложенные" });
 
             string pdf = Export(view, "Экспорт в PDF...", ".pdf");
 
-            Assert.Equal(new[] { "portrait", "portrait", "landscape", "portrait" }, PrintingAnswers.PdfPages(pdf));
+            Assert.Equal(new[] { "portrait", "portrait", "portrait", "landscape", "portrait" }, PrintingAnswers.PdfPages(pdf));
             string[] pages = PrintingAnswers.PdfText(pdf).Split('\f');
-            Assert.Contains("Наименование организатора торговли: ПАО Биржа", pages[0]);
-            Assert.Contains("Количество работников", pages[1]);
-            Assert.Contains("Комментарий: Первая строка", pages[1]);
-            Assert.Contains("Организатор торговли", pages[2]);
-            Assert.Contains("Петров П.П.", pages[2]);
-            Assert.Contains("Филиал: ; адрес: Тула, ул. Ленина, 1", pages[3]);
+            Assert.Contains("ПРИМЕР ОТЧЁТА", pages[0]); // the title page
+            Assert.DoesNotContain("Отчетная дата", pages[0]);
+            Assert.Contains("Наименование организатора торговли: ПАО Биржа", pages[1]);
+            Assert.Contains("Количество работников", pages[2]);
+            Assert.Contains("Комментарий: Первая строка", pages[2]);
+            Assert.Contains("Организатор торговли", pages[3]);
+            Assert.Contains("Петров П.П.", pages[3]);
+            Assert.Contains("Филиал: Филиал в Твери; адрес:", pages[4]);
+            Assert.Contains("Филиал: ; адрес: Тула, ул. Ленина, 1", pages[4]);
         }
 
         [Fact]
