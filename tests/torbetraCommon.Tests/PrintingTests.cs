@@ -2,8 +2,10 @@
 // print template's branches of the sample model and FormatDoubleForPrint.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using torbetra.Common.ControlModel;
 using torbetra.Common.View;
@@ -87,8 +89,11 @@ namespace torbetra.Common.Tests
         public void TemplateBreaksPagesTurnsLandscapeForItsTablesAndPrintsEachAddedPage()
         {
             var view = Open();
-            // Lines a template may hold: a table row's value from the organisation's data, a cell without a value.
+            // Lines a template may hold: bold marks (the last one left open), a row in a larger size,
+            // a table row's value from the organisation's data, a cell without a value.
             var items = view.Report.PrintingForm.PrintItems;
+            items[0].TextTemplate = "<b>Отчетная дата:</b> {0}\\nИНН: {1}, <b>ОГРН: {2}";
+            items[5].PrintItems[1].TextSize = 20;
             items[5].PrintItems[2].Values[0] = "#Телефон";
             items[7].PrintTableCollectionItems[0].Rows[3].Cells[0].Value = null;
             // The first added page's group holds a table of added pages before the page's fields; the template prints it too.
@@ -105,6 +110,8 @@ namespace torbetra.Common.Tests
             string[] pages = PrintingAnswers.PdfText(pdf).Split('\f');
             Assert.Contains("ПРИМЕР ОТЧЁТА", pages[0]); // the title page
             Assert.DoesNotContain("Отчетная дата", pages[0]);
+            Assert.Contains("30.09.2026", pages[1]);
+            Assert.Contains("ИНН: 7707083893, <b>ОГРН: 1027700132195", pages[1]);
             Assert.Contains("Наименование организатора торговли: ПАО Биржа", pages[1]);
             Assert.Contains("Количество работников", pages[2]);
             Assert.Contains("Комментарий: Первая строка", pages[2]);
@@ -112,6 +119,15 @@ namespace torbetra.Common.Tests
             Assert.Contains("Петров П.П.", pages[3]);
             Assert.Contains("Филиал: Филиал в Твери; адрес:", pages[4]);
             Assert.Contains("Филиал: ; адрес: Тула, ул. Ленина, 1", pages[4]);
+
+            // A word's box on a page: 1 left, 2 top, 3 right, 4 bottom.
+            Func<int, string, int, double> at = (page, word, k) => double.Parse(Regex.Match(PrintingAnswers.Run("pdftotext", "-bbox -f " + page + " -l " + page + " \"" + pdf + "\" -"),
+                "xMin=\"([\\d.]+)\" yMin=\"([\\d.]+)\" xMax=\"([\\d.]+)\" yMax=\"([\\d.]+)\">" + word + "<").Groups[k].Value, CultureInfo.InvariantCulture);
+            Assert.True(at(3, "Вид", 2) >= at(3, "Сумма", 4)); // the larger row holds its text
+            // The columns are kept last to first: the first has 40 of 60 + 40; the workers' second, 20 of 100 from 20, centres the date.
+            double left = at(4, "Выручка", 1), width = at(4, "400,75", 3) - left;
+            Assert.InRange((at(4, "7707083893", 1) - left) / width, 0.39, 0.41);
+            Assert.InRange(((at(4, "17.05.1980", 1) + at(4, "17.05.1980", 3)) / 2 - left) / width, 0.29, 0.31);
         }
 
         [Fact]

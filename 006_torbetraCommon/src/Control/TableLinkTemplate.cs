@@ -97,7 +97,7 @@ namespace torbetra.Common.Control {
                 for (int j = 0; j < dt.Rows.Count; j++)
                 {
                     widthForStringIndex = 0;
-                    graph.Font = font[0];
+                    graph.Font = font[j];
                     heigthThisRow = GridLink.getMaxRowHeight(graph, dt.Rows[j], columnwidth);
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
@@ -200,7 +200,7 @@ namespace torbetra.Common.Control {
                     FontStyle fs = FontStyle.Regular;
                     if (i == 0)
                     {
-                        fs = item.Columns[j].Font == null ? FontStyle.Regular : item.Columns[j].Font.Font.Style;
+                        fs = item.Columns[item.Columns.Count - 1 - j].Font == null ? FontStyle.Regular : item.Columns[item.Columns.Count - 1 - j].Font.Font.Style;
                         if (item.Rows[i].Cells[j].IsItalic && item.Rows[i].Cells[j].IsBold)
                             fs = FontStyle.Bold | FontStyle.Italic;
                         else if (!item.Rows[i].Cells[j].IsItalic && item.Rows[i].Cells[j].IsBold)
@@ -225,7 +225,7 @@ namespace torbetra.Common.Control {
             }
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
             {
-                columnwidth[j] = item.Columns[j].Width;
+                columnwidth[i] = item.Columns[j].Width;
                 containerWidth = containerWidth + item.Columns[j].Width;
             }
             indent = (graph.ClientPageSize.Width - 1) / containerWidth;
@@ -484,7 +484,7 @@ namespace torbetra.Common.Control {
                         break;
                 }
                 stringFormat.Alignment = item.Rows[0].Cells[j].Alignment;
-                brickSFormat[i] = new BrickStringFormat(stringFormat);
+                brickSFormat[j] = new BrickStringFormat(stringFormat);
 
                 backgroundColor[j] = item.Rows[0].Cells[j].IsBackGround? Color.LightGray: Color.Transparent;
 
@@ -759,18 +759,21 @@ namespace torbetra.Common.Control {
         {
             List<TextLinkItem> list = new List<TextLinkItem>();
 
-            if (Text.Contains("<b>"))
+            string text = Text;
+            if (text.Contains("<b>"))
             {
-                while (Text.Contains("<b>"))
+                while (text.Contains("<b>") && text.IndexOf("</b>", text.IndexOf("<b>")) > -1)
                 {
-                    string s1 = Text.Substring(0, Text.IndexOf("<b>"));
+                    string s1 = text.Substring(0, text.IndexOf("<b>"));
                     TextLinkItem t1 = new TextLinkItem(s1, false);
                     list.Add(t1);
-                    string s2 = Text.Substring(Text.IndexOf("<b>") + 3, Text.IndexOf("</b>") - Text.IndexOf("<b>") - 3);
+                    string s2 = text.Substring(text.IndexOf("<b>") + 3, text.IndexOf("</b>", text.IndexOf("<b>")) - text.IndexOf("<b>") - 3);
                     TextLinkItem t2 = new TextLinkItem(s2, true);
                     list.Add(t2);
-                    Text = Text.Substring(Text.IndexOf("</b>") + 4);
+                    text = text.Substring(text.IndexOf("</b>", text.IndexOf("<b>")) + 4);
                 }
+                if (text.Length > 0)
+                    list.Add(new TextLinkItem(text, false));
             }
             else
             {
