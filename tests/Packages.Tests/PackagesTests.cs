@@ -255,6 +255,13 @@ namespace torbetra.Packages.Tests
             Assert.StartsWith("Вы отказались", answers.Captions[answers.Captions.Count - 2]);
             Assert.Equal("Ошибка: Срок сертификата истёк.\nЗапросите и установите новый", answers.Messages.Last());
             Assert.False(File.Exists(package + ".enc"));
+
+            // a folder that is gone: the error is shown and the encryption stops (it was tried again without end)
+            answers.Files.Enqueue(package);
+            answers.Files.Enqueue(Path.Combine(dir, "нет"));
+            answers.Replies.Enqueue(DialogResult.OK); // the bank's certificate alone
+            Menu(view, "Зашифровать...");
+            Assert.StartsWith("Ошибка: ", answers.Messages.Last());
         }
 
         [Fact]

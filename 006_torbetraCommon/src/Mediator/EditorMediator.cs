@@ -1252,7 +1252,7 @@ namespace torbetra.Common.Mediator
                         "Процедура шифрования файла", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
                 }
-                catch (System.IO.IOException) // in use
+                catch (System.IO.IOException ex) when (ex.Message == new System.IO.IOException().Message) // отказ от своего сертификата: выбрать повторно
                 {
                     continue;
                 }
