@@ -516,6 +516,8 @@ namespace torbetra.Common.Mediator
                     report.RunMode = ViewType.Editor;
                     report.ModelVersionNumber = frm.SelectedModelVersionNumber;
                 }
+                else
+                    return;
                 report.InitSouceMetaControlHandler();
                 dependantControls.Init(report);
                 report.InitialDefaultValues();
