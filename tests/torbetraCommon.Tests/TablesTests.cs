@@ -401,6 +401,12 @@ namespace torbetra.Common.Tests
                 Assert.Equal("1000,5", grid.Data.Rows[0][1]);
                 Assert.Equal(new object[] { "Иванов И.И.", "Петров П.П." }, people.Data.Rows.Cast<DataRow>().Select(r => r[0]));
                 Assert.Equal(55000.5, people.Data.Rows[0][2]);
+
+                // the rows of a table that is not on the page go nowhere, not into the table before it
+                File.WriteAllLines(csv, new[] { lines[0], "Таблица;ТаблицаРаботников;1;6", "CDATA;Сидоров С.С.", "Таблица;Чужая;1;1", "CDATA;Лишний" }, System.Text.Encoding.GetEncoding(1251));
+                answers.Paths.Enqueue(csv);
+                Menu(view, "Загрузить таблицы из CSV...");
+                Assert.Equal(new object[] { "Сидоров С.С." }, people.Data.Rows.Cast<DataRow>().Select(r => r[0]));
                 view.Close();
             }
         }

@@ -2101,6 +2101,7 @@ namespace torbetra.Common.Mediator
                         if (TBL.StartsWith("ТАБЛИЦА"))
                         {
                             string tablename = (strpartten.Split(';'))[1];
+                            dtloadable = null;
                             SetAnketaStatus(statustext + " Таблица: " + tablename, 0);
                             // идёт загрузка таблицы
                             BaseControl TBL2 = AllGrids.Where(t => (t.Name == tablename)).SingleOrDefault();
