@@ -482,8 +482,11 @@ namespace torbetra.Common.Tests
                 var view = Start(SaveReport(SampleModel.Filled(), dir), "Показатели");
                 answers.Paths.Enqueue(section);
                 Menu(view, "Сохранить раздел...");
+                answers.Paths.Enqueue(Path.Combine(dir, "отчет2.xtdd")); // Сохранить asks for the report's file, not the section's
+                Menu(view, "Сохранить");
                 view.Close();
                 Assert.Contains("ТаблицаПоказателей", File.ReadAllText(section));
+                Assert.DoesNotContain("ПолноеНаименованиеОрганизации", File.ReadAllText(section));
             }
 
             byte[] model = File.ReadAllBytes(SampleModel.Path_);

@@ -248,10 +248,7 @@ namespace torbetra.Common.Mediator
                     {
                         System.IO.File.WriteAllText(sfd.FileName, SerializeReport((torbetra.Common.ControlModel.Page)editor.CurrentPage));
 
-                        Report.EditorSave = true;
-
                         (this.View as IEditorWindow).SaveButton.Enabled = false;
-                        Report_FileName = sfd.FileName;
                     }
                     catch (Exception ex)
                     {
