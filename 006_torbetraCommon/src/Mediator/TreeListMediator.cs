@@ -246,7 +246,9 @@ namespace torbetra.Common.Mediator
                 createTreeList(rootNode, this.formMediator.Report.MetaData.Dictionarys.ToList<BaseControl>(), isConstructor,false);
               
                 PageVisibleChange();
+                this.formMediator.Report.ControlAdded -= Report_ControlAdded;
                 this.formMediator.Report.ControlAdded += Report_ControlAdded;
+                this.formMediator.Report.MetaData.ListAdded -= MetaData_ListAdded;
                 this.formMediator.Report.MetaData.ListAdded += MetaData_ListAdded;
              }
 
