@@ -68,7 +68,7 @@ namespace torbetra.Common.Mediator
 
         private void tlControls_Style() {
                                  
-            if (this.formMediator.Report.RunMode != ViewType.Constructor) //На тесте шрифт
+            if (this.formMediator.Report.RunMode != ViewType.Constructor && formMediator.View.tlControls.FocusedNode != null && formMediator.View.tlControls.FocusedNode.Tag is Page) //На тесте шрифт
             {
                 Page p = formMediator.View.tlControls.FocusedNode.Tag as Page;
                 if (ExistErrors(p, p.Children))
