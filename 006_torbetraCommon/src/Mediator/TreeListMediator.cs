@@ -16,6 +16,7 @@ namespace torbetra.Common.Mediator
     public class TreeListMediator
     {
         private Font _fontTree;
+        private Font _fontBold;
         private BaseMediator formMediator { get; set; }
         private TreeListMediator() { }
         private HashSet<BaseControl> list_control = new HashSet<BaseControl>();
@@ -102,11 +103,11 @@ namespace torbetra.Common.Mediator
                 var p = (node.Tag as Page);
                 if (ExistErrors(p, p.Children))
                 {
-                    e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                    e.Appearance.Font = _fontBold ?? (_fontBold = new Font(this.FontFree, FontStyle.Bold));
                 }
                 else
                 {
-                    e.Appearance.Font = new Font(this.FontFree, this.FontFree.Style);
+                    e.Appearance.Font = this.FontFree;
                 }
 
             }
