@@ -35,7 +35,7 @@ namespace torbetra.Common
                 case DevExpress.XtraEditors.Controls.StringId.TextEditMenuUndo:
                     return "Отменить";
             }
-            return "";
+            return base.GetLocalizedString(id);
         }
     }
 

@@ -3,8 +3,8 @@
  * string. The class overrides two members of the library's PreviewLocalizer: a Language property
  * that names the localizer, and GetLocalizedString, which is one switch over the id that returns
  * as soon as a case matches. No state is kept, so each call depends only on the id passed in and
- * one id always yields the same text. The base class's GetLocalizedString is never called, so ids
- * without a case get an empty string, not any text from the base class.
+ * one id always yields the same text. Ids without a case get the base class's GetLocalizedString
+ * text.
  */
 using DevExpress.XtraPrinting.Localization;
 using System;
@@ -66,9 +66,8 @@ namespace torbetra.Common
                 case PreviewStringId.TB_TTip_MultiplePages: return "Несколько страниц";
                 case PreviewStringId.Button_Apply: return "Применить";
                 case PreviewStringId.TB_TTip_ZoomOut: return "Уменьшить";
-                // Returns the same text as the zoom-in tooltip above; the two ids stay separate
-                // cases, so changing one leaves the other as it is.
-                case PreviewStringId.TB_TTip_Zoom: return "Увеличить";
+                // The zoom control's own caption, not the zoom-in tooltip above.
+                case PreviewStringId.TB_TTip_Zoom: return "Масштаб";
                 // Direct printing and the print-dialog tooltip on the next case map to the same
                 // word; only the id tells them apart.
                 case PreviewStringId.TB_TTip_PrintDirect: return "Печать";
@@ -771,12 +770,11 @@ namespace torbetra.Common
                 // default branch.
                 case PreviewStringId.Msg_PathTooLong: return "Путь слишком длинный. Попробуйте его сократить.";
                 // Taken for every id not listed above, including integers cast to the enum that
-                // match no member; it stores an empty string and breaks out so the method does not
-                // throw.
-                default: res = string.Empty; break;
+                // match no member; it takes the base localizer's text.
+                default: res = base.GetLocalizedString(id); break;
             }
             // Reached only through the default branch, since every other case has already
-            // returned; the result here is always an empty string and never null.
+            // returned; the result here is the base localizer's text.
             return res;
         }
     }
