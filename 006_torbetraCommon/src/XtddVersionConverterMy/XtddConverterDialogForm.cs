@@ -168,7 +168,6 @@ namespace XtddVersionConverterMy
                     } else {
                         nc = nrflat.Where(s => s is SimpleLabel && s.ParentPage.Name == bc.ParentPage.Name).SingleOrDefault();
                     }
-                    nc = nrflat.Where(s => s is SimpleLabel && s.ParentPage.Name == bc.ParentPage.Name).SingleOrDefault();
                     if (nc == null) continue;
                     (nc as SimpleLabel).EditValue = (bc as SimpleLabel).EditValue;
                 } else if (bc is SimpleEdit) {
@@ -187,7 +186,7 @@ namespace XtddVersionConverterMy
                     if (nc is ComboBox) {
                         string dct = (nc as ComboBox).Source.Name;
                         var dictionary = nrDictionaries.Where(d => d.Name == dct).SingleOrDefault();
-                        if (dictionary != null) {
+                        if (dictionary != null && (bc as SimpleEdit).EditValue != null) {
                             var dli = dictionary.Items.Where(i => i.Active && i.Description == ((bc as SimpleEdit).EditValue).ToString()).SingleOrDefault();
                             if (dli != null) (nc as ComboBox).EditValue = (bc as SimpleEdit).EditValue;
                         }
