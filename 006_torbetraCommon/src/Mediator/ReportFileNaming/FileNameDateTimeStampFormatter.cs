@@ -2,7 +2,8 @@
  * Custom formatter that turns a report date into a file name. GetFormat hands out this object for
  * ICustomFormatter requests. Format reads the argument as a date and writes it into the first date
  * mask found in the format string; that mask and everything after it are replaced. Any other value
- * goes to a fallback that re-renders numeric strings and returns other text unchanged.
+ * goes to a fallback that formats a formattable value with the format string, re-renders numeric
+ * strings and returns other text unchanged.
  */
 using System;
 using System.Globalization;
@@ -38,7 +39,7 @@ namespace torbetra.Common.Mediator.ReportFileNaming
                 return FileNameMaskHandler(fmt, dt);
             }
 
-            return HandleOtherFormats(fmt, argValue);
+            return HandleOtherFormats(fmt, arg is IFormattable ? arg : argValue);
         }
 
         /// <summary>
