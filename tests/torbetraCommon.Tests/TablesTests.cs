@@ -428,6 +428,12 @@ namespace torbetra.Common.Tests
                 Assert.Equal("1000,5", grid.Data.Rows[0][1]);
                 Assert.Equal(new object[] { "Иванов И.И.", "Петров П.П." }, people.Data.Rows.Cast<DataRow>().Select(r => r[0]));
                 Assert.Equal(55000.5, people.Data.Rows[0][2]);
+
+                // the rows of a table that is not on the page go nowhere, not into the table before it
+                File.WriteAllLines(csv, new[] { lines[0], "Таблица;ТаблицаРаботников;1;6", "CDATA;Сидоров С.С.", "Таблица;Чужая;1;1", "CDATA;Лишний" }, System.Text.Encoding.GetEncoding(1251));
+                answers.Paths.Enqueue(csv);
+                Menu(view, "Загрузить таблицы из CSV...");
+                Assert.Equal(new object[] { "Сидоров С.С." }, people.Data.Rows.Cast<DataRow>().Select(r => r[0]));
                 view.Close();
             }
         }
@@ -503,8 +509,11 @@ namespace torbetra.Common.Tests
                 var view = Start(SaveReport(SampleModel.Filled(), dir), "Показатели");
                 answers.Paths.Enqueue(section);
                 Menu(view, "Сохранить раздел...");
+                answers.Paths.Enqueue(Path.Combine(dir, "отчет2.xtdd")); // Сохранить asks for the report's file, not the section's
+                Menu(view, "Сохранить");
                 view.Close();
                 Assert.Contains("ТаблицаПоказателей", File.ReadAllText(section));
+                Assert.DoesNotContain("ПолноеНаименованиеОрганизации", File.ReadAllText(section));
             }
 
             byte[] model = File.ReadAllBytes(SampleModel.Path_);

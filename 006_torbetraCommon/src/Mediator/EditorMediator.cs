@@ -248,10 +248,7 @@ namespace torbetra.Common.Mediator
                     {
                         System.IO.File.WriteAllText(sfd.FileName, SerializeReport((torbetra.Common.ControlModel.Page)editor.CurrentPage));
 
-                        Report.EditorSave = true;
-
                         (this.View as IEditorWindow).SaveButton.Enabled = false;
-                        Report_FileName = sfd.FileName;
                     }
                     catch (Exception ex)
                     {
@@ -516,6 +513,8 @@ namespace torbetra.Common.Mediator
                     report.RunMode = ViewType.Editor;
                     report.ModelVersionNumber = frm.SelectedModelVersionNumber;
                 }
+                else
+                    return;
                 report.InitSouceMetaControlHandler();
                 dependantControls.Init(report);
                 report.InitialDefaultValues();
@@ -1252,7 +1251,7 @@ namespace torbetra.Common.Mediator
                         "Процедура шифрования файла", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
                 }
-                catch (System.IO.IOException) // in use
+                catch (System.IO.IOException ex) when (ex.Message == new System.IO.IOException().Message) // отказ от своего сертификата: выбрать повторно
                 {
                     continue;
                 }
@@ -2099,6 +2098,7 @@ namespace torbetra.Common.Mediator
                         if (TBL.StartsWith("ТАБЛИЦА"))
                         {
                             string tablename = (strpartten.Split(';'))[1];
+                            dtloadable = null;
                             SetAnketaStatus(statustext + " Таблица: " + tablename, 0);
                             // идёт загрузка таблицы
                             BaseControl TBL2 = AllGrids.Where(t => (t.Name == tablename)).SingleOrDefault();

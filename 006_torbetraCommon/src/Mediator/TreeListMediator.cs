@@ -16,6 +16,7 @@ namespace torbetra.Common.Mediator
     public class TreeListMediator
     {
         private Font _fontTree;
+        private Font _fontBold;
         private BaseMediator formMediator { get; set; }
         private TreeListMediator() { }
         private HashSet<BaseControl> list_control = new HashSet<BaseControl>();
@@ -68,7 +69,7 @@ namespace torbetra.Common.Mediator
 
         private void tlControls_Style() {
                                  
-            if (this.formMediator.Report.RunMode != ViewType.Constructor) //На тесте шрифт
+            if (this.formMediator.Report.RunMode != ViewType.Constructor && formMediator.View.tlControls.FocusedNode != null && formMediator.View.tlControls.FocusedNode.Tag is Page) //На тесте шрифт
             {
                 Page p = formMediator.View.tlControls.FocusedNode.Tag as Page;
                 if (ExistErrors(p, p.Children))
@@ -102,11 +103,11 @@ namespace torbetra.Common.Mediator
                 var p = (node.Tag as Page);
                 if (ExistErrors(p, p.Children))
                 {
-                    e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                    e.Appearance.Font = _fontBold ?? (_fontBold = new Font(this.FontFree, FontStyle.Bold));
                 }
                 else
                 {
-                    e.Appearance.Font = new Font(this.FontFree, this.FontFree.Style);
+                    e.Appearance.Font = this.FontFree;
                 }
 
             }
@@ -246,7 +247,9 @@ namespace torbetra.Common.Mediator
                 createTreeList(rootNode, this.formMediator.Report.MetaData.Dictionarys.ToList<BaseControl>(), isConstructor,false);
               
                 PageVisibleChange();
+                this.formMediator.Report.ControlAdded -= Report_ControlAdded;
                 this.formMediator.Report.ControlAdded += Report_ControlAdded;
+                this.formMediator.Report.MetaData.ListAdded -= MetaData_ListAdded;
                 this.formMediator.Report.MetaData.ListAdded += MetaData_ListAdded;
              }
 
