@@ -590,7 +590,7 @@ namespace torbetra.Common
                 {
                     string SearchFormulaPattern1 = mRange.Groups["fvalue"].Value.Replace("$", "\\$");
                     string subformula = ReplaceOneColumn_GridAddedRow(mRange.Groups["fvalue"].Value);
-                    string subs = Regex.Replace(s, SearchFormulaPattern1, subformula);
+                    string subs = Regex.Replace(s, SearchFormulaPattern1 + "\\b", subformula);
                     string strResult = CalculateFormula(subs, OnlyExpandFormula, iMaxFloatLength);
 
                     return strResult; //Выходим из рекурсии
