@@ -39,7 +39,7 @@ namespace SOAPWebHTTP.Tests
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "torbetra.slnx"))) root = root.Parent;
             string exe = new[] { "Debug", "Release" }
-                .Select(c => Path.Combine(root.FullName, "004_SOAPWebHTTP", "bin", c, "SOAPWebHTTP.exe"))
+                .Select(c => Path.Combine(root.FullName, "SOAPWebHTTP", "bin", c, "SOAPWebHTTP.exe"))
                 .Where(File.Exists).OrderByDescending(File.GetLastWriteTimeUtc).First();
 
             bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
