@@ -86,7 +86,7 @@ namespace torbetra.Common.View
 	                    if ((ga.Columns[j].Type == GridCellType.Text || ga.Columns[j].Type == GridCellType.Integer) && (dt.Rows[i][j] == DBNull.Value || dt.Rows[i][j] == null ||dt.Rows[i][j].Equals(0)))
 	                    {
 	                        dt.Rows[i][j] = val;
-	                        (((ga.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView)) as DevExpress.XtraGrid.Views.Grid.GridView).SetRowCellValue(i, ((ga.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView)).Columns[j], val);
+	                        (ga.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView).SetRowCellValue(i, (ga.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView).Columns[j], val);
 	                    }
                     }
                 }
