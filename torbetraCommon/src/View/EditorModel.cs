@@ -55,21 +55,21 @@ namespace torbetra.Common.View
 
         private void ZeroFill(BaseControl bc)
         {
-            int val = 0;
+            int zero = 0;
             if (bc is Grid)
             {
-                var gc = bc as Grid;
-                DataTable dt = gc.Data;
+                var grid = bc as Grid;
+                DataTable dt = grid.Data;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    var ce = gc.Rows[i].Cells;
+                    var cells = grid.Rows[i].Cells;
                     for (int j = 0; j < dt.Columns.Count; j++)
                     {
-                        var ce1 = ce[j];
-                        if ((gc.Rows[i].Cells[j].Type == GridCellType.Text || gc.Rows[i].Cells[j].Type == GridCellType.Integer) && (dt.Rows[i][j] == DBNull.Value || dt.Rows[i][j] == null))
+                        var cell = cells[j];
+                        if ((grid.Rows[i].Cells[j].Type == GridCellType.Text || grid.Rows[i].Cells[j].Type == GridCellType.Integer) && (dt.Rows[i][j] == DBNull.Value || dt.Rows[i][j] == null))
                         {
-                            dt.Rows[i][j] = val;
-                            ce1.EditValue = val;
+                            dt.Rows[i][j] = zero;
+                            cell.EditValue = zero;
                         }
                     }
                 }
@@ -77,16 +77,16 @@ namespace torbetra.Common.View
 
             if (bc is GridAddedRow)
             {
-            	var  ga=bc as GridAddedRow;
-                DataTable dt =ga.Data;
+            	var  gridAddedRow=bc as GridAddedRow;
+                DataTable dt =gridAddedRow.Data;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     for (int j = 0; j < dt.Columns.Count; j++)
                     {
-	                    if ((ga.Columns[j].Type == GridCellType.Text || ga.Columns[j].Type == GridCellType.Integer) && (dt.Rows[i][j] == DBNull.Value || dt.Rows[i][j] == null ||dt.Rows[i][j].Equals(0)))
+	                    if ((gridAddedRow.Columns[j].Type == GridCellType.Text || gridAddedRow.Columns[j].Type == GridCellType.Integer) && (dt.Rows[i][j] == DBNull.Value || dt.Rows[i][j] == null ||dt.Rows[i][j].Equals(0)))
 	                    {
-	                        dt.Rows[i][j] = val;
-	                        (ga.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView).SetRowCellValue(i, (ga.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView).Columns[j], val);
+	                        dt.Rows[i][j] = zero;
+	                        (gridAddedRow.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView).SetRowCellValue(i, (gridAddedRow.gc.Views[0] as DevExpress.XtraGrid.Views.Grid.GridView).Columns[j], zero);
 	                    }
                     }
                 }
