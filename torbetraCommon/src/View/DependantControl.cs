@@ -90,8 +90,7 @@ namespace torbetra.Common.View
                     {
                         item.PropertyChanged += se_PropertyChanged;
                     }
-                    var itm = new DependantItem(source);
-                    Source2Controls.Add(edit.SourceControlName, itm);
+                    Source2Controls.Add(edit.SourceControlName, new DependantItem(source));
                 }
                 Source2Controls[edit.SourceControlName].DependantControls.Add(edit);
                 return true;
