@@ -88,7 +88,7 @@ namespace torbetra.Common.View
                     List<BaseControl> source = GetSourceControls(edit.SourceControlName);
                     foreach (var item in source)
                     {
-                        item.PropertyChanged += se_PropertyChanged;
+                        item.PropertyChanged += SourceControl_PropertyChanged;
                     }
                     Source2Controls.Add(edit.SourceControlName, new DependantItem(source));
                 }
@@ -106,7 +106,7 @@ namespace torbetra.Common.View
                     List<BaseControl> source = GetSourceControls(edit.SourceControlName);
                     foreach (var item in source)
                     {
-                        item.PropertyChanged += se_PropertyChanged;
+                        item.PropertyChanged += SourceControl_PropertyChanged;
                     }
                     Source2Controls.Add(edit.SourceControlName, new DependantItem(source));
                 }
@@ -146,45 +146,45 @@ namespace torbetra.Common.View
             return false;
         }
 
-        public void AddEditValueHandler(BaseControl se)
+        public void AddEditValueHandler(BaseControl control)
         {
-            if (Source2Controls.ContainsKey(Utils.Utils.GetFieldName(se.Name)))
+            if (Source2Controls.ContainsKey(Utils.Utils.GetFieldName(control.Name)))
             {
-                se.PropertyChanged += se_PropertyChanged;
+                control.PropertyChanged += SourceControl_PropertyChanged;
             }
         }
 
-        private void se_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void SourceControl_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "EditValue")
             {
-                var parent = sender as BaseControl;
-                if (!parent.ParentPage.IsShownPanel && parent.EditValue == null)
+                var source = sender as BaseControl;
+                if (!source.ParentPage.IsShownPanel && source.EditValue == null)
                 {
                     return;
                 }
-                if (Source2Controls.ContainsKey(Utils.Utils.GetFieldName(parent.Name)))
+                if (Source2Controls.ContainsKey(Utils.Utils.GetFieldName(source.Name)))
                 {
-                    foreach (var item in Source2Controls[Utils.Utils.GetFieldName(parent.Name)].DependantControls)
+                    foreach (var item in Source2Controls[Utils.Utils.GetFieldName(source.Name)].DependantControls)
                     {
-                        if (string.IsNullOrEmpty(Utils.Utils.GetNamePostfix(parent.Name)) ||
-                            (Utils.Utils.GetNamePostfix(item.Name) == Utils.Utils.GetNamePostfix(parent.Name)))
+                        if (string.IsNullOrEmpty(Utils.Utils.GetNamePostfix(source.Name)) ||
+                            (Utils.Utils.GetNamePostfix(item.Name) == Utils.Utils.GetNamePostfix(source.Name)))
                         {
-                            if (parent is SimpleEdit && (parent as SimpleEdit).DataType == SimpleDataType.DateTime)
+                            if (source is SimpleEdit && (source as SimpleEdit).DataType == SimpleDataType.DateTime)
                             {
-                                if (parent.EditValue != null)
-                                    item.EditValue = Convert.ToDateTime(parent.EditValue);
-                                else item.EditValue = parent.EditValue;
+                                if (source.EditValue != null)
+                                    item.EditValue = Convert.ToDateTime(source.EditValue);
+                                else item.EditValue = source.EditValue;
                             }
                             else
-                            if (parent is SimpleEdit && (parent as SimpleEdit).DataType == SimpleDataType.Bool)
+                            if (source is SimpleEdit && (source as SimpleEdit).DataType == SimpleDataType.Bool)
                             {
-                                if (parent.EditValue != null && parent.EditValue.ToString() == "1") item.EditValue = null; else item.EditValue = parent.EditValue;
+                                if (source.EditValue != null && source.EditValue.ToString() == "1") item.EditValue = null; else item.EditValue = source.EditValue;
 
                             }
                             else
                             {
-                                item.EditValue = parent.EditValue;
+                                item.EditValue = source.EditValue;
                             }
                         }
                     }
