@@ -113,20 +113,20 @@ namespace torbetra.Common.ControlModel
             // digits is incremented, so "TblR3" gives "TblR4"; without that suffix the clone's own
             // name gets "R1" appended. If nothing is found, the name and SerializingTag are left
             // unchanged.
-            BaseControl bs= ReportUtils.GetControlByName(this, newObj.Name, typeof (Grid)).LastOrDefault();
-            if (bs != null)
+            BaseControl lastGrid= ReportUtils.GetControlByName(this, newObj.Name, typeof (Grid)).LastOrDefault();
+            if (lastGrid != null)
             {
 
                 var rgx = new Regex(@"R(?<number>\d+)$");
-                var firstOrDefault = rgx.Match(bs.Name);
-                if (firstOrDefault.Success)
+                var match = rgx.Match(lastGrid.Name);
+                if (match.Success)
                 {
                     int i;
-                    var n=int.TryParse(firstOrDefault.Groups["number"].Value, out i);
-                    if (n)
+                    var parsed=int.TryParse(match.Groups["number"].Value, out i);
+                    if (parsed)
                     {
                         i++;
-                        string truncatedName = bs.Name.Substring(0, bs.Name.LastIndexOf(firstOrDefault.Value));
+                        string truncatedName = lastGrid.Name.Substring(0, lastGrid.Name.LastIndexOf(match.Value));
                         newObj.Name = truncatedName + "R" + i.ToString();
                     }
 
