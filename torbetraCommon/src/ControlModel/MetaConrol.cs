@@ -220,13 +220,13 @@ namespace torbetra.Common.ControlModel
             {
                 newControl.ListControl = ReportUtils.GetControlByNameUp(newControl as BaseControl, newControl.ListControl.Name,(newControl as BaseControl).Root);
 
-                List<MetaConrol> listbinded = newControl.ListControl.Tag as List<MetaConrol>;
+                List<MetaConrol> binded = newControl.ListControl.Tag as List<MetaConrol>;
 
 
-                IList<MetaConrol> NewBinded = ReportUtils.GenerateNewList<MetaConrol>(listbinded);
-                if (!NewBinded.Contains(newControl)) NewBinded.Add(newControl as MetaConrol);
+                IList<MetaConrol> newBinded = ReportUtils.GenerateNewList<MetaConrol>(binded);
+                if (!newBinded.Contains(newControl)) newBinded.Add(newControl as MetaConrol);
 
-                newControl.ListControl.Tag = NewBinded;
+                newControl.ListControl.Tag = newBinded;
             }
 
             // Then every child that implements IListConrol rebinds itself, passing itself as both
