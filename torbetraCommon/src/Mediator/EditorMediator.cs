@@ -537,7 +537,7 @@ namespace torbetra.Common.Mediator
         {
             if (this.Report != null)
             {
-                (this.View as IEditorWindow).Title = (this.View as IEditorWindow).title
+                (this.View as IEditorWindow).Title = (this.View as IEditorWindow).DefaultTitle
                     + " - " + this.Report.Caption
                     + ". Версия " + this.Report.ModelVersionNumber;
             }

@@ -67,8 +67,8 @@ namespace torbetra.Common.View
 
         public EditorView()
         {
-            title = "Анкета";
-            Text = title;
+            DefaultTitle = "Анкета";
+            Text = DefaultTitle;
             Size = new Size(1200, 800);
             StartPosition = FormStartPosition.CenterScreen;
 
@@ -242,7 +242,7 @@ namespace torbetra.Common.View
         }
 
         /// <summary>Заголовок окна без отчёта</summary>
-        public string title { get; private set; }
+        public string DefaultTitle { get; private set; }
 
         public string Title
         {

@@ -76,7 +76,7 @@ namespace torbetra.Common.View
         System.Windows.Forms.Control PanelFile { get; }
         SplitContainerControl splitterControl { get; }
         string Title { get; set; }
-        string title { get; }
+        string DefaultTitle { get; }
 
         void DisposeCurrentPage();
         ScrollableControl GetPage(Page page);
