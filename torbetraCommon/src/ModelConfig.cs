@@ -87,8 +87,7 @@ namespace torbetra.Common
 
         public void AddModel(string name, string path,string version,string description,string tag, bool visible = true)
         {
-            ModelInfo newModel;
-            newModel = new ModelInfo();
+            ModelInfo newModel = new ModelInfo();
             newModel.Name = name;
             newModel.Path = path;
             newModel.Version = version;
