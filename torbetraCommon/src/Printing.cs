@@ -802,9 +802,9 @@ namespace torbetra.Common
             List<BaseControl> allControls = new List<BaseControl>();
             list_meta = new List<string>();
 
-            PageHeaderFooter a = MainPage.PageHeaderFooter as PageHeaderFooter;
-            a.Header.Content.Clear();
-            a.Header.Content.Add(reportName);
+            PageHeaderFooter headerFooter = MainPage.PageHeaderFooter as PageHeaderFooter;
+            headerFooter.Header.Content.Clear();
+            headerFooter.Header.Content.Add(reportName);
 
             if (AddHeaderFooter)
             {
@@ -861,9 +861,9 @@ namespace torbetra.Common
             }
             if (AddHeaderFooter)
                 MainPage.Links.Add(new SignLink());
-            a.Footer.Content.Clear();
-            a.Footer.Content.Add(footer);
-            a.Footer.LineAlignment = BrickAlignment.Center;
+            headerFooter.Footer.Content.Clear();
+            headerFooter.Footer.Content.Add(footer);
+            headerFooter.Footer.LineAlignment = BrickAlignment.Center;
             MainPage.CreateDocument();
             switch (export_option)
             {
@@ -1371,14 +1371,14 @@ namespace torbetra.Common
         private void SetPageHeaderFooter(CompositeLink MainPage, string reportName)
         {
             MainPage.PaperKind = PaperKind.A4;
-            PageHeaderFooter a = MainPage.PageHeaderFooter as PageHeaderFooter;
-            a.Footer.Content.Clear();
-            a.Footer.Content.Add(footer);
-            a.Footer.LineAlignment = BrickAlignment.Center;
+            PageHeaderFooter headerFooter = MainPage.PageHeaderFooter as PageHeaderFooter;
+            headerFooter.Footer.Content.Clear();
+            headerFooter.Footer.Content.Add(footer);
+            headerFooter.Footer.LineAlignment = BrickAlignment.Center;
             if (Report.PrintingForm.ShowHeader)
             {
-                a.Header.Content.Clear();
-                a.Header.Content.Add(reportName);
+                headerFooter.Header.Content.Clear();
+                headerFooter.Header.Content.Add(reportName);
             }
         }
 
@@ -1391,11 +1391,11 @@ namespace torbetra.Common
                 CompositeLink MainPage = new CompositeLink(printingSystem);
                 MainPage.Landscape = false;
                 MainPage.PaperKind = PaperKind.A4;
-                PageHeaderFooter a = MainPage.PageHeaderFooter as PageHeaderFooter;
+                PageHeaderFooter headerFooter = MainPage.PageHeaderFooter as PageHeaderFooter;
                 if (Report.PrintingForm.ShowHeader)
                 {
-                    a.Header.Content.Clear();
-                    a.Header.Content.Add(reportName);
+                    headerFooter.Header.Content.Clear();
+                    headerFooter.Header.Content.Add(reportName);
                 }
                 MainPage.Links.Add(new TextLink(new string('\n', 5), "Times New Roman", 11));
                 TextLink link1 = new TextLink(reportName, Printing.GetFont(Report.PrintingForm.Font), 11);
