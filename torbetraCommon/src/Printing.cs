@@ -2426,8 +2426,8 @@ namespace torbetra.Common
 
         public void ExportXtddToExcel()
         {
-            torbetra.Common.Print.ExportXTDDtoExcelDialog sd = new torbetra.Common.Print.ExportXTDDtoExcelDialog();
-            sd.ShowDialog();
+            torbetra.Common.Print.ExportXTDDtoExcelDialog dialog = new torbetra.Common.Print.ExportXTDDtoExcelDialog();
+            dialog.ShowDialog();
         }
 
         private void Print(PrintOptionsEnum PrintOptions)
@@ -2511,10 +2511,10 @@ namespace torbetra.Common
         {
             if (MessageBox.Show("Вы хотите открыть этот файл?", "Экспорт", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                Process pp = new Process();
-                pp.StartInfo.FileName = filename;
-                pp.StartInfo.UseShellExecute = true;
-                pp.Start();
+                Process process = new Process();
+                process.StartInfo.FileName = filename;
+                process.StartInfo.UseShellExecute = true;
+                process.Start();
             }
         }
     }
