@@ -1098,9 +1098,9 @@ namespace torbetra.Common
             }
             else
             {
-                string str1 = string.Empty;
-                string str2 = string.Empty;
-                str1 = control.Caption;
+                string caption = string.Empty;
+                string value = string.Empty;
+                caption = control.Caption;
                 LinkBase link;
                 if (control is SimpleEdit && (control as SimpleEdit).EditValue != null && (control as SimpleEdit).EditValue != DBNull.Value)
                 {
@@ -1108,45 +1108,45 @@ namespace torbetra.Common
                     {
                         bool b = (bool)(control as SimpleEdit).EditValue;
                         if (b)
-                            str2 = "Да";
+                            value = "Да";
                         else
-                            str2 = "Нет";
+                            value = "Нет";
                     }
                     else if ((control as SimpleEdit).DataType == SimpleDataType.Double)
                     {
-                        str2 = control.EditValue.ToString().Replace('.', ',');
-                        str2 = FormatDoubleForPrint(str2);
+                        value = control.EditValue.ToString().Replace('.', ',');
+                        value = FormatDoubleForPrint(value);
                     }
                     else if ((control as SimpleEdit).DataType == SimpleDataType.DateTime)
                     {
-                        str2 = Convert.ToDateTime((control as SimpleEdit).EditValue).ToShortDateString();
+                        value = Convert.ToDateTime((control as SimpleEdit).EditValue).ToShortDateString();
                     }
                     else if ((control as SimpleEdit).DataType == SimpleDataType.Integer)
                     {
-                        str2 = control.EditValue.ToString();
-                        str2 = FormatDoubleForPrint(str2);
+                        value = control.EditValue.ToString();
+                        value = FormatDoubleForPrint(value);
                     }
                     else if (control.EditValue != null)
                     {
-                        str2 = control.EditValue.ToString();
+                        value = control.EditValue.ToString();
                     }
                 }
                 else if (control.EditValue != null)
                 {
-                    str2 = control.EditValue.ToString();
+                    value = control.EditValue.ToString();
                 }
                 if (control is SimpleLabel)
                 {
-                    link = new TextLink(string.Format("{0}", str1), GetFont(font_item), 11);
+                    link = new TextLink(string.Format("{0}", caption), GetFont(font_item), 11);
                 }
                 else
                 {
-                    if (str2.Trim().Length == 0)
-                        str2 = "";
-                    if (str1.Trim() == string.Empty)
-                        link = new TextLink(string.Format("<b>{0}</b>", str2), GetFont(font_item), 11);
+                    if (value.Trim().Length == 0)
+                        value = "";
+                    if (caption.Trim() == string.Empty)
+                        link = new TextLink(string.Format("<b>{0}</b>", value), GetFont(font_item), 11);
                     else
-                        link = new TextLink(string.Format("{0}: {1}", str1, str2.Trim()), GetFont(font_item), 11);
+                        link = new TextLink(string.Format("{0}: {1}", caption, value.Trim()), GetFont(font_item), 11);
                 }
                 Links.Add(link);
                 return Links;
