@@ -706,7 +706,7 @@ namespace torbetra.Common
                         if (context.Option.ItemType == PrintItemType.Template)
                         {
                             context.Option.TextTemplate = context.Option.TextTemplate.Replace(@"\n", Environment.NewLine);
-                            string st;
+                            string textvalue;
                             if (context.Values != null)
                             {
                                 string[] sValues = new string[context.Values.Length];
@@ -728,10 +728,10 @@ namespace torbetra.Common
                                     }
                                     if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) sValues[i] = "";
                                 }
-                                st = string.Format(context.Option.TextTemplate, sValues);
+                                textvalue = string.Format(context.Option.TextTemplate, sValues);
                             }
-                            else st = context.Option.TextTemplate;
-                            table.Rows.Add(context.TableHeader, st);
+                            else textvalue = context.Option.TextTemplate;
+                            table.Rows.Add(context.TableHeader, textvalue);
                         }
                     }
                 }
@@ -1923,10 +1923,10 @@ namespace torbetra.Common
                                     {
                                         DataRow gridRow = ctrl.Children[i].Tag as DataRow;
                                         PrintTableCollectionItemRow pir = new PrintTableCollectionItemRow();
-                                        foreach (object oo in gridRow.ItemArray)
+                                        foreach (object value in gridRow.ItemArray)
                                         {
                                             PrintTableCollectionItemCell pc= new PrintTableCollectionItemCell();
-                                            pc.Value = oo.ToString();
+                                            pc.Value = value.ToString();
                                             pir.Cells.Add(pc);
                                         }
                                         item.Rows.Add(pir);
@@ -2267,8 +2267,8 @@ namespace torbetra.Common
                             if (ctrl != null)
                             {
                                 context.ctrls[i] = ctrl;
-                                string ss = GetFormattedValue(ctrl).Trim();
-                                context.Values[i] = (ss.EndsWith("-")) ? "" : ss;
+                                string text = GetFormattedValue(ctrl).Trim();
+                                context.Values[i] = (text.EndsWith("-")) ? "" : text;
                             }
                         }
                     }
