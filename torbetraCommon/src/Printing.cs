@@ -558,15 +558,15 @@ namespace torbetra.Common
                                                     string cellvalue = row.Cells[i].Value;
                                                     if (!string.IsNullOrEmpty(tablename) && !string.IsNullOrEmpty(cellvalue))
                                                     {
-                                                        BaseControl[] table1 = ctrl_list
+                                                        BaseControl[] tables = ctrl_list
                                                             .Where(t1 => (t1.Name == tablename + sCurrentPage) || (t1.Name == tablename && t1.ParentPage.ParentPrefix == sCurrentPage))
                                                             .ToArray<BaseControl>();
-                                                        if (table1 != null && table1.Count() > 0)
+                                                        if (tables != null && tables.Count() > 0)
                                                         {
                                                             string computeValue = "";
-                                                            if ((table1[index_page] as Grid).Rows[irow].Cells[i].Type == GridCellType.Date)
+                                                            if ((tables[index_page] as Grid).Rows[irow].Cells[i].Type == GridCellType.Date)
                                                             {
-                                                                computeValue = (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
+                                                                computeValue = (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
                                                                 DateTime dateTime;
                                                                 bool tryParse = DateTime.TryParse(computeValue, out dateTime);
                                                                 if (tryParse)
@@ -574,12 +574,12 @@ namespace torbetra.Common
                                                                     computeValue = dateTime.ToShortDateString();
                                                                 }
                                                             }
-                                                            else if ((table1[index_page] as Grid).Rows[irow].Cells[i].Source != null)
+                                                            else if ((tables[index_page] as Grid).Rows[irow].Cells[i].Source != null)
                                                             {
-                                                                if ((table1[index_page] as Grid).Rows[irow].Cells[i].EditValue != null)
+                                                                if ((tables[index_page] as Grid).Rows[irow].Cells[i].EditValue != null)
                                                                 {
-                                                                    computeValue = (table1[index_page] as Grid).Rows[irow].Cells[i].Source.Items
-                                                                   .Where(it => it.Code == (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString())
+                                                                    computeValue = (tables[index_page] as Grid).Rows[irow].Cells[i].Source.Items
+                                                                   .Where(it => it.Code == (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString())
                                                                    .Select(it => it.Description)
                                                                    .SingleOrDefault();
                                                                 }
@@ -590,7 +590,7 @@ namespace torbetra.Common
                                                             }
                                                             else
                                                             {
-                                                                computeValue = (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
+                                                                computeValue = (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
                                                             }
                                                             newrow[column] = computeValue;
                                                         }
@@ -617,14 +617,14 @@ namespace torbetra.Common
                                             string cellvalue = sTableName_sCellName[1] ?? "";
                                             if (!string.IsNullOrEmpty(tablename) && !string.IsNullOrEmpty(cellvalue))
                                             {
-                                                BaseControl[] table1 = ctrl_list
+                                                BaseControl[] tables = ctrl_list
                                                 .Where(t => t.Name.StartsWith(tablename))
                                                 .ToArray<BaseControl>();
-                                                if (table1 != null && table1.Count() > 0)
+                                                if (tables != null && tables.Count() > 0)
                                                 {
-                                                    string cell_value = (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString();
-                                                    cell_value = FormatDoubleForPrint((table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString(), 
-                                                    (table1[index_page] as Grid).Rows[irow].Cells[i].FieldFormat, (table1[index_page] as Grid).Rows[irow].Cells[i].MaxFloatLength);
+                                                    string cell_value = (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString();
+                                                    cell_value = FormatDoubleForPrint((tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString(), 
+                                                    (tables[index_page] as Grid).Rows[irow].Cells[i].FieldFormat, (tables[index_page] as Grid).Rows[irow].Cells[i].MaxFloatLength);
                                                     newrow[column] = cell_value;
                                                 }
                                             }
