@@ -1721,24 +1721,24 @@ namespace torbetra.Common
                     else
                     {
                         int i = 0;
-                        foreach (PrintElementContext itemm in listPrintElementContext)
+                        foreach (PrintElementContext context in listPrintElementContext)
                         {
-                            switch (itemm.Option.ItemType)
+                            switch (context.Option.ItemType)
                             {
                                 case PrintItemType.Element:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.Template:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.Table:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.TableCollection:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.CollectionItem:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                             }
                         }
