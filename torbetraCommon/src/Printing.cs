@@ -1997,7 +1997,7 @@ namespace torbetra.Common
                                     BaseControl fControl = null;
                                     try
                                     {
-                                        List<BaseControl> list2 = new List<BaseControl>();
+                                        List<BaseControl> matches = new List<BaseControl>();
                                         foreach (BaseControl b in list)
                                         {
                                             GridCellItem bgc = b as GridCellItem;
@@ -2005,7 +2005,7 @@ namespace torbetra.Common
                                             {
                                                 if ("$" + b.Name == row.Cells[i].Value)
                                                 {
-                                                    list2.Add(b);
+                                                    matches.Add(b);
                                                     break;
                                                 }
                                             }
@@ -2014,7 +2014,7 @@ namespace torbetra.Common
                                             {
                                                 if ("$" + b.Name == row.Cells[i].Value)
                                                 {
-                                                    list2.Add(b);
+                                                    matches.Add(b);
                                                     break;
                                                 }
                                             }
@@ -2023,12 +2023,12 @@ namespace torbetra.Common
                                             {
                                                 if ("$" + b.Name == row.Cells[i].Value)
                                                 {
-                                                    list2.Add(b);
+                                                    matches.Add(b);
                                                     break;
                                                 }
                                             }
                                         }
-                                        fControl = list2.SingleOrDefault<BaseControl>();
+                                        fControl = matches.SingleOrDefault<BaseControl>();
                                     }
                                     catch(Exception ex)
                                     {
@@ -2048,7 +2048,7 @@ namespace torbetra.Common
                                         }
                                         try
                                         {
-                                            List<BaseControl> list4 = new List<BaseControl>();
+                                            List<BaseControl> pageMatches = new List<BaseControl>();
                                             foreach (BaseControl b in list)
                                             {
                                                 GridCellItem bgc = b as GridCellItem;
@@ -2056,11 +2056,11 @@ namespace torbetra.Common
                                                 {
                                                     if ("$" + b.Name == row.Cells[i].Value + pageprefix)
                                                     {
-                                                        list4.Add(b);
+                                                        pageMatches.Add(b);
                                                     }
                                                 }
                                             }
-                                            fControl = list4.SingleOrDefault<BaseControl>();
+                                            fControl = pageMatches.SingleOrDefault<BaseControl>();
                                             if (fControl != null)
                                             {
                                                 row.Cells[i].ctrl[0] = fControl;
