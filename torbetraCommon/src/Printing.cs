@@ -1159,13 +1159,13 @@ namespace torbetra.Common
             e.Graph.PrintingSystem.InsertPageBreak(0);
         }
 
-        List<BaseControl> GetAllControls(List<BaseControl> c, List<string> list)
+        List<BaseControl> GetAllControls(List<BaseControl> children, List<string> hiddenNames)
         {
             List<BaseControl> res = new List<BaseControl>();
-            foreach (BaseControl p in c)
+            foreach (BaseControl p in children)
             {
                 bool find = false;
-                foreach (string s in list)
+                foreach (string s in hiddenNames)
                 {
                     if (p.Name == s)
                     {
@@ -1181,7 +1181,7 @@ namespace torbetra.Common
                     }
                     if (p is MetaConrol)
                     {
-                        res.AddRange(GetAllControls(p.Children, list));
+                        res.AddRange(GetAllControls(p.Children, hiddenNames));
                     }
                 }
             }
@@ -1338,9 +1338,9 @@ namespace torbetra.Common
                 ReCalcPrintContext();
             }
         }
-        private void GetAllChildrenReport(List<BaseControl> report_children, List<BaseControl> list)
+        private void GetAllChildrenReport(List<BaseControl> children, List<BaseControl> list)
         {
-            foreach (BaseControl ctrl in report_children)
+            foreach (BaseControl ctrl in children)
             {
                 list.Add(ctrl);
                 if ((ctrl is Page) || (ctrl is GridPage) || ctrl is MetaConrol || ctrl is GridAddedPage) GetAllChildrenReport(ctrl.Children, list);
