@@ -131,8 +131,7 @@ namespace torbetra.Common
                         if (grid != null)
                         {
                             bool isFind = false;
-                            List<BaseControl> ctrl_list = new List<BaseControl>();
-                            ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
+                            List<BaseControl> ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
                             foreach (BaseControl ctr in ctrl_list)
                             {
                                 if (!isFind && ctr.Name.StartsWith(Option.ElementName.Trim('$') + "$" + index_page))
@@ -206,8 +205,7 @@ namespace torbetra.Common
                                         sName = Option.Values[i].Trim('$');
                                     }
                                     bool isFind = false;
-                                    List<BaseControl> ctrl_list = new List<BaseControl>();
-                                    ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
+                                    List<BaseControl> ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
                                     foreach (BaseControl ctr in ctrl_list)
                                     {
                                         if (!isFind)
@@ -282,10 +280,8 @@ namespace torbetra.Common
 
             public LinkBase GetLinkEmptyTableAddedRow(PrintTableCollectionItem item, float text_size, PrintingFont font_item)
             {
-                LinkBase link = new LinkBase();
                 Font font = new Font(Printing.GetFont(font_item), text_size, FontStyle.Regular);
-                link = new EmptyGridLinkTemplate(item, font);
-                return link;
+                return new EmptyGridLinkTemplate(item, font);
             }
 
             public static List<BaseControl> GetChildrenGridAddedPage_OLD(GridAddedPage grid, int index_page)
@@ -382,8 +378,7 @@ namespace torbetra.Common
                         i++;
                     }
                 }
-                List<BaseControl> ctrl_list = new List<BaseControl>();
-                ctrl_list = GetChildrenGridAddedPage(item.ctrl as GridAddedPage, index_page);
+                List<BaseControl> ctrl_list = GetChildrenGridAddedPage(item.ctrl as GridAddedPage, index_page);
                 if (item.Rows != null)
                 {
                     foreach (PrintTableCollectionItemRow row in item.Rows)
@@ -446,9 +441,7 @@ namespace torbetra.Common
                         }
                     }
                 }
-                LinkBase link = new LinkBase();
-                link = new TableCollectionLinkTemplate(item, table);
-                return link;
+                return new TableCollectionLinkTemplate(item, table);
             }
 
             public LinkBase GetLinkTableCollection(PrintTableCollectionItem item, GridAddedPage grid, int index_page, string sCurrentPage = null)
@@ -647,17 +640,13 @@ namespace torbetra.Common
                         irow++;
                     }
                 }
-                LinkBase link = new LinkBase();
-                link = new TableCollectionLinkTemplate(item, table);
-                return link;
+                return new TableCollectionLinkTemplate(item, table);
             }
 
             public LinkBase GetLinkTableAddedRow(PrintTableCollectionItem item)
             {
-                LinkBase link = new LinkBase();
                 GridAddedRow grid = item.ctrl as GridAddedRow;
-                link = new GridAddedRowLinkTemplate(grid, item);
-                return link;
+                return new GridAddedRowLinkTemplate(grid, item);
             }
 
             public LinkBase GetLinkTable(PrintElementContext collection, GridAddedPage parent_grid, int index_page)
@@ -714,10 +703,8 @@ namespace torbetra.Common
                                 {
                                     if (context.Option.Values[i].StartsWith("$"))
                                     {
-                                        string sName = string.Empty;
-                                        sName = context.Option.Values[i].Trim('$') + "$" + index_page;
-                                        List<BaseControl> ctrl_list = new List<BaseControl>();
-                                        ctrl_list = GetChildrenGridAddedPage(parent_grid, index_page);
+                                        string sName = context.Option.Values[i].Trim('$') + "$" + index_page;
+                                        List<BaseControl> ctrl_list = GetChildrenGridAddedPage(parent_grid, index_page);
                                         foreach (BaseControl ctr in ctrl_list)
                                         {
                                             if (ctr.Name == sName)
@@ -735,16 +722,13 @@ namespace torbetra.Common
                         }
                     }
                 }
-                LinkBase link = new LinkBase();
-                link = new TableLinkTemplate(collection, table);
-                return link;
+                return new TableLinkTemplate(collection, table);
             }
 
             public string GetRowValue(int index_parent_page, int index_page, string cell_value, List<BaseControl> list, string sCurrentPage = null)
             {
                 string cellValue = "";
-                string sName = string.Empty;
-                sName = cell_value.Trim('$') + sCurrentPage;
+                string sName = cell_value.Trim('$') + sCurrentPage;
                 foreach (BaseControl ctrl in list)
                 {
                     if ((ctrl.Name == sName))
@@ -1030,9 +1014,7 @@ namespace torbetra.Common
             {
                 return value;
             }
-            string format = string.Empty;
-            string displayFormat = string.Empty;
-            displayFormat = "# ### ### ### ### ### ### ### ##0.";
+            string displayFormat = "# ### ### ### ### ### ### ### ##0.";
             if (string.IsNullOrEmpty(FieldFormat))
             {
                 if (MaxFloatLength == 2)
@@ -1098,9 +1080,8 @@ namespace torbetra.Common
             }
             else
             {
-                string caption = string.Empty;
+                string caption = control.Caption;
                 string value = string.Empty;
-                caption = control.Caption;
                 LinkBase link;
                 if (control is SimpleEdit && (control as SimpleEdit).EditValue != null && (control as SimpleEdit).EditValue != DBNull.Value)
                 {
@@ -1542,8 +1523,7 @@ namespace torbetra.Common
 
         private void AddPageElementIsTable(PrintElementContext item, CompositeLink MainPage, GridAddedPage grid, int index_page)
         {
-            LinkBase link = null;
-            link = item.GetLinkTable(item, grid, index_page);
+            LinkBase link = item.GetLinkTable(item, grid, index_page);
             if (link != null)
             {
                 MainPage.Links.Add(link);
@@ -1553,8 +1533,7 @@ namespace torbetra.Common
         private BaseControl GetControlFromGridAddedPage(GridAddedPage grid, int index_page, string table_name, string sCurrentPage=null)
         {
             BaseControl control = null;
-            List<BaseControl> ctrl_list = new List<BaseControl>();
-            ctrl_list = PrintElementContext.GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
+            List<BaseControl> ctrl_list = PrintElementContext.GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
             foreach (BaseControl ctrl in ctrl_list)
             {
                 if ((ctrl.Name == table_name + "$" + index_page) || (ctrl.Name == table_name))
@@ -1685,7 +1664,6 @@ namespace torbetra.Common
                                 string sPage = pgrid.Groups["page"].ToString();
                                 sCurrentPage = sPage;
                                 int i = 0;
-                                i = 0;
                                 foreach (PrintItem printelement in item.Option.CollectionItems)
                                 {
                                     PrintElementContext el = new PrintElementContext(printelement);
@@ -2372,9 +2350,8 @@ namespace torbetra.Common
                     GridCellItem g = ctrl as GridCellItem;
                     if (g.FormulaForCalculating != null && g.FormulaForCalculating.ToString().Trim() != "" && g.EditValue != null && g.EditValue.ToString() != "NaN" && !String.IsNullOrEmpty(g.EditValue.ToString()))
                     {
-                        decimal decValue = 0;
                         CalcEngine.CalcEngine ce = new CalcEngine.CalcEngine();
-                        decValue = Convert.ToDecimal(ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate());
+                        decimal decValue = Convert.ToDecimal(ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate());
                         value = decValue.ToString().Trim();
                     }
                     if (g.Type == GridCellType.Double)
@@ -2461,8 +2438,7 @@ namespace torbetra.Common
 
         private void GetPagePanelsSelectedPage(List<Page> PagePanels)
         {
-            EditorView view = this.View;
-            PagePanels.Add(view.CurrentPage);
+            PagePanels.Add(View.CurrentPage);
         }
 
         public void Export(ExportEnum export_option, string filter)
