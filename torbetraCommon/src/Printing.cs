@@ -168,7 +168,7 @@ namespace torbetra.Common
                             for (int i = 0; i < Values.Length; i++)
                             {
                                 Option.Values[i] = Option.Values[i].Trim();
-                                if (Option.Values[i].ToString().Length == 0)
+                                if (Option.Values[i].Length == 0)
                                 {
                                     Values[i] = "";
                                 }
@@ -682,7 +682,7 @@ namespace torbetra.Common
                             {
                                 for (int i = 0; i < context.Values.Length; i++)
                                 {
-                                    if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) context.Values[i] = "";
+                                    if (context.Values[i] != null && context.Values[i].Trim().Length == 0) context.Values[i] = "";
                                 }
                                 textvalue = string.Format(context.Option.TextTemplate, context.Values);
                             }
@@ -713,7 +713,7 @@ namespace torbetra.Common
                                             }
                                         }
                                     }
-                                    if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) sValues[i] = "";
+                                    if (context.Values[i] != null && context.Values[i].Trim().Length == 0) sValues[i] = "";
                                 }
                                 textvalue = string.Format(context.Option.TextTemplate, sValues);
                             }
@@ -1254,7 +1254,7 @@ namespace torbetra.Common
                                 {
                                     foreach(OrganizationDataConfig.OrganizationDataInfo organizationDataInfo in AppGlobal.Instance.OrganizationConfig.ListOrganizationDataInfo)
                                     {
-                                        if ("#" + organizationDataInfo.Name == context.Option.Values[i].ToString()) context.Values[i] = organizationDataInfo.Data;
+                                        if ("#" + organizationDataInfo.Name == context.Option.Values[i]) context.Values[i] = organizationDataInfo.Data;
                                     }
                                 }
                             }
@@ -2348,7 +2348,7 @@ namespace torbetra.Common
                 if (ctrl is GridCellItem)
                 {
                     GridCellItem g = ctrl as GridCellItem;
-                    if (g.FormulaForCalculating != null && g.FormulaForCalculating.ToString().Trim() != "" && g.EditValue != null && g.EditValue.ToString() != "NaN" && !String.IsNullOrEmpty(g.EditValue.ToString()))
+                    if (g.FormulaForCalculating != null && g.FormulaForCalculating.Trim() != "" && g.EditValue != null && g.EditValue.ToString() != "NaN" && !String.IsNullOrEmpty(g.EditValue.ToString()))
                     {
                         CalcEngine.CalcEngine ce = new CalcEngine.CalcEngine();
                         decimal decValue = Convert.ToDecimal(ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate());
