@@ -56,7 +56,7 @@ namespace torbetra.Common.Control {
                 font = new Font[dt.Rows.Count];
                 brickSFormat = new BrickStringFormat[dt.Rows.Count];
                 float containerWidth = columnwidth[0] + columnwidth[1];
-                float indent;
+                float scale;
                 float heigthThisRow;//высота ряда
                 float heigthRows=0;
                 float widthForIndex;
@@ -83,10 +83,10 @@ namespace torbetra.Common.Control {
                     if (item.list_table[i].Option.IsItalic) f = FontStyle.Italic;
                     font[i] = new Font(GetFont(item.list_table[i].Option.Font), Convert.ToInt32(item.list_table[i].Option.TextSize), f);
                 }
-                indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+                scale = (graph.ClientPageSize.Width - 1) / containerWidth;
                 for (int j = 0; j < columnwidth.Length; j++)
                 { 
-                    columnwidth[j] = columnwidth[j] * indent;
+                    columnwidth[j] = columnwidth[j] * scale;
                 }
                 graph.BorderColor = Color.Black;
                 graph.BorderWidth = 1;
@@ -172,7 +172,7 @@ namespace torbetra.Common.Control {
             backgroundColor = new Color[item.Rows.Count, item.Columns.Count];
             font = new Font[item.Rows.Count, item.Columns.Count];
 
-            float containerWidth = 0, indent;
+            float containerWidth = 0, scale;
             for (int i = 0; i < item.Rows.Count; i++)
             {
                 int q = 0;
@@ -228,10 +228,10 @@ namespace torbetra.Common.Control {
                 columnwidth[i] = item.Columns[j].Width;
                 containerWidth = containerWidth + item.Columns[j].Width;
             }
-            indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+            scale = (graph.ClientPageSize.Width - 1) / containerWidth;
             for (int j = 0; j < columnwidth.Length; j++)
             {
-                columnwidth[j] = columnwidth[j] * indent;
+                columnwidth[j] = columnwidth[j] * scale;
             }
             graph.BorderColor = Color.Black;
             graph.BorderWidth = 1;
@@ -383,16 +383,16 @@ namespace torbetra.Common.Control {
         {
             columnwidth = new float[item.Columns.Count];
             
-            float containerWidth = 0, indent;
+            float containerWidth = 0, scale;
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
             {
                 columnwidth[i] = item.Columns[j].Width;
                 containerWidth = containerWidth + item.Columns[j].Width;
             }
-            indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+            scale = (graph.ClientPageSize.Width - 1) / containerWidth;
             for (int j = 0; j < columnwidth.Length; j++)
             {
-                columnwidth[j] = columnwidth[j] * indent;
+                columnwidth[j] = columnwidth[j] * scale;
             }
             graph.BackColor = Color.Transparent;
             graph.Font = font;
@@ -466,7 +466,7 @@ namespace torbetra.Common.Control {
             backgroundColor = new Color[item.Columns.Count];
             font = new Font[item.Columns.Count];
 
-            float containerWidth = 0, indent;
+            float containerWidth = 0, scale;
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
             {
 
@@ -499,10 +499,10 @@ namespace torbetra.Common.Control {
                 columnwidth[i] = item.Columns[j].Width;
                  containerWidth = containerWidth + item.Columns[j].Width;
             }
-            indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+            scale = (graph.ClientPageSize.Width - 1) / containerWidth;
             for (int j = 0; j < columnwidth.Length; j++)
             {
-                columnwidth[j] = columnwidth[j] * indent;
+                columnwidth[j] = columnwidth[j] * scale;
             }
             graph.BorderColor = Color.Black;
             graph.BorderWidth = 1;
