@@ -147,23 +147,23 @@ namespace torbetra.Common.Control {
 
         private DataRow GetDataRowHeight(DataRow dr, int index)
         {
-            DataRow dr1 = dt.NewRow();
+            DataRow copy = dt.NewRow();
             for (int j = 0; j < dt.Columns.Count; j++)
             {
                 if (item.Columns[dt.Columns.Count - j - 1].IsMerge)
                 {
                     if (index == 0)
                     {
-                       dr1[j] = dr[j]; 
+                       copy[j] = dr[j]; 
                     }
                     else
                     {
-                        dr1[j] = "";
+                        copy[j] = "";
                     }
                 }
-                else dr1[j] = dr[j];
+                else copy[j] = dr[j];
             }
-            return dr1;
+            return copy;
         }
         protected override void CreateDetail(BrickGraphics graph)
         {
@@ -241,18 +241,18 @@ namespace torbetra.Common.Control {
             float widthForIndex;
             float widthForStringIndex;
             widthForIndex = (graph.ClientPageSize.Width - 1) / item.Columns.Count;
-            BorderSide borders1 = BorderSide.None;
+            BorderSide borders = BorderSide.None;
             for (int j = 0; j < dt.Rows.Count; j++)
             {
                 widthForStringIndex = 0;
                 graph.Font = font[j, 0];
                 heigthThisRow = GridLink.getMaxRowHeight(graph, GetDataRowHeight(dt.Rows[j], j), columnwidth) + 5;
-                string s2 = string.Empty;
+                string nextCellText = string.Empty;
                 for (int i = 0; i < dt.Columns.Count; i++)
                 {
                     if (item.Rows[j].IsMerge && i + 1 < dt.Columns.Count)
                     {
-                        s2 = dt.Rows[j][i+1].ToString();
+                        nextCellText = dt.Rows[j][i+1].ToString();
                     }
                     graph.StringFormat = brickSFormat[j, i];
                     graph.BackColor = backgroundColor[j, i];
@@ -283,10 +283,10 @@ namespace torbetra.Common.Control {
                             {
                                 //в первой строке дорисовывается верх
                                 if (item.IsHideLines)
-                                    borders1 = BorderSide.None;
+                                    borders = BorderSide.None;
                                 else
-                                    borders1 = BorderSide.Top;
-                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders1);
+                                    borders = BorderSide.Top;
+                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders);
                                 foreach (BorderSide bs in listBorder)
                                 {
                                     DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs);
@@ -297,20 +297,20 @@ namespace torbetra.Common.Control {
                             {
                                 //в последней строке дорисовывается низ
                                 if (item.IsHideLines)
-                                    borders1 = BorderSide.None;
+                                    borders = BorderSide.None;
                                 else
-                                    borders1 = BorderSide.Bottom;
-                                DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, borders1);
-                                foreach (BorderSide bs1 in listBorder)
+                                    borders = BorderSide.Bottom;
+                                DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, borders);
+                                foreach (BorderSide bs in listBorder)
                                 {
-                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs1);
+                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs);
                                 }
                             }
                             else
                             {
-                                foreach (BorderSide bs1 in listBorder)
+                                foreach (BorderSide bs in listBorder)
                                 {
-                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs1);
+                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs);
                                 }
                             }
                             widthForStringIndex = widthForStringIndex + columnwidth[i];
@@ -318,20 +318,20 @@ namespace torbetra.Common.Control {
                         else
                         {
                             if (item.IsHideLines)
-                                borders1 = BorderSide.None;
+                                borders = BorderSide.None;
                             else
-                                borders1 = BorderSide.All;
+                                borders = BorderSide.All;
                             //объединение ячеек
-                            if (item.Rows[j].IsMerge && i + 1 < dt.Columns.Count && s2 == dt.Rows[j][i].ToString())
+                            if (item.Rows[j].IsMerge && i + 1 < dt.Columns.Count && nextCellText == dt.Rows[j][i].ToString())
                             {
-                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i] + columnwidth[i + 1], widthForStringIndex, height_rows, borders1);
+                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i] + columnwidth[i + 1], widthForStringIndex, height_rows, borders);
                                 widthForStringIndex = widthForStringIndex + columnwidth[i] + columnwidth[i + 1];
                                 //пропускаем столбец из-за объединения с предыдущим 
                                 i++;
                             }
                             else
                             {
-                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders1);
+                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders);
                                 widthForStringIndex = widthForStringIndex + columnwidth[i];
                             }
 
@@ -350,9 +350,9 @@ namespace torbetra.Common.Control {
             }
         }
 
-        public void DrawString(BrickGraphics graph, float max_height, string s, float columnwidth, float x, float y, BorderSide borderSide)
+        public void DrawString(BrickGraphics graph, float height, string text, float width, float x, float y, BorderSide borderSide)
         {
-            graph.DrawString(s, Color.Black, new RectangleF(x, y, columnwidth, max_height), borderSide);
+            graph.DrawString(text, Color.Black, new RectangleF(x, y, width, height), borderSide);
         }
     }
 
