@@ -59,7 +59,6 @@ namespace torbetra.Common.Control {
                 float scale;
                 float heigthThisRow;//высота ряда
                 float heigthRows=0;
-                float widthForIndex;
                 float widthForStringIndex;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -92,7 +91,6 @@ namespace torbetra.Common.Control {
                 graph.BorderWidth = 1;
                 heigthThisRow = 0;
                 heigthRows = 0;
-                widthForIndex = (graph.ClientPageSize.Width - 1) / 2;
 
                 for (int j = 0; j < dt.Rows.Count; j++)
                 {
@@ -175,7 +173,6 @@ namespace torbetra.Common.Control {
             float containerWidth = 0, scale;
             for (int i = 0; i < item.Rows.Count; i++)
             {
-                int q = 0;
                 for (int j = item.Columns.Count - 1; j > -1; j--)
                 {
 
@@ -220,7 +217,6 @@ namespace torbetra.Common.Control {
                             fs ^= FontStyle.Underline;
                     }
                     font[i, j] = new Font(GetFont(item.Rows[i].Cells[j].Font), item.Rows[i].Cells[j].TextSize, fs);
-                    q++;
                 }
             }
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
@@ -238,9 +234,7 @@ namespace torbetra.Common.Control {
 
             float heigthThisRow = 0;
             float height_rows = 0;
-            float widthForIndex;
             float widthForStringIndex;
-            widthForIndex = (graph.ClientPageSize.Width - 1) / item.Columns.Count;
             BorderSide borders = BorderSide.None;
             for (int j = 0; j < dt.Rows.Count; j++)
             {
@@ -401,9 +395,7 @@ namespace torbetra.Common.Control {
 
             float heigthThisRow = 0;
             float height_rows = 0;
-            float widthForIndex;
             float widthForStringIndex;
-            widthForIndex = (graph.ClientPageSize.Width - 1) / item.Columns.Count;
             for (int j = 0; j < 1; j++)
             {
                 widthForStringIndex = 0;
@@ -437,7 +429,6 @@ namespace torbetra.Common.Control {
             this.grid = grid;
             item = pitem;
             dt = PrepareDataTableFromGridAddedRow(grid, pitem);
-            item = pitem;
         }
         /// <summary>  
         /// Переопредление метода для создания заголовка  
@@ -509,9 +500,7 @@ namespace torbetra.Common.Control {
 
             float heigthThisRow = 0;
             float height_rows = 0;
-            float widthForIndex;
             float widthForStringIndex;
-            widthForIndex = (graph.ClientPageSize.Width - 1) / grid.Columns.Count;
             for (int j = 0; j < dt.Rows.Count; j++)
             {
                 widthForStringIndex = 0;
