@@ -753,12 +753,10 @@ namespace torbetra.Common.Control {
             {
                 while (text.Contains("<b>") && text.IndexOf("</b>", text.IndexOf("<b>")) > -1)
                 {
-                    string s1 = text.Substring(0, text.IndexOf("<b>"));
-                    TextLinkItem t1 = new TextLinkItem(s1, false);
-                    list.Add(t1);
-                    string s2 = text.Substring(text.IndexOf("<b>") + 3, text.IndexOf("</b>", text.IndexOf("<b>")) - text.IndexOf("<b>") - 3);
-                    TextLinkItem t2 = new TextLinkItem(s2, true);
-                    list.Add(t2);
+                    string plainText = text.Substring(0, text.IndexOf("<b>"));
+                    list.Add(new TextLinkItem(plainText, false));
+                    string boldText = text.Substring(text.IndexOf("<b>") + 3, text.IndexOf("</b>", text.IndexOf("<b>")) - text.IndexOf("<b>") - 3);
+                    list.Add(new TextLinkItem(boldText, true));
                     text = text.Substring(text.IndexOf("</b>", text.IndexOf("<b>")) + 4);
                 }
                 if (text.Length > 0)
@@ -766,8 +764,7 @@ namespace torbetra.Common.Control {
             }
             else
             {
-                TextLinkItem t = new TextLinkItem(Text, false);
-                list.Add(t);
+                list.Add(new TextLinkItem(Text, false));
             }
 
             float height = 0;
