@@ -344,7 +344,7 @@ namespace torbetra.Common
                 case PreviewStringId.ExportOption_XlsExportMode: return "Режим экспорта:";
                 case PreviewStringId.ExportOption_XlsExportMode_SingleFile: return "Один файл без разбивки на страницы";
                 // The XLS block maps only the single file and different files modes; the page by
-                // page id for XLS has no case and therefore returns an empty string.
+                // page id for XLS has no case and so gets the base localizer's text.
                 case PreviewStringId.ExportOption_XlsExportMode_DifferentFiles: return "Каждая страница в отдельном файле";
                 // XLS, XLSX and XPS use one word for page range here, while RTF, PDF, HTML and
                 // image use another; both are fixed texts.
