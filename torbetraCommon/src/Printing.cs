@@ -131,8 +131,7 @@ namespace torbetra.Common
                         if (grid != null)
                         {
                             bool isFind = false;
-                            List<BaseControl> ctrl_list = new List<BaseControl>();
-                            ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
+                            List<BaseControl> ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
                             foreach (BaseControl ctr in ctrl_list)
                             {
                                 if (!isFind && ctr.Name.StartsWith(Option.ElementName.Trim('$') + "$" + index_page))
@@ -169,7 +168,7 @@ namespace torbetra.Common
                             for (int i = 0; i < Values.Length; i++)
                             {
                                 Option.Values[i] = Option.Values[i].Trim();
-                                if (Option.Values[i].ToString().Length == 0)
+                                if (Option.Values[i].Length == 0)
                                 {
                                     Values[i] = "";
                                 }
@@ -206,8 +205,7 @@ namespace torbetra.Common
                                         sName = Option.Values[i].Trim('$');
                                     }
                                     bool isFind = false;
-                                    List<BaseControl> ctrl_list = new List<BaseControl>();
-                                    ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
+                                    List<BaseControl> ctrl_list = GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
                                     foreach (BaseControl ctr in ctrl_list)
                                     {
                                         if (!isFind)
@@ -282,10 +280,8 @@ namespace torbetra.Common
 
             public LinkBase GetLinkEmptyTableAddedRow(PrintTableCollectionItem item, float text_size, PrintingFont font_item)
             {
-                LinkBase link = new LinkBase();
                 Font font = new Font(Printing.GetFont(font_item), text_size, FontStyle.Regular);
-                link = new EmptyGridLinkTemplate(item, font);
-                return link;
+                return new EmptyGridLinkTemplate(item, font);
             }
 
             public static List<BaseControl> GetChildrenGridAddedPage_OLD(GridAddedPage grid, int index_page)
@@ -382,8 +378,7 @@ namespace torbetra.Common
                         i++;
                     }
                 }
-                List<BaseControl> ctrl_list = new List<BaseControl>();
-                ctrl_list = GetChildrenGridAddedPage(item.ctrl as GridAddedPage, index_page);
+                List<BaseControl> ctrl_list = GetChildrenGridAddedPage(item.ctrl as GridAddedPage, index_page);
                 if (item.Rows != null)
                 {
                     foreach (PrintTableCollectionItemRow row in item.Rows)
@@ -446,9 +441,7 @@ namespace torbetra.Common
                         }
                     }
                 }
-                LinkBase link = new LinkBase();
-                link = new TableCollectionLinkTemplate(item, table);
-                return link;
+                return new TableCollectionLinkTemplate(item, table);
             }
 
             public LinkBase GetLinkTableCollection(PrintTableCollectionItem item, GridAddedPage grid, int index_page, string sCurrentPage = null)
@@ -558,15 +551,15 @@ namespace torbetra.Common
                                                     string cellvalue = row.Cells[i].Value;
                                                     if (!string.IsNullOrEmpty(tablename) && !string.IsNullOrEmpty(cellvalue))
                                                     {
-                                                        BaseControl[] table1 = ctrl_list
+                                                        BaseControl[] tables = ctrl_list
                                                             .Where(t1 => (t1.Name == tablename + sCurrentPage) || (t1.Name == tablename && t1.ParentPage.ParentPrefix == sCurrentPage))
                                                             .ToArray<BaseControl>();
-                                                        if (table1 != null && table1.Count() > 0)
+                                                        if (tables != null && tables.Count() > 0)
                                                         {
                                                             string computeValue = "";
-                                                            if ((table1[index_page] as Grid).Rows[irow].Cells[i].Type == GridCellType.Date)
+                                                            if ((tables[index_page] as Grid).Rows[irow].Cells[i].Type == GridCellType.Date)
                                                             {
-                                                                computeValue = (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
+                                                                computeValue = (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
                                                                 DateTime dateTime;
                                                                 bool tryParse = DateTime.TryParse(computeValue, out dateTime);
                                                                 if (tryParse)
@@ -574,12 +567,12 @@ namespace torbetra.Common
                                                                     computeValue = dateTime.ToShortDateString();
                                                                 }
                                                             }
-                                                            else if ((table1[index_page] as Grid).Rows[irow].Cells[i].Source != null)
+                                                            else if ((tables[index_page] as Grid).Rows[irow].Cells[i].Source != null)
                                                             {
-                                                                if ((table1[index_page] as Grid).Rows[irow].Cells[i].EditValue != null)
+                                                                if ((tables[index_page] as Grid).Rows[irow].Cells[i].EditValue != null)
                                                                 {
-                                                                    computeValue = (table1[index_page] as Grid).Rows[irow].Cells[i].Source.Items
-                                                                   .Where(it => it.Code == (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString())
+                                                                    computeValue = (tables[index_page] as Grid).Rows[irow].Cells[i].Source.Items
+                                                                   .Where(it => it.Code == (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString())
                                                                    .Select(it => it.Description)
                                                                    .SingleOrDefault();
                                                                 }
@@ -590,7 +583,7 @@ namespace torbetra.Common
                                                             }
                                                             else
                                                             {
-                                                                computeValue = (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
+                                                                computeValue = (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue != null ? (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString() : "";
                                                             }
                                                             newrow[column] = computeValue;
                                                         }
@@ -617,14 +610,14 @@ namespace torbetra.Common
                                             string cellvalue = sTableName_sCellName[1] ?? "";
                                             if (!string.IsNullOrEmpty(tablename) && !string.IsNullOrEmpty(cellvalue))
                                             {
-                                                BaseControl[] table1 = ctrl_list
+                                                BaseControl[] tables = ctrl_list
                                                 .Where(t => t.Name.StartsWith(tablename))
                                                 .ToArray<BaseControl>();
-                                                if (table1 != null && table1.Count() > 0)
+                                                if (tables != null && tables.Count() > 0)
                                                 {
-                                                    string cell_value = (table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString();
-                                                    cell_value = FormatDoubleForPrint((table1[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString(), 
-                                                    (table1[index_page] as Grid).Rows[irow].Cells[i].FieldFormat, (table1[index_page] as Grid).Rows[irow].Cells[i].MaxFloatLength);
+                                                    string cell_value = (tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString();
+                                                    cell_value = FormatDoubleForPrint((tables[index_page] as Grid).Rows[irow].Cells[i].EditValue.ToString(), 
+                                                    (tables[index_page] as Grid).Rows[irow].Cells[i].FieldFormat, (tables[index_page] as Grid).Rows[irow].Cells[i].MaxFloatLength);
                                                     newrow[column] = cell_value;
                                                 }
                                             }
@@ -647,17 +640,13 @@ namespace torbetra.Common
                         irow++;
                     }
                 }
-                LinkBase link = new LinkBase();
-                link = new TableCollectionLinkTemplate(item, table);
-                return link;
+                return new TableCollectionLinkTemplate(item, table);
             }
 
             public LinkBase GetLinkTableAddedRow(PrintTableCollectionItem item)
             {
-                LinkBase link = new LinkBase();
                 GridAddedRow grid = item.ctrl as GridAddedRow;
-                link = new GridAddedRowLinkTemplate(grid, item);
-                return link;
+                return new GridAddedRowLinkTemplate(grid, item);
             }
 
             public LinkBase GetLinkTable(PrintElementContext collection, GridAddedPage parent_grid, int index_page)
@@ -693,7 +682,7 @@ namespace torbetra.Common
                             {
                                 for (int i = 0; i < context.Values.Length; i++)
                                 {
-                                    if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) context.Values[i] = "";
+                                    if (context.Values[i] != null && context.Values[i].Trim().Length == 0) context.Values[i] = "";
                                 }
                                 textvalue = string.Format(context.Option.TextTemplate, context.Values);
                             }
@@ -706,7 +695,7 @@ namespace torbetra.Common
                         if (context.Option.ItemType == PrintItemType.Template)
                         {
                             context.Option.TextTemplate = context.Option.TextTemplate.Replace(@"\n", Environment.NewLine);
-                            string st;
+                            string textvalue;
                             if (context.Values != null)
                             {
                                 string[] sValues = new string[context.Values.Length];
@@ -714,10 +703,8 @@ namespace torbetra.Common
                                 {
                                     if (context.Option.Values[i].StartsWith("$"))
                                     {
-                                        string sName = string.Empty;
-                                        sName = context.Option.Values[i].Trim('$') + "$" + index_page;
-                                        List<BaseControl> ctrl_list = new List<BaseControl>();
-                                        ctrl_list = GetChildrenGridAddedPage(parent_grid, index_page);
+                                        string sName = context.Option.Values[i].Trim('$') + "$" + index_page;
+                                        List<BaseControl> ctrl_list = GetChildrenGridAddedPage(parent_grid, index_page);
                                         foreach (BaseControl ctr in ctrl_list)
                                         {
                                             if (ctr.Name == sName)
@@ -726,25 +713,22 @@ namespace torbetra.Common
                                             }
                                         }
                                     }
-                                    if (context.Values[i] != null && context.Values[i].ToString().Trim().Length == 0) sValues[i] = "";
+                                    if (context.Values[i] != null && context.Values[i].Trim().Length == 0) sValues[i] = "";
                                 }
-                                st = string.Format(context.Option.TextTemplate, sValues);
+                                textvalue = string.Format(context.Option.TextTemplate, sValues);
                             }
-                            else st = context.Option.TextTemplate;
-                            table.Rows.Add(context.TableHeader, st);
+                            else textvalue = context.Option.TextTemplate;
+                            table.Rows.Add(context.TableHeader, textvalue);
                         }
                     }
                 }
-                LinkBase link = new LinkBase();
-                link = new TableLinkTemplate(collection, table);
-                return link;
+                return new TableLinkTemplate(collection, table);
             }
 
             public string GetRowValue(int index_parent_page, int index_page, string cell_value, List<BaseControl> list, string sCurrentPage = null)
             {
                 string cellValue = "";
-                string sName = string.Empty;
-                sName = cell_value.Trim('$') + sCurrentPage;
+                string sName = cell_value.Trim('$') + sCurrentPage;
                 foreach (BaseControl ctrl in list)
                 {
                     if ((ctrl.Name == sName))
@@ -802,9 +786,9 @@ namespace torbetra.Common
             List<BaseControl> allControls = new List<BaseControl>();
             list_meta = new List<string>();
 
-            PageHeaderFooter a = MainPage.PageHeaderFooter as PageHeaderFooter;
-            a.Header.Content.Clear();
-            a.Header.Content.Add(reportName);
+            PageHeaderFooter headerFooter = MainPage.PageHeaderFooter as PageHeaderFooter;
+            headerFooter.Header.Content.Clear();
+            headerFooter.Header.Content.Add(reportName);
 
             if (AddHeaderFooter)
             {
@@ -861,9 +845,9 @@ namespace torbetra.Common
             }
             if (AddHeaderFooter)
                 MainPage.Links.Add(new SignLink());
-            a.Footer.Content.Clear();
-            a.Footer.Content.Add(footer);
-            a.Footer.LineAlignment = BrickAlignment.Center;
+            headerFooter.Footer.Content.Clear();
+            headerFooter.Footer.Content.Add(footer);
+            headerFooter.Footer.LineAlignment = BrickAlignment.Center;
             MainPage.CreateDocument();
             switch (export_option)
             {
@@ -1030,9 +1014,7 @@ namespace torbetra.Common
             {
                 return value;
             }
-            string format = string.Empty;
-            string displayFormat = string.Empty;
-            displayFormat = "# ### ### ### ### ### ### ### ##0.";
+            string displayFormat = "# ### ### ### ### ### ### ### ##0.";
             if (string.IsNullOrEmpty(FieldFormat))
             {
                 if (MaxFloatLength == 2)
@@ -1098,9 +1080,8 @@ namespace torbetra.Common
             }
             else
             {
-                string str1 = string.Empty;
-                string str2 = string.Empty;
-                str1 = control.Caption;
+                string caption = control.Caption;
+                string value = string.Empty;
                 LinkBase link;
                 if (control is SimpleEdit && (control as SimpleEdit).EditValue != null && (control as SimpleEdit).EditValue != DBNull.Value)
                 {
@@ -1108,45 +1089,45 @@ namespace torbetra.Common
                     {
                         bool b = (bool)(control as SimpleEdit).EditValue;
                         if (b)
-                            str2 = "Да";
+                            value = "Да";
                         else
-                            str2 = "Нет";
+                            value = "Нет";
                     }
                     else if ((control as SimpleEdit).DataType == SimpleDataType.Double)
                     {
-                        str2 = control.EditValue.ToString().Replace('.', ',');
-                        str2 = FormatDoubleForPrint(str2);
+                        value = control.EditValue.ToString().Replace('.', ',');
+                        value = FormatDoubleForPrint(value);
                     }
                     else if ((control as SimpleEdit).DataType == SimpleDataType.DateTime)
                     {
-                        str2 = Convert.ToDateTime((control as SimpleEdit).EditValue).ToShortDateString();
+                        value = Convert.ToDateTime((control as SimpleEdit).EditValue).ToShortDateString();
                     }
                     else if ((control as SimpleEdit).DataType == SimpleDataType.Integer)
                     {
-                        str2 = control.EditValue.ToString();
-                        str2 = FormatDoubleForPrint(str2);
+                        value = control.EditValue.ToString();
+                        value = FormatDoubleForPrint(value);
                     }
                     else if (control.EditValue != null)
                     {
-                        str2 = control.EditValue.ToString();
+                        value = control.EditValue.ToString();
                     }
                 }
                 else if (control.EditValue != null)
                 {
-                    str2 = control.EditValue.ToString();
+                    value = control.EditValue.ToString();
                 }
                 if (control is SimpleLabel)
                 {
-                    link = new TextLink(string.Format("{0}", str1), GetFont(font_item), 11);
+                    link = new TextLink(string.Format("{0}", caption), GetFont(font_item), 11);
                 }
                 else
                 {
-                    if (str2.Trim().Length == 0)
-                        str2 = "";
-                    if (str1.Trim() == string.Empty)
-                        link = new TextLink(string.Format("<b>{0}</b>", str2), GetFont(font_item), 11);
+                    if (value.Trim().Length == 0)
+                        value = "";
+                    if (caption.Trim() == string.Empty)
+                        link = new TextLink(string.Format("<b>{0}</b>", value), GetFont(font_item), 11);
                     else
-                        link = new TextLink(string.Format("{0}: {1}", str1, str2.Trim()), GetFont(font_item), 11);
+                        link = new TextLink(string.Format("{0}: {1}", caption, value.Trim()), GetFont(font_item), 11);
                 }
                 Links.Add(link);
                 return Links;
@@ -1159,13 +1140,13 @@ namespace torbetra.Common
             e.Graph.PrintingSystem.InsertPageBreak(0);
         }
 
-        List<BaseControl> GetAllControls(List<BaseControl> c, List<string> list)
+        List<BaseControl> GetAllControls(List<BaseControl> children, List<string> hiddenNames)
         {
             List<BaseControl> res = new List<BaseControl>();
-            foreach (BaseControl p in c)
+            foreach (BaseControl p in children)
             {
                 bool find = false;
-                foreach (string s in list)
+                foreach (string s in hiddenNames)
                 {
                     if (p.Name == s)
                     {
@@ -1181,7 +1162,7 @@ namespace torbetra.Common
                     }
                     if (p is MetaConrol)
                     {
-                        res.AddRange(GetAllControls(p.Children, list));
+                        res.AddRange(GetAllControls(p.Children, hiddenNames));
                     }
                 }
             }
@@ -1273,7 +1254,7 @@ namespace torbetra.Common
                                 {
                                     foreach(OrganizationDataConfig.OrganizationDataInfo organizationDataInfo in AppGlobal.Instance.OrganizationConfig.ListOrganizationDataInfo)
                                     {
-                                        if ("#" + organizationDataInfo.Name == context.Option.Values[i].ToString()) context.Values[i] = organizationDataInfo.Data;
+                                        if ("#" + organizationDataInfo.Name == context.Option.Values[i]) context.Values[i] = organizationDataInfo.Data;
                                     }
                                 }
                             }
@@ -1338,9 +1319,9 @@ namespace torbetra.Common
                 ReCalcPrintContext();
             }
         }
-        private void GetAllChildrenReport(List<BaseControl> report_children, List<BaseControl> list)
+        private void GetAllChildrenReport(List<BaseControl> children, List<BaseControl> list)
         {
-            foreach (BaseControl ctrl in report_children)
+            foreach (BaseControl ctrl in children)
             {
                 list.Add(ctrl);
                 if ((ctrl is Page) || (ctrl is GridPage) || ctrl is MetaConrol || ctrl is GridAddedPage) GetAllChildrenReport(ctrl.Children, list);
@@ -1371,14 +1352,14 @@ namespace torbetra.Common
         private void SetPageHeaderFooter(CompositeLink MainPage, string reportName)
         {
             MainPage.PaperKind = PaperKind.A4;
-            PageHeaderFooter a = MainPage.PageHeaderFooter as PageHeaderFooter;
-            a.Footer.Content.Clear();
-            a.Footer.Content.Add(footer);
-            a.Footer.LineAlignment = BrickAlignment.Center;
+            PageHeaderFooter headerFooter = MainPage.PageHeaderFooter as PageHeaderFooter;
+            headerFooter.Footer.Content.Clear();
+            headerFooter.Footer.Content.Add(footer);
+            headerFooter.Footer.LineAlignment = BrickAlignment.Center;
             if (Report.PrintingForm.ShowHeader)
             {
-                a.Header.Content.Clear();
-                a.Header.Content.Add(reportName);
+                headerFooter.Header.Content.Clear();
+                headerFooter.Header.Content.Add(reportName);
             }
         }
 
@@ -1391,11 +1372,11 @@ namespace torbetra.Common
                 CompositeLink MainPage = new CompositeLink(printingSystem);
                 MainPage.Landscape = false;
                 MainPage.PaperKind = PaperKind.A4;
-                PageHeaderFooter a = MainPage.PageHeaderFooter as PageHeaderFooter;
+                PageHeaderFooter headerFooter = MainPage.PageHeaderFooter as PageHeaderFooter;
                 if (Report.PrintingForm.ShowHeader)
                 {
-                    a.Header.Content.Clear();
-                    a.Header.Content.Add(reportName);
+                    headerFooter.Header.Content.Clear();
+                    headerFooter.Header.Content.Add(reportName);
                 }
                 MainPage.Links.Add(new TextLink(new string('\n', 5), "Times New Roman", 11));
                 TextLink link1 = new TextLink(reportName, Printing.GetFont(Report.PrintingForm.Font), 11);
@@ -1542,8 +1523,7 @@ namespace torbetra.Common
 
         private void AddPageElementIsTable(PrintElementContext item, CompositeLink MainPage, GridAddedPage grid, int index_page)
         {
-            LinkBase link = null;
-            link = item.GetLinkTable(item, grid, index_page);
+            LinkBase link = item.GetLinkTable(item, grid, index_page);
             if (link != null)
             {
                 MainPage.Links.Add(link);
@@ -1553,8 +1533,7 @@ namespace torbetra.Common
         private BaseControl GetControlFromGridAddedPage(GridAddedPage grid, int index_page, string table_name, string sCurrentPage=null)
         {
             BaseControl control = null;
-            List<BaseControl> ctrl_list = new List<BaseControl>();
-            ctrl_list = PrintElementContext.GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
+            List<BaseControl> ctrl_list = PrintElementContext.GetChildrenGridAddedPage(grid, index_page, sCurrentPage);
             foreach (BaseControl ctrl in ctrl_list)
             {
                 if ((ctrl.Name == table_name + "$" + index_page) || (ctrl.Name == table_name))
@@ -1685,7 +1664,6 @@ namespace torbetra.Common
                                 string sPage = pgrid.Groups["page"].ToString();
                                 sCurrentPage = sPage;
                                 int i = 0;
-                                i = 0;
                                 foreach (PrintItem printelement in item.Option.CollectionItems)
                                 {
                                     PrintElementContext el = new PrintElementContext(printelement);
@@ -1721,24 +1699,24 @@ namespace torbetra.Common
                     else
                     {
                         int i = 0;
-                        foreach (PrintElementContext itemm in listPrintElementContext)
+                        foreach (PrintElementContext context in listPrintElementContext)
                         {
-                            switch (itemm.Option.ItemType)
+                            switch (context.Option.ItemType)
                             {
                                 case PrintItemType.Element:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.Template:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.Table:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.TableCollection:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                                 case PrintItemType.CollectionItem:
-                                    AddPageElement(itemm, MainPage, item.ctrl_collection, i);
+                                    AddPageElement(context, MainPage, item.ctrl_collection, i);
                                     break;
                             }
                         }
@@ -1923,10 +1901,10 @@ namespace torbetra.Common
                                     {
                                         DataRow gridRow = ctrl.Children[i].Tag as DataRow;
                                         PrintTableCollectionItemRow pir = new PrintTableCollectionItemRow();
-                                        foreach (object oo in gridRow.ItemArray)
+                                        foreach (object value in gridRow.ItemArray)
                                         {
                                             PrintTableCollectionItemCell pc= new PrintTableCollectionItemCell();
-                                            pc.Value = oo.ToString();
+                                            pc.Value = value.ToString();
                                             pir.Cells.Add(pc);
                                         }
                                         item.Rows.Add(pir);
@@ -1997,7 +1975,7 @@ namespace torbetra.Common
                                     BaseControl fControl = null;
                                     try
                                     {
-                                        List<BaseControl> list2 = new List<BaseControl>();
+                                        List<BaseControl> matches = new List<BaseControl>();
                                         foreach (BaseControl b in list)
                                         {
                                             GridCellItem bgc = b as GridCellItem;
@@ -2005,7 +1983,7 @@ namespace torbetra.Common
                                             {
                                                 if ("$" + b.Name == row.Cells[i].Value)
                                                 {
-                                                    list2.Add(b);
+                                                    matches.Add(b);
                                                     break;
                                                 }
                                             }
@@ -2014,7 +1992,7 @@ namespace torbetra.Common
                                             {
                                                 if ("$" + b.Name == row.Cells[i].Value)
                                                 {
-                                                    list2.Add(b);
+                                                    matches.Add(b);
                                                     break;
                                                 }
                                             }
@@ -2023,12 +2001,12 @@ namespace torbetra.Common
                                             {
                                                 if ("$" + b.Name == row.Cells[i].Value)
                                                 {
-                                                    list2.Add(b);
+                                                    matches.Add(b);
                                                     break;
                                                 }
                                             }
                                         }
-                                        fControl = list2.SingleOrDefault<BaseControl>();
+                                        fControl = matches.SingleOrDefault<BaseControl>();
                                     }
                                     catch(Exception ex)
                                     {
@@ -2048,7 +2026,7 @@ namespace torbetra.Common
                                         }
                                         try
                                         {
-                                            List<BaseControl> list4 = new List<BaseControl>();
+                                            List<BaseControl> pageMatches = new List<BaseControl>();
                                             foreach (BaseControl b in list)
                                             {
                                                 GridCellItem bgc = b as GridCellItem;
@@ -2056,11 +2034,11 @@ namespace torbetra.Common
                                                 {
                                                     if ("$" + b.Name == row.Cells[i].Value + pageprefix)
                                                     {
-                                                        list4.Add(b);
+                                                        pageMatches.Add(b);
                                                     }
                                                 }
                                             }
-                                            fControl = list4.SingleOrDefault<BaseControl>();
+                                            fControl = pageMatches.SingleOrDefault<BaseControl>();
                                             if (fControl != null)
                                             {
                                                 row.Cells[i].ctrl[0] = fControl;
@@ -2267,8 +2245,8 @@ namespace torbetra.Common
                             if (ctrl != null)
                             {
                                 context.ctrls[i] = ctrl;
-                                string ss = GetFormattedValue(ctrl).Trim();
-                                context.Values[i] = (ss.EndsWith("-")) ? "" : ss;
+                                string text = GetFormattedValue(ctrl).Trim();
+                                context.Values[i] = (text.EndsWith("-")) ? "" : text;
                             }
                         }
                     }
@@ -2370,11 +2348,10 @@ namespace torbetra.Common
                 if (ctrl is GridCellItem)
                 {
                     GridCellItem g = ctrl as GridCellItem;
-                    if (g.FormulaForCalculating != null && g.FormulaForCalculating.ToString().Trim() != "" && g.EditValue != null && g.EditValue.ToString() != "NaN" && !String.IsNullOrEmpty(g.EditValue.ToString()))
+                    if (g.FormulaForCalculating != null && g.FormulaForCalculating.Trim() != "" && g.EditValue != null && g.EditValue.ToString() != "NaN" && !String.IsNullOrEmpty(g.EditValue.ToString()))
                     {
-                        decimal decValue = 0;
                         CalcEngine.CalcEngine ce = new CalcEngine.CalcEngine();
-                        decValue = Convert.ToDecimal(ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate());
+                        decimal decValue = Convert.ToDecimal(ce.Parse(g.EditValue.ToString().Replace(',', '.')).Evaluate());
                         value = decValue.ToString().Trim();
                     }
                     if (g.Type == GridCellType.Double)
@@ -2426,8 +2403,8 @@ namespace torbetra.Common
 
         public void ExportXtddToExcel()
         {
-            torbetra.Common.Print.ExportXTDDtoExcelDialog sd = new torbetra.Common.Print.ExportXTDDtoExcelDialog();
-            sd.ShowDialog();
+            torbetra.Common.Print.ExportXTDDtoExcelDialog dialog = new torbetra.Common.Print.ExportXTDDtoExcelDialog();
+            dialog.ShowDialog();
         }
 
         private void Print(PrintOptionsEnum PrintOptions)
@@ -2461,8 +2438,7 @@ namespace torbetra.Common
 
         private void GetPagePanelsSelectedPage(List<Page> PagePanels)
         {
-            EditorView view = this.View;
-            PagePanels.Add(view.CurrentPage);
+            PagePanels.Add(View.CurrentPage);
         }
 
         public void Export(ExportEnum export_option, string filter)
@@ -2511,10 +2487,10 @@ namespace torbetra.Common
         {
             if (MessageBox.Show("Вы хотите открыть этот файл?", "Экспорт", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                Process pp = new Process();
-                pp.StartInfo.FileName = filename;
-                pp.StartInfo.UseShellExecute = true;
-                pp.Start();
+                Process process = new Process();
+                process.StartInfo.FileName = filename;
+                process.StartInfo.UseShellExecute = true;
+                process.Start();
             }
         }
     }

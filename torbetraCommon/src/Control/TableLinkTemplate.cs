@@ -56,10 +56,9 @@ namespace torbetra.Common.Control {
                 font = new Font[dt.Rows.Count];
                 brickSFormat = new BrickStringFormat[dt.Rows.Count];
                 float containerWidth = columnwidth[0] + columnwidth[1];
-                float indent;
+                float scale;
                 float heigthThisRow;//высота ряда
                 float heigthRows=0;
-                float widthForIndex;
                 float widthForStringIndex;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -83,16 +82,15 @@ namespace torbetra.Common.Control {
                     if (item.list_table[i].Option.IsItalic) f = FontStyle.Italic;
                     font[i] = new Font(GetFont(item.list_table[i].Option.Font), Convert.ToInt32(item.list_table[i].Option.TextSize), f);
                 }
-                indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+                scale = (graph.ClientPageSize.Width - 1) / containerWidth;
                 for (int j = 0; j < columnwidth.Length; j++)
                 { 
-                    columnwidth[j] = columnwidth[j] * indent;
+                    columnwidth[j] = columnwidth[j] * scale;
                 }
                 graph.BorderColor = Color.Black;
                 graph.BorderWidth = 1;
                 heigthThisRow = 0;
                 heigthRows = 0;
-                widthForIndex = (graph.ClientPageSize.Width - 1) / 2;
 
                 for (int j = 0; j < dt.Rows.Count; j++)
                 {
@@ -147,23 +145,23 @@ namespace torbetra.Common.Control {
 
         private DataRow GetDataRowHeight(DataRow dr, int index)
         {
-            DataRow dr1 = dt.NewRow();
+            DataRow copy = dt.NewRow();
             for (int j = 0; j < dt.Columns.Count; j++)
             {
                 if (item.Columns[dt.Columns.Count - j - 1].IsMerge)
                 {
                     if (index == 0)
                     {
-                       dr1[j] = dr[j]; 
+                       copy[j] = dr[j]; 
                     }
                     else
                     {
-                        dr1[j] = "";
+                        copy[j] = "";
                     }
                 }
-                else dr1[j] = dr[j];
+                else copy[j] = dr[j];
             }
-            return dr1;
+            return copy;
         }
         protected override void CreateDetail(BrickGraphics graph)
         {
@@ -172,10 +170,9 @@ namespace torbetra.Common.Control {
             backgroundColor = new Color[item.Rows.Count, item.Columns.Count];
             font = new Font[item.Rows.Count, item.Columns.Count];
 
-            float containerWidth = 0, indent;
+            float containerWidth = 0, scale;
             for (int i = 0; i < item.Rows.Count; i++)
             {
-                int q = 0;
                 for (int j = item.Columns.Count - 1; j > -1; j--)
                 {
 
@@ -220,7 +217,6 @@ namespace torbetra.Common.Control {
                             fs ^= FontStyle.Underline;
                     }
                     font[i, j] = new Font(GetFont(item.Rows[i].Cells[j].Font), item.Rows[i].Cells[j].TextSize, fs);
-                    q++;
                 }
             }
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
@@ -228,31 +224,29 @@ namespace torbetra.Common.Control {
                 columnwidth[i] = item.Columns[j].Width;
                 containerWidth = containerWidth + item.Columns[j].Width;
             }
-            indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+            scale = (graph.ClientPageSize.Width - 1) / containerWidth;
             for (int j = 0; j < columnwidth.Length; j++)
             {
-                columnwidth[j] = columnwidth[j] * indent;
+                columnwidth[j] = columnwidth[j] * scale;
             }
             graph.BorderColor = Color.Black;
             graph.BorderWidth = 1;
 
             float heigthThisRow = 0;
             float height_rows = 0;
-            float widthForIndex;
             float widthForStringIndex;
-            widthForIndex = (graph.ClientPageSize.Width - 1) / item.Columns.Count;
-            BorderSide borders1 = BorderSide.None;
+            BorderSide borders = BorderSide.None;
             for (int j = 0; j < dt.Rows.Count; j++)
             {
                 widthForStringIndex = 0;
                 graph.Font = font[j, 0];
                 heigthThisRow = GridLink.getMaxRowHeight(graph, GetDataRowHeight(dt.Rows[j], j), columnwidth) + 5;
-                string s2 = string.Empty;
+                string nextCellText = string.Empty;
                 for (int i = 0; i < dt.Columns.Count; i++)
                 {
                     if (item.Rows[j].IsMerge && i + 1 < dt.Columns.Count)
                     {
-                        s2 = dt.Rows[j][i+1].ToString();
+                        nextCellText = dt.Rows[j][i+1].ToString();
                     }
                     graph.StringFormat = brickSFormat[j, i];
                     graph.BackColor = backgroundColor[j, i];
@@ -283,10 +277,10 @@ namespace torbetra.Common.Control {
                             {
                                 //в первой строке дорисовывается верх
                                 if (item.IsHideLines)
-                                    borders1 = BorderSide.None;
+                                    borders = BorderSide.None;
                                 else
-                                    borders1 = BorderSide.Top;
-                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders1);
+                                    borders = BorderSide.Top;
+                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders);
                                 foreach (BorderSide bs in listBorder)
                                 {
                                     DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs);
@@ -297,20 +291,20 @@ namespace torbetra.Common.Control {
                             {
                                 //в последней строке дорисовывается низ
                                 if (item.IsHideLines)
-                                    borders1 = BorderSide.None;
+                                    borders = BorderSide.None;
                                 else
-                                    borders1 = BorderSide.Bottom;
-                                DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, borders1);
-                                foreach (BorderSide bs1 in listBorder)
+                                    borders = BorderSide.Bottom;
+                                DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, borders);
+                                foreach (BorderSide bs in listBorder)
                                 {
-                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs1);
+                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs);
                                 }
                             }
                             else
                             {
-                                foreach (BorderSide bs1 in listBorder)
+                                foreach (BorderSide bs in listBorder)
                                 {
-                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs1);
+                                    DrawString(graph, heigthThisRow, "", columnwidth[i], widthForStringIndex, height_rows, bs);
                                 }
                             }
                             widthForStringIndex = widthForStringIndex + columnwidth[i];
@@ -318,20 +312,20 @@ namespace torbetra.Common.Control {
                         else
                         {
                             if (item.IsHideLines)
-                                borders1 = BorderSide.None;
+                                borders = BorderSide.None;
                             else
-                                borders1 = BorderSide.All;
+                                borders = BorderSide.All;
                             //объединение ячеек
-                            if (item.Rows[j].IsMerge && i + 1 < dt.Columns.Count && s2 == dt.Rows[j][i].ToString())
+                            if (item.Rows[j].IsMerge && i + 1 < dt.Columns.Count && nextCellText == dt.Rows[j][i].ToString())
                             {
-                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i] + columnwidth[i + 1], widthForStringIndex, height_rows, borders1);
+                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i] + columnwidth[i + 1], widthForStringIndex, height_rows, borders);
                                 widthForStringIndex = widthForStringIndex + columnwidth[i] + columnwidth[i + 1];
                                 //пропускаем столбец из-за объединения с предыдущим 
                                 i++;
                             }
                             else
                             {
-                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders1);
+                                DrawString(graph, heigthThisRow, dt.Rows[j][i].ToString(), columnwidth[i], widthForStringIndex, height_rows, borders);
                                 widthForStringIndex = widthForStringIndex + columnwidth[i];
                             }
 
@@ -350,9 +344,9 @@ namespace torbetra.Common.Control {
             }
         }
 
-        public void DrawString(BrickGraphics graph, float max_height, string s, float columnwidth, float x, float y, BorderSide borderSide)
+        public void DrawString(BrickGraphics graph, float height, string text, float width, float x, float y, BorderSide borderSide)
         {
-            graph.DrawString(s, Color.Black, new RectangleF(x, y, columnwidth, max_height), borderSide);
+            graph.DrawString(text, Color.Black, new RectangleF(x, y, width, height), borderSide);
         }
     }
 
@@ -383,16 +377,16 @@ namespace torbetra.Common.Control {
         {
             columnwidth = new float[item.Columns.Count];
             
-            float containerWidth = 0, indent;
+            float containerWidth = 0, scale;
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
             {
                 columnwidth[i] = item.Columns[j].Width;
                 containerWidth = containerWidth + item.Columns[j].Width;
             }
-            indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+            scale = (graph.ClientPageSize.Width - 1) / containerWidth;
             for (int j = 0; j < columnwidth.Length; j++)
             {
-                columnwidth[j] = columnwidth[j] * indent;
+                columnwidth[j] = columnwidth[j] * scale;
             }
             graph.BackColor = Color.Transparent;
             graph.Font = font;
@@ -401,9 +395,7 @@ namespace torbetra.Common.Control {
 
             float heigthThisRow = 0;
             float height_rows = 0;
-            float widthForIndex;
             float widthForStringIndex;
-            widthForIndex = (graph.ClientPageSize.Width - 1) / item.Columns.Count;
             for (int j = 0; j < 1; j++)
             {
                 widthForStringIndex = 0;
@@ -437,7 +429,6 @@ namespace torbetra.Common.Control {
             this.grid = grid;
             item = pitem;
             dt = PrepareDataTableFromGridAddedRow(grid, pitem);
-            item = pitem;
         }
         /// <summary>  
         /// Переопредление метода для создания заголовка  
@@ -466,7 +457,7 @@ namespace torbetra.Common.Control {
             backgroundColor = new Color[item.Columns.Count];
             font = new Font[item.Columns.Count];
 
-            float containerWidth = 0, indent;
+            float containerWidth = 0, scale;
             for (int i = 0, j = item.Columns.Count - 1; j > -1; j--, i++)
             {
 
@@ -499,19 +490,17 @@ namespace torbetra.Common.Control {
                 columnwidth[i] = item.Columns[j].Width;
                  containerWidth = containerWidth + item.Columns[j].Width;
             }
-            indent = (graph.ClientPageSize.Width - 1) / containerWidth;
+            scale = (graph.ClientPageSize.Width - 1) / containerWidth;
             for (int j = 0; j < columnwidth.Length; j++)
             {
-                columnwidth[j] = columnwidth[j] * indent;
+                columnwidth[j] = columnwidth[j] * scale;
             }
             graph.BorderColor = Color.Black;
             graph.BorderWidth = 1;
 
             float heigthThisRow = 0;
             float height_rows = 0;
-            float widthForIndex;
             float widthForStringIndex;
-            widthForIndex = (graph.ClientPageSize.Width - 1) / grid.Columns.Count;
             for (int j = 0; j < dt.Rows.Count; j++)
             {
                 widthForStringIndex = 0;
@@ -764,12 +753,10 @@ namespace torbetra.Common.Control {
             {
                 while (text.Contains("<b>") && text.IndexOf("</b>", text.IndexOf("<b>")) > -1)
                 {
-                    string s1 = text.Substring(0, text.IndexOf("<b>"));
-                    TextLinkItem t1 = new TextLinkItem(s1, false);
-                    list.Add(t1);
-                    string s2 = text.Substring(text.IndexOf("<b>") + 3, text.IndexOf("</b>", text.IndexOf("<b>")) - text.IndexOf("<b>") - 3);
-                    TextLinkItem t2 = new TextLinkItem(s2, true);
-                    list.Add(t2);
+                    string plainText = text.Substring(0, text.IndexOf("<b>"));
+                    list.Add(new TextLinkItem(plainText, false));
+                    string boldText = text.Substring(text.IndexOf("<b>") + 3, text.IndexOf("</b>", text.IndexOf("<b>")) - text.IndexOf("<b>") - 3);
+                    list.Add(new TextLinkItem(boldText, true));
                     text = text.Substring(text.IndexOf("</b>", text.IndexOf("<b>")) + 4);
                 }
                 if (text.Length > 0)
@@ -777,8 +764,7 @@ namespace torbetra.Common.Control {
             }
             else
             {
-                TextLinkItem t = new TextLinkItem(Text, false);
-                list.Add(t);
+                list.Add(new TextLinkItem(Text, false));
             }
 
             float height = 0;
