@@ -117,7 +117,7 @@ namespace torbetra.DocumentsSubmitter {
 				throw new Exception(response.ErrorMessage != null ? response.ErrorMessage : response.StatusDescription);
 			}
 
-			foreach (Dictionary<string, Object> item in (List<object>)fileArray) {
+			foreach (Dictionary<string, Object> item in fileArray) {
 				// Server id for file
 				string fileId = item["Id"].ToString();
 				// Original file name
