@@ -106,10 +106,10 @@ namespace torbetra.DocumentsSubmitter {
 
 			if (response.StatusCode == HttpStatusCode.OK) {
 				try {
-					var d = deserializer.Deserialize<List<Dictionary<string, Object>>>(response)[0]; // десериализируем в список, и берем первый элемент
+					var message = deserializer.Deserialize<List<Dictionary<string, Object>>>(response)[0]; // десериализируем в список, и берем первый элемент
 
-					messageId = d["Id"].ToString();
-					fileArray = (JsonArray)d["Files"];
+					messageId = message["Id"].ToString();
+					fileArray = (JsonArray)message["Files"];
 				} catch (Exception) {
 					throw new Exception("Ошибка при разборе ответа сервера");
 				}
