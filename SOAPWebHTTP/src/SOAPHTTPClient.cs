@@ -63,7 +63,7 @@ namespace SOAPWebHTTP
         /// Загрузить файл на портал и получить ответ сервера
         /// </summary>
         /// <param name="FileUploadPath">Путь к файлу для загрузки</param>
-        public string Download(string FileUploadPath)
+        public string Upload(string FileUploadPath)
         {
             if (string.IsNullOrEmpty(FileUploadPath))
                 throw new Exception("Необходимо указать файл для загрузки");

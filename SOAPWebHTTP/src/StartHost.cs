@@ -11,7 +11,7 @@ namespace SOAPWebHTTP
             string file = args.Length > 0 ? args[0] : ConfigurationManager.AppSettings["filePath"];
             try
             {
-                Console.WriteLine(client.Download(file));
+                Console.WriteLine(client.Upload(file));
             }
             catch (Exception ex)
             {
