@@ -177,7 +177,6 @@ namespace SOAPWebHTTP
                 using (WebResponse responsed = webRequest.GetResponse())
                 using (StreamReader rd = new StreamReader(responsed.GetResponseStream()))
                 {
-                    HttpWebResponse myHttpWebResponse = (HttpWebResponse)responsed;
                     result = rd.ReadToEnd();
                     XmlDocument xd = new XmlDocument();
                     xd.LoadXml(result);
