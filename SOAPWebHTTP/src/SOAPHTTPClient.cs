@@ -174,20 +174,20 @@ namespace SOAPWebHTTP
                     soapEnvelopeXml.Save(stream);
                 }
 
-                using (WebResponse responsed = webRequest.GetResponse())
-                using (StreamReader rd = new StreamReader(responsed.GetResponseStream()))
+                using (WebResponse response = webRequest.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    result = rd.ReadToEnd();
-                    XmlDocument xd = new XmlDocument();
-                    xd.LoadXml(result);
+                    result = reader.ReadToEnd();
+                    XmlDocument responseXml = new XmlDocument();
+                    responseXml.LoadXml(result);
 
-                    if (xd.GetElementsByTagName("SubmitAuthResult").Count == 1 && Guid.TryParse(xd.GetElementsByTagName("SubmitAuthResult").Item(0).InnerText, out _))
+                    if (responseXml.GetElementsByTagName("SubmitAuthResult").Count == 1 && Guid.TryParse(responseXml.GetElementsByTagName("SubmitAuthResult").Item(0).InnerText, out _))
                     {
                         return "Файл передан успешно";
                     }
-                    else if (xd.GetElementsByTagName("SubmitAuthResult").Count == 1 && !Guid.TryParse(xd.GetElementsByTagName("SubmitAuthResult").Item(0).InnerText, out _))
+                    else if (responseXml.GetElementsByTagName("SubmitAuthResult").Count == 1 && !Guid.TryParse(responseXml.GetElementsByTagName("SubmitAuthResult").Item(0).InnerText, out _))
                     {
-                        result = xd.GetElementsByTagName("SubmitAuthResult").Item(0).InnerText;
+                        result = responseXml.GetElementsByTagName("SubmitAuthResult").Item(0).InnerText;
                     }
                     else
                         return "Сервер вернул неопределенный ответ";
