@@ -207,8 +207,7 @@ namespace SOAPWebHTTP
         private string UserNameAndPassword 
         {
             get {
-                var Unamepwd = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{username}:{password}"));
-                return Unamepwd;
+                return Convert.ToBase64String(Encoding.UTF8.GetBytes($"{username}:{password}"));
             }
         }
         #endregion
