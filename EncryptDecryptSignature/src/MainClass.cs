@@ -254,7 +254,7 @@ namespace EncryptDecryptSignature
             CRYPT_ENCRYPT_MESSAGE_PARA _CRYPT_ENCRYPT_MESSAGE_PARA = new CRYPT_ENCRYPT_MESSAGE_PARA()
             {
                 cbSize = Marshal.SizeOf(typeof(CRYPT_ENCRYPT_MESSAGE_PARA)),
-                dwMsgEncodingType = 0x00010001,
+                dwMsgEncodingType = PKCS_7_ASN_ENCODING | X509_ASN_ENCODING,
                 hCryptProv = IntPtr.Zero
             };
             _CRYPT_ENCRYPT_MESSAGE_PARA.ContentEncryptionAlgorithm.pszObjId = algorithm;
