@@ -251,35 +251,35 @@ namespace EncryptDecryptSignature
             List<IntPtr> pCerts = new List<IntPtr>();
             foreach (X509Certificate2 certificate in Certificates)
                 pCerts.Add(certificate.Handle);
-            CRYPT_ENCRYPT_MESSAGE_PARA _CRYPT_ENCRYPT_MESSAGE_PARA = new CRYPT_ENCRYPT_MESSAGE_PARA()
+            CRYPT_ENCRYPT_MESSAGE_PARA encryptPara = new CRYPT_ENCRYPT_MESSAGE_PARA()
             {
                 cbSize = Marshal.SizeOf(typeof(CRYPT_ENCRYPT_MESSAGE_PARA)),
                 dwMsgEncodingType = PKCS_7_ASN_ENCODING | X509_ASN_ENCODING,
                 hCryptProv = IntPtr.Zero
             };
-            _CRYPT_ENCRYPT_MESSAGE_PARA.ContentEncryptionAlgorithm.pszObjId = algorithm;
-            Int32 estimedLength = 0;
+            encryptPara.ContentEncryptionAlgorithm.pszObjId = algorithm;
+            Int32 encryptedLength = 0;
             if (!CryptEncryptMessage(
-                ref _CRYPT_ENCRYPT_MESSAGE_PARA,
-                pCerts.Count, pCerts.ToArray(), Data, Data.Length, null, ref estimedLength))
+                ref encryptPara,
+                pCerts.Count, pCerts.ToArray(), Data, Data.Length, null, ref encryptedLength))
             {
                 throw new ApplicationException(
                     string.Format("Не удалось получить размер буфера для зашифрованных данных. Причина: {0}",
                         new Win32Exception().Message));
             }
-            estimedLength += pCerts.Count * estimedLength / 5;
-            byte[] res = new byte[estimedLength];
+            encryptedLength += pCerts.Count * encryptedLength / 5;
+            byte[] buffer = new byte[encryptedLength];
             if (!CryptEncryptMessage(
-                ref _CRYPT_ENCRYPT_MESSAGE_PARA,
-                pCerts.Count, pCerts.ToArray(), Data, Data.Length, res, ref estimedLength))
+                ref encryptPara,
+                pCerts.Count, pCerts.ToArray(), Data, Data.Length, buffer, ref encryptedLength))
             {
                 throw new ApplicationException(
                string.Format("Не удалось получить зашифрованные данные. Причина: {0}",
                    new Win32Exception().Message));
             }
-            byte[] res1 = new byte[estimedLength];
-            Array.Copy(res, res1, estimedLength);
-            return res1;
+            byte[] encryptedData = new byte[encryptedLength];
+            Array.Copy(buffer, encryptedData, encryptedLength);
+            return encryptedData;
         }
 
         public static void Encrypt(Stream SourceStream, Stream DestinationStream, List<X509Certificate2> Certificates)
