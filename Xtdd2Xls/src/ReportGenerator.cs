@@ -21,8 +21,8 @@ namespace Xtdd2Xls
         public Report Generate()
         {
             report = null;
-            XmlSchemaElement max = schema.Elements.Values.OfType<XmlSchemaElement>().First();
-            iterateOverElement(new ElementInfo(schema, max, ""), report);
+            XmlSchemaElement root = schema.Elements.Values.OfType<XmlSchemaElement>().First();
+            iterateOverElement(new ElementInfo(schema, root, ""), report);
             return report;
         }
 
