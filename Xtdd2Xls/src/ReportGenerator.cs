@@ -119,7 +119,7 @@ namespace Xtdd2Xls
             return r;
         }
 
-        private SimpleDataType GetType(ElementInfo elementInfo)
+        private SimpleDataType GetDataType(ElementInfo elementInfo)
         {
             string type = elementInfo.TypeName;
             if (type == "Double")
@@ -148,7 +148,7 @@ namespace Xtdd2Xls
         {
             return new SimpleEdit
             {
-                DataType = GetType(elementInfo)
+                DataType = GetDataType(elementInfo)
             };
         }
 
