@@ -115,8 +115,7 @@ namespace Xtdd2Xls
 
         public Report GetReport(ElementInfo elementInfo)
         {
-            Report r = new Report();
-            return r;
+            return new Report();
         }
 
         private SimpleDataType GetDataType(ElementInfo elementInfo)
