@@ -62,7 +62,7 @@ namespace Xtdd2Xls
 
         private void FillGrid(Grid grid)
         {
-            XPathNavigator document = xml.GetNode((grid.Tag as GridMetaInfo).XPath);
+            XPathNavigator gridNode = xml.GetNode((grid.Tag as GridMetaInfo).XPath);
 
 
 
@@ -74,17 +74,17 @@ namespace Xtdd2Xls
                     {
                         if (grid.Rows[i].Cells[j].Type == GridCellType.CellString)
                         {
-                            grid.Rows[i].Cells[j].EditValue = xml.GetValue(grid.Rows[i].Cells[j].Tag.ToString(), document);
+                            grid.Rows[i].Cells[j].EditValue = xml.GetValue(grid.Rows[i].Cells[j].Tag.ToString(), gridNode);
                         }
                         else if (grid.Rows[i].Cells[j].Type == GridCellType.CellNumber)
                         {
-                            grid.Rows[i].Cells[j].EditValue = xml.GetValue(grid.Rows[i].Cells[j].Tag.ToString(), document);
+                            grid.Rows[i].Cells[j].EditValue = xml.GetValue(grid.Rows[i].Cells[j].Tag.ToString(), gridNode);
                         }
                     }
                 }
                 else
                 {
-                    var iterator = xml.GetNodesIterator((grid.Rows[i].Tag).ToString(), document);
+                    var iterator = xml.GetNodesIterator((grid.Rows[i].Tag).ToString(), gridNode);
                     var gridRow = grid.Rows[i];
                     grid.Rows.RemoveAt(i);
                     if (iterator != null && iterator.Count != 0)
