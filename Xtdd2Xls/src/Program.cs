@@ -18,20 +18,20 @@ namespace Xtdd2Xls
                 XtddFile xtdd = new XtddFile(args[0]);
                 Console.WriteLine("Model: {0}; RootName: {1}; Version: {2}",xtdd.XsdModel,xtdd.XsdRootName,xtdd.Version);
 
-                ReportGenerator gen = new ReportGenerator(XsdHelper.GetSchema(xtdd));
-                Report report = gen.Generate();
+                ReportGenerator generator = new ReportGenerator(XsdHelper.GetSchema(xtdd));
+                Report report = generator.Generate();
                 ReportReader reader = new ReportReader(report);
                 reader.Read(xtdd);
 
-                Printing pr = new Printing(report);
+                Printing printing = new Printing(report);
 
                 if (args.Length == 2)
                 {
-                    pr.ExportToXls(args[1]);
+                    printing.ExportToXls(args[1]);
                 }
                 else
                 {
-                    pr.Print();
+                    printing.Print();
                 }
 
                 Console.WriteLine("Successfuly exported");
