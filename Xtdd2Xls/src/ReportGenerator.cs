@@ -21,8 +21,8 @@ namespace Xtdd2Xls
         public Report Generate()
         {
             report = null;
-            XmlSchemaElement max = schema.Elements.Values.OfType<XmlSchemaElement>().First();
-            iterateOverElement(new ElementInfo(schema, max, ""), report);
+            XmlSchemaElement root = schema.Elements.Values.OfType<XmlSchemaElement>().First();
+            iterateOverElement(new ElementInfo(schema, root, ""), report);
             return report;
         }
 
@@ -115,11 +115,10 @@ namespace Xtdd2Xls
 
         public Report GetReport(ElementInfo elementInfo)
         {
-            Report r = new Report();
-            return r;
+            return new Report();
         }
 
-        private SimpleDataType GetType(ElementInfo elementInfo)
+        private SimpleDataType GetDataType(ElementInfo elementInfo)
         {
             string type = elementInfo.TypeName;
             if (type == "Double")
@@ -148,7 +147,7 @@ namespace Xtdd2Xls
         {
             return new SimpleEdit
             {
-                DataType = GetType(elementInfo)
+                DataType = GetDataType(elementInfo)
             };
         }
 
