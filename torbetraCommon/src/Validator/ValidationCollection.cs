@@ -181,7 +181,7 @@ namespace torbetra.Common.Validator
             var validations_current = validations[guid];
             List<ValidationItem> _validations = new List<ValidationItem>();
 
-            List<CustomErrorInfo> aaa = new List<CustomErrorInfo>();
+            List<CustomErrorInfo> errors = new List<CustomErrorInfo>();
             if (page != null)
             {
                 foreach (var item in validations_current)
@@ -212,7 +212,7 @@ namespace torbetra.Common.Validator
                         }
                         if (((item.control as SimpleEdit).EditorValidators).Count() > 0)
                         {
-                            CustomErrorInfo aa = null;
+                            CustomErrorInfo customError = null;
                             string sss = "";
                             foreach (IValidationItem a in (item.control as SimpleEdit).EditorValidators)
                             {
@@ -220,17 +220,17 @@ namespace torbetra.Common.Validator
                                 if (b != null && b.Length > 0)
                                 {
                                     if (sss.Length == 0) sss += b; else sss += ";" + b;
-                                    aa = new CustomErrorInfo();
-                                    aa.bs = item.control;
-                                    aa.error = b;
-                                    aa.page = item.page;
-                                    aa.control = null;
-                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                    customError = new CustomErrorInfo();
+                                    customError.bs = item.control;
+                                    customError.error = b;
+                                    customError.page = item.page;
+                                    customError.control = null;
+                                    customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
                                 }
                             }
-                            if (aa != null)
+                            if (customError != null)
                             {
-                                aaa.Add(aa);
+                                errors.Add(customError);
                             }
                         }
 
@@ -261,27 +261,27 @@ namespace torbetra.Common.Validator
                                             {
                                                 if (dt_edit.CompareTo(dt_other) < 0)
                                                 {
-                                                    CustomErrorInfo aa = null;
-                                                    aa = new CustomErrorInfo();
-                                                    aa.bs = item.control;
-                                                    aa.error = "Дата Выявления РАНЬШЕ Даты Нарушения";
-                                                    aa.page = item.page;
-                                                    aa.control = null;
-                                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                                    aaa.Add(aa);
+                                                    CustomErrorInfo customError = null;
+                                                    customError = new CustomErrorInfo();
+                                                    customError.bs = item.control;
+                                                    customError.error = "Дата Выявления РАНЬШЕ Даты Нарушения";
+                                                    customError.page = item.page;
+                                                    customError.control = null;
+                                                    customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                                    errors.Add(customError);
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            CustomErrorInfo aa = null;
-                                            aa = new CustomErrorInfo();
-                                            aa.bs = item.control;
-                                            aa.error = "Не найден компонент ДатаСовершения";
-                                            aa.page = item.page;
-                                            aa.control = null;
-                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                            aaa.Add(aa);
+                                            CustomErrorInfo customError = null;
+                                            customError = new CustomErrorInfo();
+                                            customError.bs = item.control;
+                                            customError.error = "Не найден компонент ДатаСовершения";
+                                            customError.page = item.page;
+                                            customError.control = null;
+                                            customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            errors.Add(customError);
                                         }
                                     }
                                     else if ((item.control as SimpleEdit).Name.StartsWith("ДатаУведомленияОВыявлении"))
@@ -304,27 +304,27 @@ namespace torbetra.Common.Validator
                                             {
                                                 if (dt_edit.CompareTo(dt_other) < 0)
                                                 {
-                                                    CustomErrorInfo aa = null;
-                                                    aa = new CustomErrorInfo();
-                                                    aa.bs = item.control;
-                                                    aa.error = "Дата Уведомления о Выявлении РАНЬШЕ Даты Выявления";
-                                                    aa.page = item.page;
-                                                    aa.control = null;
-                                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                                    aaa.Add(aa);
+                                                    CustomErrorInfo customError = null;
+                                                    customError = new CustomErrorInfo();
+                                                    customError.bs = item.control;
+                                                    customError.error = "Дата Уведомления о Выявлении РАНЬШЕ Даты Выявления";
+                                                    customError.page = item.page;
+                                                    customError.control = null;
+                                                    customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                                    errors.Add(customError);
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            CustomErrorInfo aa = null;
-                                            aa = new CustomErrorInfo();
-                                            aa.bs = item.control;
-                                            aa.error = "Не найден компонент ДатаВыявления";
-                                            aa.page = item.page;
-                                            aa.control = null;
-                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                            aaa.Add(aa);
+                                            CustomErrorInfo customError = null;
+                                            customError = new CustomErrorInfo();
+                                            customError.bs = item.control;
+                                            customError.error = "Не найден компонент ДатаВыявления";
+                                            customError.page = item.page;
+                                            customError.control = null;
+                                            customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            errors.Add(customError);
                                         }
                                     }
                                     else if ((item.control as SimpleEdit).Name.StartsWith("ДатаУстранения"))
@@ -360,27 +360,27 @@ namespace torbetra.Common.Validator
                                             {
                                                 if (dt_edit.CompareTo(dt_other) < 0)
                                                 {
-                                                    CustomErrorInfo aa = null;
-                                                    aa = new CustomErrorInfo();
-                                                    aa.bs = item.control;
-                                                    aa.error = "Дата Уведомления об Устранении РАНЬШЕ Дата Устранения";
-                                                    aa.page = item.page;
-                                                    aa.control = null;
-                                                    aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                                    aaa.Add(aa);
+                                                    CustomErrorInfo customError = null;
+                                                    customError = new CustomErrorInfo();
+                                                    customError.bs = item.control;
+                                                    customError.error = "Дата Уведомления об Устранении РАНЬШЕ Дата Устранения";
+                                                    customError.page = item.page;
+                                                    customError.control = null;
+                                                    customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                                    errors.Add(customError);
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            CustomErrorInfo aa = null;
-                                            aa = new CustomErrorInfo();
-                                            aa.bs = item.control;
-                                            aa.error = "Не найден компонент ДатаУстранения";
-                                            aa.page = item.page;
-                                            aa.control = null;
-                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                            aaa.Add(aa);
+                                            CustomErrorInfo customError = null;
+                                            customError = new CustomErrorInfo();
+                                            customError.bs = item.control;
+                                            customError.error = "Не найден компонент ДатаУстранения";
+                                            customError.page = item.page;
+                                            customError.control = null;
+                                            customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            errors.Add(customError);
                                         }
                                     }
                                 }
@@ -410,14 +410,14 @@ namespace torbetra.Common.Validator
                                     {
                                         if (!(dt_edit.CompareTo(dt_other) < 0))
                                         {
-                                            CustomErrorInfo aa = null;
-                                            aa = new CustomErrorInfo();
-                                            aa.bs = item.control;
-                                            aa.error = "Дата рождения должна быть РАНЬШЕ (меньше) Даты Выдачи";
-                                            aa.page = item.page;
-                                            aa.control = null;
-                                            aa.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
-                                            aaa.Add(aa);
+                                            CustomErrorInfo customError = null;
+                                            customError = new CustomErrorInfo();
+                                            customError.bs = item.control;
+                                            customError.error = "Дата рождения должна быть РАНЬШЕ (меньше) Даты Выдачи";
+                                            customError.page = item.page;
+                                            customError.control = null;
+                                            customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
+                                            errors.Add(customError);
                                         }
                                     }
                                 }
@@ -434,12 +434,12 @@ namespace torbetra.Common.Validator
                             ErrorInfo errorInfo = whataetp.GetErrorInfo();
                             if (errorInfo != null)
                             {
-                                CustomErrorInfo aa = new CustomErrorInfo();
-                                aa.bs = item.control;
-                                aa.error = errorInfo.ErrorText;
-                                aa.page = item.page;
-                                aa.control = null;
-                                aaa.Add(aa);
+                                CustomErrorInfo customError = new CustomErrorInfo();
+                                customError.bs = item.control;
+                                customError.error = errorInfo.ErrorText;
+                                customError.page = item.page;
+                                customError.control = null;
+                                errors.Add(customError);
                             }
                         }
                         switch (what.Caption)
@@ -471,35 +471,35 @@ namespace torbetra.Common.Validator
                         }
                         if (i == 0 && !Utils.Utils.CellComparison) 
                         {
-                            CustomErrorInfo a = new CustomErrorInfo();
-                            a.bs = item.control;
-                            a.error = "Раздел 2. Значение показателя в строке 2.6.3 должно быть больше или равно сумме значений показателей всех строк таблицы 'Раздел 5. Средневзвешенные значения полной стоимости потребительских микрозаймов' (колонка <<Общая сумма предоставленных потребительских микрозаймов за квартал (тыс. руб.)>>)";
-                            a.page = item.page;
-                            a.control = null;
-                            a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
-                            aaa.Add(a);
+                            CustomErrorInfo customError = new CustomErrorInfo();
+                            customError.bs = item.control;
+                            customError.error = "Раздел 2. Значение показателя в строке 2.6.3 должно быть больше или равно сумме значений показателей всех строк таблицы 'Раздел 5. Средневзвешенные значения полной стоимости потребительских микрозаймов' (колонка <<Общая сумма предоставленных потребительских микрозаймов за квартал (тыс. руб.)>>)";
+                            customError.page = item.page;
+                            customError.control = null;
+                            customError.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
+                            errors.Add(customError);
                         }
                         if (what.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 <= 0) 
                         {
-                            CustomErrorInfo a = new CustomErrorInfo();
-                            a.bs = item.control;
-                            a.error = "если п.2.5.3.1 >0 то и п.2.6.3.1 должен быть больше нуля";
-                            a.page = item.page;
-                            a.control = null;
-                            a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
-                            aaa.Add(a);
+                            CustomErrorInfo customError = new CustomErrorInfo();
+                            customError.bs = item.control;
+                            customError.error = "если п.2.5.3.1 >0 то и п.2.6.3.1 должен быть больше нуля";
+                            customError.page = item.page;
+                            customError.control = null;
+                            customError.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
+                            errors.Add(customError);
                         }
                         else if (what.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 > 0) 
                         {
                             if (Utils.Utils.Cell_2631/Utils.Utils.Cell_2531 > 45) 
                             {
-                                CustomErrorInfo a = new CustomErrorInfo();
-                                a.bs = item.control;
-                                a.error = "значение показателя в строке 2.6.3.1 деленное на значение показателя в строке 2.5.3.1 должно быть меньше или равно 45";
-                                a.page = item.page;
-                                a.control = null;
-                                a.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
-                                aaa.Add(a);
+                                CustomErrorInfo customError = new CustomErrorInfo();
+                                customError.bs = item.control;
+                                customError.error = "значение показателя в строке 2.6.3.1 деленное на значение показателя в строке 2.5.3.1 должно быть меньше или равно 45";
+                                customError.page = item.page;
+                                customError.control = null;
+                                customError.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
+                                errors.Add(customError);
                             }
                         }
                     }
@@ -513,24 +513,24 @@ namespace torbetra.Common.Validator
                             ErrorInfo errorInfo = aga.GetErrorInfo();
                             if (errorInfo != null)
                             {
-                                CustomErrorInfo aa = new CustomErrorInfo();
-                                aa.bs = item.control;
-                                aa.error = errorInfo.ErrorText;
-                                aa.page = item.page;
-                                aa.control = null;
-                                aaa.Add(aa);
+                                CustomErrorInfo customError = new CustomErrorInfo();
+                                customError.bs = item.control;
+                                customError.error = errorInfo.ErrorText;
+                                customError.page = item.page;
+                                customError.control = null;
+                                errors.Add(customError);
                             }
                         }
                         try // метод Data - после обновления может глючить
                         {
                             if ((item.control as GridAddedRow).Data.Rows.Count == 0 && aga.IsMandatoryToFill && item.page._visible == true)
                             {
-                                CustomErrorInfo aa = new CustomErrorInfo();
-                                aa.bs = item.control;
-                                aa.error = "Таблица должна быть заполнена (нет ни одной строки)";
-                                aa.page = item.page;
-                                aa.control = null;
-                                aaa.Add(aa);
+                                CustomErrorInfo customError = new CustomErrorInfo();
+                                customError.bs = item.control;
+                                customError.error = "Таблица должна быть заполнена (нет ни одной строки)";
+                                customError.page = item.page;
+                                customError.control = null;
+                                errors.Add(customError);
                             }
                             ///////Обработка для Перечня
                             if (ga.Caption.StartsWith("Перечень", StringComparison.CurrentCultureIgnoreCase))
@@ -549,33 +549,33 @@ namespace torbetra.Common.Validator
 
                                 if (report.AttachFile && report.AttachFileIsMandatory && report.File.Count < 1)
                                 {
-                                    CustomErrorInfo aa = new CustomErrorInfo();
-                                    aa.bs = item.control;
-                                    aa.error = "Не прикреплён ни один файл к отчёту";
-                                    aa.page = item.page;
-                                    aa.control = null;
-                                    aaa.Add(aa);
+                                    CustomErrorInfo customError = new CustomErrorInfo();
+                                    customError.bs = item.control;
+                                    customError.error = "Не прикреплён ни один файл к отчёту";
+                                    customError.page = item.page;
+                                    customError.control = null;
+                                    errors.Add(customError);
                                 }
 
                                 if (report.File.Count != filledRows)
                                 {
-                                    CustomErrorInfo aa = new CustomErrorInfo();
-                                    aa.bs = item.control;
-                                    aa.error = "Количество прикреплённых к отчёту файлов не соответствует перечню документов";
-                                    aa.page = item.page;
-                                    aa.control = null;
-                                    aaa.Add(aa);
+                                    CustomErrorInfo customError = new CustomErrorInfo();
+                                    customError.bs = item.control;
+                                    customError.error = "Количество прикреплённых к отчёту файлов не соответствует перечню документов";
+                                    customError.page = item.page;
+                                    customError.control = null;
+                                    errors.Add(customError);
                                 }
                             }
                         }
                         catch
                         {
-                            CustomErrorInfo aa = new CustomErrorInfo();
-                            aa.bs = item.control;
-                            aa.error = "Таблица должна быть заполнена";
-                            aa.page = item.page;
-                            aa.control = null;
-                            aaa.Add(aa);
+                            CustomErrorInfo customError = new CustomErrorInfo();
+                            customError.bs = item.control;
+                            customError.error = "Таблица должна быть заполнена";
+                            customError.page = item.page;
+                            customError.control = null;
+                            errors.Add(customError);
                         }
                     }
 
@@ -584,18 +584,18 @@ namespace torbetra.Common.Validator
                     {
                         if ((item.control as ComboBox).EditValue == null || ((item.control as ComboBox).EditValue.ToString() == ""))
                         {
-                            CustomErrorInfo aa = new CustomErrorInfo();
-                            aa.bs = item.control;
-                            aa.error = "Значение должно быть установлено ComboBox";
-                            aa.page = item.page;
-                            aa.control = null;
-                            aaa.Add(aa);
+                            CustomErrorInfo customError = new CustomErrorInfo();
+                            customError.bs = item.control;
+                            customError.error = "Значение должно быть установлено ComboBox";
+                            customError.page = item.page;
+                            customError.control = null;
+                            errors.Add(customError);
                         }
                         if (Regex.IsMatch((item.control as ComboBox).Name.ToString(), (@"\bdpfx.*")) || (item.control as ComboBox).Name == "ПоСостояниюКвартал")
                         {
                             if (((item.control as ComboBox).EditorValidators).Count() > 0)
                             {
-                                CustomErrorInfo aa = null;
+                                CustomErrorInfo customError = null;
                                 string sss = "";
                                 foreach (IValidationItem a in (item.control as ComboBox).EditorValidators)
                                 {
@@ -603,17 +603,17 @@ namespace torbetra.Common.Validator
                                     if (b != null && b.Length > 0)
                                     {
                                         if (sss.Length == 0) sss += b; else sss += ";" + b;
-                                        aa = new CustomErrorInfo();
-                                        aa.bs = item.control;
-                                        aa.error = sss;
-                                        aa.page = item.page;
-                                        aa.control = null;
-                                        aa.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
+                                        customError = new CustomErrorInfo();
+                                        customError.bs = item.control;
+                                        customError.error = sss;
+                                        customError.page = item.page;
+                                        customError.control = null;
+                                        customError.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
                                     }
                                 }
-                                if (aa != null)
+                                if (customError != null)
                                 {
-                                    aaa.Add(aa);
+                                    errors.Add(customError);
                                 }
                                 else
                                 { // сбрасываем ошибки в наборах со справочниками (dpfx-***): если установлен в норме
@@ -647,25 +647,25 @@ namespace torbetra.Common.Validator
                                 var dt_try = DateTime.TryParse("01 " + text + " " + text1, out dt_now);
                                 if (!dt_try)
                                 {
-                                    CustomErrorInfo aa = null;
-                                    aa = new CustomErrorInfo();
-                                    aa.bs = item.control;
-                                    aa.error = "в полях МесяцПредставления и ГодПредставления не опознана дата";
-                                    aa.page = item.page;
-                                    aa.control = null;
-                                    aa.sEditValue = ((item.control as ComboBox).Text.Length == 0 ? "(пусто)" : (item.control as ComboBox).Text);
-                                    aaa.Add(aa);
+                                    CustomErrorInfo customError = null;
+                                    customError = new CustomErrorInfo();
+                                    customError.bs = item.control;
+                                    customError.error = "в полях МесяцПредставления и ГодПредставления не опознана дата";
+                                    customError.page = item.page;
+                                    customError.control = null;
+                                    customError.sEditValue = ((item.control as ComboBox).Text.Length == 0 ? "(пусто)" : (item.control as ComboBox).Text);
+                                    errors.Add(customError);
                                 }
                                 else if (dt_now.CompareTo(thisMonthStart) > 0)// валидация на то что отчётный период не может быть позже сегодняшней даты
                                 {
-                                    CustomErrorInfo aa = null;
-                                    aa = new CustomErrorInfo();
-                                    aa.bs = item.control;
-                                    aa.error = "в полях МесяцПредставления и ГодПредставления дата ПОЗЖЕ чем СЕГОДНЯ";
-                                    aa.page = item.page;
-                                    aa.control = null;
-                                    aa.sEditValue = ((item.control as ComboBox).Text.Length == 0 ? "(пусто)" : (item.control as ComboBox).Text);
-                                    aaa.Add(aa);
+                                    CustomErrorInfo customError = null;
+                                    customError = new CustomErrorInfo();
+                                    customError.bs = item.control;
+                                    customError.error = "в полях МесяцПредставления и ГодПредставления дата ПОЗЖЕ чем СЕГОДНЯ";
+                                    customError.page = item.page;
+                                    customError.control = null;
+                                    customError.sEditValue = ((item.control as ComboBox).Text.Length == 0 ? "(пусто)" : (item.control as ComboBox).Text);
+                                    errors.Add(customError);
                                 }
                             }
                         }
@@ -674,7 +674,7 @@ namespace torbetra.Common.Validator
                         {
                             if (((item.control as ComboBox).EditorValidators).Count() > 0)
                             {
-                                CustomErrorInfo aa = null;
+                                CustomErrorInfo customError = null;
                                 string sss = "";
                                 foreach (IValidationItem a in (item.control as ComboBox).EditorValidators)
                                 {
@@ -682,17 +682,17 @@ namespace torbetra.Common.Validator
                                     if (b != null && b.Length > 0)
                                     {
                                         if (sss.Length == 0) sss += b; else sss += ";" + b;
-                                        aa = new CustomErrorInfo();
-                                        aa.bs = item.control;
-                                        aa.error = sss;
-                                        aa.page = item.page;
-                                        aa.control = null;
-                                        aa.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
+                                        customError = new CustomErrorInfo();
+                                        customError.bs = item.control;
+                                        customError.error = sss;
+                                        customError.page = item.page;
+                                        customError.control = null;
+                                        customError.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
                                     }
                                 }
-                                if (aa != null)
+                                if (customError != null)
                                 {
-                                    aaa.Add(aa);
+                                    errors.Add(customError);
                                 }
                                 else
                                 { // сбрасываем ошибки в наборах со справочниками (dpfx-***): если установлен в норме
@@ -707,9 +707,7 @@ namespace torbetra.Common.Validator
                 }
             }
 
-            List<CustomErrorInfo> rrr = aaa.OrderBy(item => item.page.Name).ToList();
-
-            return rrr;
+            return errors.OrderBy(item => item.page.Name).ToList();
         }
 
         private static void InitValidators(Report report)
