@@ -213,16 +213,16 @@ namespace torbetra.Common.Validator
                         if (((item.control as SimpleEdit).EditorValidators).Count() > 0)
                         {
                             CustomErrorInfo customError = null;
-                            string sss = "";
-                            foreach (IValidationItem a in (item.control as SimpleEdit).EditorValidators)
+                            string messages = "";
+                            foreach (IValidationItem validator in (item.control as SimpleEdit).EditorValidators)
                             {
-                                string b = a.Execute(str);
-                                if (b != null && b.Length > 0)
+                                string message = validator.Execute(str);
+                                if (message != null && message.Length > 0)
                                 {
-                                    if (sss.Length == 0) sss += b; else sss += ";" + b;
+                                    if (messages.Length == 0) messages += message; else messages += ";" + message;
                                     customError = new CustomErrorInfo();
                                     customError.bs = item.control;
-                                    customError.error = b;
+                                    customError.error = message;
                                     customError.page = item.page;
                                     customError.control = null;
                                     customError.sEditValue = ((item.control as SimpleEdit).Text.Length == 0 ? "(пусто)" : (item.control as SimpleEdit).Text);
@@ -596,16 +596,16 @@ namespace torbetra.Common.Validator
                             if (((item.control as ComboBox).EditorValidators).Count() > 0)
                             {
                                 CustomErrorInfo customError = null;
-                                string sss = "";
-                                foreach (IValidationItem a in (item.control as ComboBox).EditorValidators)
+                                string messages = "";
+                                foreach (IValidationItem validator in (item.control as ComboBox).EditorValidators)
                                 {
-                                    string b = a.Execute(item.control as ComboBox);
-                                    if (b != null && b.Length > 0)
+                                    string message = validator.Execute(item.control as ComboBox);
+                                    if (message != null && message.Length > 0)
                                     {
-                                        if (sss.Length == 0) sss += b; else sss += ";" + b;
+                                        if (messages.Length == 0) messages += message; else messages += ";" + message;
                                         customError = new CustomErrorInfo();
                                         customError.bs = item.control;
-                                        customError.error = sss;
+                                        customError.error = messages;
                                         customError.page = item.page;
                                         customError.control = null;
                                         customError.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
@@ -675,16 +675,16 @@ namespace torbetra.Common.Validator
                             if (((item.control as ComboBox).EditorValidators).Count() > 0)
                             {
                                 CustomErrorInfo customError = null;
-                                string sss = "";
-                                foreach (IValidationItem a in (item.control as ComboBox).EditorValidators)
+                                string messages = "";
+                                foreach (IValidationItem validator in (item.control as ComboBox).EditorValidators)
                                 {
-                                    string b = a.Execute(item.control as ComboBox);
-                                    if (b != null && b.Length > 0)
+                                    string message = validator.Execute(item.control as ComboBox);
+                                    if (message != null && message.Length > 0)
                                     {
-                                        if (sss.Length == 0) sss += b; else sss += ";" + b;
+                                        if (messages.Length == 0) messages += message; else messages += ";" + message;
                                         customError = new CustomErrorInfo();
                                         customError.bs = item.control;
-                                        customError.error = sss;
+                                        customError.error = messages;
                                         customError.page = item.page;
                                         customError.control = null;
                                         customError.sEditValue = (item.control.EditValue == null ? "" : item.control.EditValue.ToString());
