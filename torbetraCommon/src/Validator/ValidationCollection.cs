@@ -426,12 +426,12 @@ namespace torbetra.Common.Validator
                     }
                     else if ((item.control is Grid) && (item.control as Grid).IsMandatoryToFill && item.page._visible == true)
                     {
-                        Grid what = (item.control as Grid);
-                        torbetraGrid whataetp = item.grid as torbetraGrid;
-                        if (whataetp != null)
+                        Grid grid = (item.control as Grid);
+                        torbetraGrid gridControl = item.grid as torbetraGrid;
+                        if (gridControl != null)
                         {
-                            whataetp.RefreshAllFormulas(refreshCurCellValue: SavingInProgress);
-                            ErrorInfo errorInfo = whataetp.GetErrorInfo();
+                            gridControl.RefreshAllFormulas(refreshCurCellValue: SavingInProgress);
+                            ErrorInfo errorInfo = gridControl.GetErrorInfo();
                             if (errorInfo != null)
                             {
                                 CustomErrorInfo customError = new CustomErrorInfo();
@@ -442,27 +442,27 @@ namespace torbetra.Common.Validator
                                 errors.Add(customError);
                             }
                         }
-                        switch (what.Caption)
+                        switch (grid.Caption)
                         {
                             case "Основные показатели деятельности микрофинансовой организации":
-                                if (what.thisGrid.Rows[14].Cells[2].EditValue != null)
+                                if (grid.thisGrid.Rows[14].Cells[2].EditValue != null)
                                 {
-                                    Utils.Utils.Cell_36 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[14].Cells[2].EditValue.ToString()); //Раздел 2 - 2.6.3 - колонка 3   
+                                    Utils.Utils.Cell_36 = Utils.Utils.ConvertToDoubleGl(grid.thisGrid.Rows[14].Cells[2].EditValue.ToString()); //Раздел 2 - 2.6.3 - колонка 3   
                                 }
-                                if (what.thisGrid.Rows[10].Cells[2].EditValue != null)
+                                if (grid.thisGrid.Rows[10].Cells[2].EditValue != null)
                                 {
-                                    Utils.Utils.Cell_2531 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[10].Cells[2].EditValue.ToString());//Раздел 2 - 2.5.3.1 - колонка 3
+                                    Utils.Utils.Cell_2531 = Utils.Utils.ConvertToDoubleGl(grid.thisGrid.Rows[10].Cells[2].EditValue.ToString());//Раздел 2 - 2.5.3.1 - колонка 3
                                 }
-                                if (what.thisGrid.Rows[15].Cells[2].EditValue != null)
+                                if (grid.thisGrid.Rows[15].Cells[2].EditValue != null)
                                 {
-                                    Utils.Utils.Cell_2631 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[15].Cells[2].EditValue.ToString());//Раздел 2 - 2.6.3.1 - колонка 3
+                                    Utils.Utils.Cell_2631 = Utils.Utils.ConvertToDoubleGl(grid.thisGrid.Rows[15].Cells[2].EditValue.ToString());//Раздел 2 - 2.6.3.1 - колонка 3
                                 }
                                 i--;
                                 break;
                             case "Показатели":
-                                if (what.thisGrid.Rows[0].Cells[3].EditValue != null)
+                                if (grid.thisGrid.Rows[0].Cells[3].EditValue != null)
                                 {
-                                    Utils.Utils.Cell_37 = Utils.Utils.ConvertToDoubleGl(what.thisGrid.Rows[0].Cells[3].EditValue.ToString());//Раздел 5 - В нулевой строке - колонка 4
+                                    Utils.Utils.Cell_37 = Utils.Utils.ConvertToDoubleGl(grid.thisGrid.Rows[0].Cells[3].EditValue.ToString());//Раздел 5 - В нулевой строке - колонка 4
                                 }
                                 i--;
                                 break;
@@ -479,7 +479,7 @@ namespace torbetra.Common.Validator
                             customError.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
                             errors.Add(customError);
                         }
-                        if (what.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 <= 0) 
+                        if (grid.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 <= 0) 
                         {
                             CustomErrorInfo customError = new CustomErrorInfo();
                             customError.bs = item.control;
@@ -489,7 +489,7 @@ namespace torbetra.Common.Validator
                             customError.sEditValue = ((item.control.EditValue == null) || (item.control.EditValue.ToString().Length == 0) ? "(пусто)" : item.control.EditValue.ToString());
                             errors.Add(customError);
                         }
-                        else if (what.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 > 0) 
+                        else if (grid.Caption == "Основные показатели деятельности микрофинансовой организации" && Utils.Utils.Cell_2531 > 0 && Utils.Utils.Cell_2631 > 0) 
                         {
                             if (Utils.Utils.Cell_2631/Utils.Utils.Cell_2531 > 45) 
                             {
@@ -505,12 +505,12 @@ namespace torbetra.Common.Validator
                     }
                     else if (item.control is GridAddedRow)
                     {
-                        var ga = item.control as GridAddedRow;
-                        var aga = item.grid as torbetraGridAddedRow;
-                        if (aga != null && aga.gv.RowCount > 0)
+                        var gridAddedRow = item.control as GridAddedRow;
+                        var gridAddedRowControl = item.grid as torbetraGridAddedRow;
+                        if (gridAddedRowControl != null && gridAddedRowControl.gv.RowCount > 0)
                         {
-                            aga.RefreshAllFormulas(null, SavingInProgress);
-                            ErrorInfo errorInfo = aga.GetErrorInfo();
+                            gridAddedRowControl.RefreshAllFormulas(null, SavingInProgress);
+                            ErrorInfo errorInfo = gridAddedRowControl.GetErrorInfo();
                             if (errorInfo != null)
                             {
                                 CustomErrorInfo customError = new CustomErrorInfo();
@@ -523,7 +523,7 @@ namespace torbetra.Common.Validator
                         }
                         try // метод Data - после обновления может глючить
                         {
-                            if ((item.control as GridAddedRow).Data.Rows.Count == 0 && aga.IsMandatoryToFill && item.page._visible == true)
+                            if ((item.control as GridAddedRow).Data.Rows.Count == 0 && gridAddedRowControl.IsMandatoryToFill && item.page._visible == true)
                             {
                                 CustomErrorInfo customError = new CustomErrorInfo();
                                 customError.bs = item.control;
@@ -533,12 +533,12 @@ namespace torbetra.Common.Validator
                                 errors.Add(customError);
                             }
                             ///////Обработка для Перечня
-                            if (ga.Caption.StartsWith("Перечень", StringComparison.CurrentCultureIgnoreCase))
+                            if (gridAddedRow.Caption.StartsWith("Перечень", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 var report = item.control.RootPage as Report;
 
                                 int filledRows = 0;
-                                foreach (DataRow row in ga.Data.Rows)
+                                foreach (DataRow row in gridAddedRow.Data.Rows)
                                 {
                                     //Считаем не пустые строки
                                     if (!string.IsNullOrWhiteSpace(row.ItemArray[0].ToString()))
