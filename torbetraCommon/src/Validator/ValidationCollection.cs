@@ -167,7 +167,7 @@ namespace torbetra.Common.Validator
         {
             bool? _visibleParentControl = null;
 
-            int i = 2;
+            int gridsLeftToCompare = 2;
             Utils.Utils.Cell_2531 = Utils.Utils.Cell_2631 = Utils.Utils.Cell_36 = Utils.Utils.Cell_37 = 0;
             ///Проверяем существование валидаторов
             if (!validations.ContainsKey(guid))
@@ -457,19 +457,19 @@ namespace torbetra.Common.Validator
                                 {
                                     Utils.Utils.Cell_2631 = Utils.Utils.ConvertToDoubleGl(grid.thisGrid.Rows[15].Cells[2].EditValue.ToString());//Раздел 2 - 2.6.3.1 - колонка 3
                                 }
-                                i--;
+                                gridsLeftToCompare--;
                                 break;
                             case "Показатели":
                                 if (grid.thisGrid.Rows[0].Cells[3].EditValue != null)
                                 {
                                     Utils.Utils.Cell_37 = Utils.Utils.ConvertToDoubleGl(grid.thisGrid.Rows[0].Cells[3].EditValue.ToString());//Раздел 5 - В нулевой строке - колонка 4
                                 }
-                                i--;
+                                gridsLeftToCompare--;
                                 break;
                             default:
                                 break;
                         }
-                        if (i == 0 && !Utils.Utils.CellComparison) 
+                        if (gridsLeftToCompare == 0 && !Utils.Utils.CellComparison) 
                         {
                             CustomErrorInfo customError = new CustomErrorInfo();
                             customError.bs = item.control;
