@@ -77,7 +77,7 @@ namespace torbetra.Common
             GetAllCellsAndColumns(baseGrid, Cells, Columns, Formulas);
         }
 
-        public bool CheckFormula(string formula, Grid Grid)
+        public bool CheckFormula(string formula, Grid grid)
         {
             if ((formula ?? string.Empty) == string.Empty)
                 return true;
@@ -86,7 +86,7 @@ namespace torbetra.Common
 
             try
             {
-                AddToCollection(Grid, null);
+                AddToCollection(grid, null);
             }
             catch (Exception e)
             {
@@ -99,23 +99,23 @@ namespace torbetra.Common
             return true;
 
         }
-        public void GetAllCellsAndColumns(BaseGrid Grid, Dictionary<string, GridCellItem> Cells, Dictionary<string, GridAddedRowColumn> Columns, Dictionary<string, GridCellItem> Formulas)
+        public void GetAllCellsAndColumns(BaseGrid baseGrid, Dictionary<string, GridCellItem> Cells, Dictionary<string, GridAddedRowColumn> Columns, Dictionary<string, GridCellItem> Formulas)
         {
             lock (new object())
             {
-                if (Grid is MetaGrid)
+                if (baseGrid is MetaGrid)
                 {
-                    foreach (BaseGrid bg in (Grid as MetaGrid).Tables)
+                    foreach (BaseGrid bg in (baseGrid as MetaGrid).Tables)
                         GetAllCellsAndColumns(bg, Cells, Columns, Formulas);
                 }
-                else if (Grid is GridAddedRow)
+                else if (baseGrid is GridAddedRow)
                 {
-                    GridAddedRow GrdAddedRow = Grid as GridAddedRow;
+                    GridAddedRow GrdAddedRow = baseGrid as GridAddedRow;
                     foreach (GridAddedRowColumn column in GrdAddedRow.Columns.Where(x => (x.Formulae != null) && (x.Formulae != string.Empty)))
                     {
                         if (column.Type == GridCellType.Check || column.Type == GridCellType.Date || column.Type == GridCellType.Integer || column.Type == GridCellType.String || column.Type == GridCellType.List)
                         {
-                            column.AbsoluteIndexInRow = (Grid as GridAddedRow).Columns.IndexOf(column);
+                            column.AbsoluteIndexInRow = (baseGrid as GridAddedRow).Columns.IndexOf(column);
                             if (!Columns.ContainsKey(GetColumnName(column)))
                             {
                                 Columns.Add(GetColumnName(column), column);
@@ -127,11 +127,11 @@ namespace torbetra.Common
                     }
 
                 }
-                else if (Grid is Grid)
+                else if (baseGrid is Grid)
                 {
-                    Grid baseGrid = Grid as Grid;
+                    Grid grid = baseGrid as Grid;
                     Formulas.Clear();
-                    foreach (GridRow row in baseGrid.Rows)
+                    foreach (GridRow row in grid.Rows)
                     {
                         foreach (GridCellItem cell in row.Cells)
                         {
