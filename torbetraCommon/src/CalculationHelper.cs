@@ -115,7 +115,7 @@ namespace torbetra.Common
                     {
                         if (column.Type == GridCellType.Check || column.Type == GridCellType.Date || column.Type == GridCellType.Integer || column.Type == GridCellType.String || column.Type == GridCellType.List)
                         {
-                            column.AbsoluteIndexInRow = (baseGrid as GridAddedRow).Columns.IndexOf(column);
+                            column.AbsoluteIndexInRow = GrdAddedRow.Columns.IndexOf(column);
                             if (!Columns.ContainsKey(GetColumnName(column)))
                             {
                                 Columns.Add(GetColumnName(column), column);
