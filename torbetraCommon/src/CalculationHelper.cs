@@ -330,14 +330,14 @@ namespace torbetra.Common
 
         public void UpdateTotalAsync(object sender)
         {
-            string grid = "";
+            string senderName = "";
             if (sender is GridCellItem)
             {
-                grid = (sender as GridCellItem).Name;
+                senderName = (sender as GridCellItem).Name;
             }
             else if (sender is string)
             {
-                grid = sender as string;
+                senderName = sender as string;
             }
             else
             {
