@@ -978,8 +978,8 @@ namespace torbetra.Common
             {
                 sPage = ((torbetraGrid)value_gridorgriddt).model.ParentPage.Name;
             }
-            var pagething = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
-            if (pagething != null && !((pagething as torbetra.Common.ControlModel.Page).IsShownPanel))
+            var page = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
+            if (page != null && !((page as torbetra.Common.ControlModel.Page).IsShownPanel))
             {
                 return "NaN";
             }
@@ -1160,8 +1160,8 @@ namespace torbetra.Common
             }
             else
             {
-                var pagething = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
-                if (pagething != null && !((pagething as torbetra.Common.ControlModel.Page).IsShownPanel))
+                var page = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
+                if (page != null && !((page as torbetra.Common.ControlModel.Page).IsShownPanel))
                 {
                     return "NaN";
                 }
