@@ -472,15 +472,15 @@ namespace torbetra.Common.Validator
                 return false;
             }
 
-            string t1 = ogrn.Substring(0, ogrn.Length - 1);
-            var t11 = int.Parse(ogrn.ToCharArray()[ogrn.Length - 1].ToString(CultureInfo.InvariantCulture));
-            var t12 = Convert.ToInt32(long.Parse(t1) % (ogrn.Length == 15 ? 13 : 11));
-            if (t12 >= 10)
+            string withoutCheckDigit = ogrn.Substring(0, ogrn.Length - 1);
+            var checkDigit = int.Parse(ogrn.ToCharArray()[ogrn.Length - 1].ToString(CultureInfo.InvariantCulture));
+            var remainder = Convert.ToInt32(long.Parse(withoutCheckDigit) % (ogrn.Length == 15 ? 13 : 11));
+            if (remainder >= 10)
             {
-                t12 %= 10;
+                remainder %= 10;
             }
 
-            if (t12 == t11)
+            if (remainder == checkDigit)
             {
                 return true;
             }
