@@ -222,18 +222,18 @@ namespace torbetra.Common.Validator
             string error = ErrNo;
             try
             {
-                var vi1 = new string[] { "1", "2", "3", "4" };
-                var vi2 = new string[] { "5", "6", "7", "8", "9" };
+                var nonIssuerKinds = new string[] { "1", "2", "3", "4" };
+                var issuerKinds = new string[] { "5", "6", "7", "8", "9" };
 
                 if (IsNullZeroOrEmpty(bcs[12].Text))
                 {
-                    error = vi1.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
+                    error = nonIssuerKinds.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
                         ? ErrNo
                         : Err05;
                 }
                 if (!IsNullZeroOrEmpty(bcs[12].Text))
                 {
-                    error = vi2.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
+                    error = issuerKinds.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
                         ? ErrNo
                         : Err05;
                 }
