@@ -410,7 +410,7 @@ namespace torbetra.Common.Validator
 
                 try
                 {
-                    string[] forest =
+                    string[] knownKinds =
                     {
                         "другая организация",
                         "субъект страхового дела",
@@ -432,10 +432,10 @@ namespace torbetra.Common.Validator
                         {
                             for (int i = 0; i < dt.Rows.Count; i++)
                             {
-                                string[] srt = dt.Rows[i][7].ToString().Split(',');
-                                foreach (string split in srt)
+                                string[] kinds = dt.Rows[i][7].ToString().Split(',');
+                                foreach (string split in kinds)
                                 {
-                                    if (forest.All(s => string.Compare(s, split.Trim(), StringComparison.OrdinalIgnoreCase) != 0))
+                                    if (knownKinds.All(s => string.Compare(s, split.Trim(), StringComparison.OrdinalIgnoreCase) != 0))
                                     {
                                         result = Err13;
                                     }
