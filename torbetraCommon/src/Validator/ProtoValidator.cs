@@ -117,9 +117,7 @@ namespace torbetra.Common.Validator
                 P13(all, baseControls.FirstOrDefault(bc => "Таблица_ИнфОргГрупп" == bc.Name))
             };
 
-            var strResult = Format(StrReportFormatString, strs);
-
-            return strResult;
+            return Format(StrReportFormatString, strs);
         }
 
         #region Реализация контролей
