@@ -118,22 +118,22 @@ namespace torbetra.Common
             return null;
         }
 
-        public static void GetControls(List<BaseControl> controls, ref List<BaseControl> pages, List<Type> types)
+        public static void GetControls(List<BaseControl> controls, ref List<BaseControl> found, List<Type> types)
         {
             foreach (var item in controls)
             {
                 var type = types.Where(t => t == item.GetType()).FirstOrDefault();
                 if (type != null)
-                    pages.Add(item);
+                    found.Add(item);
                 if (item is Page || item is MetaConrol)
                 {
-                    GetControls(item.Children, ref pages, types);
+                    GetControls(item.Children, ref found, types);
                 }
 
                 if (item is GridAddedPage)
                 {
                     if (item.Children.Count > 0 && item.Children[0] is GridPage)
-                        GetControls(item.Children[0].Children, ref pages, types);
+                        GetControls(item.Children[0].Children, ref found, types);
                 }
 
                 if (item is MetaGrid)
@@ -143,7 +143,7 @@ namespace torbetra.Common
                         List<BaseControl> grids = new List<BaseControl>();
                         foreach (var el in (item as MetaGrid).Tables)
                             grids.Add(el);
-                        GetControls(grids, ref pages, types);
+                        GetControls(grids, ref found, types);
                     }
                 }
 
