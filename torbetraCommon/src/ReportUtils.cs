@@ -260,7 +260,7 @@ namespace torbetra.Common
             IList<T> resultSet = new List<T>();
             foreach (T item in oldList)
             {
-                resultSet.Add((T)item);
+                resultSet.Add(item);
             }
             return resultSet;
         }
