@@ -82,8 +82,6 @@ namespace torbetra.Common
             if ((formula ?? string.Empty) == string.Empty)
                 return true;
 
-            string sFormula;
-
             try
             {
                 AddToCollection(grid, null);
@@ -93,8 +91,6 @@ namespace torbetra.Common
                 System.Windows.Forms.MessageBox.Show(e.Message.ToString());
                 return false;
             }
-
-            sFormula = formula;
 
             return true;
 
