@@ -288,7 +288,7 @@ namespace torbetra.Common
                                     grida.gc.RefreshDataSource();
                                     grida.gc.Refresh();
                                 }
-                                catch (Exception ex1212e)
+                                catch (Exception)
                                 {
                                 }
 
@@ -394,7 +394,7 @@ namespace torbetra.Common
                         {
                             cell.CellValidating.ValidatingCalculationValue = doublenum;
                         }
-                        catch (Exception ex1e)
+                        catch (Exception)
                         {
 
                         }
