@@ -88,7 +88,7 @@ namespace torbetra.Common
             }
             catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show(e.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(e.Message);
                 return false;
             }
 
@@ -233,18 +233,18 @@ namespace torbetra.Common
                             strresult = CalculateFormula_GridAddedRow(col, col.Formulae, false, col.MaxFloatLength, row);
                         }
 
-                        if ((strresult != null) && strresult.ToString() != string.Empty && !strresult.ToString().Contains(DefaultValueForNaN))
+                        if ((strresult != null) && strresult != string.Empty && !strresult.Contains(DefaultValueForNaN))
                         {
                             string strresultrounddouble = "";
                             try
                             {
-                                if (strresult.ToString().ToUpper().StartsWith("IF"))
+                                if (strresult.ToUpper().StartsWith("IF"))
                                 {
-                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult.ToString()).ToString();
+                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult).ToString();
                                 }
                                 else
                                 {
-                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult.ToString()).ToString();
+                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult).ToString();
                                 }
                             }
                             catch (Exception)
@@ -685,7 +685,7 @@ namespace torbetra.Common
                     {
                         s = "ROUNDRANGE(" + start + ")";
                         CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
-                        var calcresult = calc.Evaluate(s.ToString());
+                        var calcresult = calc.Evaluate(s);
                         s = string.Join(",", (calcresult as IEnumerable<double>));
                         result = s;
                     }
@@ -710,7 +710,7 @@ namespace torbetra.Common
                     {
                         s = "if(" + start1 + ")";
                         CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
-                        dblResult = (double)calc.Evaluate(s.ToString());
+                        dblResult = (double)calc.Evaluate(s);
                     }
                     catch (Exception e)
                     {
