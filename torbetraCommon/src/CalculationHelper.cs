@@ -701,8 +701,7 @@ namespace torbetra.Common
                         result = spl[1];
                         return result;
                     }
-                    var igncalc = CalculateFormula(spl[0], false, 0);
-                    result = igncalc;
+                    result = CalculateFormula(spl[0], false, 0);
                     return result;
                 case "IF":
                     string start1 = CalculateFormula(s, false, 0);
