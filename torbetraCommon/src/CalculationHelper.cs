@@ -724,9 +724,9 @@ namespace torbetra.Common
                     try
                     {
                         s = sFunc.ToUpper() + "(" + andStart + ")";
-                        CalcEngine.CalcEngine calc1 = new CalcEngine.CalcEngine();
-                        var calcvalue2 = calc1.Evaluate(s);
-                        s = calcvalue2.ToString();
+                        CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
+                        var calcvalue = calc.Evaluate(s);
+                        s = calcvalue.ToString();
                     }
                     catch (Exception e2)
                     {
@@ -803,8 +803,8 @@ namespace torbetra.Common
                         CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
                         var calcvalue = calc.Evaluate(sFormula);
 
-                        var typeCode2 = Type.GetTypeCode(calcvalue.GetType());
-                        if (typeCode2 != TypeCode.String)
+                        var typeCode = Type.GetTypeCode(calcvalue.GetType());
+                        if (typeCode != TypeCode.String)
                         {
                             switch (column.Type)
                             {
@@ -849,9 +849,9 @@ namespace torbetra.Common
                     try
                     {
                         sFormula = sFunc.ToUpper() + "(" + andStart + ")";
-                        CalcEngine.CalcEngine calc1 = new CalcEngine.CalcEngine();
-                        var calcvalue2 = calc1.Evaluate(sFormula);
-                        sFormula = calcvalue2.ToString();
+                        CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
+                        var calcvalue = calc.Evaluate(sFormula);
+                        sFormula = calcvalue.ToString();
                     }
                     catch (Exception e2)
                     {
