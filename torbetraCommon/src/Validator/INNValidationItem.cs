@@ -150,11 +150,11 @@ namespace torbetra.Common.Validator
                         r += arrInn[i] * arrMult[i];
                         s++;
                     }
-                    int cheksum = r % 11;
-                    if (cheksum > 9) cheksum %= 10;
+                    int checksum = r % 11;
+                    if (checksum > 9) checksum %= 10;
 
                     if ((rr == arrInn[10]) &&
-                        (cheksum == arrInn[11]))
+                        (checksum == arrInn[11]))
                     {
                         if (editor != null)
                         {
