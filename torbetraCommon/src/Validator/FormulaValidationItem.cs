@@ -41,7 +41,7 @@ namespace torbetra.Common.Validator
       {
         if (!double.IsNaN(cell.CellValidating.ValidatingCalculationValue))
         {
-          dataFormula = (double)cell.CellValidating.ValidatingCalculationValue;
+          dataFormula = cell.CellValidating.ValidatingCalculationValue;
           dataFormula = Math.Round(dataFormula, lenNumber, MidpointRounding.AwayFromZero);
         }
         else
