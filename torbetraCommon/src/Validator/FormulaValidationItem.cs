@@ -27,12 +27,12 @@ namespace torbetra.Common.Validator
     {
       if (cell == null) return String.Empty;
 
-      double ValueCountTitle = 0;
+      double parsedValue = 0;
       double dataFormula = 0;
       int lenNumber = 0;
       if (value != null)
       {
-        double.TryParse(value.ToString(), out ValueCountTitle);
+        double.TryParse(value.ToString(), out parsedValue);
         string[] partNumber = value.ToString().Split(".,".ToCharArray());
         if (partNumber.Count() == 1) lenNumber = 0;
         else lenNumber = partNumber[1].Trim().Length;
@@ -57,22 +57,22 @@ namespace torbetra.Common.Validator
       switch (cell.CellValidating.Comparison)
       {
         case torbetra.Common.ControlModel.ComparisonType.Eq:
-          if (ValueCountTitle == dataFormula) result = true;
+          if (parsedValue == dataFormula) result = true;
           break;
         case torbetra.Common.ControlModel.ComparisonType.NotEq:
-          if (!(ValueCountTitle == dataFormula)) result = true;
+          if (!(parsedValue == dataFormula)) result = true;
           break;
         case torbetra.Common.ControlModel.ComparisonType.Gt:
-          if (ValueCountTitle > dataFormula) result = true;
+          if (parsedValue > dataFormula) result = true;
           break;
         case torbetra.Common.ControlModel.ComparisonType.Ge:
-          if (ValueCountTitle >= dataFormula) result = true;
+          if (parsedValue >= dataFormula) result = true;
           break;
         case torbetra.Common.ControlModel.ComparisonType.Ls:
-          if (ValueCountTitle < dataFormula) result = true;
+          if (parsedValue < dataFormula) result = true;
           break;
         case torbetra.Common.ControlModel.ComparisonType.Le:
-          if (ValueCountTitle <= dataFormula) result = true;
+          if (parsedValue <= dataFormula) result = true;
           break;
       }
       if (!result)
