@@ -77,45 +77,41 @@ namespace torbetra.Common
             GetAllCellsAndColumns(baseGrid, Cells, Columns, Formulas);
         }
 
-        public bool CheckFormula(string formula, Grid Grid)
+        public bool CheckFormula(string formula, Grid grid)
         {
             if ((formula ?? string.Empty) == string.Empty)
                 return true;
 
-            string sFormula;
-
             try
             {
-                AddToCollection(Grid, null);
+                AddToCollection(grid, null);
             }
             catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show(e.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(e.Message);
                 return false;
             }
-
-            sFormula = formula;
 
             return true;
 
         }
-        public void GetAllCellsAndColumns(BaseGrid Grid, Dictionary<string, GridCellItem> Cells, Dictionary<string, GridAddedRowColumn> Columns, Dictionary<string, GridCellItem> Formulas)
+        public void GetAllCellsAndColumns(BaseGrid baseGrid, Dictionary<string, GridCellItem> Cells, Dictionary<string, GridAddedRowColumn> Columns, Dictionary<string, GridCellItem> Formulas)
         {
             lock (new object())
             {
-                if (Grid is MetaGrid)
+                if (baseGrid is MetaGrid)
                 {
-                    foreach (BaseGrid bg in (Grid as MetaGrid).Tables)
+                    foreach (BaseGrid bg in (baseGrid as MetaGrid).Tables)
                         GetAllCellsAndColumns(bg, Cells, Columns, Formulas);
                 }
-                else if (Grid is GridAddedRow)
+                else if (baseGrid is GridAddedRow)
                 {
-                    GridAddedRow GrdAddedRow = Grid as GridAddedRow;
+                    GridAddedRow GrdAddedRow = baseGrid as GridAddedRow;
                     foreach (GridAddedRowColumn column in GrdAddedRow.Columns.Where(x => (x.Formulae != null) && (x.Formulae != string.Empty)))
                     {
                         if (column.Type == GridCellType.Check || column.Type == GridCellType.Date || column.Type == GridCellType.Integer || column.Type == GridCellType.String || column.Type == GridCellType.List)
                         {
-                            column.AbsoluteIndexInRow = (Grid as GridAddedRow).Columns.IndexOf(column);
+                            column.AbsoluteIndexInRow = GrdAddedRow.Columns.IndexOf(column);
                             if (!Columns.ContainsKey(GetColumnName(column)))
                             {
                                 Columns.Add(GetColumnName(column), column);
@@ -127,11 +123,11 @@ namespace torbetra.Common
                     }
 
                 }
-                else if (Grid is Grid)
+                else if (baseGrid is Grid)
                 {
-                    Grid baseGrid = Grid as Grid;
+                    Grid grid = baseGrid as Grid;
                     Formulas.Clear();
-                    foreach (GridRow row in baseGrid.Rows)
+                    foreach (GridRow row in grid.Rows)
                     {
                         foreach (GridCellItem cell in row.Cells)
                         {
@@ -237,18 +233,18 @@ namespace torbetra.Common
                             strresult = CalculateFormula_GridAddedRow(col, col.Formulae, false, col.MaxFloatLength, row);
                         }
 
-                        if ((strresult != null) && strresult.ToString() != string.Empty && !strresult.ToString().Contains(DefaultValueForNaN))
+                        if ((strresult != null) && strresult != string.Empty && !strresult.Contains(DefaultValueForNaN))
                         {
                             string strresultrounddouble = "";
                             try
                             {
-                                if (strresult.ToString().ToUpper().StartsWith("IF"))
+                                if (strresult.ToUpper().StartsWith("IF"))
                                 {
-                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult.ToString()).ToString();
+                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult).ToString();
                                 }
                                 else
                                 {
-                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult.ToString()).ToString();
+                                    strresultrounddouble = (new CalcEngine.CalcEngine()).Evaluate(strresult).ToString();
                                 }
                             }
                             catch (Exception)
@@ -292,7 +288,7 @@ namespace torbetra.Common
                                     grida.gc.RefreshDataSource();
                                     grida.gc.Refresh();
                                 }
-                                catch (Exception ex1212e)
+                                catch (Exception)
                                 {
                                 }
 
@@ -330,14 +326,14 @@ namespace torbetra.Common
 
         public void UpdateTotalAsync(object sender)
         {
-            string grid = "";
+            string senderName = "";
             if (sender is GridCellItem)
             {
-                grid = (sender as GridCellItem).Name;
+                senderName = (sender as GridCellItem).Name;
             }
             else if (sender is string)
             {
-                grid = sender as string;
+                senderName = sender as string;
             }
             else
             {
@@ -398,7 +394,7 @@ namespace torbetra.Common
                         {
                             cell.CellValidating.ValidatingCalculationValue = doublenum;
                         }
-                        catch (Exception ex1e)
+                        catch (Exception)
                         {
 
                         }
@@ -689,7 +685,7 @@ namespace torbetra.Common
                     {
                         s = "ROUNDRANGE(" + start + ")";
                         CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
-                        var calcresult = calc.Evaluate(s.ToString());
+                        var calcresult = calc.Evaluate(s);
                         s = string.Join(",", (calcresult as IEnumerable<double>));
                         result = s;
                     }
@@ -705,8 +701,7 @@ namespace torbetra.Common
                         result = spl[1];
                         return result;
                     }
-                    var igncalc = CalculateFormula(spl[0], false, 0);
-                    result = igncalc;
+                    result = CalculateFormula(spl[0], false, 0);
                     return result;
                 case "IF":
                     string start1 = CalculateFormula(s, false, 0);
@@ -714,7 +709,7 @@ namespace torbetra.Common
                     {
                         s = "if(" + start1 + ")";
                         CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
-                        dblResult = (double)calc.Evaluate(s.ToString());
+                        dblResult = (double)calc.Evaluate(s);
                     }
                     catch (Exception e)
                     {
@@ -729,9 +724,9 @@ namespace torbetra.Common
                     try
                     {
                         s = sFunc.ToUpper() + "(" + andStart + ")";
-                        CalcEngine.CalcEngine calc1 = new CalcEngine.CalcEngine();
-                        var calcvalue2 = calc1.Evaluate(s);
-                        s = calcvalue2.ToString();
+                        CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
+                        var calcvalue = calc.Evaluate(s);
+                        s = calcvalue.ToString();
                     }
                     catch (Exception e2)
                     {
@@ -808,8 +803,8 @@ namespace torbetra.Common
                         CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
                         var calcvalue = calc.Evaluate(sFormula);
 
-                        var typeCode2 = Type.GetTypeCode(calcvalue.GetType());
-                        if (typeCode2 != TypeCode.String)
+                        var typeCode = Type.GetTypeCode(calcvalue.GetType());
+                        if (typeCode != TypeCode.String)
                         {
                             switch (column.Type)
                             {
@@ -854,9 +849,9 @@ namespace torbetra.Common
                     try
                     {
                         sFormula = sFunc.ToUpper() + "(" + andStart + ")";
-                        CalcEngine.CalcEngine calc1 = new CalcEngine.CalcEngine();
-                        var calcvalue2 = calc1.Evaluate(sFormula);
-                        sFormula = calcvalue2.ToString();
+                        CalcEngine.CalcEngine calc = new CalcEngine.CalcEngine();
+                        var calcvalue = calc.Evaluate(sFormula);
+                        sFormula = calcvalue.ToString();
                     }
                     catch (Exception e2)
                     {
@@ -978,8 +973,8 @@ namespace torbetra.Common
             {
                 sPage = ((torbetraGrid)value_gridorgriddt).model.ParentPage.Name;
             }
-            var pagething = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
-            if (pagething != null && !((pagething as torbetra.Common.ControlModel.Page).IsShownPanel))
+            var page = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
+            if (page != null && !((page as torbetra.Common.ControlModel.Page).IsShownPanel))
             {
                 return "NaN";
             }
@@ -1160,8 +1155,8 @@ namespace torbetra.Common
             }
             else
             {
-                var pagething = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
-                if (pagething != null && !((pagething as torbetra.Common.ControlModel.Page).IsShownPanel))
+                var page = ReportUtils.ReportPages.Where(p => p.Name == sPage).SingleOrDefault();
+                if (page != null && !((page as torbetra.Common.ControlModel.Page).IsShownPanel))
                 {
                     return "NaN";
                 }

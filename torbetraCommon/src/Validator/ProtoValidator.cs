@@ -117,9 +117,7 @@ namespace torbetra.Common.Validator
                 P13(all, baseControls.FirstOrDefault(bc => "Таблица_ИнфОргГрупп" == bc.Name))
             };
 
-            var strResult = Format(StrReportFormatString, strs);
-
-            return strResult;
+            return Format(StrReportFormatString, strs);
         }
 
         #region Реализация контролей
@@ -222,18 +220,18 @@ namespace torbetra.Common.Validator
             string error = ErrNo;
             try
             {
-                var vi1 = new string[] { "1", "2", "3", "4" };
-                var vi2 = new string[] { "5", "6", "7", "8", "9" };
+                var nonIssuerKinds = new string[] { "1", "2", "3", "4" };
+                var issuerKinds = new string[] { "5", "6", "7", "8", "9" };
 
                 if (IsNullZeroOrEmpty(bcs[12].Text))
                 {
-                    error = vi1.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
+                    error = nonIssuerKinds.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
                         ? ErrNo
                         : Err05;
                 }
                 if (!IsNullZeroOrEmpty(bcs[12].Text))
                 {
-                    error = vi2.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
+                    error = issuerKinds.Any(s => string.Compare(s, bcs[5].Text, StringComparison.OrdinalIgnoreCase) == 0)
                         ? ErrNo
                         : Err05;
                 }
@@ -410,7 +408,7 @@ namespace torbetra.Common.Validator
 
                 try
                 {
-                    string[] forest =
+                    string[] knownKinds =
                     {
                         "другая организация",
                         "субъект страхового дела",
@@ -432,10 +430,10 @@ namespace torbetra.Common.Validator
                         {
                             for (int i = 0; i < dt.Rows.Count; i++)
                             {
-                                string[] srt = dt.Rows[i][7].ToString().Split(',');
-                                foreach (string split in srt)
+                                string[] kinds = dt.Rows[i][7].ToString().Split(',');
+                                foreach (string split in kinds)
                                 {
-                                    if (forest.All(s => string.Compare(s, split.Trim(), StringComparison.OrdinalIgnoreCase) != 0))
+                                    if (knownKinds.All(s => string.Compare(s, split.Trim(), StringComparison.OrdinalIgnoreCase) != 0))
                                     {
                                         result = Err13;
                                     }
@@ -472,15 +470,15 @@ namespace torbetra.Common.Validator
                 return false;
             }
 
-            string t1 = ogrn.Substring(0, ogrn.Length - 1);
-            var t11 = int.Parse(ogrn.ToCharArray()[ogrn.Length - 1].ToString(CultureInfo.InvariantCulture));
-            var t12 = Convert.ToInt32(long.Parse(t1) % (ogrn.Length == 15 ? 13 : 11));
-            if (t12 >= 10)
+            string withoutCheckDigit = ogrn.Substring(0, ogrn.Length - 1);
+            var checkDigit = int.Parse(ogrn.ToCharArray()[ogrn.Length - 1].ToString(CultureInfo.InvariantCulture));
+            var remainder = Convert.ToInt32(long.Parse(withoutCheckDigit) % (ogrn.Length == 15 ? 13 : 11));
+            if (remainder >= 10)
             {
-                t12 %= 10;
+                remainder %= 10;
             }
 
-            if (t12 == t11)
+            if (remainder == checkDigit)
             {
                 return true;
             }
