@@ -149,7 +149,7 @@ public class ElectroSignatureEngine
     [Obsolete]
     public byte[] AddSign_OLD(byte[] zipBytes)
     {
-        byte[] unzippedSignature = null;
+        byte[] newSignature = null;
         byte[] exsitedSignature = null;
         byte[] body = null;
         ZipEntry sigZipEntry = null;
@@ -189,10 +189,10 @@ public class ElectroSignatureEngine
                 otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.Name);
                 exsitedSignature = Decompress(zipFile, sigZipEntry);
                 body = Decompress(zipFile, bodyZipEntry);
-                unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
+                newSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
             }
         }
-        if (unzippedSignature != null)
+        if (newSignature != null)
         {
             string newSigName = Path.GetFileNameWithoutExtension(sigZipEntry.Name) + sigEntries.Count + Path.GetExtension(sigZipEntry.Name);
             using (var memoryStream = new MemoryStream())
@@ -215,7 +215,7 @@ public class ElectroSignatureEngine
                     {
                         newEntry = new ZipEntry(newSigName);
                         zipStream.PutNextEntry(newEntry);
-                        zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
+                        zipStream.Write(newSignature, 0, newSignature.Length);
                     }
                     foreach (var other in otherEntries)
                     {

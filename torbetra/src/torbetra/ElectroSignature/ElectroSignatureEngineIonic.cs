@@ -86,7 +86,7 @@ namespace torbetra.ElectroSignature
 
         public byte[] AddSign(byte[] zipBytes)
         {
-            byte[] unzippedSignature = null;
+            byte[] newSignature = null;
             byte[] exsitedSignature = null;
             byte[] body = null;
             ZipEntry sigZipEntry = null;
@@ -126,9 +126,9 @@ namespace torbetra.ElectroSignature
                     otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.FileName);
                     exsitedSignature = Decompress(zipFile, sigZipEntry);
                     body = Decompress(zipFile, bodyZipEntry);
-                    unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
+                    newSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
                 }
-                if (unzippedSignature != null)
+                if (newSignature != null)
                 {
                     // Example: first signature 'report.zip.sig' with one signature present gives
                     // 'report.zip1.sig'.
@@ -151,7 +151,7 @@ namespace torbetra.ElectroSignature
                             }
                             ////////////////Новая подпись
                             zipStream.PutNextEntry(newSigName);
-                            zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
+                            zipStream.Write(newSignature, 0, newSignature.Length);
                             foreach (var other in otherEntries)
                             {
                                 zipStream.PutNextEntry(other.Filename);
