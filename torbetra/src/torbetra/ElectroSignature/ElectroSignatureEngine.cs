@@ -370,9 +370,7 @@ public class ElectroSignatureEngine
     public byte[] AddSign(byte[] zipBytes)
     {
         byte[] newSignature = null;
-        byte[] exsitedSignature = null;
         byte[] body = null;
-        ZipEntry sigZipEntry = null;
         ZipEntry bodyZipEntry = null;
         var sigEntries = new List<ZipEntry>();
         var existingSignatures = new List<byte[]>();
