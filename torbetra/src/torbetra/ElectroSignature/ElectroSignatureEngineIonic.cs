@@ -46,7 +46,6 @@ namespace torbetra.ElectroSignature
             {
                 using (var zipStream = new ZipOutputStream(memoryStream))
                 {
-                    ZipEntry newEntry = new ZipEntry();
                     // DotNetZip's PutNextEntry takes the entry name and creates the entry itself.
                     zipStream.PutNextEntry(name);
                     zipStream.Write(body, 0, body.Length);
@@ -67,11 +66,9 @@ namespace torbetra.ElectroSignature
                 {
                     using (var zipStream = new ZipOutputStream(memoryStream))
                     {
-                        ZipEntry newEntry = new ZipEntry();
                         zipStream.PutNextEntry(name);
                         zipStream.Write(body, 0, body.Length);
 
-                        ZipEntry sigEntry = new ZipEntry();
                         // Signature entry named like 'report.zip.sig1', next to the inner archive
                         // it signs.
                         zipStream.PutNextEntry(name + ".sig1");
