@@ -150,7 +150,7 @@ public class ElectroSignatureEngine
     public byte[] AddSign_OLD(byte[] zipBytes)
     {
         byte[] newSignature = null;
-        byte[] exsitedSignature = null;
+        byte[] firstSignature = null;
         byte[] body = null;
         ZipEntry sigZipEntry = null;
         ZipEntry bodyZipEntry = null;
@@ -187,9 +187,9 @@ public class ElectroSignatureEngine
                 // Entries other than the body and the signatures (e.g. a power of attorney) are
                 // written again after the new signature.
                 otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.Name);
-                exsitedSignature = Decompress(zipFile, sigZipEntry);
+                firstSignature = Decompress(zipFile, sigZipEntry);
                 body = Decompress(zipFile, bodyZipEntry);
-                newSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
+                newSignature = _defaultSignatureModule.AddSign(body, firstSignature);
             }
         }
         if (newSignature != null)

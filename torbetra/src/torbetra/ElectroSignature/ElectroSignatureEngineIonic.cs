@@ -84,7 +84,7 @@ namespace torbetra.ElectroSignature
         public byte[] AddSign(byte[] zipBytes)
         {
             byte[] newSignature = null;
-            byte[] exsitedSignature = null;
+            byte[] firstSignature = null;
             byte[] body = null;
             ZipEntry sigZipEntry = null;
             ZipEntry bodyZipEntry = null;
@@ -121,9 +121,9 @@ namespace torbetra.ElectroSignature
                     // Entries other than the body and the signatures (e.g. a power of attorney)
                     // are written again after the new signature.
                     otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.FileName);
-                    exsitedSignature = Decompress(zipFile, sigZipEntry);
+                    firstSignature = Decompress(zipFile, sigZipEntry);
                     body = Decompress(zipFile, bodyZipEntry);
-                    newSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
+                    newSignature = _defaultSignatureModule.AddSign(body, firstSignature);
                 }
                 if (newSignature != null)
                 {
