@@ -167,8 +167,7 @@ public class ElectroSignatureEngine
                     // all taken as signatures.
                     if (Path.GetExtension(entry.Name).ToLower().Contains(".sig"))
                     {
-                        byte[] s = Decompress(zipFile, entry);
-                        existingSignatures.Add(s);
+                        existingSignatures.Add(Decompress(zipFile, entry));
                         sigEntries.Add(entry);
                     }
                     else
@@ -389,8 +388,7 @@ public class ElectroSignatureEngine
                     {
                         if (ext.Contains(".sig"))
                         {
-                            byte[] s = Decompress(zipFile, entry);
-                            existingSignatures.Add(s);
+                            existingSignatures.Add(Decompress(zipFile, entry));
                             sigEntries.Add(entry);
                         }
                         else

@@ -101,8 +101,7 @@ namespace torbetra.ElectroSignature
                         // as a signature too.
                         if (Path.GetExtension(entry.FileName).ToLower().StartsWith(".sig"))
                         {
-                            byte[] s = Decompress(zipFile, entry);
-                            existingSignatures.Add(s);
+                            existingSignatures.Add(Decompress(zipFile, entry));
                             sigEntries.Add(entry);
                         }
                         else
