@@ -176,8 +176,7 @@ namespace torbetra.ElectroSignature
                 {
                     // Reads the declared uncompressed size; the size is cast to int, so an entry
                     // must be smaller than 2 GB.
-                    byte[] buff = reader.ReadBytes((int)entry.UncompressedSize);
-                    return buff;
+                    return reader.ReadBytes((int)entry.UncompressedSize);
                 }
             }
         }

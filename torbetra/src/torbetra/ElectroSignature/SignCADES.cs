@@ -185,8 +185,7 @@ namespace torbetra.ElectroSignature
                     // signer.TSAAddress; the result is Base64 and is decoded to bytes below.
                     output = oSig.EnhanceCades(CADESCOM_CADES_TYPE.CADESCOM_CADES_T, signer.TSAAddress, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
                     
-                    byte[] xBuffer = Convert.FromBase64String(output);
-                    return xBuffer;
+                    return Convert.FromBase64String(output);
                 }
                 catch (Exception ex)
                 {
