@@ -152,7 +152,7 @@ namespace torbetra.ElectroSignature
             {
                 // An explicit identifier avoids the selection dialog; when nothing matches, the
                 // lookup throws before any signing starts.
-                signer.Certificate = GetCAPICOMCertificate(CertID, tp);;
+                signer.Certificate = GetCAPICOMCertificate(CertID, tp);
             }
             else
             {
