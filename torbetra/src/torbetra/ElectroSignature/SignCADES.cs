@@ -176,11 +176,11 @@ namespace torbetra.ElectroSignature
                     oSig.ContentEncoding = CADESCOM_CONTENT_ENCODING_TYPE.CADESCOM_BASE64_TO_BINARY;
                     oSig.Content = Convert.ToBase64String(data);
                     oSig.DisplayData = CADESCOM_DISPLAY_DATA.CADESCOM_DISPLAY_DATA_CONTENT;
-                    var signCADES = new CAdESCOM.CPSigner();
-                    signCADES.Certificate = signer.Certificate;
+                    var cadesSigner = new CAdESCOM.CPSigner();
+                    cadesSigner.Certificate = signer.Certificate;
                     // Makes a detached CAdES-BES signature; oSig keeps it internally for the
                     // enhancement step that follows.
-                    string sSignedMessageCMS = oSig.SignCades(signCADES, CAdESCOM.CADESCOM_CADES_TYPE.CADESCOM_CADES_BES, true, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
+                    string sSignedMessageCMS = oSig.SignCades(cadesSigner, CAdESCOM.CADESCOM_CADES_TYPE.CADESCOM_CADES_BES, true, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
                     // Upgrades the kept signature to CAdES-T by requesting a time stamp from
                     // signer.TSAAddress; the result is Base64 and is decoded to bytes below.
                     output = oSig.EnhanceCades(CADESCOM_CADES_TYPE.CADESCOM_CADES_T, signer.TSAAddress, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
