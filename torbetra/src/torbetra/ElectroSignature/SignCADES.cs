@@ -105,9 +105,9 @@ namespace torbetra.ElectroSignature
             {
                 Store cpStore = new Store();
                 cpStore.Open(CAPICOM_STORE_LOCATION.CAPICOM_CURRENT_USER_STORE, "My", CAPICOM_STORE_OPEN_MODE.CAPICOM_STORE_OPEN_READ_ONLY);
-                foreach (ICertificate2 i in cpStore.Certificates)
+                foreach (ICertificate2 storeCert in cpStore.Certificates)
                 {
-                    if (i.SerialNumber.Equals(cert.SerialNumber)) return i;
+                    if (storeCert.SerialNumber.Equals(cert.SerialNumber)) return storeCert;
                 }
             }
             throw new System.Security.Cryptography.CryptographicException("Невозможно найти или не указан сертификат");
