@@ -162,10 +162,10 @@ namespace torbetra.ElectroSignature
             signer.CheckCertificate = false;
             
 
-            var attribs = new CPAttribute();
-            attribs.Name = CADESCOM_ATTRIBUTE.CADESCOM_AUTHENTICATED_ATTRIBUTE_SIGNING_TIME;
-            attribs.Value = DateTime.Now;
-            signer.AuthenticatedAttributes2.Add(attribs);
+            var signingTime = new CPAttribute();
+            signingTime.Name = CADESCOM_ATTRIBUTE.CADESCOM_AUTHENTICATED_ATTRIBUTE_SIGNING_TIME;
+            signingTime.Value = DateTime.Now;
+            signer.AuthenticatedAttributes2.Add(signingTime);
             if (signer.Certificate != null)
             {
                 try
