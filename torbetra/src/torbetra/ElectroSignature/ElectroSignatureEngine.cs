@@ -374,7 +374,7 @@ public class ElectroSignatureEngine
         var sigEntries = new List<ZipEntry>();
         var existingSignatures = new List<byte[]>();
         var otherEntries = new List<ZipEntryData>();
-        string signFilename="";
+        string newSigName="";
         using (var memoryStream = new MemoryStream(zipBytes))
         {
             using (var zipFile = new ZipFile(memoryStream))
@@ -406,7 +406,7 @@ public class ElectroSignatureEngine
                     throw new InvalidOperationException("Не найдено ни одной подписи");
 
                 // The first signature's name gives the base for the new signature's name.
-                var filename = sigEntries.First().Name;
+                var firstSigName = sigEntries.First().Name;
                 if (bodyZipEntry == null)
                     throw new InvalidOperationException("Файл отчета не найден");
 
@@ -419,12 +419,12 @@ public class ElectroSignatureEngine
                     return null;
                 // Example: with 'report.xtdd.sig' as the first signature and one signature present
                 // this gives 'report.xtdd.sig1', and with two present 'report.xtdd.sig2'.
-                signFilename = Path.GetFileNameWithoutExtension(filename) + ".sig" + sigEntries.Count;
+                newSigName = Path.GetFileNameWithoutExtension(firstSigName) + ".sig" + sigEntries.Count;
                 // If no certificate was chosen, null was returned above and nothing is rewritten.
                 if (newSignature != null)
                 {
-                    var sigENtry = new ZipEntry(signFilename);
-                    sigEntries.Add(sigENtry);
+                    var newSigEntry = new ZipEntry(newSigName);
+                    sigEntries.Add(newSigEntry);
                     existingSignatures.Add(newSignature);
                 }
             }
