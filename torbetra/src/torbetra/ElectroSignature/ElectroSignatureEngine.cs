@@ -309,9 +309,9 @@ public class ElectroSignatureEngine
                             // The whole file is read into memory; a missing or unreadable file
                             // throws and no archive is returned.
                             var data = File.ReadAllBytes(filename);
-                            var sigName = Path.GetFileName(filename);
-                            var sigEntry = new ZipEntry(sigName);
-                            zipStream.PutNextEntry(sigEntry);
+                            var entryName = Path.GetFileName(filename);
+                            var fileEntry = new ZipEntry(entryName);
+                            zipStream.PutNextEntry(fileEntry);
                             zipStream.Write(data, 0, data.Length);
                             zipStream.CloseEntry();
                         }
