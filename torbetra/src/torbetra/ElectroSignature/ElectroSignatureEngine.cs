@@ -330,7 +330,7 @@ public class ElectroSignatureEngine
     /// </summary>
     public static List<ZipEntryData> LoadArchiveData(byte[] zipBytes)
     {
-        var ret = new List<ZipEntryData>();
+        var entries = new List<ZipEntryData>();
         using (var memoryStream = new MemoryStream(zipBytes))
         {
             using (var zipFile = new ZipFile(memoryStream))
@@ -341,17 +341,17 @@ public class ElectroSignatureEngine
                     // 'docs/a.xml' and 'a.xml' both appear as 'a.xml'.
                     if (entry.IsFile)
                     {
-                        var dta = new ZipEntryData()
+                        var entryData = new ZipEntryData()
                         {
                             Filename = Path.GetFileName(entry.Name),
                             Data = Decompress(zipFile, entry)
                         };
-                        ret.Add(dta);
+                        entries.Add(entryData);
                     }
                 }
             }
         }
-        return ret;
+        return entries;
     }
 
     /// <summary>
