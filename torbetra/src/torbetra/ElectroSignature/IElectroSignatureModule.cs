@@ -5,6 +5,6 @@ namespace torbetra.ElectroSignature
     public interface IElectroSignatureModule
     {
         byte[] Sign(byte[] body);
-        byte[] AddSign(byte[] src, byte[] body);
+        byte[] AddSign(byte[] src, byte[] msg);
     }
 }
