@@ -106,13 +106,13 @@ namespace torbetra.ElectroSignature
             store.Open(OpenFlags.OpenExistingOnly);
             X509Certificate2Collection certificates = store.Certificates;
             // Cancelling the dialog gives an empty collection, which is turned into null.
-            X509Certificate2Collection filter = X509Certificate2UI.SelectFromCollection(certificates, "Выбор секретного ключа по сертификату", "Выберите сертификат соответствующий Вашему секретному ключу.", X509SelectionFlag.SingleSelection);
+            X509Certificate2Collection selected = X509Certificate2UI.SelectFromCollection(certificates, "Выбор секретного ключа по сертификату", "Выберите сертификат соответствующий Вашему секретному ключу.", X509SelectionFlag.SingleSelection);
             store.Close();
-            if (filter.Count == 0)
+            if (selected.Count == 0)
             {
                 return null;
             }
-            return filter[0];
+            return selected[0];
         }
 
         public static X509Certificate2Collection GetSignerCertCollection()
@@ -122,12 +122,12 @@ namespace torbetra.ElectroSignature
             X509Certificate2Collection certificates = store.Certificates;
             // Same dialog, but several certificates may be picked; an empty choice again gives
             // null.
-            X509Certificate2Collection filter = X509Certificate2UI.SelectFromCollection(certificates, "Выбор секретного ключа по сертификату", "Выберите сертификат соответствующий Вашему секретному ключу.", X509SelectionFlag.MultiSelection);
-            if (filter.Count == 0)
+            X509Certificate2Collection selected = X509Certificate2UI.SelectFromCollection(certificates, "Выбор секретного ключа по сертификату", "Выберите сертификат соответствующий Вашему секретному ключу.", X509SelectionFlag.MultiSelection);
+            if (selected.Count == 0)
             {
                 return null;
             }
-            return filter;
+            return selected;
         }
     }
 }
