@@ -46,7 +46,6 @@ namespace torbetra.ElectroSignature
             {
                 using (var zipStream = new ZipOutputStream(memoryStream))
                 {
-                    ZipEntry newEntry = new ZipEntry();
                     // DotNetZip's PutNextEntry takes the entry name and creates the entry itself.
                     zipStream.PutNextEntry(name);
                     zipStream.Write(body, 0, body.Length);
@@ -67,11 +66,9 @@ namespace torbetra.ElectroSignature
                 {
                     using (var zipStream = new ZipOutputStream(memoryStream))
                     {
-                        ZipEntry newEntry = new ZipEntry();
                         zipStream.PutNextEntry(name);
                         zipStream.Write(body, 0, body.Length);
 
-                        ZipEntry sigEntry = new ZipEntry();
                         // Signature entry named like 'report.zip.sig1', next to the inner archive
                         // it signs.
                         zipStream.PutNextEntry(name + ".sig1");
@@ -86,8 +83,8 @@ namespace torbetra.ElectroSignature
 
         public byte[] AddSign(byte[] zipBytes)
         {
-            byte[] unzippedSignature = null;
-            byte[] exsitedSignature = null;
+            byte[] newSignature = null;
+            byte[] firstSignature = null;
             byte[] body = null;
             ZipEntry sigZipEntry = null;
             ZipEntry bodyZipEntry = null;
@@ -104,8 +101,7 @@ namespace torbetra.ElectroSignature
                         // as a signature too.
                         if (Path.GetExtension(entry.FileName).ToLower().StartsWith(".sig"))
                         {
-                            byte[] s = Decompress(zipFile, entry);
-                            existingSignatures.Add(s);
+                            existingSignatures.Add(Decompress(zipFile, entry));
                             sigEntries.Add(entry);
                         }
                         else
@@ -124,11 +120,11 @@ namespace torbetra.ElectroSignature
                     // Entries other than the body and the signatures (e.g. a power of attorney)
                     // are written again after the new signature.
                     otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.FileName);
-                    exsitedSignature = Decompress(zipFile, sigZipEntry);
+                    firstSignature = Decompress(zipFile, sigZipEntry);
                     body = Decompress(zipFile, bodyZipEntry);
-                    unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
+                    newSignature = _defaultSignatureModule.AddSign(body, firstSignature);
                 }
-                if (unzippedSignature != null)
+                if (newSignature != null)
                 {
                     // Example: first signature 'report.zip.sig' with one signature present gives
                     // 'report.zip1.sig'.
@@ -151,7 +147,7 @@ namespace torbetra.ElectroSignature
                             }
                             ////////////////Новая подпись
                             zipStream.PutNextEntry(newSigName);
-                            zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
+                            zipStream.Write(newSignature, 0, newSignature.Length);
                             foreach (var other in otherEntries)
                             {
                                 zipStream.PutNextEntry(other.Filename);
@@ -180,8 +176,7 @@ namespace torbetra.ElectroSignature
                 {
                     // Reads the declared uncompressed size; the size is cast to int, so an entry
                     // must be smaller than 2 GB.
-                    byte[] buff = reader.ReadBytes((int)entry.UncompressedSize);
-                    return buff;
+                    return reader.ReadBytes((int)entry.UncompressedSize);
                 }
             }
         }

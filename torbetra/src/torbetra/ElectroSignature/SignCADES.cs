@@ -105,9 +105,9 @@ namespace torbetra.ElectroSignature
             {
                 Store cpStore = new Store();
                 cpStore.Open(CAPICOM_STORE_LOCATION.CAPICOM_CURRENT_USER_STORE, "My", CAPICOM_STORE_OPEN_MODE.CAPICOM_STORE_OPEN_READ_ONLY);
-                foreach (ICertificate2 i in cpStore.Certificates)
+                foreach (ICertificate2 storeCert in cpStore.Certificates)
                 {
-                    if (i.SerialNumber.Equals(cert.SerialNumber)) return i;
+                    if (storeCert.SerialNumber.Equals(cert.SerialNumber)) return storeCert;
                 }
             }
             throw new System.Security.Cryptography.CryptographicException("Невозможно найти или не указан сертификат");
@@ -152,7 +152,7 @@ namespace torbetra.ElectroSignature
             {
                 // An explicit identifier avoids the selection dialog; when nothing matches, the
                 // lookup throws before any signing starts.
-                signer.Certificate = GetCAPICOMCertificate(CertID, tp);;
+                signer.Certificate = GetCAPICOMCertificate(CertID, tp);
             }
             else
             {
@@ -162,10 +162,10 @@ namespace torbetra.ElectroSignature
             signer.CheckCertificate = false;
             
 
-            var attribs = new CPAttribute();
-            attribs.Name = CADESCOM_ATTRIBUTE.CADESCOM_AUTHENTICATED_ATTRIBUTE_SIGNING_TIME;
-            attribs.Value = DateTime.Now;
-            signer.AuthenticatedAttributes2.Add(attribs);
+            var signingTime = new CPAttribute();
+            signingTime.Name = CADESCOM_ATTRIBUTE.CADESCOM_AUTHENTICATED_ATTRIBUTE_SIGNING_TIME;
+            signingTime.Value = DateTime.Now;
+            signer.AuthenticatedAttributes2.Add(signingTime);
             if (signer.Certificate != null)
             {
                 try
@@ -176,17 +176,16 @@ namespace torbetra.ElectroSignature
                     oSig.ContentEncoding = CADESCOM_CONTENT_ENCODING_TYPE.CADESCOM_BASE64_TO_BINARY;
                     oSig.Content = Convert.ToBase64String(data);
                     oSig.DisplayData = CADESCOM_DISPLAY_DATA.CADESCOM_DISPLAY_DATA_CONTENT;
-                    var signCADES = new CAdESCOM.CPSigner();
-                    signCADES.Certificate = signer.Certificate;
+                    var cadesSigner = new CAdESCOM.CPSigner();
+                    cadesSigner.Certificate = signer.Certificate;
                     // Makes a detached CAdES-BES signature; oSig keeps it internally for the
                     // enhancement step that follows.
-                    string sSignedMessageCMS = oSig.SignCades(signCADES, CAdESCOM.CADESCOM_CADES_TYPE.CADESCOM_CADES_BES, true, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
+                    string sSignedMessageCMS = oSig.SignCades(cadesSigner, CAdESCOM.CADESCOM_CADES_TYPE.CADESCOM_CADES_BES, true, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
                     // Upgrades the kept signature to CAdES-T by requesting a time stamp from
                     // signer.TSAAddress; the result is Base64 and is decoded to bytes below.
                     output = oSig.EnhanceCades(CADESCOM_CADES_TYPE.CADESCOM_CADES_T, signer.TSAAddress, CAdESCOM.CAPICOM_ENCODING_TYPE.CAPICOM_ENCODE_BASE64);
                     
-                    byte[] xBuffer = Convert.FromBase64String(output);
-                    return xBuffer;
+                    return Convert.FromBase64String(output);
                 }
                 catch (Exception ex)
                 {

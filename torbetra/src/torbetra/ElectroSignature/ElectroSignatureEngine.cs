@@ -149,8 +149,8 @@ public class ElectroSignatureEngine
     [Obsolete]
     public byte[] AddSign_OLD(byte[] zipBytes)
     {
-        byte[] unzippedSignature = null;
-        byte[] exsitedSignature = null;
+        byte[] newSignature = null;
+        byte[] firstSignature = null;
         byte[] body = null;
         ZipEntry sigZipEntry = null;
         ZipEntry bodyZipEntry = null;
@@ -167,8 +167,7 @@ public class ElectroSignatureEngine
                     // all taken as signatures.
                     if (Path.GetExtension(entry.Name).ToLower().Contains(".sig"))
                     {
-                        byte[] s = Decompress(zipFile, entry);
-                        existingSignatures.Add(s);
+                        existingSignatures.Add(Decompress(zipFile, entry));
                         sigEntries.Add(entry);
                     }
                     else
@@ -187,12 +186,12 @@ public class ElectroSignatureEngine
                 // Entries other than the body and the signatures (e.g. a power of attorney) are
                 // written again after the new signature.
                 otherEntries.RemoveAll(o => o.Filename == bodyZipEntry.Name);
-                exsitedSignature = Decompress(zipFile, sigZipEntry);
+                firstSignature = Decompress(zipFile, sigZipEntry);
                 body = Decompress(zipFile, bodyZipEntry);
-                unzippedSignature = _defaultSignatureModule.AddSign(body, exsitedSignature);
+                newSignature = _defaultSignatureModule.AddSign(body, firstSignature);
             }
         }
-        if (unzippedSignature != null)
+        if (newSignature != null)
         {
             string newSigName = Path.GetFileNameWithoutExtension(sigZipEntry.Name) + sigEntries.Count + Path.GetExtension(sigZipEntry.Name);
             using (var memoryStream = new MemoryStream())
@@ -215,7 +214,7 @@ public class ElectroSignatureEngine
                     {
                         newEntry = new ZipEntry(newSigName);
                         zipStream.PutNextEntry(newEntry);
-                        zipStream.Write(unzippedSignature, 0, unzippedSignature.Length);
+                        zipStream.Write(newSignature, 0, newSignature.Length);
                     }
                     foreach (var other in otherEntries)
                     {
@@ -310,9 +309,9 @@ public class ElectroSignatureEngine
                             // The whole file is read into memory; a missing or unreadable file
                             // throws and no archive is returned.
                             var data = File.ReadAllBytes(filename);
-                            var sigName = Path.GetFileName(filename);
-                            var sigEntry = new ZipEntry(sigName);
-                            zipStream.PutNextEntry(sigEntry);
+                            var entryName = Path.GetFileName(filename);
+                            var fileEntry = new ZipEntry(entryName);
+                            zipStream.PutNextEntry(fileEntry);
                             zipStream.Write(data, 0, data.Length);
                             zipStream.CloseEntry();
                         }
@@ -331,7 +330,7 @@ public class ElectroSignatureEngine
     /// </summary>
     public static List<ZipEntryData> LoadArchiveData(byte[] zipBytes)
     {
-        var ret = new List<ZipEntryData>();
+        var entries = new List<ZipEntryData>();
         using (var memoryStream = new MemoryStream(zipBytes))
         {
             using (var zipFile = new ZipFile(memoryStream))
@@ -342,17 +341,17 @@ public class ElectroSignatureEngine
                     // 'docs/a.xml' and 'a.xml' both appear as 'a.xml'.
                     if (entry.IsFile)
                     {
-                        var dta = new ZipEntryData()
+                        var entryData = new ZipEntryData()
                         {
                             Filename = Path.GetFileName(entry.Name),
                             Data = Decompress(zipFile, entry)
                         };
-                        ret.Add(dta);
+                        entries.Add(entryData);
                     }
                 }
             }
         }
-        return ret;
+        return entries;
     }
 
     /// <summary>
@@ -370,14 +369,12 @@ public class ElectroSignatureEngine
     public byte[] AddSign(byte[] zipBytes)
     {
         byte[] newSignature = null;
-        byte[] exsitedSignature = null;
         byte[] body = null;
-        ZipEntry sigZipEntry = null;
         ZipEntry bodyZipEntry = null;
         var sigEntries = new List<ZipEntry>();
         var existingSignatures = new List<byte[]>();
         var otherEntries = new List<ZipEntryData>();
-        string signFilename="";
+        string newSigName="";
         using (var memoryStream = new MemoryStream(zipBytes))
         {
             using (var zipFile = new ZipFile(memoryStream))
@@ -391,8 +388,7 @@ public class ElectroSignatureEngine
                     {
                         if (ext.Contains(".sig"))
                         {
-                            byte[] s = Decompress(zipFile, entry);
-                            existingSignatures.Add(s);
+                            existingSignatures.Add(Decompress(zipFile, entry));
                             sigEntries.Add(entry);
                         }
                         else
@@ -410,7 +406,7 @@ public class ElectroSignatureEngine
                     throw new InvalidOperationException("Не найдено ни одной подписи");
 
                 // The first signature's name gives the base for the new signature's name.
-                var filename = sigEntries.First().Name;
+                var firstSigName = sigEntries.First().Name;
                 if (bodyZipEntry == null)
                     throw new InvalidOperationException("Файл отчета не найден");
 
@@ -423,12 +419,12 @@ public class ElectroSignatureEngine
                     return null;
                 // Example: with 'report.xtdd.sig' as the first signature and one signature present
                 // this gives 'report.xtdd.sig1', and with two present 'report.xtdd.sig2'.
-                signFilename = Path.GetFileNameWithoutExtension(filename) + ".sig" + sigEntries.Count;
+                newSigName = Path.GetFileNameWithoutExtension(firstSigName) + ".sig" + sigEntries.Count;
                 // If no certificate was chosen, null was returned above and nothing is rewritten.
                 if (newSignature != null)
                 {
-                    var sigENtry = new ZipEntry(signFilename);
-                    sigEntries.Add(sigENtry);
+                    var newSigEntry = new ZipEntry(newSigName);
+                    sigEntries.Add(newSigEntry);
                     existingSignatures.Add(newSignature);
                 }
             }
