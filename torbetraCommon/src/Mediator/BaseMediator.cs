@@ -38,7 +38,7 @@ namespace torbetra.Common.Mediator
             }
             set
             {
-                ((ITreeListWindow)value).tlControls.FocusedNodeChanged += tlControls_FocusedNodeChanged;
+                value.tlControls.FocusedNodeChanged += tlControls_FocusedNodeChanged;
                 (value as Form).Load += BaseMediator_Load;
                 _view = value;
             }

@@ -246,7 +246,7 @@ namespace torbetra.Common.Mediator
                 {
                     try
                     {
-                        System.IO.File.WriteAllText(sfd.FileName, SerializeReport((torbetra.Common.ControlModel.Page)editor.CurrentPage));
+                        System.IO.File.WriteAllText(sfd.FileName, SerializeReport(editor.CurrentPage));
 
                         (this.View as IEditorWindow).SaveButton.Enabled = false;
                     }

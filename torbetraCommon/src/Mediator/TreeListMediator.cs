@@ -241,7 +241,7 @@ namespace torbetra.Common.Mediator
                     reportNode = this.formMediator.View.tlControls.AppendNode(new[] { this.formMediator.Report.Name, this.formMediator.Report.Caption }, rootNode, this.formMediator.Report);
                 else if (!isConstructor)
                     reportNode = this.formMediator.View.tlControls.AppendNode(new[] { this.formMediator.Report.Caption, this.formMediator.Report.Caption }, rootNode, this.formMediator.Report);
-                list_page.Add((Page)this.formMediator.Report);//добавляем первую страницу - страницу формы
+                list_page.Add(this.formMediator.Report);//добавляем первую страницу - страницу формы
                 this.formMediator.Report.tlItem = reportNode;
                 createTreeList(reportNode, this.formMediator.Report.Children, isConstructor,false);
                 createTreeList(rootNode, this.formMediator.Report.MetaData.Dictionarys.ToList<BaseControl>(), isConstructor,false);
