@@ -34,9 +34,9 @@ namespace torbetra.Common.Mediator
 
             if (formMediator.View is IEditorWindow )
             {
-                var tmpView = formMediator.View as IEditorWindow;
-                tmpView.PageVisibleChanged += PagePanels_Changed;
-                tmpView.TreeListChanged += editorView_EditValueChanged;
+                var editorView = formMediator.View as IEditorWindow;
+                editorView.PageVisibleChanged += PagePanels_Changed;
+                editorView.TreeListChanged += editorView_TreeListChanged;
             }
             this.formMediator = formMediator;
         }
@@ -62,7 +62,7 @@ namespace torbetra.Common.Mediator
         /// <summary>
         /// Выделение автособираемой страницы жирным, если есть в ней ошибки.
         /// </summary>
-       public void editorView_EditValueChanged(object sender, EventArgs e)
+       public void editorView_TreeListChanged(object sender, EventArgs e)
         {
             tlControls_Style();
         }
@@ -188,8 +188,8 @@ namespace torbetra.Common.Mediator
         {
             DictionaryList curControl = e.newItem;
             TreeListNode parentNode = rootNode;
-            var Item=formMediator.View.tlControls.AppendNode(new[] { curControl.Name, curControl.Caption }, parentNode, curControl);
-            curControl.tlItem = Item;
+            var node=formMediator.View.tlControls.AppendNode(new[] { curControl.Name, curControl.Caption }, parentNode, curControl);
+            curControl.tlItem = node;
             curControl.ListRemoving +=control_ListRemoving;
         }
 
@@ -404,9 +404,9 @@ namespace torbetra.Common.Mediator
                 //добавляем обработчик
                 (control as DictionaryList).ListRemoving += control_ListRemoving;
                 control.Parent = reportNode.Tag as BaseControl;
-             var Item  =formMediator.View.tlControls.AppendNode(new[] { control.Name, control.Caption }, parentNode, control); 
+             var node  =formMediator.View.tlControls.AppendNode(new[] { control.Name, control.Caption }, parentNode, control); 
            
-                control.tlItem = Item;
+                control.tlItem = node;
             }
             else
             {
@@ -417,27 +417,27 @@ namespace torbetra.Common.Mediator
                 {
                     if (control is GridPage)
                     {
-                        var Item = formMediator.View.tlControls.AppendNode(new[] { control.Caption, control.Caption }, parentNode, control);
+                        var node = formMediator.View.tlControls.AppendNode(new[] { control.Caption, control.Caption }, parentNode, control);
 
-                        control.tlItem = Item;
+                        control.tlItem = node;
                         formMediator.PostProcessingControlAdd(control);
-                        Item.Visible = (control as GridPage).Visible_Page;
+                        node.Visible = (control as GridPage).Visible_Page;
 
 
                         if (control.Children.Count > 0)
-                            createTreeList(Item, control.Children, IsDesigner);
+                            createTreeList(node, control.Children, IsDesigner);
                     }
                     else
                     {
                         //страница formPage (главная)
-                        var Item = formMediator.View.tlControls.AppendNode(new[] { control.Caption, control.Caption }, parentNode, control);
+                        var node = formMediator.View.tlControls.AppendNode(new[] { control.Caption, control.Caption }, parentNode, control);
 
-                        control.tlItem = Item;
+                        control.tlItem = node;
                         formMediator.PostProcessingControlAdd(control);
-                        Item.Visible = (control as Page).Visible_Page;
+                        node.Visible = (control as Page).Visible_Page;
 
                         if (control.Children.Count > 0)
-                            createTreeList(Item, control.Children, IsDesigner);
+                            createTreeList(node, control.Children, IsDesigner);
                     }
                 }
 
@@ -454,22 +454,22 @@ namespace torbetra.Common.Mediator
 
                 if (!IsDesigner && control is MetaConrol)
                 {
-                    foreach (var control2 in control.Children)
+                    foreach (var child in control.Children)
                     {
-                        CreateTreeListControl(control2, parentNode, IsDesigner);
+                        CreateTreeListControl(child, parentNode, IsDesigner);
                         // страница скрытого MetaConrol скрыта и в дереве
-                        if (control2 is Page && control2.tlItem != null && !(control as MetaConrol).Visible) control2.tlItem.Visible = false;
+                        if (child is Page && child.tlItem != null && !(control as MetaConrol).Visible) child.tlItem.Visible = false;
                     }
                 }
                 if (IsDesigner)
                 {
-                    var Item = formMediator.View.tlControls.AppendNode(new[] { control.Name, control.Caption }, parentNode, control);
-                    control.tlItem = Item;
+                    var node = formMediator.View.tlControls.AppendNode(new[] { control.Name, control.Caption }, parentNode, control);
+                    control.tlItem = node;
 
                     formMediator.PostProcessingControlAdd(control);
 
                     if (control.Children.Count > 0)
-                        createTreeList(Item, control.Children, IsDesigner);
+                        createTreeList(node, control.Children, IsDesigner);
                 }
             }
 
