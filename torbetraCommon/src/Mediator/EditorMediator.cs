@@ -62,7 +62,7 @@ namespace torbetra.Common.Mediator
         string sPathReport = "";
         string sConfigFileName = "";
         string modelname = "";
-        XDocument report;
+        XDocument reportDocument;
         PageManager pmanager = null;
 
         public string _report_filename;
@@ -1012,9 +1012,9 @@ namespace torbetra.Common.Mediator
                 byte[] toSave = null;
                 try
                 {
-                    if (report != null)
+                    if (reportDocument != null)
                     {
-                        xml = report.Declaration.ToString() + "\r\n" + report.ToString();
+                        xml = reportDocument.Declaration.ToString() + "\r\n" + reportDocument.ToString();
                         toSave = Encoding.UTF8.GetBytes(xml);
                     }
                     else
@@ -1604,17 +1604,17 @@ namespace torbetra.Common.Mediator
             sPathReport = ofd.FileName;
             sXTDDSelected = sPathReport;
 
-            this.report = XDocument.Load(sPathReport, LoadOptions.SetLineInfo);
-            if (this.report == null)
+            this.reportDocument = XDocument.Load(sPathReport, LoadOptions.SetLineInfo);
+            if (this.reportDocument == null)
             {
                 MessageBox.Show("Отчет не открылся");
                 return "";
             }
-            navigator = this.report.CreateNavigator();
+            navigator = this.reportDocument.CreateNavigator();
 
-            modelname = GetModelName(this.report);
+            modelname = GetModelName(this.reportDocument);
 
-            XNamespace nsx = this.report.Root.Name.Namespace.ToString();
+            XNamespace nsx = this.reportDocument.Root.Name.Namespace.ToString();
             NSManager = new XmlNamespaceManager(navigator.NameTable);
             NSManager.AddNamespace("av", nsx.NamespaceName);
 
@@ -1775,7 +1775,7 @@ namespace torbetra.Common.Mediator
             XElement element = null;
             try
             {
-                element = report.XPathSelectElement(xPath, NSManager);
+                element = reportDocument.XPathSelectElement(xPath, NSManager);
                 if (element == null)
                     throw new InvalidOperationException(string.Format("Элемент по пути <{0}> не найден", xPath));
             }
