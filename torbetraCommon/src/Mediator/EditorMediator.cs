@@ -1511,19 +1511,19 @@ namespace torbetra.Common.Mediator
             string modeldescription = Report.Description;
             try
             {
-                Common.Mediator.ReportFileNaming.ReportNamesMapping rnm = Common.Mediator.ReportFileNaming.Utils.UploadDocument(Path.Combine(ApplicationDirName, "AnketaReportNaming.xml"));
-                var report = rnm.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
-                if (report == null)
+                Common.Mediator.ReportFileNaming.ReportNamesMapping namesMapping = Common.Mediator.ReportFileNaming.Utils.UploadDocument(Path.Combine(ApplicationDirName, "AnketaReportNaming.xml"));
+                var reportName = namesMapping.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
+                if (reportName == null)
                     // Из файла AnketaReportNaming.xml отчет для модели НЕ НАЙДЕН
                     throw new Exception("Не найдена запись для модели "+modelname);
 
                     string filename = "";
-                    if (!string.IsNullOrEmpty(report.ElementReportDate) && report.ElementReportDate != "#Н/Д")
+                    if (!string.IsNullOrEmpty(reportName.ElementReportDate) && reportName.ElementReportDate != "#Н/Д")
                     {
-                        BaseControl mec = ReportUtils.GetControlByName(this.Report, report.ElementReportDate);
+                        BaseControl mec = ReportUtils.GetControlByName(this.Report, reportName.ElementReportDate);
                         if (mec != null)
                         {
-                            filename = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + report.FileName + "}", mec);
+                            filename = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + reportName.FileName + "}", mec);
                             return filename;
                         }
                     }
@@ -1531,24 +1531,24 @@ namespace torbetra.Common.Mediator
                     {
                         BaseControl TotalDay = null; BaseControl TotalMonth = null; BaseControl TotalYear = null;
 
-                        if (!string.IsNullOrEmpty(report.ElementDay))
+                        if (!string.IsNullOrEmpty(reportName.ElementDay))
                         {
-                            TotalDay = ReportUtils.GetControlByName(this.Report, report.ElementDay);
+                            TotalDay = ReportUtils.GetControlByName(this.Report, reportName.ElementDay);
                         }
-                        if (!string.IsNullOrEmpty(report.ElementMonth))
+                        if (!string.IsNullOrEmpty(reportName.ElementMonth))
                         {
-                            TotalMonth = ReportUtils.GetControlByName(this.Report, report.ElementMonth);
+                            TotalMonth = ReportUtils.GetControlByName(this.Report, reportName.ElementMonth);
                         }
-                        if (!string.IsNullOrEmpty(report.ElementYear))
+                        if (!string.IsNullOrEmpty(reportName.ElementYear))
                         {
-                            TotalYear = ReportUtils.GetControlByName(this.Report, report.ElementYear);
+                            TotalYear = ReportUtils.GetControlByName(this.Report, reportName.ElementYear);
                         }
                         string StringDDMMYYYY = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0}.{1}.{2}", TotalDay, TotalMonth, TotalYear);
                         DateTime dt;
                         bool IsDateParsed = DateTime.TryParse(StringDDMMYYYY, out dt);
                         if (IsDateParsed)
                         {
-                            var format = report.FileName;
+                            var format = reportName.FileName;
                             Regex r = new Regex(@"(#(.+)#)", RegexOptions.IgnoreCase);
                             MatchCollection matches = r.Matches(format);
                             if (matches.Count == 1)
@@ -1618,23 +1618,23 @@ namespace torbetra.Common.Mediator
             NSManager = new XmlNamespaceManager(navigator.NameTable);
             NSManager.AddNamespace("av", nsx.NamespaceName);
 
-            Common.Mediator.ReportFileNaming.ReportNamesMapping rnm = Common.Mediator.ReportFileNaming.Utils.UploadDocument(sConfigFileName);
-            var report = rnm.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
-            if (report == null)
+            Common.Mediator.ReportFileNaming.ReportNamesMapping namesMapping = Common.Mediator.ReportFileNaming.Utils.UploadDocument(sConfigFileName);
+            var reportName = namesMapping.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
+            if (reportName == null)
                 return ""; // Из файла AnketaReportNaming.xml отчет для модели НЕ НАЙДЕН
 
-            taskID = report.TaskID; // Для дальнейшего "Proceed"
+            taskID = reportName.TaskID; // Для дальнейшего "Proceed"
             string sFileName = "";
             XElement el = null;
-            if (!string.IsNullOrEmpty(report.ElementReportDate) && report.ElementReportDate != "#Н/Д")
+            if (!string.IsNullOrEmpty(reportName.ElementReportDate) && reportName.ElementReportDate != "#Н/Д")
             {
                 try{
-                    el = FindElement(report.ElementReportDate);
+                    el = FindElement(reportName.ElementReportDate);
                 }catch(Exception)
                 {
                     return "";
                 }
-                sFileName = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + report.FileName + "}", el.Value);
+                sFileName = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + reportName.FileName + "}", el.Value);
             }
             else
             {
@@ -1647,9 +1647,9 @@ namespace torbetra.Common.Mediator
                 XElement ElementQuarter = null;
                 int iQuarter = 0;
                 #region Определение годового-месячного-квартального отчета
-                if (!string.IsNullOrEmpty(report.ElementYear) && string.Compare(report.ElementYear,"#Н/Д",true)!=0)
+                if (!string.IsNullOrEmpty(reportName.ElementYear) && string.Compare(reportName.ElementYear,"#Н/Д",true)!=0)
                 {
-                    ElementYear = FindElement(report.ElementYear);
+                    ElementYear = FindElement(reportName.ElementYear);
                     bool DidYear = Int32.TryParse(ElementYear.Value, out iYear);
                     if (!DidYear)
                     {
@@ -1664,9 +1664,9 @@ namespace torbetra.Common.Mediator
                             "Формирование имени для файла пакета", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return "";
                 }
-                if (!string.IsNullOrEmpty(report.ElementMonth) && string.Compare(report.ElementMonth,"#Н/Д",true)!=0)
+                if (!string.IsNullOrEmpty(reportName.ElementMonth) && string.Compare(reportName.ElementMonth,"#Н/Д",true)!=0)
                 {
-                    ElementMonth = FindElement(report.ElementMonth);
+                    ElementMonth = FindElement(reportName.ElementMonth);
                     bool DidMonth = Int32.TryParse(ElementMonth.Value, out iMonth);
                     if (!DidMonth)
                     {
@@ -1679,9 +1679,9 @@ namespace torbetra.Common.Mediator
                 {
                     iMonth = 12;
                 }
-                if (!string.IsNullOrEmpty(report.ElementQuarter) && string.Compare(report.ElementQuarter,"#Н/Д",true)!=0 && ElementMonth==null)
+                if (!string.IsNullOrEmpty(reportName.ElementQuarter) && string.Compare(reportName.ElementQuarter,"#Н/Д",true)!=0 && ElementMonth==null)
                 {
-                    ElementQuarter = FindElement(report.ElementQuarter);
+                    ElementQuarter = FindElement(reportName.ElementQuarter);
                     bool DidQuarter = Int32.TryParse(ElementQuarter.Value, out iQuarter);
                     if (!DidQuarter)
                     {
@@ -1710,7 +1710,7 @@ namespace torbetra.Common.Mediator
                 #endregion
 
                 DateTime mydate = new DateTime(iYear, iMonth, iDay);
-                sFileName = string.Format("{0:" + report.FileName + "}", mydate);
+                sFileName = string.Format("{0:" + reportName.FileName + "}", mydate);
             }
             string str_ext = Path.GetExtension(sXTDDSelected);
             string str_path = Path.Combine(Path.GetDirectoryName(sPathReport), sFileName + str_ext);
