@@ -1520,30 +1520,30 @@ namespace torbetra.Common.Mediator
                     string filename = "";
                     if (!string.IsNullOrEmpty(reportName.ElementReportDate) && reportName.ElementReportDate != "#Н/Д")
                     {
-                        BaseControl mec = ReportUtils.GetControlByName(this.Report, reportName.ElementReportDate);
-                        if (mec != null)
+                        BaseControl dateControl = ReportUtils.GetControlByName(this.Report, reportName.ElementReportDate);
+                        if (dateControl != null)
                         {
-                            filename = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + reportName.FileName + "}", mec);
+                            filename = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + reportName.FileName + "}", dateControl);
                             return filename;
                         }
                     }
                     else
                     {
-                        BaseControl TotalDay = null; BaseControl TotalMonth = null; BaseControl TotalYear = null;
+                        BaseControl dayControl = null; BaseControl monthControl = null; BaseControl yearControl = null;
 
                         if (!string.IsNullOrEmpty(reportName.ElementDay))
                         {
-                            TotalDay = ReportUtils.GetControlByName(this.Report, reportName.ElementDay);
+                            dayControl = ReportUtils.GetControlByName(this.Report, reportName.ElementDay);
                         }
                         if (!string.IsNullOrEmpty(reportName.ElementMonth))
                         {
-                            TotalMonth = ReportUtils.GetControlByName(this.Report, reportName.ElementMonth);
+                            monthControl = ReportUtils.GetControlByName(this.Report, reportName.ElementMonth);
                         }
                         if (!string.IsNullOrEmpty(reportName.ElementYear))
                         {
-                            TotalYear = ReportUtils.GetControlByName(this.Report, reportName.ElementYear);
+                            yearControl = ReportUtils.GetControlByName(this.Report, reportName.ElementYear);
                         }
-                        string StringDDMMYYYY = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0}.{1}.{2}", TotalDay, TotalMonth, TotalYear);
+                        string StringDDMMYYYY = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0}.{1}.{2}", dayControl, monthControl, yearControl);
                         DateTime dt;
                         bool IsDateParsed = DateTime.TryParse(StringDDMMYYYY, out dt);
                         if (IsDateParsed)
