@@ -1027,10 +1027,10 @@ namespace torbetra.Common.Mediator
                         var sign = new ElectroSignatureEngine();
                         string arcName = standartFileName;
                         string ext = Path.GetExtension(sXTDDSelected);
-                        byte[] toSign = sign.SignArchive(arcName, toSave, ext);
-                        if (toSign != null)
+                        byte[] signed = sign.SignArchive(arcName, toSave, ext);
+                        if (signed != null)
                         {
-                            File.WriteAllBytes(sfd.FileName, toSign);
+                            File.WriteAllBytes(sfd.FileName, signed);
                             MessageBox.Show(string.Format("Пакет '{0}' сохранен успешно.", sfd.FileName));
 
                             string entryID = Path.GetFileNameWithoutExtension(sfd.FileName);
@@ -1066,10 +1066,10 @@ namespace torbetra.Common.Mediator
                         ElectroSignatureEngineIonic.ParentForm = this.View as Form;
                         var sign = new ElectroSignatureEngineIonic();
                         string arcName = Path.GetFileNameWithoutExtension(sfd.FileName);
-                        byte[] toSign = sign.Sign(arcName + ".xtdd", toSave);
-                        if (toSign != null)
+                        byte[] signed = sign.Sign(arcName + ".xtdd", toSave);
+                        if (signed != null)
                         {
-                            File.WriteAllBytes(sfd.FileName, toSign);
+                            File.WriteAllBytes(sfd.FileName, signed);
                             MessageBox.Show(string.Format("Пакет '{0}' сохранен успешно.", arcName));
 
                             string entryID = Path.GetFileNameWithoutExtension(sfd.FileName);
@@ -1182,13 +1182,13 @@ namespace torbetra.Common.Mediator
                 {
                     var sign = new ElectroSignatureEngine();
 
-                    byte[] sign_f = sign.AddSign(File.ReadAllBytes(ofd.FileName));
+                    byte[] signed = sign.AddSign(File.ReadAllBytes(ofd.FileName));
 
-                    if (sign_f == null)
+                    if (signed == null)
                         throw new InvalidOperationException("Невозможно добавить подпись к пакету");
 
                     File.Delete(ofd.FileName);
-                    File.WriteAllBytes(ofd.FileName, sign_f);
+                    File.WriteAllBytes(ofd.FileName, signed);
                     MessageBox.Show("Подпись к сообщению успешно добавлена", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 catch (Exception ex)
