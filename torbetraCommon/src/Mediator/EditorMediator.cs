@@ -1273,14 +1273,14 @@ namespace torbetra.Common.Mediator
         {
             string str = Path.GetFileNameWithoutExtension(FileName);
             ContentInfo unencodedContent = new ContentInfo(msg);
-            EnvelopedCms signedCms = new EnvelopedCms(unencodedContent);
+            EnvelopedCms envelopedCms = new EnvelopedCms(unencodedContent);
 
             CmsRecipientCollection recipients = new CmsRecipientCollection(
                SubjectIdentifierType.IssuerAndSerialNumber, recipientCerts);
 
-            signedCms.Encrypt(recipients);
+            envelopedCms.Encrypt(recipients);
 
-            return signedCms.Encode();
+            return envelopedCms.Encode();
         }
 
         private X509Certificate2Collection certColl = null;
