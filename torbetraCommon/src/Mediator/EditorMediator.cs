@@ -576,8 +576,8 @@ namespace torbetra.Common.Mediator
                 }
                 else
                 {
-                    string str = Path.GetFileName(ofd.FileName);
-                    if (str.Length > 100)
+                    string fileName = Path.GetFileName(ofd.FileName);
+                    if (fileName.Length > 100)
                     {
                         MessageBox.Show("Разрешенная длина имени файла отчета НЕ БОЛЕЕ 100 символов\nПожалуйста переименуйте файл или выберите другой", 
                             "Ошибка длины имени файла отчета", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -587,10 +587,10 @@ namespace torbetra.Common.Mediator
                     bool repeat = false;
                     for (int i = 0; i < Report.File.Count; i++)
                     {
-                        if (Report.File[i].Name == str)
+                        if (Report.File[i].Name == fileName)
                         {
                             repeat = true;
-                            MessageBox.Show("Файл с именем\n" + str + "\nуже добавлен");
+                            MessageBox.Show("Файл с именем\n" + fileName + "\nуже добавлен");
                         }
                     }
                     if (!repeat)
@@ -605,7 +605,7 @@ namespace torbetra.Common.Mediator
                                 fs.Read(FileByte, 0, Convert.ToInt32(fs.Length));
                                 string base64String
                                     = Convert.ToBase64String(FileByte, Base64FormattingOptions.InsertLineBreaks);
-                                Report.File.Add(new FileList(str, base64String, "File"));
+                                Report.File.Add(new FileList(fileName, base64String, "File"));
                                 RefreshFileList();
                                 Report.ReportChange = true;
                             }
@@ -631,11 +631,11 @@ namespace torbetra.Common.Mediator
                 if ((this.View as IEditorWindow).splitterControl.SplitterPosition==1) (this.View as IEditorWindow).splitterControl.SplitterPosition = 80;
                 (this.View as IEditorWindow).splitterControl.FixedPanel = DevExpress.XtraEditors.SplitFixedPanel.None;
 
-                foreach (var cc in Report.File)
+                foreach (var file in Report.File)
                 {
                     ListViewItem lvi = new ListViewItem(new string[] { "" });
-                    lvi.SubItems[0].Text = cc.Name;
-                    lvi.ToolTipText = cc.Name;
+                    lvi.SubItems[0].Text = file.Name;
+                    lvi.ToolTipText = file.Name;
                     lvi.ImageIndex = 0;
                     lv.Items.Add(lvi);
                 }
