@@ -1907,9 +1907,9 @@ namespace torbetra.Common.Mediator
 
             XDocument report = XDocument.Load(XMLFilePath);
 
-            var view = from e in report.Descendants("СообщОтказ_115ФЗ")
+            var elements = from e in report.Descendants("СообщОтказ_115ФЗ")
                        select e;
-            if (view == null || view.Count()==0)
+            if (elements == null || elements.Count()==0)
             {
                 throw new Exception(string.Format("Ошибка загрузки:\nФайл ({0}) не соответствует XSD схеме",XMLFilePath,"Загрузка таблиц из XML файла",MessageBoxButtons.OK,MessageBoxIcon.Warning
                     ));
@@ -1931,24 +1931,24 @@ namespace torbetra.Common.Mediator
                 DataTable dtError = dctTables["Таблица_Ошибка"];
                 foreach(XmlSchemaException ex in errors)
                 {
-                    DataRow drr = dtError.NewRow();
-                    drr["Кол1_Ошибка"] = string.Format("строка {0} - позиция {1}", ex.LineNumber, ex.LinePosition);
-                    drr["Кол2_ОписаниеОшибки"] = 5;
-                    dtError.Rows.Add(drr);
+                    DataRow errorRow = dtError.NewRow();
+                    errorRow["Кол1_Ошибка"] = string.Format("строка {0} - позиция {1}", ex.LineNumber, ex.LinePosition);
+                    errorRow["Кол2_ОписаниеОшибки"] = 5;
+                    dtError.Rows.Add(errorRow);
                     dtError.AcceptChanges();
                 }
             }
-            view = from e in report.Descendants("НомерЗаписи")
+            elements = from e in report.Descendants("НомерЗаписи")
                        select e;
-            if (view != null)
+            if (elements != null)
             {
                 int rowCount = 0;
                 DataTable dtDataES = dctTables["ERRORS_ES"];
-                foreach (var v in view)
+                foreach (var record in elements)
                 {
                     DataRow dr = dtDataES.NewRow();
 
-                    dr["Кол1_ИдентЗаписи"] = v.Value;
+                    dr["Кол1_ИдентЗаписи"] = record.Value;
                     dr["Кол2_Результат"] = 0; // not yet loaded
                     dtDataES.Rows.Add(dr);
                     dtDataES.AcceptChanges();
@@ -1979,12 +1979,12 @@ namespace torbetra.Common.Mediator
             List<BaseControl> rchilds2 = pg.Children;
             ReportUtils.GetControls(rchilds2, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
 
-            IEnumerable<SimpleEdit> wow = AllControls.Where(t =>
+            IEnumerable<SimpleEdit> fileEdits = AllControls.Where(t =>
                     t is SimpleEdit && 
                     ((t as SimpleEdit).Name == "ES" || (t as SimpleEdit).Name == "SIZE_ES"))
                     .Select(t => t as SimpleEdit).Distinct();
 
-            foreach (SimpleEdit edit in wow)
+            foreach (SimpleEdit edit in fileEdits)
             {
                 if (edit.Name == "SIZE_ES")
                     edit.EditValue = new FileInfo(XMLFilePath).Length;
