@@ -2067,44 +2067,44 @@ namespace torbetra.Common.Mediator
                     return;
                 }
 
-                string strpartten = "";
+                string line = "";
                 DataTable dtloadable = null;
                 // поиск таблицы на странице
                 while (!sr.EndOfStream)
                 {
-                    strpartten = sr.ReadLine();
-                    if (string.IsNullOrEmpty(strpartten)) continue;
+                    line = sr.ReadLine();
+                    if (string.IsNullOrEmpty(line)) continue;
 
-                    var TBL = strpartten.ToUpper();
-                    if (TBL.StartsWith("CDATA"))
+                    var upperLine = line.ToUpper();
+                    if (upperLine.StartsWith("CDATA"))
                     {
-                        List<string> newLine = strpartten.Split(';').Skip(1).ToList();
-                        if (newLine != null && dtloadable != null)
+                        List<string> values = line.Split(';').Skip(1).ToList();
+                        if (values != null && dtloadable != null)
                         {
-                            DataRow CN = dtloadable.NewRow();
+                            DataRow row = dtloadable.NewRow();
                             for (int i = 0; i < dtloadable.Columns.Count; i++)
                             {
                                 try
                                 {
-                                    CN[i] = newLine[i];
+                                    row[i] = values[i];
                                 }
                                 catch { }
                             }
-                            dtloadable.Rows.Add(CN);
+                            dtloadable.Rows.Add(row);
                             dtloadable.AcceptChanges();
                         }
                     }
                     else
-                        if (TBL.StartsWith("ТАБЛИЦА"))
+                        if (upperLine.StartsWith("ТАБЛИЦА"))
                         {
-                            string tablename = (strpartten.Split(';'))[1];
+                            string tablename = (line.Split(';'))[1];
                             dtloadable = null;
                             SetAnketaStatus(statustext + " Таблица: " + tablename, 0);
                             // идёт загрузка таблицы
-                            BaseControl TBL2 = AllGrids.Where(t => (t.Name == tablename)).SingleOrDefault();
-                            if (TBL2 != null)
+                            BaseControl grid = AllGrids.Where(t => (t.Name == tablename)).SingleOrDefault();
+                            if (grid != null)
                             {
-                                dtloadable = (TBL2 as BaseGrid).Data;
+                                dtloadable = (grid as BaseGrid).Data;
                                 dtloadable.Clear();
                                 dtloadable.AcceptChanges();
                             }
