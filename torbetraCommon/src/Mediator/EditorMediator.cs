@@ -192,18 +192,18 @@ namespace torbetra.Common.Mediator
                 proc.Start();
 
             }
-            catch (Exception evv)
+            catch (Exception ex)
             {
-                ErrorHelper.Show(evv);
+                ErrorHelper.Show(ex);
             }
         }
 
         /// <summary>
         /// Сбор всех элементов отчета в плоский список
         /// </summary>
-        private void GetAllChildrenReport(List<BaseControl> report_children, List<BaseControl> list)
+        private void GetAllChildrenReport(List<BaseControl> controls, List<BaseControl> list)
         {
-            foreach (BaseControl control in report_children)
+            foreach (BaseControl control in controls)
             {
                 list.Add(control);
                 if (control is Page || control is GridPage || control is MetaConrol || control is GridAddedPage)
@@ -844,11 +844,11 @@ namespace torbetra.Common.Mediator
             {
                 if (e.Page != null)
                 {
-                    var ers = errors.Where(c => c.page == e.Page).ToArray();
-                    if (ers != null && ers.Length > 0)
+                    var pageErrors = errors.Where(c => c.page == e.Page).ToArray();
+                    if (pageErrors != null && pageErrors.Length > 0)
                     {
-                        e.Page = ers[0].page;
-                        MessageBox.Show(ers[0].ToString());
+                        e.Page = pageErrors[0].page;
+                        MessageBox.Show(pageErrors[0].ToString());
                         return;
                     }
                 }
@@ -1245,8 +1245,8 @@ namespace torbetra.Common.Mediator
             {
                 try
                 {
-                    StreamCipher myEncr = new StreamCipher();
-                    myEncr.Encrypt(Path.Combine(SourceDocumentFolder, SourceFileName), Path.Combine(EncryptFolder, EncryptedFileName));
+                    StreamCipher cipher = new StreamCipher();
+                    cipher.Encrypt(Path.Combine(SourceDocumentFolder, SourceFileName), Path.Combine(EncryptFolder, EncryptedFileName));
                     MessageBox.Show("Файл успешно зашифрован и сохранён в\n" + Path.Combine(EncryptFolder, EncryptedFileName), 
                         "Процедура шифрования файла", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
@@ -1858,8 +1858,8 @@ namespace torbetra.Common.Mediator
         /// </summary>
         void v_ConvertPacket(object sender, EventArgs e)
         {
-            ConvertPacket cpk = new ConvertPacket();
-            cpk.ShowDialog();
+            ConvertPacket dialog = new ConvertPacket();
+            dialog.ShowDialog();
         }
         #endregion
 
@@ -1998,13 +1998,13 @@ namespace torbetra.Common.Mediator
 
         private List<string> DumpInvalidNodes(XElement el)
         {
-            List<string> temp = new List<string>();
+            List<string> invalidPaths = new List<string>();
             if (el.GetSchemaInfo().Validity != XmlSchemaValidity.Valid)
             {
                 string xpath = el.AncestorsAndSelf().InDocumentOrder().Aggregate(string.Empty,
                     (s, i) => s + "/" + i.Name.ToString());
                 Console.WriteLine("Неверный элемент {0}", xpath);
-                temp.Add(xpath);
+                invalidPaths.Add(xpath);
             }
             foreach (XAttribute att in el.Attributes())
             {
@@ -2013,14 +2013,14 @@ namespace torbetra.Common.Mediator
                     string xpath = att.Parent.AncestorsAndSelf().InDocumentOrder().Aggregate(string.Empty,
                     (s, i) => s + "/" + i.Name.ToString()) + "/@" + att.Name.ToString();
                     Console.WriteLine("Invalid Attribute {0}", xpath);
-                    temp.Add(xpath);
+                    invalidPaths.Add(xpath);
                 }
             }
             foreach (XElement e in el.Elements())
             {
                 DumpInvalidNodes(e);
             }
-            return temp;
+            return invalidPaths;
         }
 
         string statustext = "";
