@@ -823,8 +823,7 @@ namespace torbetra.Common.Mediator
             {
                 return null;
             }
-            var errors = ValidationCollection.GetError(Report.guid,page,SavingInProgress);
-            return errors;
+            return ValidationCollection.GetError(Report.guid,page,SavingInProgress);
         }
 
         /// <summary>
@@ -1271,7 +1270,6 @@ namespace torbetra.Common.Mediator
         /// <returns>Зашифрованный текст</returns>
         private static byte[] EncryptMsg(byte[] msg, X509Certificate2Collection recipientCerts, string FileName)
         {
-            string str = Path.GetFileNameWithoutExtension(FileName);
             ContentInfo unencodedContent = new ContentInfo(msg);
             EnvelopedCms envelopedCms = new EnvelopedCms(unencodedContent);
 
@@ -1877,8 +1875,7 @@ namespace torbetra.Common.Mediator
         {
             #region ищем все гриды на странице для проверки их наличия при наполнении строк из файла
             List<BaseControl> AllControls = new List<BaseControl>();
-            List<BaseControl> rchilds = pg.Children;
-            ReportUtils.GetControls(rchilds, ref AllControls, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
+            ReportUtils.GetControls(pg.Children, ref AllControls, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
 
             Dictionary<string, DataTable> dctTables = new Dictionary<string, DataTable>();
             dctTables.Add("ERRORS_ES", AllControls.Where(t =>
@@ -1957,8 +1954,7 @@ namespace torbetra.Common.Mediator
                 }
 
                 AllControls = new List<BaseControl>();
-                List<BaseControl> rchilds1 = pg.Children;
-                ReportUtils.GetControls(rchilds1, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
+                ReportUtils.GetControls(pg.Children, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
 
                 SimpleEdit REZ_ES = (AllControls.Where(t =>
                         (t as SimpleEdit).Name == "REZ_ES")
@@ -1976,8 +1972,7 @@ namespace torbetra.Common.Mediator
             }
 
             AllControls = new List<BaseControl>();
-            List<BaseControl> rchilds2 = pg.Children;
-            ReportUtils.GetControls(rchilds2, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
+            ReportUtils.GetControls(pg.Children, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
 
             IEnumerable<SimpleEdit> fileEdits = AllControls.Where(t =>
                     t is SimpleEdit && 
@@ -2058,8 +2053,7 @@ namespace torbetra.Common.Mediator
                 }
 
                 List<BaseControl> AllGrids = new List<BaseControl>();
-                List<BaseControl> rchilds = pg.Children;
-                ReportUtils.GetControls(rchilds, ref AllGrids, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
+                ReportUtils.GetControls(pg.Children, ref AllGrids, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
 
                 if (AllGrids == null)
                 {
@@ -2218,8 +2212,6 @@ namespace torbetra.Common.Mediator
         {
             if (page != null)
             {
-                var viw = this.View as torbetra.Common.View.EditorView;
-
                 EditorViewSerializer serialize = new EditorViewSerializer();
                 var ms = new MemoryStream();
 
@@ -2231,8 +2223,7 @@ namespace torbetra.Common.Mediator
                 XmlWriter writer = XmlWriter.Create(ms, settings);
                 serialize.Serialize(writer, page, Report.SerialaizerConfig);
                 byte[] r = ms.ToArray();
-                string xmlfilebody = Encoding.UTF8.GetString(r);
-                return xmlfilebody;
+                return Encoding.UTF8.GetString(r);
             }
             else
                 return string.Empty;
