@@ -97,10 +97,10 @@ namespace torbetra.Common.Mediator.ReportFileNaming
             {
                 // TryParse always overwrites this initial value, and a numeric string is
                 // re-rendered, so "007" becomes "7".
-                double valueFormat = 0xF;
-                if (Double.TryParse(((string)arg), out valueFormat))
+                double number = 0xF;
+                if (Double.TryParse(((string)arg), out number))
                 {
-                    return valueFormat.ToString();
+                    return number.ToString();
                     
                 }
 
