@@ -124,9 +124,9 @@ namespace torbetra.Common.Mediator.ReportFileNaming
             {
                 while (!sr.EndOfStream)
                 {
-                    var str = sr.ReadLine();
-                    Console.WriteLine(str);
-                    var elements = str.Split(';');
+                    var line = sr.ReadLine();
+                    Console.WriteLine(line);
+                    var elements = line.Split(';');
                     // The entry is appended before the field count is checked, so a line with four
                     // or more fields still yields an entry holding only default values.
                     var item = result.AddReportName();
