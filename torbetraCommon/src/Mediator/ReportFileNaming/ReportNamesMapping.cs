@@ -159,10 +159,9 @@ namespace torbetra.Common.Mediator.ReportFileNaming
             {
                 ser = new XmlSerializer(typeof(ReportNamesMapping));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // If the serializer cannot be built, the method returns without writing any XML.
-                var message = ex.Message;
                 return;
             }
 
