@@ -62,7 +62,7 @@ namespace torbetra.Common.Mediator
         string sPathReport = "";
         string sConfigFileName = "";
         string modelname = "";
-        XDocument report;
+        XDocument reportDocument;
         PageManager pmanager = null;
 
         public string _report_filename;
@@ -192,18 +192,18 @@ namespace torbetra.Common.Mediator
                 proc.Start();
 
             }
-            catch (Exception evv)
+            catch (Exception ex)
             {
-                ErrorHelper.Show(evv);
+                ErrorHelper.Show(ex);
             }
         }
 
         /// <summary>
         /// Сбор всех элементов отчета в плоский список
         /// </summary>
-        private void GetAllChildrenReport(List<BaseControl> report_children, List<BaseControl> list)
+        private void GetAllChildrenReport(List<BaseControl> controls, List<BaseControl> list)
         {
-            foreach (BaseControl control in report_children)
+            foreach (BaseControl control in controls)
             {
                 list.Add(control);
                 if (control is Page || control is GridPage || control is MetaConrol || control is GridAddedPage)
@@ -246,7 +246,7 @@ namespace torbetra.Common.Mediator
                 {
                     try
                     {
-                        System.IO.File.WriteAllText(sfd.FileName, SerializeReport((torbetra.Common.ControlModel.Page)editor.CurrentPage));
+                        System.IO.File.WriteAllText(sfd.FileName, SerializeReport(editor.CurrentPage));
 
                         (this.View as IEditorWindow).SaveButton.Enabled = false;
                     }
@@ -576,8 +576,8 @@ namespace torbetra.Common.Mediator
                 }
                 else
                 {
-                    string str = Path.GetFileName(ofd.FileName);
-                    if (str.Length > 100)
+                    string fileName = Path.GetFileName(ofd.FileName);
+                    if (fileName.Length > 100)
                     {
                         MessageBox.Show("Разрешенная длина имени файла отчета НЕ БОЛЕЕ 100 символов\nПожалуйста переименуйте файл или выберите другой", 
                             "Ошибка длины имени файла отчета", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -587,10 +587,10 @@ namespace torbetra.Common.Mediator
                     bool repeat = false;
                     for (int i = 0; i < Report.File.Count; i++)
                     {
-                        if (Report.File[i].Name == str)
+                        if (Report.File[i].Name == fileName)
                         {
                             repeat = true;
-                            MessageBox.Show("Файл с именем\n" + str + "\nуже добавлен");
+                            MessageBox.Show("Файл с именем\n" + fileName + "\nуже добавлен");
                         }
                     }
                     if (!repeat)
@@ -605,7 +605,7 @@ namespace torbetra.Common.Mediator
                                 fs.Read(FileByte, 0, Convert.ToInt32(fs.Length));
                                 string base64String
                                     = Convert.ToBase64String(FileByte, Base64FormattingOptions.InsertLineBreaks);
-                                Report.File.Add(new FileList(str, base64String, "File"));
+                                Report.File.Add(new FileList(fileName, base64String, "File"));
                                 RefreshFileList();
                                 Report.ReportChange = true;
                             }
@@ -631,11 +631,11 @@ namespace torbetra.Common.Mediator
                 if ((this.View as IEditorWindow).splitterControl.SplitterPosition==1) (this.View as IEditorWindow).splitterControl.SplitterPosition = 80;
                 (this.View as IEditorWindow).splitterControl.FixedPanel = DevExpress.XtraEditors.SplitFixedPanel.None;
 
-                foreach (var cc in Report.File)
+                foreach (var file in Report.File)
                 {
                     ListViewItem lvi = new ListViewItem(new string[] { "" });
-                    lvi.SubItems[0].Text = cc.Name;
-                    lvi.ToolTipText = cc.Name;
+                    lvi.SubItems[0].Text = file.Name;
+                    lvi.ToolTipText = file.Name;
                     lvi.ImageIndex = 0;
                     lv.Items.Add(lvi);
                 }
@@ -823,8 +823,7 @@ namespace torbetra.Common.Mediator
             {
                 return null;
             }
-            var errors = ValidationCollection.GetError(Report.guid,page,SavingInProgress);
-            return errors;
+            return ValidationCollection.GetError(Report.guid,page,SavingInProgress);
         }
 
         /// <summary>
@@ -844,11 +843,11 @@ namespace torbetra.Common.Mediator
             {
                 if (e.Page != null)
                 {
-                    var ers = errors.Where(c => c.page == e.Page).ToArray();
-                    if (ers != null && ers.Length > 0)
+                    var pageErrors = errors.Where(c => c.page == e.Page).ToArray();
+                    if (pageErrors != null && pageErrors.Length > 0)
                     {
-                        e.Page = ers[0].page;
-                        MessageBox.Show(ers[0].ToString());
+                        e.Page = pageErrors[0].page;
+                        MessageBox.Show(pageErrors[0].ToString());
                         return;
                     }
                 }
@@ -1012,9 +1011,9 @@ namespace torbetra.Common.Mediator
                 byte[] toSave = null;
                 try
                 {
-                    if (report != null)
+                    if (reportDocument != null)
                     {
-                        xml = report.Declaration.ToString() + "\r\n" + report.ToString();
+                        xml = reportDocument.Declaration.ToString() + "\r\n" + reportDocument.ToString();
                         toSave = Encoding.UTF8.GetBytes(xml);
                     }
                     else
@@ -1027,10 +1026,10 @@ namespace torbetra.Common.Mediator
                         var sign = new ElectroSignatureEngine();
                         string arcName = standartFileName;
                         string ext = Path.GetExtension(sXTDDSelected);
-                        byte[] toSign = sign.SignArchive(arcName, toSave, ext);
-                        if (toSign != null)
+                        byte[] signed = sign.SignArchive(arcName, toSave, ext);
+                        if (signed != null)
                         {
-                            File.WriteAllBytes(sfd.FileName, toSign);
+                            File.WriteAllBytes(sfd.FileName, signed);
                             MessageBox.Show(string.Format("Пакет '{0}' сохранен успешно.", sfd.FileName));
 
                             string entryID = Path.GetFileNameWithoutExtension(sfd.FileName);
@@ -1066,10 +1065,10 @@ namespace torbetra.Common.Mediator
                         ElectroSignatureEngineIonic.ParentForm = this.View as Form;
                         var sign = new ElectroSignatureEngineIonic();
                         string arcName = Path.GetFileNameWithoutExtension(sfd.FileName);
-                        byte[] toSign = sign.Sign(arcName + ".xtdd", toSave);
-                        if (toSign != null)
+                        byte[] signed = sign.Sign(arcName + ".xtdd", toSave);
+                        if (signed != null)
                         {
-                            File.WriteAllBytes(sfd.FileName, toSign);
+                            File.WriteAllBytes(sfd.FileName, signed);
                             MessageBox.Show(string.Format("Пакет '{0}' сохранен успешно.", arcName));
 
                             string entryID = Path.GetFileNameWithoutExtension(sfd.FileName);
@@ -1182,13 +1181,13 @@ namespace torbetra.Common.Mediator
                 {
                     var sign = new ElectroSignatureEngine();
 
-                    byte[] sign_f = sign.AddSign(File.ReadAllBytes(ofd.FileName));
+                    byte[] signed = sign.AddSign(File.ReadAllBytes(ofd.FileName));
 
-                    if (sign_f == null)
+                    if (signed == null)
                         throw new InvalidOperationException("Невозможно добавить подпись к пакету");
 
                     File.Delete(ofd.FileName);
-                    File.WriteAllBytes(ofd.FileName, sign_f);
+                    File.WriteAllBytes(ofd.FileName, signed);
                     MessageBox.Show("Подпись к сообщению успешно добавлена", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 catch (Exception ex)
@@ -1245,8 +1244,8 @@ namespace torbetra.Common.Mediator
             {
                 try
                 {
-                    StreamCipher myEncr = new StreamCipher();
-                    myEncr.Encrypt(Path.Combine(SourceDocumentFolder, SourceFileName), Path.Combine(EncryptFolder, EncryptedFileName));
+                    StreamCipher cipher = new StreamCipher();
+                    cipher.Encrypt(Path.Combine(SourceDocumentFolder, SourceFileName), Path.Combine(EncryptFolder, EncryptedFileName));
                     MessageBox.Show("Файл успешно зашифрован и сохранён в\n" + Path.Combine(EncryptFolder, EncryptedFileName), 
                         "Процедура шифрования файла", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
@@ -1271,16 +1270,15 @@ namespace torbetra.Common.Mediator
         /// <returns>Зашифрованный текст</returns>
         private static byte[] EncryptMsg(byte[] msg, X509Certificate2Collection recipientCerts, string FileName)
         {
-            string str = Path.GetFileNameWithoutExtension(FileName);
             ContentInfo unencodedContent = new ContentInfo(msg);
-            EnvelopedCms signedCms = new EnvelopedCms(unencodedContent);
+            EnvelopedCms envelopedCms = new EnvelopedCms(unencodedContent);
 
             CmsRecipientCollection recipients = new CmsRecipientCollection(
                SubjectIdentifierType.IssuerAndSerialNumber, recipientCerts);
 
-            signedCms.Encrypt(recipients);
+            envelopedCms.Encrypt(recipients);
 
-            return signedCms.Encode();
+            return envelopedCms.Encode();
         }
 
         private X509Certificate2Collection certColl = null;
@@ -1511,44 +1509,44 @@ namespace torbetra.Common.Mediator
             string modeldescription = Report.Description;
             try
             {
-                Common.Mediator.ReportFileNaming.ReportNamesMapping rnm = Common.Mediator.ReportFileNaming.Utils.UploadDocument(Path.Combine(ApplicationDirName, "AnketaReportNaming.xml"));
-                var report = rnm.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
-                if (report == null)
+                Common.Mediator.ReportFileNaming.ReportNamesMapping namesMapping = Common.Mediator.ReportFileNaming.Utils.UploadDocument(Path.Combine(ApplicationDirName, "AnketaReportNaming.xml"));
+                var reportName = namesMapping.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
+                if (reportName == null)
                     // Из файла AnketaReportNaming.xml отчет для модели НЕ НАЙДЕН
                     throw new Exception("Не найдена запись для модели "+modelname);
 
                     string filename = "";
-                    if (!string.IsNullOrEmpty(report.ElementReportDate) && report.ElementReportDate != "#Н/Д")
+                    if (!string.IsNullOrEmpty(reportName.ElementReportDate) && reportName.ElementReportDate != "#Н/Д")
                     {
-                        BaseControl mec = ReportUtils.GetControlByName(this.Report, report.ElementReportDate);
-                        if (mec != null)
+                        BaseControl dateControl = ReportUtils.GetControlByName(this.Report, reportName.ElementReportDate);
+                        if (dateControl != null)
                         {
-                            filename = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + report.FileName + "}", mec);
+                            filename = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + reportName.FileName + "}", dateControl);
                             return filename;
                         }
                     }
                     else
                     {
-                        BaseControl TotalDay = null; BaseControl TotalMonth = null; BaseControl TotalYear = null;
+                        BaseControl dayControl = null; BaseControl monthControl = null; BaseControl yearControl = null;
 
-                        if (!string.IsNullOrEmpty(report.ElementDay))
+                        if (!string.IsNullOrEmpty(reportName.ElementDay))
                         {
-                            TotalDay = ReportUtils.GetControlByName(this.Report, report.ElementDay);
+                            dayControl = ReportUtils.GetControlByName(this.Report, reportName.ElementDay);
                         }
-                        if (!string.IsNullOrEmpty(report.ElementMonth))
+                        if (!string.IsNullOrEmpty(reportName.ElementMonth))
                         {
-                            TotalMonth = ReportUtils.GetControlByName(this.Report, report.ElementMonth);
+                            monthControl = ReportUtils.GetControlByName(this.Report, reportName.ElementMonth);
                         }
-                        if (!string.IsNullOrEmpty(report.ElementYear))
+                        if (!string.IsNullOrEmpty(reportName.ElementYear))
                         {
-                            TotalYear = ReportUtils.GetControlByName(this.Report, report.ElementYear);
+                            yearControl = ReportUtils.GetControlByName(this.Report, reportName.ElementYear);
                         }
-                        string StringDDMMYYYY = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0}.{1}.{2}", TotalDay, TotalMonth, TotalYear);
+                        string StringDDMMYYYY = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0}.{1}.{2}", dayControl, monthControl, yearControl);
                         DateTime dt;
                         bool IsDateParsed = DateTime.TryParse(StringDDMMYYYY, out dt);
                         if (IsDateParsed)
                         {
-                            var format = report.FileName;
+                            var format = reportName.FileName;
                             Regex r = new Regex(@"(#(.+)#)", RegexOptions.IgnoreCase);
                             MatchCollection matches = r.Matches(format);
                             if (matches.Count == 1)
@@ -1604,37 +1602,37 @@ namespace torbetra.Common.Mediator
             sPathReport = ofd.FileName;
             sXTDDSelected = sPathReport;
 
-            this.report = XDocument.Load(sPathReport, LoadOptions.SetLineInfo);
-            if (this.report == null)
+            this.reportDocument = XDocument.Load(sPathReport, LoadOptions.SetLineInfo);
+            if (this.reportDocument == null)
             {
                 MessageBox.Show("Отчет не открылся");
                 return "";
             }
-            navigator = this.report.CreateNavigator();
+            navigator = this.reportDocument.CreateNavigator();
 
-            modelname = GetModelName(this.report);
+            modelname = GetModelName(this.reportDocument);
 
-            XNamespace nsx = this.report.Root.Name.Namespace.ToString();
+            XNamespace nsx = this.reportDocument.Root.Name.Namespace.ToString();
             NSManager = new XmlNamespaceManager(navigator.NameTable);
             NSManager.AddNamespace("av", nsx.NamespaceName);
 
-            Common.Mediator.ReportFileNaming.ReportNamesMapping rnm = Common.Mediator.ReportFileNaming.Utils.UploadDocument(sConfigFileName);
-            var report = rnm.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
-            if (report == null)
+            Common.Mediator.ReportFileNaming.ReportNamesMapping namesMapping = Common.Mediator.ReportFileNaming.Utils.UploadDocument(sConfigFileName);
+            var reportName = namesMapping.ReportList.Where(c => { if (c.ModelType == modelname) return true; else return false; }).FirstOrDefault();
+            if (reportName == null)
                 return ""; // Из файла AnketaReportNaming.xml отчет для модели НЕ НАЙДЕН
 
-            taskID = report.TaskID; // Для дальнейшего "Proceed"
+            taskID = reportName.TaskID; // Для дальнейшего "Proceed"
             string sFileName = "";
             XElement el = null;
-            if (!string.IsNullOrEmpty(report.ElementReportDate) && report.ElementReportDate != "#Н/Д")
+            if (!string.IsNullOrEmpty(reportName.ElementReportDate) && reportName.ElementReportDate != "#Н/Д")
             {
                 try{
-                    el = FindElement(report.ElementReportDate);
+                    el = FindElement(reportName.ElementReportDate);
                 }catch(Exception)
                 {
                     return "";
                 }
-                sFileName = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + report.FileName + "}", el.Value);
+                sFileName = string.Format(new Common.Mediator.ReportFileNaming.FileNameDateTimeStampFormatter(), "{0:" + reportName.FileName + "}", el.Value);
             }
             else
             {
@@ -1647,9 +1645,9 @@ namespace torbetra.Common.Mediator
                 XElement ElementQuarter = null;
                 int iQuarter = 0;
                 #region Определение годового-месячного-квартального отчета
-                if (!string.IsNullOrEmpty(report.ElementYear) && string.Compare(report.ElementYear,"#Н/Д",true)!=0)
+                if (!string.IsNullOrEmpty(reportName.ElementYear) && string.Compare(reportName.ElementYear,"#Н/Д",true)!=0)
                 {
-                    ElementYear = FindElement(report.ElementYear);
+                    ElementYear = FindElement(reportName.ElementYear);
                     bool DidYear = Int32.TryParse(ElementYear.Value, out iYear);
                     if (!DidYear)
                     {
@@ -1664,9 +1662,9 @@ namespace torbetra.Common.Mediator
                             "Формирование имени для файла пакета", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return "";
                 }
-                if (!string.IsNullOrEmpty(report.ElementMonth) && string.Compare(report.ElementMonth,"#Н/Д",true)!=0)
+                if (!string.IsNullOrEmpty(reportName.ElementMonth) && string.Compare(reportName.ElementMonth,"#Н/Д",true)!=0)
                 {
-                    ElementMonth = FindElement(report.ElementMonth);
+                    ElementMonth = FindElement(reportName.ElementMonth);
                     bool DidMonth = Int32.TryParse(ElementMonth.Value, out iMonth);
                     if (!DidMonth)
                     {
@@ -1679,9 +1677,9 @@ namespace torbetra.Common.Mediator
                 {
                     iMonth = 12;
                 }
-                if (!string.IsNullOrEmpty(report.ElementQuarter) && string.Compare(report.ElementQuarter,"#Н/Д",true)!=0 && ElementMonth==null)
+                if (!string.IsNullOrEmpty(reportName.ElementQuarter) && string.Compare(reportName.ElementQuarter,"#Н/Д",true)!=0 && ElementMonth==null)
                 {
-                    ElementQuarter = FindElement(report.ElementQuarter);
+                    ElementQuarter = FindElement(reportName.ElementQuarter);
                     bool DidQuarter = Int32.TryParse(ElementQuarter.Value, out iQuarter);
                     if (!DidQuarter)
                     {
@@ -1710,7 +1708,7 @@ namespace torbetra.Common.Mediator
                 #endregion
 
                 DateTime mydate = new DateTime(iYear, iMonth, iDay);
-                sFileName = string.Format("{0:" + report.FileName + "}", mydate);
+                sFileName = string.Format("{0:" + reportName.FileName + "}", mydate);
             }
             string str_ext = Path.GetExtension(sXTDDSelected);
             string str_path = Path.Combine(Path.GetDirectoryName(sPathReport), sFileName + str_ext);
@@ -1775,7 +1773,7 @@ namespace torbetra.Common.Mediator
             XElement element = null;
             try
             {
-                element = report.XPathSelectElement(xPath, NSManager);
+                element = reportDocument.XPathSelectElement(xPath, NSManager);
                 if (element == null)
                     throw new InvalidOperationException(string.Format("Элемент по пути <{0}> не найден", xPath));
             }
@@ -1858,8 +1856,8 @@ namespace torbetra.Common.Mediator
         /// </summary>
         void v_ConvertPacket(object sender, EventArgs e)
         {
-            ConvertPacket cpk = new ConvertPacket();
-            cpk.ShowDialog();
+            ConvertPacket dialog = new ConvertPacket();
+            dialog.ShowDialog();
         }
         #endregion
 
@@ -1877,8 +1875,7 @@ namespace torbetra.Common.Mediator
         {
             #region ищем все гриды на странице для проверки их наличия при наполнении строк из файла
             List<BaseControl> AllControls = new List<BaseControl>();
-            List<BaseControl> rchilds = pg.Children;
-            ReportUtils.GetControls(rchilds, ref AllControls, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
+            ReportUtils.GetControls(pg.Children, ref AllControls, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
 
             Dictionary<string, DataTable> dctTables = new Dictionary<string, DataTable>();
             dctTables.Add("ERRORS_ES", AllControls.Where(t =>
@@ -1907,9 +1904,9 @@ namespace torbetra.Common.Mediator
 
             XDocument report = XDocument.Load(XMLFilePath);
 
-            var view = from e in report.Descendants("СообщОтказ_115ФЗ")
+            var elements = from e in report.Descendants("СообщОтказ_115ФЗ")
                        select e;
-            if (view == null || view.Count()==0)
+            if (elements == null || elements.Count()==0)
             {
                 throw new Exception(string.Format("Ошибка загрузки:\nФайл ({0}) не соответствует XSD схеме",XMLFilePath,"Загрузка таблиц из XML файла",MessageBoxButtons.OK,MessageBoxIcon.Warning
                     ));
@@ -1931,24 +1928,24 @@ namespace torbetra.Common.Mediator
                 DataTable dtError = dctTables["Таблица_Ошибка"];
                 foreach(XmlSchemaException ex in errors)
                 {
-                    DataRow drr = dtError.NewRow();
-                    drr["Кол1_Ошибка"] = string.Format("строка {0} - позиция {1}", ex.LineNumber, ex.LinePosition);
-                    drr["Кол2_ОписаниеОшибки"] = 5;
-                    dtError.Rows.Add(drr);
+                    DataRow errorRow = dtError.NewRow();
+                    errorRow["Кол1_Ошибка"] = string.Format("строка {0} - позиция {1}", ex.LineNumber, ex.LinePosition);
+                    errorRow["Кол2_ОписаниеОшибки"] = 5;
+                    dtError.Rows.Add(errorRow);
                     dtError.AcceptChanges();
                 }
             }
-            view = from e in report.Descendants("НомерЗаписи")
+            elements = from e in report.Descendants("НомерЗаписи")
                        select e;
-            if (view != null)
+            if (elements != null)
             {
                 int rowCount = 0;
                 DataTable dtDataES = dctTables["ERRORS_ES"];
-                foreach (var v in view)
+                foreach (var record in elements)
                 {
                     DataRow dr = dtDataES.NewRow();
 
-                    dr["Кол1_ИдентЗаписи"] = v.Value;
+                    dr["Кол1_ИдентЗаписи"] = record.Value;
                     dr["Кол2_Результат"] = 0; // not yet loaded
                     dtDataES.Rows.Add(dr);
                     dtDataES.AcceptChanges();
@@ -1957,8 +1954,7 @@ namespace torbetra.Common.Mediator
                 }
 
                 AllControls = new List<BaseControl>();
-                List<BaseControl> rchilds1 = pg.Children;
-                ReportUtils.GetControls(rchilds1, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
+                ReportUtils.GetControls(pg.Children, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
 
                 SimpleEdit REZ_ES = (AllControls.Where(t =>
                         (t as SimpleEdit).Name == "REZ_ES")
@@ -1976,15 +1972,14 @@ namespace torbetra.Common.Mediator
             }
 
             AllControls = new List<BaseControl>();
-            List<BaseControl> rchilds2 = pg.Children;
-            ReportUtils.GetControls(rchilds2, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
+            ReportUtils.GetControls(pg.Children, ref AllControls, new List<Type>() { typeof(SimpleEdit) });
 
-            IEnumerable<SimpleEdit> wow = AllControls.Where(t =>
+            IEnumerable<SimpleEdit> fileEdits = AllControls.Where(t =>
                     t is SimpleEdit && 
                     ((t as SimpleEdit).Name == "ES" || (t as SimpleEdit).Name == "SIZE_ES"))
                     .Select(t => t as SimpleEdit).Distinct();
 
-            foreach (SimpleEdit edit in wow)
+            foreach (SimpleEdit edit in fileEdits)
             {
                 if (edit.Name == "SIZE_ES")
                     edit.EditValue = new FileInfo(XMLFilePath).Length;
@@ -1998,13 +1993,13 @@ namespace torbetra.Common.Mediator
 
         private List<string> DumpInvalidNodes(XElement el)
         {
-            List<string> temp = new List<string>();
+            List<string> invalidPaths = new List<string>();
             if (el.GetSchemaInfo().Validity != XmlSchemaValidity.Valid)
             {
                 string xpath = el.AncestorsAndSelf().InDocumentOrder().Aggregate(string.Empty,
                     (s, i) => s + "/" + i.Name.ToString());
                 Console.WriteLine("Неверный элемент {0}", xpath);
-                temp.Add(xpath);
+                invalidPaths.Add(xpath);
             }
             foreach (XAttribute att in el.Attributes())
             {
@@ -2013,14 +2008,14 @@ namespace torbetra.Common.Mediator
                     string xpath = att.Parent.AncestorsAndSelf().InDocumentOrder().Aggregate(string.Empty,
                     (s, i) => s + "/" + i.Name.ToString()) + "/@" + att.Name.ToString();
                     Console.WriteLine("Invalid Attribute {0}", xpath);
-                    temp.Add(xpath);
+                    invalidPaths.Add(xpath);
                 }
             }
             foreach (XElement e in el.Elements())
             {
                 DumpInvalidNodes(e);
             }
-            return temp;
+            return invalidPaths;
         }
 
         string statustext = "";
@@ -2058,8 +2053,7 @@ namespace torbetra.Common.Mediator
                 }
 
                 List<BaseControl> AllGrids = new List<BaseControl>();
-                List<BaseControl> rchilds = pg.Children;
-                ReportUtils.GetControls(rchilds, ref AllGrids, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
+                ReportUtils.GetControls(pg.Children, ref AllGrids, new List<Type>() { typeof(Grid), typeof(GridAddedRow) });
 
                 if (AllGrids == null)
                 {
@@ -2067,44 +2061,44 @@ namespace torbetra.Common.Mediator
                     return;
                 }
 
-                string strpartten = "";
+                string line = "";
                 DataTable dtloadable = null;
                 // поиск таблицы на странице
                 while (!sr.EndOfStream)
                 {
-                    strpartten = sr.ReadLine();
-                    if (string.IsNullOrEmpty(strpartten)) continue;
+                    line = sr.ReadLine();
+                    if (string.IsNullOrEmpty(line)) continue;
 
-                    var TBL = strpartten.ToUpper();
-                    if (TBL.StartsWith("CDATA"))
+                    var upperLine = line.ToUpper();
+                    if (upperLine.StartsWith("CDATA"))
                     {
-                        List<string> newLine = strpartten.Split(';').Skip(1).ToList();
-                        if (newLine != null && dtloadable != null)
+                        List<string> values = line.Split(';').Skip(1).ToList();
+                        if (values != null && dtloadable != null)
                         {
-                            DataRow CN = dtloadable.NewRow();
+                            DataRow row = dtloadable.NewRow();
                             for (int i = 0; i < dtloadable.Columns.Count; i++)
                             {
                                 try
                                 {
-                                    CN[i] = newLine[i];
+                                    row[i] = values[i];
                                 }
                                 catch { }
                             }
-                            dtloadable.Rows.Add(CN);
+                            dtloadable.Rows.Add(row);
                             dtloadable.AcceptChanges();
                         }
                     }
                     else
-                        if (TBL.StartsWith("ТАБЛИЦА"))
+                        if (upperLine.StartsWith("ТАБЛИЦА"))
                         {
-                            string tablename = (strpartten.Split(';'))[1];
+                            string tablename = (line.Split(';'))[1];
                             dtloadable = null;
                             SetAnketaStatus(statustext + " Таблица: " + tablename, 0);
                             // идёт загрузка таблицы
-                            BaseControl TBL2 = AllGrids.Where(t => (t.Name == tablename)).SingleOrDefault();
-                            if (TBL2 != null)
+                            BaseControl grid = AllGrids.Where(t => (t.Name == tablename)).SingleOrDefault();
+                            if (grid != null)
                             {
-                                dtloadable = (TBL2 as BaseGrid).Data;
+                                dtloadable = (grid as BaseGrid).Data;
                                 dtloadable.Clear();
                                 dtloadable.AcceptChanges();
                             }
@@ -2218,8 +2212,6 @@ namespace torbetra.Common.Mediator
         {
             if (page != null)
             {
-                var viw = this.View as torbetra.Common.View.EditorView;
-
                 EditorViewSerializer serialize = new EditorViewSerializer();
                 var ms = new MemoryStream();
 
@@ -2231,8 +2223,7 @@ namespace torbetra.Common.Mediator
                 XmlWriter writer = XmlWriter.Create(ms, settings);
                 serialize.Serialize(writer, page, Report.SerialaizerConfig);
                 byte[] r = ms.ToArray();
-                string xmlfilebody = Encoding.UTF8.GetString(r);
-                return xmlfilebody;
+                return Encoding.UTF8.GetString(r);
             }
             else
                 return string.Empty;
