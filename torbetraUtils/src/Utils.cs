@@ -154,8 +154,8 @@ namespace torbetra.Utils
             }
             else if (Regex.IsMatch(sCode, "^[СC](59\\-\\d{1,2}).*", RegexOptions.IgnoreCase))
             {
-                Match m1 = Regex.Match(sCode, @"^[СC](?<index>59\-\d{1,2}).*", RegexOptions.IgnoreCase);
-                sCodeResult = @"C" + m1.Groups["index"].ToString();
+                Match match = Regex.Match(sCode, @"^[СC](?<index>59\-\d{1,2}).*", RegexOptions.IgnoreCase);
+                sCodeResult = @"C" + match.Groups["index"].ToString();
                 int i = sCodeResult.Length;
                 while (i >= 3)
                 {
@@ -175,12 +175,12 @@ namespace torbetra.Utils
             }
             else if (Regex.IsMatch(sCode, "^[TТСC](\\d{1,3}).*", RegexOptions.IgnoreCase))
             {
-                Match m2 = Regex.Match(sCode, @"^[TТСC](?<index>\d{1,3}).*", RegexOptions.IgnoreCase);
-                sCodeResult = "T" + m2.Groups["index"].ToString();
+                Match match = Regex.Match(sCode, @"^[TТСC](?<index>\d{1,3}).*", RegexOptions.IgnoreCase);
+                sCodeResult = "T" + match.Groups["index"].ToString();
                 if (Regex.IsMatch(sCode, "^[TТ]", RegexOptions.IgnoreCase))
-                    sCodeResult = "T" + m2.Groups["index"].ToString();
+                    sCodeResult = "T" + match.Groups["index"].ToString();
                 else
-                    sCodeResult = "C" + m2.Groups["index"].ToString();
+                    sCodeResult = "C" + match.Groups["index"].ToString();
 
                 int i = sCodeResult.Length;
                 while (i >= 2)
