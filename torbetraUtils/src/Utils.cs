@@ -339,10 +339,10 @@ namespace torbetra.Utils
         /// <returns></returns>
         public static string GetNamePostfix(string name)
         {
-            int column = name.IndexOf('$');
-            if (column != -1)
+            int separatorIndex = name.IndexOf('$');
+            if (separatorIndex != -1)
             {
-                return name.Substring(column);
+                return name.Substring(separatorIndex);
             }
             else
             {
@@ -357,10 +357,10 @@ namespace torbetra.Utils
         /// <returns></returns>
         public static string GetColumnName(string name)
         {
-            int column = name.IndexOf('$');
-            if (column != -1)
+            int separatorIndex = name.IndexOf('$');
+            if (separatorIndex != -1)
             {
-                return name.Substring(column + 1);
+                return name.Substring(separatorIndex + 1);
             }
             else
             {
