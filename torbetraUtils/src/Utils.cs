@@ -410,15 +410,15 @@ namespace torbetra.Utils
             {
                 while (!sr.EndOfStream)
                 {
-                    string str = sr.ReadLine();
-                    System.Console.WriteLine(str);
-                    if (str.Contains("<ЭлементДень>"))
+                    string line = sr.ReadLine();
+                    System.Console.WriteLine(line);
+                    if (line.Contains("<ЭлементДень>"))
                     {
                         sw.WriteLine("                <ЭлементКвартал></ЭлементКвартал>");
                     }
                     else
                     {
-                        sw.WriteLine(str);
+                        sw.WriteLine(line);
                     }
                 }
             }
