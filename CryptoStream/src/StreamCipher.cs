@@ -297,7 +297,7 @@ namespace CryptoStream
       bool blnMsgUpated = false;
 
       // Список выделенных указателей на CERT_INFO.
-      var callbacks = new List<IntPtr>();
+      var certInfoPointers = new List<IntPtr>();
 
       try
       {
@@ -370,7 +370,7 @@ namespace CryptoStream
               Marshal.SizeOf(typeof(Win32.CERT_INFO)));
           // Every allocation is recorded before it is filled, so finally can free it even if a
           // later step throws.
-          callbacks.Add(ptr);
+          certInfoPointers.Add(ptr);
 
           // fDeleteOld is false because the target memory is freshly allocated and holds no
           // previous structure.
@@ -529,13 +529,13 @@ namespace CryptoStream
         }
 
         // Освобождение памяти, выделенной под CERT_INFO.
-        foreach (IntPtr callback in callbacks)
+        foreach (IntPtr certInfoPointer in certInfoPointers)
         {
-          if (!callback.Equals(IntPtr.Zero))
+          if (!certInfoPointer.Equals(IntPtr.Zero))
           {
             // Frees each CERT_INFO copy that rgpRecipients pointed to; the pointer array itself
             // was freed just above.
-            Marshal.FreeHGlobal(callback);
+            Marshal.FreeHGlobal(certInfoPointer);
           }
         }
 
