@@ -294,7 +294,7 @@ namespace CryptoStream
       long InFileLength;
       long bytesLeft;
       int bytesToRead;
-      bool blnMsgUpated = false;
+      bool blnMsgUpdated = false;
 
       // Список выделенных указателей на CERT_INFO.
       var certInfoPointers = new List<IntPtr>();
@@ -472,10 +472,10 @@ namespace CryptoStream
 
           // ptrData is the pinned address of DataArray, so CryptoAPI reads the bytes just loaded.
           // The last argument becomes true only when the remaining bytes fit in this call.
-          blnMsgUpated = Win32.CryptMsgUpdate(
+          blnMsgUpdated = Win32.CryptMsgUpdate(
               hCryptMsg, ptrData, bytesToRead, (bytesLeft <= bytesToRead));
 
-          if (!blnMsgUpated) // есть ошибка
+          if (!blnMsgUpdated) // есть ошибка
           {
             throw new CryptographicException("CryptMsgUpdate error #" +
                 Marshal.GetLastWin32Error(),
