@@ -156,10 +156,10 @@ namespace CryptoStream
             System.Text.Encoding enc = System.Text.Encoding.GetEncoding(1251);
             XmlSerializerNamespaces ns = null;
 
-            using (var XmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
+            using (var xmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
             {
-                XmlWriter.Formatting = System.Xml.Formatting.Indented;
-                XmlWriter.Indentation = 0;
+                xmlWriter.Formatting = System.Xml.Formatting.Indented;
+                xmlWriter.Indentation = 0;
 
                 ns = new XmlSerializerNamespaces(new[] {new XmlQualifiedName("xsi", "http://www.w3.org/2001/XMLSchema-instance"),
                                                         new XmlQualifiedName("igr", "http://www.cbr.ru/igr/"),
@@ -171,7 +171,7 @@ namespace CryptoStream
                     ns.Add("", "");
                 }
 
-                xmlser.Serialize(XmlWriter, data, ns);
+                xmlser.Serialize(xmlWriter, data, ns);
             }
 
             byte[] outXml = xmlmemstr.ToArray();
@@ -227,15 +227,15 @@ namespace CryptoStream
             System.Text.Encoding enc = new UTF8Encoding(false, false);
 
 
-            using (var XmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
+            using (var xmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
             {
-                XmlWriter.Formatting = System.Xml.Formatting.Indented;
-                XmlWriter.Indentation = 8;
+                xmlWriter.Formatting = System.Xml.Formatting.Indented;
+                xmlWriter.Indentation = 8;
 
                 XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
                 ns.Add("", "");
 
-                xmlser.Serialize(XmlWriter, data, ns);
+                xmlser.Serialize(xmlWriter, data, ns);
             }
 
             byte[] outXml = xmlmemstr.ToArray();
