@@ -94,7 +94,6 @@ namespace CryptoStream
         public static T Deserialize<T>(string path)
         {
             T config = default(T);
-            XmlRootAttribute root = new XmlRootAttribute();
             XmlSerializer deserializer = new XmlSerializer(typeof(T));
 
             FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
@@ -145,10 +144,8 @@ namespace CryptoStream
             {
                 xmlser = new XmlSerializer(data.GetType(), NameSpace);
             }
-            catch (Exception Err)
+            catch (Exception)
             {
-                string ErrMessage = string.Empty;
-                ErrMessage = Err.Message;
                 return null;
             }
             var xmlmemstr = new MemoryStream();
@@ -216,10 +213,8 @@ namespace CryptoStream
             {
                 xmlser = new XmlSerializer(data.GetType(), NameSpace);
             }
-            catch (Exception Err)
+            catch (Exception)
             {
-                string ErrMessage = string.Empty;
-                ErrMessage = Err.Message;
                 return null;
             }
             var xmlmemstr = new MemoryStream();
