@@ -110,9 +110,9 @@ namespace CryptoStream
             XmlDocument XmlDoc = new XmlDocument();
             XmlElement element = XmlDoc.CreateElement("MyElement", "ns");
             element.InnerText = "Hello World";
-            TextWriter WriteFileStream = new StreamWriter(filename);
-            SerializerObj.Serialize(WriteFileStream, element);
-            WriteFileStream.Close();
+            TextWriter writer = new StreamWriter(filename);
+            SerializerObj.Serialize(writer, element);
+            writer.Close();
         }
 
         private void SerializeNode(string filename)
@@ -121,9 +121,9 @@ namespace CryptoStream
             XmlDocument XmlDoc = new XmlDocument();
             XmlNode node = XmlDoc.CreateNode(XmlNodeType.Element, "MyNode", "ns");
             node.InnerText = "Hello Node";
-            TextWriter WriteFileStream = new StreamWriter(filename);
-            SerializerObj.Serialize(WriteFileStream, node);
-            WriteFileStream.Close();
+            TextWriter writer = new StreamWriter(filename);
+            SerializerObj.Serialize(writer, node);
+            writer.Close();
         }
 
         /// <summary>
