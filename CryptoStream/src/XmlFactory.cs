@@ -94,7 +94,6 @@ namespace CryptoStream
         public static T Deserialize<T>(string path)
         {
             T config = default(T);
-            XmlRootAttribute root = new XmlRootAttribute();
             XmlSerializer deserializer = new XmlSerializer(typeof(T));
 
             FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
@@ -111,9 +110,9 @@ namespace CryptoStream
             XmlDocument XmlDoc = new XmlDocument();
             XmlElement element = XmlDoc.CreateElement("MyElement", "ns");
             element.InnerText = "Hello World";
-            TextWriter WriteFileStream = new StreamWriter(filename);
-            SerializerObj.Serialize(WriteFileStream, element);
-            WriteFileStream.Close();
+            TextWriter writer = new StreamWriter(filename);
+            SerializerObj.Serialize(writer, element);
+            writer.Close();
         }
 
         private void SerializeNode(string filename)
@@ -122,9 +121,9 @@ namespace CryptoStream
             XmlDocument XmlDoc = new XmlDocument();
             XmlNode node = XmlDoc.CreateNode(XmlNodeType.Element, "MyNode", "ns");
             node.InnerText = "Hello Node";
-            TextWriter WriteFileStream = new StreamWriter(filename);
-            SerializerObj.Serialize(WriteFileStream, node);
-            WriteFileStream.Close();
+            TextWriter writer = new StreamWriter(filename);
+            SerializerObj.Serialize(writer, node);
+            writer.Close();
         }
 
         /// <summary>
@@ -145,10 +144,8 @@ namespace CryptoStream
             {
                 xmlser = new XmlSerializer(data.GetType(), NameSpace);
             }
-            catch (Exception Err)
+            catch (Exception)
             {
-                string ErrMessage = string.Empty;
-                ErrMessage = Err.Message;
                 return null;
             }
             var xmlmemstr = new MemoryStream();
@@ -156,10 +153,10 @@ namespace CryptoStream
             System.Text.Encoding enc = System.Text.Encoding.GetEncoding(1251);
             XmlSerializerNamespaces ns = null;
 
-            using (var XmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
+            using (var xmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
             {
-                XmlWriter.Formatting = System.Xml.Formatting.Indented;
-                XmlWriter.Indentation = 0;
+                xmlWriter.Formatting = System.Xml.Formatting.Indented;
+                xmlWriter.Indentation = 0;
 
                 ns = new XmlSerializerNamespaces(new[] {new XmlQualifiedName("xsi", "http://www.w3.org/2001/XMLSchema-instance"),
                                                         new XmlQualifiedName("igr", "http://www.cbr.ru/igr/"),
@@ -171,7 +168,7 @@ namespace CryptoStream
                     ns.Add("", "");
                 }
 
-                xmlser.Serialize(XmlWriter, data, ns);
+                xmlser.Serialize(xmlWriter, data, ns);
             }
 
             byte[] outXml = xmlmemstr.ToArray();
@@ -216,10 +213,8 @@ namespace CryptoStream
             {
                 xmlser = new XmlSerializer(data.GetType(), NameSpace);
             }
-            catch (Exception Err)
+            catch (Exception)
             {
-                string ErrMessage = string.Empty;
-                ErrMessage = Err.Message;
                 return null;
             }
             var xmlmemstr = new MemoryStream();
@@ -227,15 +222,15 @@ namespace CryptoStream
             System.Text.Encoding enc = new UTF8Encoding(false, false);
 
 
-            using (var XmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
+            using (var xmlWriter = new System.Xml.XmlTextWriter(xmlmemstr, enc))
             {
-                XmlWriter.Formatting = System.Xml.Formatting.Indented;
-                XmlWriter.Indentation = 8;
+                xmlWriter.Formatting = System.Xml.Formatting.Indented;
+                xmlWriter.Indentation = 8;
 
                 XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
                 ns.Add("", "");
 
-                xmlser.Serialize(XmlWriter, data, ns);
+                xmlser.Serialize(xmlWriter, data, ns);
             }
 
             byte[] outXml = xmlmemstr.ToArray();
