@@ -6,15 +6,15 @@ namespace DeSerializer
 {
     public class ControlParents
     {
-        private Dictionary<string, Dictionary<string, string>> lControlParents = null;
-        private Dictionary<string, string> lparents = null;
+        private Dictionary<string, Dictionary<string, string>> controlParents = null;
+        private Dictionary<string, string> parents = null;
         public Dictionary<string, Dictionary<string, string>> GetParents { 
             get {
-                lControlParents.Clear();
-                lparents["ControlType"] = ControlType;
-                lparents["ControlEditValue"] = ControlEditValue;
-                lControlParents.Add(ControlName, lparents);
-                return lControlParents;
+                controlParents.Clear();
+                parents["ControlType"] = ControlType;
+                parents["ControlEditValue"] = ControlEditValue;
+                controlParents.Add(ControlName, parents);
+                return controlParents;
             }
         }
         
@@ -23,31 +23,31 @@ namespace DeSerializer
         public string ControlType = "";
         public ControlParents()
         {
-            lControlParents = new Dictionary<string, Dictionary<string, string>>();
-            lparents = new Dictionary<string, string>();
+            controlParents = new Dictionary<string, Dictionary<string, string>>();
+            parents = new Dictionary<string, string>();
         }
-        public void DetermineParents(BaseControl Control)
+        public void DetermineParents(BaseControl control)
         {           
-            lparents.Clear();
-            if (Control is GridCellItem)
+            parents.Clear();
+            if (control is GridCellItem)
             {
 
-                GridCellItem cell = Control as GridCellItem;
-                string cn = cell.Row.Name +";"+ cell.Column.Name +";"+ cell.Row.Grid.Name;
-                BaseControl parent2 = cell.Row.Grid ;
-                while (parent2.Parent != null) {
-                    cn = cn +";"+ parent2.Parent.Name;
-                	parent2 = parent2.Parent;
+                GridCellItem cell = control as GridCellItem;
+                string cellPath = cell.Row.Name +";"+ cell.Column.Name +";"+ cell.Row.Grid.Name;
+                BaseControl parent = cell.Row.Grid ;
+                while (parent.Parent != null) {
+                    cellPath = cellPath +";"+ parent.Parent.Name;
+                	parent = parent.Parent;
                 }
-                lparents.Add( cell.Name,  cn) ;
+                parents.Add( cell.Name,  cellPath) ;
             }
             else
             {
-                BaseControl pr = Control.Parent;
-                while (pr != null)
+                BaseControl parent = control.Parent;
+                while (parent != null)
                 {
-                    lparents.Add(pr.Name, pr.Class);
-                    pr = pr.Parent;
+                    parents.Add(parent.Name, parent.Class);
+                    parent = parent.Parent;
                 }
             }
         }
