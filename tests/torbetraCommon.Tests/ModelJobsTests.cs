@@ -126,7 +126,7 @@ namespace torbetra.Common.Tests
             Assert.Equal(true, older.Get<SimpleEdit>("ЯвляетсяЭмитентом").EditValue);
             Assert.Equal("Филиал в Твери", older.Get<SimpleEdit>("НаименованиеФилиала$1").EditValue);
             Assert.Equal(2, older.Get<GridAddedRow>("ТаблицаРаботников").Data.Rows.Count);
-            Assert.Contains(DeSerializer.EditorViewSerializer.lcp, d => d.ContainsKey("ОтчетнаяДата"));
+            Assert.Contains(DeSerializer.EditorViewSerializer.controlParentsList, d => d.ContainsKey("ОтчетнаяДата"));
 
             // the reader's own entry point finds the model by the file, empty memo and rich text elements read past
             DeSerializer.EditorViewSerializer.newReport = null;

@@ -26,7 +26,7 @@ namespace DeSerializer
 	  public static EditorViewSerializerConfig config;
 	  public static Report newReport { get; set; }
 	  public static Report oldReport { get; set; }
-        private ControlParents cp = null;
+        private ControlParents controlParents = null;
 
 	  private EditorViewAlternateSerializer alternateSerializer;
 
@@ -43,7 +43,7 @@ namespace DeSerializer
 	  public Report Deserialize(string FileName, EditorMediator editor)
 	  {
 	    alternateSerializer = new EditorViewAlternateSerializer(FileName);
-            lcp.Clear();
+            controlParentsList.Clear();
 
             newReport = FindModel(new System.IO.FileInfo(FileName));
 	   if (newReport != null)
@@ -730,20 +730,20 @@ namespace DeSerializer
 
 	  private void DeserSimpleEdit(XmlReader reader, BaseControl editor)
 	  {
-            cp = new ControlParents();
+            controlParents = new ControlParents();
 
             var isEmptyPage = reader.IsEmptyElement;
 
-            cp.ControlName = editor.Name;
-            cp.ControlType = "SimpleEdit;" + (editor as SimpleEdit).DataType.ToString();
-            cp.DetermineParents(editor);
+            controlParents.ControlName = editor.Name;
+            controlParents.ControlType = "SimpleEdit;" + (editor as SimpleEdit).DataType.ToString();
+            controlParents.DetermineParents(editor);
 
             if (isEmptyPage)
 	    {
 	       editor.EditValue = null;
                 reader.Read();
-                cp.ControlEditValue = "";
-                lcp.Add(cp.GetParents);
+                controlParents.ControlEditValue = "";
+                controlParentsList.Add(controlParents.GetParents);
                 return;
 	    }
 	   
@@ -783,8 +783,8 @@ namespace DeSerializer
 	        editor.EditValue = reader.ReadElementContentAsLong();
 	        break;
 	    }
-            cp.ControlEditValue = editor.EditValue == null ? "" : editor.EditValue.ToString();
-            lcp.Add(cp.GetParents);
+            controlParents.ControlEditValue = editor.EditValue == null ? "" : editor.EditValue.ToString();
+            controlParentsList.Add(controlParents.GetParents);
 
         }
 
@@ -815,10 +815,10 @@ namespace DeSerializer
 	    // черт его знает почему не делалось т.к. rtf, поэтому сделал отдельную десериализацию
 	    private void DeserSimpleRichEdit(XmlReader reader, SimpleRichEdit editor)
 	    {
-            if (cp == null) cp = new ControlParents();
-            cp.ControlName = editor.Name;
-            cp.ControlType = "SimpleRichEdit";
-            cp.DetermineParents(editor);
+            if (controlParents == null) controlParents = new ControlParents();
+            controlParents.ControlName = editor.Name;
+            controlParents.ControlType = "SimpleRichEdit";
+            controlParents.DetermineParents(editor);
 
             var isEmptyPage = reader.IsEmptyElement;
 
@@ -850,7 +850,7 @@ namespace DeSerializer
 
 	            richEditControl1.LoadDocument(filepath, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
 	            editor.EditValue = richEditControl1.Text;
-                cp.ControlEditValue = richEditControl1.Text;
+                controlParents.ControlEditValue = richEditControl1.Text;
 
 	        }
 	    }
@@ -860,7 +860,7 @@ namespace DeSerializer
 	  {
 	    if ((!IsMandatoryToFill)) return;
 	  }
-        public static List<Dictionary<string, Dictionary<string, string>>> lcp = new List<Dictionary<string, Dictionary<string, string>>>();
+        public static List<Dictionary<string, Dictionary<string, string>>> controlParentsList = new List<Dictionary<string, Dictionary<string, string>>>();
     }
 
 
