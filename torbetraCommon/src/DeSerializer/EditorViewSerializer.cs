@@ -272,7 +272,7 @@ namespace DeSerializer
 	  {
 	    var att = new List<FileList>();
 
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    if (reader.LocalName == "Files")
 	    {
@@ -282,9 +282,9 @@ namespace DeSerializer
 	        var attName = reader.GetAttribute(0).ToString();
 	        reader.ReadStartElement();
 
-	        isEmptyPage = reader.IsEmptyElement;
+	        isEmptyElement = reader.IsEmptyElement;
 
-	        if (!isEmptyPage)
+	        if (!isEmptyElement)
 	        {
 	          att.Add(new FileList(attName, reader.ReadContentAsString(), reader.LocalName));
 	        }
@@ -362,7 +362,7 @@ namespace DeSerializer
 	  //----------------------------------------------------------------------------
 	  private void DeserComboBox(XmlReader reader, BaseControl editor)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != editor.SerializingTag)
@@ -370,7 +370,7 @@ namespace DeSerializer
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	    {
 	      editor.EditValue = null;
 	      return;
@@ -388,7 +388,7 @@ namespace DeSerializer
 
 	  private void DeserGridAddedPage(XmlReader reader, BaseControl editor)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != editor.SerializingTag)
@@ -396,7 +396,7 @@ namespace DeSerializer
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	      return;
 
 	    var gap = editor as GridAddedPage;
@@ -422,14 +422,14 @@ namespace DeSerializer
 
 	  private  void DeserGridAddedRow(XmlReader reader, BaseControl ctrl)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != ctrl.SerializingTag)
 	      return;
 
 	    reader.ReadStartElement();
 
-	    if (!isEmptyPage)
+	    if (!isEmptyElement)
 	    {
 	      DeserGridAddedRowBody(reader, ctrl);
 	      reader.ReadEndElement();
@@ -469,10 +469,10 @@ namespace DeSerializer
 	      grid.Data.Rows.Add(newRow);
 
 
-	      var isEmptyPage = reader.IsEmptyElement;
+	      var isEmptyElement = reader.IsEmptyElement;
 	      reader.ReadStartElement(grid.SerializingRowTag, config.namespace_av);
 
-	      if (!isEmptyPage)
+	      if (!isEmptyElement)
 	      {
 	        foreach (var columnEditor in grid.Columns)
 	        {
@@ -554,14 +554,14 @@ namespace DeSerializer
 
 	  private void DeserGrid(XmlReader reader, BaseControl ctrl)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != getCorrectName(ctrl.SerializingTag))
 	      return;
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	    {
 	      return;
 	    }
@@ -584,10 +584,10 @@ namespace DeSerializer
 
 	    foreach (var rowEditor in grid.Rows)
 	    {
-	      var isEmptyPage = reader.IsEmptyElement;
+	      var isEmptyElement = reader.IsEmptyElement;
 	      reader.ReadStartElement(rowEditor.SerializingTag, config.namespace_av);
 
-	      if (isEmptyPage)
+	      if (isEmptyElement)
 	      {
 	        foreach (var columnEditor in grid.Rows[row].Cells)
 	        {
@@ -698,7 +698,7 @@ namespace DeSerializer
 
 	  private void DeserMetaGrid(XmlReader reader, BaseControl editor)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != editor.SerializingTag)
@@ -706,7 +706,7 @@ namespace DeSerializer
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	    {
 	      return;
 	    }
@@ -732,13 +732,13 @@ namespace DeSerializer
 	  {
             controlParents = new ControlParents();
 
-            var isEmptyPage = reader.IsEmptyElement;
+            var isEmptyElement = reader.IsEmptyElement;
 
             controlParents.ControlName = editor.Name;
             controlParents.ControlType = "SimpleEdit;" + (editor as SimpleEdit).DataType.ToString();
             controlParents.DetermineParents(editor);
 
-            if (isEmptyPage)
+            if (isEmptyElement)
 	    {
 	       editor.EditValue = null;
                 reader.Read();
@@ -790,9 +790,9 @@ namespace DeSerializer
 
 	  private void DeserMemoEdit(XmlReader reader, Page page, BaseControl editor)
 	  {
-	      bool isEmptyPage = reader.IsEmptyElement;
+	      bool isEmptyElement = reader.IsEmptyElement;
 
-	      if (isEmptyPage)
+	      if (isEmptyElement)
 	      {
 	        editor.EditValue = null;
 	        reader.Read();
@@ -820,9 +820,9 @@ namespace DeSerializer
             controlParents.ControlType = "SimpleRichEdit";
             controlParents.DetermineParents(editor);
 
-            var isEmptyPage = reader.IsEmptyElement;
+            var isEmptyElement = reader.IsEmptyElement;
 
-	        if (isEmptyPage)
+	        if (isEmptyElement)
 	        {
 	            editor.EditValue = null;
 	            reader.Read();
