@@ -147,9 +147,9 @@ namespace DeSerializer
 	    }
 	    else
 	    {
-	        using (var reader2 = new XmlTextReader(path))
+	        using (var modelReader = new XmlTextReader(path))
               {
-                report = new FormSerializer().Deserialize(reader2, true);
+                report = new FormSerializer().Deserialize(modelReader, true);
               }
 	    }
 
@@ -270,7 +270,7 @@ namespace DeSerializer
 	  //----------------------------------------------------------------------------
 	  private void DeserFile(XmlReader reader, Page page)
 	  {
-	    var att = new List<FileList>();
+	    var files = new List<FileList>();
 
 	    var isEmptyElement = reader.IsEmptyElement;
 
@@ -279,21 +279,21 @@ namespace DeSerializer
 	      reader.ReadStartElement();
 	      while (reader.LocalName == "File")
 	      {
-	        var attName = reader.GetAttribute(0).ToString();
+	        var fileName = reader.GetAttribute(0).ToString();
 	        reader.ReadStartElement();
 
 	        isEmptyElement = reader.IsEmptyElement;
 
 	        if (!isEmptyElement)
 	        {
-	          att.Add(new FileList(attName, reader.ReadContentAsString(), reader.LocalName));
+	          files.Add(new FileList(fileName, reader.ReadContentAsString(), reader.LocalName));
 	        }
 	        reader.ReadEndElement();
 	      }
 	      reader.ReadEndElement();
 	    }
 
-	    (page as Report).File = att;
+	    (page as Report).File = files;
 	  }
 	  //----------------------------------------------------------------------------
 	  private void DeserControls(XmlReader reader, Page page, List<BaseControl> controls)
@@ -378,10 +378,10 @@ namespace DeSerializer
 
 	    DictionaryListItem item = ReadDictionaryListItem(reader);
 
-	    var i = (editor as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
-	    if (i == null) editor.EditValue = null;
+	    var sourceItem = (editor as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
+	    if (sourceItem == null) editor.EditValue = null;
 	    else
-	      editor.EditValue = new torbetraComboBoxItem { ID = i.Code, Name = i.Description };
+	      editor.EditValue = new torbetraComboBoxItem { ID = sourceItem.Code, Name = sourceItem.Description };
 
 	    reader.ReadEndElement();
 	  }
@@ -399,22 +399,22 @@ namespace DeSerializer
 	    if (isEmptyElement)
 	      return;
 
-	    var gap = editor as GridAddedPage;
-	    int k = 1;
-	    var dt = new DataTable();
-	    foreach (var col in gap.Columns)
+	    var gridAddedPage = editor as GridAddedPage;
+	    int pageIndex = 1;
+	    var table = new DataTable();
+	    foreach (var col in gridAddedPage.Columns)
 	    {
-	      dt.Columns.Add(col.FieldName);
+	      table.Columns.Add(col.FieldName);
 	    }
-	    gap.Data = dt;
+	    gridAddedPage.Data = table;
 
-	    while (reader.IsStartElement() && reader.LocalName == gap.Children[0].SerializingTag)
+	    while (reader.IsStartElement() && reader.LocalName == gridAddedPage.Children[0].SerializingTag)
 	    {
-	      gap.NewPage(-1);
+	      gridAddedPage.NewPage(-1);
 
 	      // 1-я страница всегда создается при создании группы с динамическим ростом
-	      DeserPage(reader, gap.Children[k] as Page, gap.Children[k].Children);
-	      k++;
+	      DeserPage(reader, gridAddedPage.Children[pageIndex] as Page, gridAddedPage.Children[pageIndex].Children);
+	      pageIndex++;
 	    }
 
 	    reader.ReadEndElement();
@@ -507,9 +507,9 @@ namespace DeSerializer
 	              case GridCellType.Check:
                     if (columnEditor.boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        var cl = new YesNoClass(config.namespace_av);
-                        cl.ReadXml(reader);
-                        val = (bool) cl.EditValue;
+                        var yesNo = new YesNoClass(config.namespace_av);
+                        yesNo.ReadXml(reader);
+                        val = (bool) yesNo.EditValue;
                     }
                     else
                     {
@@ -575,7 +575,7 @@ namespace DeSerializer
 	  private void DeserGridBody(XmlReader reader, BaseControl ctrl)
 	  {
 	    var grid = ctrl as Grid;
-	    int row = 0;
+	    int rowIndex = 0;
 	    grid.Data = new DataTable();
 	    foreach (var columnEditor in grid.Columns)
 	    {
@@ -589,25 +589,25 @@ namespace DeSerializer
 
 	      if (isEmptyElement)
 	      {
-	        foreach (var columnEditor in grid.Rows[row].Cells)
+	        foreach (var cell in grid.Rows[rowIndex].Cells)
 	        {
-                    if (columnEditor.Type == GridCellType.Label)
+                    if (cell.Type == GridCellType.Label)
                     {
-                        columnEditor.EditValue = columnEditor.Caption;
+                        cell.EditValue = cell.Caption;
                         continue;
                     }
-                    columnEditor.EditValue = null;
+                    cell.EditValue = null;
 	          }
-	          grid.Data.Rows.Add( grid.Rows[row].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : DBNull.Value ).ToArray());
-	          row++;
+	          grid.Data.Rows.Add( grid.Rows[rowIndex].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : DBNull.Value ).ToArray());
+	          rowIndex++;
 	       }
 	      else
 	      {
-	        int i = -1;
-	        foreach (var columnEditor in rowEditor.Cells)
+	        int cellIndex = -1;
+	        foreach (var cell in rowEditor.Cells)
 	        {
-	          ++i;
-	          if (reader.LocalName != columnEditor.SerializingTag)
+	          ++cellIndex;
+	          if (reader.LocalName != cell.SerializingTag)
 	          {
 	          
 	          }
@@ -616,18 +616,18 @@ namespace DeSerializer
 	            object val = null;
 	            if (!reader.IsEmptyElement)
 	            {
-	              switch (columnEditor.Type)
+	              switch (cell.Type)
 	              {
 	                case GridCellType.Label:
 	                case GridCellType.String:
 	                  val = reader.ReadElementContentAsString();
 	                  break;
 	                case GridCellType.Check:
-                    if (columnEditor.boolSerializationType == BoolSerializtionType.yesno)
+                    if (cell.boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        var cl = new YesNoClass(config.namespace_av);
-                        cl.ReadXml(reader);
-                        val = (bool) cl.EditValue;
+                        var yesNo = new YesNoClass(config.namespace_av);
+                        yesNo.ReadXml(reader);
+                        val = (bool) yesNo.EditValue;
                     } else
                     {
                         if (!reader.IsEmptyElement) val = reader.ReadElementContentAsBoolean();
@@ -672,19 +672,19 @@ namespace DeSerializer
 	            {
 	              reader.Read();
 	            }
-	            if (columnEditor.Type != GridCellType.Label)
+	            if (cell.Type != GridCellType.Label)
 	            {
-	              grid.Rows[row].Cells[i].EditValue = val;
+	              grid.Rows[rowIndex].Cells[cellIndex].EditValue = val;
 	            }
 	            else
 	            {
-                        grid.Rows[row].Cells[i].EditValue = grid.Rows[row].Cells[i].Caption;
+                        grid.Rows[rowIndex].Cells[cellIndex].EditValue = grid.Rows[rowIndex].Cells[cellIndex].Caption;
                     }
 
 	          }
 	        }
-	        grid.Data.Rows.Add(grid.Rows[row].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : x.EditValue).ToArray());
-	        row++;
+	        grid.Data.Rows.Add(grid.Rows[rowIndex].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : x.EditValue).ToArray());
+	        rowIndex++;
 	        reader.ReadEndElement();
 	      }
 
@@ -755,9 +755,9 @@ namespace DeSerializer
 	      case SimpleDataType.Bool:
                 if ((editor as SimpleEdit).boolSerializationType == BoolSerializtionType.yesno)
                 {
-                    var cl = new YesNoClass(config.namespace_av);
-                    cl.ReadXml(reader);
-                    editor.EditValue = (bool) cl.EditValue;
+                    var yesNo = new YesNoClass(config.namespace_av);
+                    yesNo.ReadXml(reader);
+                    editor.EditValue = (bool) yesNo.EditValue;
 	                }
 	                else
                 {
@@ -846,11 +846,11 @@ namespace DeSerializer
 	            fs.Write(buf, 0, buf.Length);
 	            fs.Close();
 
-	            RichEditControl richEditControl1 = new RichEditControl();
+	            RichEditControl richEditControl = new RichEditControl();
 
-	            richEditControl1.LoadDocument(filepath, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
-	            editor.EditValue = richEditControl1.Text;
-                controlParents.ControlEditValue = richEditControl1.Text;
+	            richEditControl.LoadDocument(filepath, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+	            editor.EditValue = richEditControl.Text;
+                controlParents.ControlEditValue = richEditControl.Text;
 
 	        }
 	    }
