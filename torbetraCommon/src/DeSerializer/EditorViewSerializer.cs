@@ -509,7 +509,7 @@ namespace DeSerializer
                     {
                         var yesNo = new YesNoClass(config.namespace_av);
                         yesNo.ReadXml(reader);
-                        val = (bool) yesNo.EditValue;
+                        val = yesNo.EditValue;
                     }
                     else
                     {
@@ -627,7 +627,7 @@ namespace DeSerializer
                     {
                         var yesNo = new YesNoClass(config.namespace_av);
                         yesNo.ReadXml(reader);
-                        val = (bool) yesNo.EditValue;
+                        val = yesNo.EditValue;
                     } else
                     {
                         if (!reader.IsEmptyElement) val = reader.ReadElementContentAsBoolean();
@@ -757,7 +757,7 @@ namespace DeSerializer
                 {
                     var yesNo = new YesNoClass(config.namespace_av);
                     yesNo.ReadXml(reader);
-                    editor.EditValue = (bool) yesNo.EditValue;
+                    editor.EditValue = yesNo.EditValue;
 	                }
 	                else
                 {
