@@ -294,7 +294,7 @@ namespace torbetra.Common.Mediator
 
                 if (ctrl is SimpleEdit)
                 {
-                   this.SerSimpleEdit(((ctrl as SimpleEdit)), writer);
+                   this.SerSimpleEdit(ctrl as SimpleEdit, writer);
                 }
 
                 if (ctrl is MemoEdit)
@@ -321,18 +321,18 @@ namespace torbetra.Common.Mediator
 
         private void SerSimpleEdit(SimpleEdit ctrl, XmlWriter writer)
         {
-            if (((SimpleEdit)ctrl).IsMandatoryToFill)
+            if (ctrl.IsMandatoryToFill)
             {
                 ValidationCollection.AddProvider(ctrl, new DXErrorProvider());
             }
             
 
-            if (!((ctrl).EditValue == null || (ctrl).EditValue.ToString() == string.Empty))
+            if (!(ctrl.EditValue == null || ctrl.EditValue.ToString() == string.Empty))
             {
-                if (((SimpleEdit)ctrl).DataType == SimpleDataType.Bool)
+                if (ctrl.DataType == SimpleDataType.Bool)
                 {
-                    if ((ctrl).EditValue.Equals(1)) return; //костыль!!!
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
+                    if (ctrl.EditValue.Equals(1)) return; //костыль!!!
+                    WriteStartElement(writer, ctrl.SerializingTag);
                     if (ctrl.boolSerializationType == BoolSerializtionType.yesno)
                     {
                         YesNoClass y = new YesNoClass(config.namespace_av, (bool)ctrl.EditValue);
@@ -343,23 +343,23 @@ namespace torbetra.Common.Mediator
                         writer.WriteValue((bool)ctrl.EditValue);
                     }
                 }
-                else if (((SimpleEdit)ctrl).DataType == SimpleDataType.DateTime)
+                else if (ctrl.DataType == SimpleDataType.DateTime)
                 {
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
-                    writer.WriteValue(EditorViewSerializerHelper.DateToStr((ctrl).EditValue));
+                    WriteStartElement(writer, ctrl.SerializingTag);
+                    writer.WriteValue(EditorViewSerializerHelper.DateToStr(ctrl.EditValue));
                 }
                 else
                 {
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
-                    writer.WriteValue((ctrl).EditValue);
+                    WriteStartElement(writer, ctrl.SerializingTag);
+                    writer.WriteValue(ctrl.EditValue);
                 }
                 writer.WriteEndElement();
             }
             else
             {
-                if (((SimpleEdit)ctrl).IsMandatoryToFill)
+                if (ctrl.IsMandatoryToFill)
                 {
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
+                    WriteStartElement(writer, ctrl.SerializingTag);
                     writer.WriteEndElement();
                 }
             }
@@ -409,32 +409,32 @@ namespace torbetra.Common.Mediator
 
         private void SerGrid(Grid grid, XmlWriter writer)
         {
-            if (( grid).IsMandatoryToFill)
+            if (grid.IsMandatoryToFill)
             {
                 ValidationCollection.AddProvider(grid, new DXErrorProvider());
             }
-            WriteStartElement(writer, ( grid).SerializingTag);
+            WriteStartElement(writer, grid.SerializingTag);
             SerGridBody(grid, writer);
             writer.WriteEndElement();
         }
 
         private void SerGridBody(Grid grid, XmlWriter writer)
         {
-            for (int RowId = 0; RowId < ( grid).Rows.Count; RowId++)
+            for (int RowId = 0; RowId < grid.Rows.Count; RowId++)
             {
 
-                WriteStartElement(writer, ( grid).Rows[RowId].SerializingTag);
-                for (int ColIndex = 0; ColIndex < ( grid).Columns.Count; ColIndex++)
+                WriteStartElement(writer, grid.Rows[RowId].SerializingTag);
+                for (int ColIndex = 0; ColIndex < grid.Columns.Count; ColIndex++)
                 {
                     object value = null;
-                    object o = (( grid).Data == null ? null : ( grid).Data.Rows[RowId][ColIndex]);
+                    object o = (grid.Data == null ? null : grid.Data.Rows[RowId][ColIndex]);
                     string val = o != null ? o.ToString() : string.Empty;
                     if (string.IsNullOrEmpty(val))
                     {
                         continue;
                     }
-                    WriteStartElement(writer, ( grid).Rows[RowId].Cells[ColIndex].SerializingTag);
-                    if (( grid).Rows[RowId].Cells[ColIndex].Type == GridCellType.List)
+                    WriteStartElement(writer, grid.Rows[RowId].Cells[ColIndex].SerializingTag);
+                    if (grid.Rows[RowId].Cells[ColIndex].Type == GridCellType.List)
                     {
                         
                          if (!string.IsNullOrEmpty(val))
@@ -449,14 +449,14 @@ namespace torbetra.Common.Mediator
                          continue;
                     }
 
-                    switch (( grid).Rows[RowId].Cells[ColIndex].Type)
+                    switch (grid.Rows[RowId].Cells[ColIndex].Type)
                     {
                         case GridCellType.Label:
                         case GridCellType.String:
                             value = val;
                             break;
                         case GridCellType.Check:
-                            if (( grid).Rows[RowId].Cells[ColIndex].boolSerializationType == BoolSerializtionType.yesno)
+                            if (grid.Rows[RowId].Cells[ColIndex].boolSerializationType == BoolSerializtionType.yesno)
                             {
 
                                 YesNoClass y = new YesNoClass(config.namespace_av, val == "True");
@@ -491,7 +491,7 @@ namespace torbetra.Common.Mediator
                     }
 
 
-                    if (!((( grid).Rows[RowId].Cells[ColIndex].Type == GridCellType.Check) || (value == DBNull.Value) || (value == null))) writer.WriteValue(value);
+                    if (!((grid.Rows[RowId].Cells[ColIndex].Type == GridCellType.Check) || (value == DBNull.Value) || (value == null))) writer.WriteValue(value);
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
@@ -500,11 +500,11 @@ namespace torbetra.Common.Mediator
 
         private void SerGridAddedRow(GridAddedRow grid, XmlWriter writer)
         {
-            if (((GridAddedRow)grid).IsMandatoryToFill)
+            if (grid.IsMandatoryToFill)
             {
                 ValidationCollection.AddProvider(grid, new DXErrorProvider());
             }
-            WriteStartElement(writer, ((GridAddedRow)grid).SerializingTag);
+            WriteStartElement(writer, grid.SerializingTag);
 
             SerGridAddedRowBody(grid, writer);
 
@@ -513,16 +513,16 @@ namespace torbetra.Common.Mediator
 
         private void SerGridAddedRowBody(GridAddedRow grid, XmlWriter writer)
         {
-            if ((( grid)).Data == null) return;
-                for (int rowIndex = 0; rowIndex < (( grid)).Data.Rows.Count; rowIndex++)
+            if (grid.Data == null) return;
+                for (int rowIndex = 0; rowIndex < grid.Data.Rows.Count; rowIndex++)
                 {
-                WriteStartElement(writer, (( grid)).SerializingRowTag);
+                WriteStartElement(writer, grid.SerializingRowTag);
 
                     int columnIndex = 0;
-                    foreach (var column in ( grid).Columns)
+                    foreach (var column in grid.Columns)
                     {
                         object value = null;
-                        object o = (( grid)).Data.Rows[rowIndex][columnIndex];
+                        object o = grid.Data.Rows[rowIndex][columnIndex];
                         string val = o != null ? o.ToString() : string.Empty;
                         if (string.IsNullOrEmpty(val))
                         {
@@ -832,11 +832,11 @@ namespace torbetra.Common.Mediator
             int TableId = 1;
             DataTable dt = new DataTable();
 
-            foreach (GridAddedPageColumn column in ((GridAddedPage)grid).Columns)
+            foreach (GridAddedPageColumn column in grid.Columns)
             {
                 dt.Columns.Add(column.FieldName);
             }
-           ((GridAddedPage)grid).Data = dt;
+           grid.Data = dt;
             while (reader.IsStartElement() && reader.LocalName == grid.Children[0].SerializingTag)
             {
                 grid.NewPage(-1);
@@ -904,9 +904,9 @@ namespace torbetra.Common.Mediator
                 {
                   foreach (GridAddedRowColumn column in grid.Columns)
                     {
-                        if ((column).Type == GridCellType.Label)
+                        if (column.Type == GridCellType.Label)
                         {
-                            dr[column.Name] = ((GridAddedRowColumn)column).TextLabel;
+                            dr[column.Name] = column.TextLabel;
                 }
                         if (reader.LocalName != column.SerializingTag)
                         {
@@ -943,7 +943,7 @@ namespace torbetra.Common.Mediator
                                         {
                                             YesNoClass y = new YesNoClass(config.namespace_av);
                                             y.ReadXml(reader);
-                                            value =(bool)y.EditValue;
+                                            value = y.EditValue;
                                         }
                                         else
                                         {
@@ -1101,7 +1101,7 @@ namespace torbetra.Common.Mediator
                                         {
                                             YesNoClass y = new YesNoClass(config.namespace_av);
                                             y.ReadXml(reader);
-                                            value = (bool)y.EditValue;
+                                            value = y.EditValue;
                                         }
                                         else
                                         {
@@ -1231,7 +1231,7 @@ namespace torbetra.Common.Mediator
                     {
                         YesNoClass y = new YesNoClass(config.namespace_av);
                         y.ReadXml(reader);
-                        editor.EditValue = (bool)y.EditValue;
+                        editor.EditValue = y.EditValue;
                         
                     }
                     else
