@@ -46,11 +46,11 @@ namespace torbetra.Common.Mediator
 
         public Report Deserialize(string FileName, EditorMediator editor)
         {
-            bool flag = true;
-            Report[] model = this.FindModel(new System.IO.FileInfo(FileName));
-            if (model != null && model.Count() != 0)
+            bool deserialized = true;
+            Report[] models = this.FindModel(new System.IO.FileInfo(FileName));
+            if (models != null && models.Count() != 0)
             {
-                foreach (Report report in model)
+                foreach (Report report in models)
                 {
                     report.InitSouceMetaControlHandler();
                     report.InitialDefaultValues();
@@ -60,13 +60,13 @@ namespace torbetra.Common.Mediator
                     config = report.SerialaizerConfig;
                     report.InitialDefaultValues();
 
-                    flag = this.Deserialize(this.CreateXmlReader(FileName), report, FileName);
-                    if (flag)
+                    deserialized = this.Deserialize(this.CreateXmlReader(FileName), report, FileName);
+                    if (deserialized)
                     {
                         return report;
                     }
                 }
-                if (!flag)
+                if (!deserialized)
                 {
                     MessageBox.Show("Данный документ не может быть открыт, так как модель данных не соответствует отчету", "Загрузка отчета", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
@@ -94,7 +94,7 @@ namespace torbetra.Common.Mediator
 
         public bool Deserialize(XmlReader reader, Page report, string fileName)
         {
-            bool flag = true;
+            bool deserialized = true;
             if (this.alternateSerializer == null)
             {
             }
@@ -105,10 +105,10 @@ namespace torbetra.Common.Mediator
             }
             catch (Exception)
             {
-                flag = false;
+                deserialized = false;
                 reader.Close();
             }
-            return flag;
+            return deserialized;
         }
         
         public void Deserialize(string fileName, Page report)
@@ -167,24 +167,24 @@ namespace torbetra.Common.Mediator
 
                 }
                         ).ToList();
-                var arr = new List<Report>();
+                var models = new List<Report>();
                 foreach (var item in lstModelInfo)
                 {
-                    using (XmlTextReader tempreader = new XmlTextReader(item.Path))
+                    using (XmlTextReader modelReader = new XmlTextReader(item.Path))
                     {
                         try
                         {
-                            FormSerializer fs = new FormSerializer();
-                            Report r = fs.Deserialize(tempreader, true);
-                            r.ModelVersionNumber = item.Version;
-                            arr.Add(r);
+                            FormSerializer serializer = new FormSerializer();
+                            Report model = serializer.Deserialize(modelReader, true);
+                            model.ModelVersionNumber = item.Version;
+                            models.Add(model);
                         }
                         catch
                         {
                         }
                     }
                 }
-                Report[] result = arr.ToArray();
+                Report[] result = models.ToArray();
                 return result;
             }
         }
@@ -196,13 +196,13 @@ namespace torbetra.Common.Mediator
 
         public static string getCorrectName(string name)
         {
-            string tmp = name;
-            int pos = tmp.IndexOf('$');
+            string correctName = name;
+            int pos = correctName.IndexOf('$');
             if (pos != -1)
             {
-                tmp = tmp.Remove(pos);
+                correctName = correctName.Remove(pos);
             }
-            return tmp;
+            return correctName;
         }
 
         private void WriteStartElement(XmlWriter writer, string localName)
@@ -227,13 +227,13 @@ namespace torbetra.Common.Mediator
         {
 
             string code = reader.ReadElementContentAsString(DictionaryListItem.Code_tag, config.namespace_av);
-            string decript = "";
+            string description = "";
             if (reader.LocalName == DictionaryListItem.Description_tag)
-                decript = reader.ReadElementContentAsString(DictionaryListItem.Description_tag, config.namespace_av);
-            bool act = true;
+                description = reader.ReadElementContentAsString(DictionaryListItem.Description_tag, config.namespace_av);
+            bool active = true;
             if (reader.LocalName == DictionaryListItem.Active_tag)
-                act = reader.ReadElementContentAsBoolean(DictionaryListItem.Active_tag, config.namespace_av);
-            return new DictionaryListItem() { Code = code, Description = decript, Active = act };
+                active = reader.ReadElementContentAsBoolean(DictionaryListItem.Active_tag, config.namespace_av);
+            return new DictionaryListItem() { Code = code, Description = description, Active = active };
         }
 
         private void WriteLog(string s)
@@ -335,8 +335,8 @@ namespace torbetra.Common.Mediator
                     WriteStartElement(writer, ctrl.SerializingTag);
                     if (ctrl.boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        YesNoClass y = new YesNoClass(config.namespace_av, (bool)ctrl.EditValue);
-                        y.WriteXml(writer);
+                        YesNoClass yesNo = new YesNoClass(config.namespace_av, (bool)ctrl.EditValue);
+                        yesNo.WriteXml(writer);
                     }
                     else
                     {
@@ -384,10 +384,10 @@ namespace torbetra.Common.Mediator
                     System.IO.Directory.CreateDirectory(strPath);
 
                 string fName = System.IO.Path.Combine(strPath, @"RichEditData.rtf");
-                RichEditControl RTF = new DevExpress.XtraRichEdit.RichEditControl();
-                RTF.Text = ctrl.EditValue.ToString();
+                RichEditControl richEditControl = new DevExpress.XtraRichEdit.RichEditControl();
+                richEditControl.Text = ctrl.EditValue.ToString();
 
-                RTF.SaveDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+                richEditControl.SaveDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
 
                 FileStream fileStream = new FileStream(fName, FileMode.Open, FileAccess.Read);
 
@@ -427,8 +427,8 @@ namespace torbetra.Common.Mediator
                 for (int ColIndex = 0; ColIndex < grid.Columns.Count; ColIndex++)
                 {
                     object value = null;
-                    object o = (grid.Data == null ? null : grid.Data.Rows[RowId][ColIndex]);
-                    string val = o != null ? o.ToString() : string.Empty;
+                    object cellData = (grid.Data == null ? null : grid.Data.Rows[RowId][ColIndex]);
+                    string val = cellData != null ? cellData.ToString() : string.Empty;
                     if (string.IsNullOrEmpty(val))
                     {
                         continue;
@@ -459,8 +459,8 @@ namespace torbetra.Common.Mediator
                             if (grid.Rows[RowId].Cells[ColIndex].boolSerializationType == BoolSerializtionType.yesno)
                             {
 
-                                YesNoClass y = new YesNoClass(config.namespace_av, val == "True");
-                                y.WriteXml(writer);
+                                YesNoClass yesNo = new YesNoClass(config.namespace_av, val == "True");
+                                yesNo.WriteXml(writer);
                                 break;
                             }
                             else
@@ -522,8 +522,8 @@ namespace torbetra.Common.Mediator
                     foreach (var column in grid.Columns)
                     {
                         object value = null;
-                        object o = grid.Data.Rows[rowIndex][columnIndex];
-                        string val = o != null ? o.ToString() : string.Empty;
+                        object cellData = grid.Data.Rows[rowIndex][columnIndex];
+                        string val = cellData != null ? cellData.ToString() : string.Empty;
                         if (string.IsNullOrEmpty(val))
                         {
                             columnIndex++;
@@ -554,8 +554,8 @@ namespace torbetra.Common.Mediator
                             case GridCellType.Check:
                                 if (column.boolSerializationType == BoolSerializtionType.yesno)
                                 {
-                                    YesNoClass y = new YesNoClass(config.namespace_av, val == "True");
-                                    y.WriteXml(writer);
+                                    YesNoClass yesNo = new YesNoClass(config.namespace_av, val == "True");
+                                    yesNo.WriteXml(writer);
                                 }
                                 else
                                 {
@@ -659,15 +659,15 @@ namespace torbetra.Common.Mediator
         private void DeserPage(XmlReader reader, Page page, List<BaseControl> controls)
         {
             bool emptyElement = reader.IsEmptyElement;
-            string cName = getCorrectName(page.SerializingTag);
-            if (reader.LocalName != cName)
+            string tagName = getCorrectName(page.SerializingTag);
+            if (reader.LocalName != tagName)
             {
                 if(!page.IsMandatoryToFill)
                     page.IsShownPanel = false;
             }
             else
             {
-                reader.ReadStartElement(cName, config.namespace_av);
+                reader.ReadStartElement(tagName, config.namespace_av);
                 if (emptyElement)
                 {
                     if (!page.IsMandatoryToFill)
@@ -705,7 +705,7 @@ namespace torbetra.Common.Mediator
 
         private void DeserFile(XmlReader reader, Page page)
         {
-            List<torbetra.Common.ControlModel.FileList> fr = new List<FileList>();
+            List<torbetra.Common.ControlModel.FileList> files = new List<FileList>();
           
             bool emptyElement = reader.IsEmptyElement;
             if (reader.LocalName == "Files")
@@ -719,13 +719,13 @@ namespace torbetra.Common.Mediator
                     
                     if (!emptyElement)
                     {
-                        fr.Add(new FileList(fileName, reader.ReadContentAsString(), reader.LocalName));
+                        files.Add(new FileList(fileName, reader.ReadContentAsString(), reader.LocalName));
                     }
                     reader.ReadEndElement();
                 }
                 reader.ReadEndElement();
             }
-            (page as Report).File = fr;
+            (page as Report).File = files;
         }
 
         private void DeserControls(XmlReader reader, Page page, List<BaseControl> controls)
@@ -802,14 +802,14 @@ namespace torbetra.Common.Mediator
             else
             {
                 DictionaryListItem item = ReadDictionaryListItem(reader);
-                DictionaryListItem k = (ctrl as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
-                if (k == null)
+                DictionaryListItem sourceItem = (ctrl as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
+                if (sourceItem == null)
                 {
                     ctrl.EditValue = null;
                 }
                 else
                 {
-                    ctrl.EditValue = new torbetraComboBoxItem() { ID = k.Code, Name = k.Description };
+                    ctrl.EditValue = new torbetraComboBoxItem() { ID = sourceItem.Code, Name = sourceItem.Description };
                 }
                 reader.ReadEndElement();
 
@@ -829,7 +829,7 @@ namespace torbetra.Common.Mediator
                 return;
             }
             GridAddedPage grid = editor as GridAddedPage;
-            int TableId = 1;
+            int pageIndex = 1;
             DataTable dt = new DataTable();
 
             foreach (GridAddedPageColumn column in grid.Columns)
@@ -840,8 +840,8 @@ namespace torbetra.Common.Mediator
             while (reader.IsStartElement() && reader.LocalName == grid.Children[0].SerializingTag)
             {
                 grid.NewPage(-1);
-                DeserPage(reader, grid.Children[TableId] as Page, (grid.Children[TableId]).Children);
-                TableId++;
+                DeserPage(reader, grid.Children[pageIndex] as Page, (grid.Children[pageIndex]).Children);
+                pageIndex++;
             }
             reader.ReadEndElement();
         }
@@ -941,9 +941,9 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Check:
                                         if (column.boolSerializationType == BoolSerializtionType.yesno)
                                         {
-                                            YesNoClass y = new YesNoClass(config.namespace_av);
-                                            y.ReadXml(reader);
-                                            value = y.EditValue;
+                                            YesNoClass yesNo = new YesNoClass(config.namespace_av);
+                                            yesNo.ReadXml(reader);
+                                            value = yesNo.EditValue;
                                         }
                                         else
                                         {
@@ -966,13 +966,13 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Double:
                                         if (!reader.IsEmptyElement)
                                         {
-                                            string dt =
+                                            string text =
                                                 ((string)
                                                  (reader.ReadElementContentAs(typeof(string), null)));
                                             try
                                             {
                                                 double dbl;
-                                                value = dbl = Utils.Utils.ConvertToDoubleGl(dt);
+                                                value = dbl = Utils.Utils.ConvertToDoubleGl(text);
                                             }
                                             catch (FormatException)
                                             {
@@ -1071,9 +1071,9 @@ namespace torbetra.Common.Mediator
                             cell.EditValue = null;
                         }
                     }
-                    object[] arr = grid.Rows[rowId].Cells.Select(x=> 
+                    object[] rowValues = grid.Rows[rowId].Cells.Select(x=> 
                     { if (x.Type == GridCellType.Label) return x.Caption; else return DBNull.Value;}).ToArray();
-                    grid.Data.Rows.Add(arr);
+                    grid.Data.Rows.Add(rowValues);
                     rowId++;
                 }
                 else
@@ -1099,9 +1099,9 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Check:
                                         if (cell.boolSerializationType == BoolSerializtionType.yesno)
                                         {
-                                            YesNoClass y = new YesNoClass(config.namespace_av);
-                                            y.ReadXml(reader);
-                                            value = y.EditValue;
+                                            YesNoClass yesNo = new YesNoClass(config.namespace_av);
+                                            yesNo.ReadXml(reader);
+                                            value = yesNo.EditValue;
                                         }
                                         else
                                         {
@@ -1120,14 +1120,14 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Double:
                                         if (!reader.IsEmptyElement)
                                         {
-                                            string dt =
+                                            string text =
                                                 ((string)
                                                  (reader.ReadElementContentAs(typeof(string), null)));
 
                                             try
                                             {
                                                 double dbl;
-                                                value = dbl = Utils.Utils.ConvertToDoubleGl(dt);
+                                                value = dbl = Utils.Utils.ConvertToDoubleGl(text);
                                             }
                                             catch (FormatException)
                                             {
@@ -1169,11 +1169,11 @@ namespace torbetra.Common.Mediator
                             }
                         }
                     }
-                    object[] arr1 = grid.Rows[rowId].Cells.Select(x =>
+                    object[] rowValues = grid.Rows[rowId].Cells.Select(x =>
                     {
                         if (x.Type == GridCellType.Label) return x.Caption; else return x.EditValue;
                     }).ToArray();
-                    grid.Data.Rows.Add(arr1);
+                    grid.Data.Rows.Add(rowValues);
                     rowId++;
                     reader.ReadEndElement();
                 }
@@ -1194,12 +1194,12 @@ namespace torbetra.Common.Mediator
             {
                 editor.Parent.IsMandatoryToFill = true;
             }
-            foreach (BaseGrid c in (editor as MetaGrid).Tables)
+            foreach (BaseGrid table in (editor as MetaGrid).Tables)
             {
-                if (c is Grid)
-                    this.DeserGridBody(reader, c);
-                else if (c is GridAddedRow)
-                    this.DeserGridAddedRowBody(reader, c);
+                if (table is Grid)
+                    this.DeserGridBody(reader, table);
+                else if (table is GridAddedRow)
+                    this.DeserGridAddedRowBody(reader, table);
             }
             reader.ReadEndElement();
         }
@@ -1229,9 +1229,9 @@ namespace torbetra.Common.Mediator
                 case SimpleDataType.Bool:
                     if ((editor as SimpleEdit).boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        YesNoClass y = new YesNoClass(config.namespace_av);
-                        y.ReadXml(reader);
-                        editor.EditValue = y.EditValue;
+                        YesNoClass yesNo = new YesNoClass(config.namespace_av);
+                        yesNo.ReadXml(reader);
+                        editor.EditValue = yesNo.EditValue;
                         
                     }
                     else
@@ -1320,11 +1320,11 @@ namespace torbetra.Common.Mediator
                 fileStream.Write(bufferArray, 0, bufferArray.Length);
                 fileStream.Close();
 
-                RichEditControl RTF = new DevExpress.XtraRichEdit.RichEditControl();
+                RichEditControl richEditControl = new DevExpress.XtraRichEdit.RichEditControl();
                 
-                RTF.LoadDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+                richEditControl.LoadDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
 
-                editor.EditValue = RTF.Text;
+                editor.EditValue = richEditControl.Text;
             }
         }
 
