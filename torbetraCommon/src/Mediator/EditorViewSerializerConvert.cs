@@ -371,9 +371,9 @@ namespace torbetra.Common.Mediator
                         Directory.CreateDirectory(PathTemp);
                     string FileName = Path.Combine(PathTemp, "RichEditData.rtf");       // Файл, для записи временных данных
 
-                    RichEditControl RichEditControl = new RichEditControl();        // Сериализуем данные в файл 
-                    RichEditControl.Text = ctrl.EditValue.ToString();
-                    RichEditControl.SaveDocument(FileName, DocumentFormat.Rtf);
+                    RichEditControl richEditControl = new RichEditControl();        // Сериализуем данные в файл 
+                    richEditControl.Text = ctrl.EditValue.ToString();
+                    richEditControl.SaveDocument(FileName, DocumentFormat.Rtf);
 
                     FileStream fs = new FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read); // Читаем из этого файла в b[]
                     Byte[] b = new byte[fs.Length];
@@ -874,20 +874,20 @@ namespace torbetra.Common.Mediator
                 {
                     return;
                 }
-                var GridAddedPage = editor as GridAddedPage;
+                var gridAddedPage = editor as GridAddedPage;
                 int i = 1;
                 DataTable DataSourse = new DataTable();
                 foreach (var newColumn in (editor as GridAddedPage).Columns)                      // Создаем новые колонки
                 {
                     DataSourse.Columns.Add(newColumn.FieldName);
                 }
-                GridAddedPage.Data = DataSourse;                                    // Создаем пустой DataSource, для добавления в него строк.
+                gridAddedPage.Data = DataSourse;                                    // Создаем пустой DataSource, для добавления в него строк.
                 
 
-                while (reader.IsStartElement() && reader.LocalName == GridAddedPage.Children[0].SerializingTag)
+                while (reader.IsStartElement() && reader.LocalName == gridAddedPage.Children[0].SerializingTag)
                 {
-                    GridAddedPage.NewPage(-1);
-                    DeserPage(reader, GridAddedPage.Children[i] as Page, GridAddedPage.Children[i].Children, config);
+                    gridAddedPage.NewPage(-1);
+                    DeserPage(reader, gridAddedPage.Children[i] as Page, gridAddedPage.Children[i].Children, config);
                     i++;
                 }
 
@@ -943,8 +943,8 @@ namespace torbetra.Common.Mediator
                 while (reader.IsStartElement() && reader.LocalName == grid.SerializingRowTag)              // Цикл по каждой строке
                 {
                     Row++;
-                    DataRow DataRow = grid.Data.NewRow();                   // Создаем новую строку
-                    grid.Data.Rows.Add(DataRow);
+                    DataRow dataRow = grid.Data.NewRow();                   // Создаем новую строку
+                    grid.Data.Rows.Add(dataRow);
 
                     bool IsEmpty = reader.IsEmptyElement;
                     reader.ReadStartElement(grid.SerializingRowTag, config.namespace_av);                       // Читаем Row
@@ -958,13 +958,13 @@ namespace torbetra.Common.Mediator
                         {
                             if(column.Type == GridCellType.Label)
                             {
-                                DataRow[column.Name] = column.TextLabel;
+                                dataRow[column.Name] = column.TextLabel;
                             }
                             if (reader.LocalName != column.SerializingTag)          // Если имя ноды не равно имени текущей ячейке, то переходим к следующей
                                 continue;
                             else
                             {
-                                object Object = DBNull.Value;                            // Если тег тот же, что и контрола, то проверяем его тип
+                                object value = DBNull.Value;                            // Если тег тот же, что и контрола, то проверяем его тип
                                 if (!reader.IsEmptyElement)                  // Если нода не пустая                                    
                                 {
                                     if (column.Type == GridCellType.List)  		// Если список
@@ -972,7 +972,7 @@ namespace torbetra.Common.Mediator
                                         if (!reader.IsEmptyElement)             // Если нода не пустая
                                         {
                                             reader.ReadStartElement();
-                                            DataRow[column.Name] = ReadDictionaryListItem(reader, config).Code;
+                                            dataRow[column.Name] = ReadDictionaryListItem(reader, config).Code;
                                             reader.ReadEndElement();
                                             continue;
                                         }
@@ -985,26 +985,26 @@ namespace torbetra.Common.Mediator
                                     {
                                         case GridCellType.Label:
                                         case GridCellType.String:
-                                            Object = reader.ReadElementContentAsString();
+                                            value = reader.ReadElementContentAsString();
                                             break;
                                         case GridCellType.Check:
                                             if (column.boolSerializationType == BoolSerializtionType.yesno)
                                             {
                                                 YesNoClass yn = new YesNoClass(config.namespace_av);
                                                 yn.ReadXml(reader);
-                                                Object = (bool)yn.EditValue;
+                                                value = (bool)yn.EditValue;
                                             }
                                             else
                                             {
                                                 if (!reader.IsEmptyElement)
-                                                    Object = reader.ReadElementContentAsBoolean();
+                                                    value = reader.ReadElementContentAsBoolean();
                                                 else
                                                     reader.ReadStartElement();
                                             }
                                           break;
                                         case GridCellType.Date:
                                             if (!reader.IsEmptyElement)
-                                                Object = reader.ReadElementContentAsDateTime();
+                                                value = reader.ReadElementContentAsDateTime();
                                             else
                                                 reader.ReadStartElement();
                                             break;
@@ -1013,7 +1013,7 @@ namespace torbetra.Common.Mediator
                                             {
                                                 try
                                                 {                          // Иногда вылетает исключение FormatException, т.к. не корректные данные могут быть ввели
-                                                    Object = reader.ReadElementContentAsDouble();
+                                                    value = reader.ReadElementContentAsDouble();
                                                 }
                                                 catch
                                                 {
@@ -1025,7 +1025,7 @@ namespace torbetra.Common.Mediator
                                             break;
                                         case GridCellType.Integer:
                                             if (!reader.IsEmptyElement)
-                                                Object = reader.ReadElementContentAsLong();
+                                                value = reader.ReadElementContentAsLong();
                                             else
                                                 reader.ReadStartElement();
                                             break;
@@ -1035,7 +1035,7 @@ namespace torbetra.Common.Mediator
                                     reader.Read();                          // IsEmpty == true
                                 if (column.Type != GridCellType.Label)
                                 {
-                                    DataRow[column.Name] = Object;
+                                    dataRow[column.Name] = value;
                                 }
                             }
                         }
@@ -1152,33 +1152,33 @@ namespace torbetra.Common.Mediator
                                     continue;
                                 else
                                 {
-                                    object Object = null;                            // Если тег тот же, что и контрола, то проверяем его тип
+                                    object value = null;                            // Если тег тот же, что и контрола, то проверяем его тип
                                     if (!reader.IsEmptyElement)                  // Если нода не пустая                                    
                                     {
                                         switch (currentCell.Type)
                                         {
                                             case GridCellType.Label:
                                             case GridCellType.String:
-                                                Object = reader.ReadElementContentAsString();
+                                                value = reader.ReadElementContentAsString();
                                             break;
                                             case GridCellType.Check:
                                               if (currentCell.boolSerializationType == BoolSerializtionType.yesno)
                                               {
                                                   YesNoClass yn = new YesNoClass(config.namespace_av);
                                                   yn.ReadXml(reader);
-                                                  Object = (bool)yn.EditValue;
+                                                  value = (bool)yn.EditValue;
                                               }
                                               else
                                               {
                                                   if (!reader.IsEmptyElement)
-                                                      Object = reader.ReadElementContentAsBoolean();
+                                                      value = reader.ReadElementContentAsBoolean();
                                                   else
                                                       reader.ReadStartElement();
                                               }
                                               break;
                                           case GridCellType.Date:
                                               if (!reader.IsEmptyElement)
-                                                  Object = reader.ReadElementContentAsDateTime();
+                                                  value = reader.ReadElementContentAsDateTime();
                                               else
                                                   reader.ReadStartElement();
                                               break;
@@ -1187,7 +1187,7 @@ namespace torbetra.Common.Mediator
                                               {
                                                   try
                                                   {                          // Иногда вылетает исключение FormatException, т.к. не корректные данные могут быть ввели
-                                                      Object = reader.ReadElementContentAsDouble();
+                                                      value = reader.ReadElementContentAsDouble();
                                                   }
                                                   catch
                                                   {
@@ -1200,7 +1200,7 @@ namespace torbetra.Common.Mediator
                                               break;
                                           case GridCellType.Integer:
                                               if (!reader.IsEmptyElement)
-                                                  Object = reader.ReadElementContentAsLong();
+                                                  value = reader.ReadElementContentAsLong();
                                               else
                                                   reader.ReadStartElement();
                                               break;
@@ -1208,7 +1208,7 @@ namespace torbetra.Common.Mediator
                                               if (!reader.IsEmptyElement)
                                               {
                                                   reader.ReadStartElement();
-                                                  Object = ReadDictionaryListItem(reader, config).Code;
+                                                  value = ReadDictionaryListItem(reader, config).Code;
                                                   reader.ReadEndElement();
                                               }
                                               else
@@ -1220,7 +1220,7 @@ namespace torbetra.Common.Mediator
                                         reader.Read();                          // IsEmpty == true
                                     if (currentCell.Type != GridCellType.Label)
                                     {
-                                        grid.Rows[NumberRow].Cells[j].EditValue = Object;
+                                        grid.Rows[NumberRow].Cells[j].EditValue = value;
                                     }
                                     else
                                     {
@@ -1392,13 +1392,13 @@ namespace torbetra.Common.Mediator
                     reader.Read();
                     return;
                 }
-                string Xml = reader.ReadElementContentAsString();
+                string text = reader.ReadElementContentAsString();
                 string PathTemp = Path.Combine(Utils.Config.GetAppPath(), "temp");
                 if (!Directory.Exists(PathTemp))
                     Directory.CreateDirectory(PathTemp);
                 string TempFileName = Path.Combine(PathTemp, "RichEditData.rtf");           // Файл, для записи временных данных
 
-                Byte[] b = System.Convert.FromBase64String(Xml);
+                Byte[] b = System.Convert.FromBase64String(text);
 
                 FileStream fs = new FileStream(TempFileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
                 fs.Write(b, 0, b.Length);
