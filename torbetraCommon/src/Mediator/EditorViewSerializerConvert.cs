@@ -992,7 +992,7 @@ namespace torbetra.Common.Mediator
                                             {
                                                 YesNoClass yn = new YesNoClass(config.namespace_av);
                                                 yn.ReadXml(reader);
-                                                value = (bool)yn.EditValue;
+                                                value = yn.EditValue;
                                             }
                                             else
                                             {
@@ -1166,7 +1166,7 @@ namespace torbetra.Common.Mediator
                                               {
                                                   YesNoClass yn = new YesNoClass(config.namespace_av);
                                                   yn.ReadXml(reader);
-                                                  value = (bool)yn.EditValue;
+                                                  value = yn.EditValue;
                                               }
                                               else
                                               {
@@ -1320,7 +1320,7 @@ namespace torbetra.Common.Mediator
                         {
                             YesNoClass yn = new YesNoClass(config.namespace_av);
                             yn.ReadXml(reader);
-                            editor.EditValue = (bool)yn.EditValue;
+                            editor.EditValue = yn.EditValue;
                         }
                         else
                         {
@@ -1335,7 +1335,7 @@ namespace torbetra.Common.Mediator
                         }
                         else
                         {
-                            editor.EditValue = (System.DateTime)reader.ReadContentAsDateTime();
+                            editor.EditValue = reader.ReadContentAsDateTime();
                         }
                         reader.ReadEndElement();
                         break;
