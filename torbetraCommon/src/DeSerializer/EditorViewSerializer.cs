@@ -805,7 +805,6 @@ namespace DeSerializer
 	        }
 
 	        var str = reader.ReadElementContentAsString();
-	        var charArray = str.ToCharArray();
 	        var escValue = str.Replace("\n", "\r\n");
 	        editor.EditValue = escValue;
 	      }

@@ -184,8 +184,7 @@ namespace torbetra.Common.Mediator
                         }
                     }
                 }
-                Report[] result = models.ToArray();
-                return result;
+                return models.ToArray();
             }
         }
 
@@ -971,8 +970,7 @@ namespace torbetra.Common.Mediator
                                                  (reader.ReadElementContentAs(typeof(string), null)));
                                             try
                                             {
-                                                double dbl;
-                                                value = dbl = Utils.Utils.ConvertToDoubleGl(text);
+                                                value = Utils.Utils.ConvertToDoubleGl(text);
                                             }
                                             catch (FormatException)
                                             {
@@ -1126,8 +1124,7 @@ namespace torbetra.Common.Mediator
 
                                             try
                                             {
-                                                double dbl;
-                                                value = dbl = Utils.Utils.ConvertToDoubleGl(text);
+                                                value = Utils.Utils.ConvertToDoubleGl(text);
                                             }
                                             catch (FormatException)
                                             {
@@ -1283,8 +1280,6 @@ namespace torbetra.Common.Mediator
                 }
                 string str = reader.ReadElementContentAsString();
 
-                char[] chr = str.ToCharArray();
-                
                 //заменяем в строке перенос на два
                 string str1 = str.Replace("\n", "\r\n");                
 

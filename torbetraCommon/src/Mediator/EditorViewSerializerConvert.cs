@@ -1368,7 +1368,6 @@ namespace torbetra.Common.Mediator
                     return;
                 }
                 string str = reader.ReadElementContentAsString();
-                char[] r = str.ToCharArray();
                 var str2 = str.Replace("\n", "\r\n");
                 editor.EditValue = str2;
             }
