@@ -230,7 +230,7 @@ namespace DeSerializer
 	      return;
 	    }
 
-	    if (alternateSerializer.Desereilize(reader, page))
+	    if (alternateSerializer.Deserialize(reader, page))
 	    {
 	      return;
 	    }

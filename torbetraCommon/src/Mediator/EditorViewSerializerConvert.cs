@@ -705,7 +705,7 @@ namespace torbetra.Common.Mediator
                         page.IsShownPanel = false;
                     return;
                 }
-                if (!alternateSerializer.Desereilize(reader, page))     // Если модель содержит нового serializer - то отдаем все в AlternateSerializer. Если отдали, то return
+                if (!alternateSerializer.Deserialize(reader, page))     // Если модель содержит нового serializer - то отдаем все в AlternateSerializer. Если отдали, то return
                 {
                     reader.ReadStartElement(LocalName, config.namespace_av);
                     if (IsEmpty)

@@ -16,7 +16,7 @@ namespace torbetra.Common.Serializer
         /// <summary>
         /// Возвращает true, если страница прочитана здесь и обычный разбор её читать не должен
         /// </summary>
-        public bool Desereilize(XmlReader reader, Page page)
+        public bool Deserialize(XmlReader reader, Page page)
         {
             if (!page.IsRemoved) return false;
             page.IsShownPanel = false;
