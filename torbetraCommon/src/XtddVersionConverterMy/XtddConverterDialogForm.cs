@@ -101,16 +101,16 @@ namespace XtddVersionConverterMy
             nrflat.Clear();
             GetAllChildrenReport(or, orflat);
             GetAllChildrenReport(nr, nrflat);
-            UpdateChildrenMy(oldReport.Children);
+            UpdateChildren(oldReport.Children);
         }
         
-     	private void UpdateChildrenMy(List<BaseControl> ctrl, BaseControl newctrl = null) {
-            foreach (BaseControl bc in ctrl) {
+     	private void UpdateChildren(List<BaseControl> controls, BaseControl newctrl = null) {
+            foreach (BaseControl bc in controls) {
                 if (bc is Page) {
                     if (newctrl != null && newctrl is Page) {
-                        UpdateChildrenMy((bc as Page).Children, newctrl);
+                        UpdateChildren((bc as Page).Children, newctrl);
                     } else {
-                        UpdateChildrenMy((bc as Page).Children);
+                        UpdateChildren((bc as Page).Children);
                     }
                 } else if (bc is GridAddedPage) {
                     BaseControl np = null;
@@ -127,7 +127,7 @@ namespace XtddVersionConverterMy
                         npage = (np as GridAddedPage).NewPage();
                         nrflat.Clear();
                         GetAllChildrenReport(nr, nrflat);
-                        UpdateChildrenMy(pg.Children, npage);
+                        UpdateChildren(pg.Children, npage);
                     }
                 } else if (bc is GridAddedRow) {
                     BaseControl nc = null;
