@@ -79,9 +79,9 @@ namespace XtddVersionConverterMy
             if (oldAffReport != null && currentAffreport != null) {
                 LoadOldReport(oldAffReport, oldReportPath);
                 ConvertNotDoAction(oldAffReport, currentAffreport);
-                string nr_xml = SerializeReport(currentAffreport, "");
-                string convertFileName3 = Path.Combine(Path.GetDirectoryName(newReportPath), Path.GetFileNameWithoutExtension(newReportPath) + "_конверт.xtdd");
-                File.WriteAllText(convertFileName3, nr_xml);
+                string convertedXml = SerializeReport(currentAffreport, "");
+                string convertedFileName = Path.Combine(Path.GetDirectoryName(newReportPath), Path.GetFileNameWithoutExtension(newReportPath) + "_конверт.xtdd");
+                File.WriteAllText(convertedFileName, convertedXml);
             } else {
                 throw new Exception(string.Format("Нет модели для отчета '{0}'", oldReportPath));
             }
