@@ -26,7 +26,7 @@ namespace DeSerializer
 	  public static EditorViewSerializerConfig config;
 	  public static Report newReport { get; set; }
 	  public static Report oldReport { get; set; }
-        private ControlParents cp = null;
+        private ControlParents controlParents = null;
 
 	  private EditorViewAlternateSerializer alternateSerializer;
 
@@ -43,7 +43,7 @@ namespace DeSerializer
 	  public Report Deserialize(string FileName, EditorMediator editor)
 	  {
 	    alternateSerializer = new EditorViewAlternateSerializer(FileName);
-            lcp.Clear();
+            controlParentsList.Clear();
 
             newReport = FindModel(new System.IO.FileInfo(FileName));
 	   if (newReport != null)
@@ -147,9 +147,9 @@ namespace DeSerializer
 	    }
 	    else
 	    {
-	        using (var reader2 = new XmlTextReader(path))
+	        using (var modelReader = new XmlTextReader(path))
               {
-                report = new FormSerializer().Deserialize(reader2, true);
+                report = new FormSerializer().Deserialize(modelReader, true);
               }
 	    }
 
@@ -230,7 +230,7 @@ namespace DeSerializer
 	      return;
 	    }
 
-	    if (alternateSerializer.Desereilize(reader, page))
+	    if (alternateSerializer.Deserialize(reader, page))
 	    {
 	      return;
 	    }
@@ -270,30 +270,30 @@ namespace DeSerializer
 	  //----------------------------------------------------------------------------
 	  private void DeserFile(XmlReader reader, Page page)
 	  {
-	    var att = new List<FileList>();
+	    var files = new List<FileList>();
 
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    if (reader.LocalName == "Files")
 	    {
 	      reader.ReadStartElement();
 	      while (reader.LocalName == "File")
 	      {
-	        var attName = reader.GetAttribute(0).ToString();
+	        var fileName = reader.GetAttribute(0).ToString();
 	        reader.ReadStartElement();
 
-	        isEmptyPage = reader.IsEmptyElement;
+	        isEmptyElement = reader.IsEmptyElement;
 
-	        if (!isEmptyPage)
+	        if (!isEmptyElement)
 	        {
-	          att.Add(new FileList(attName, reader.ReadContentAsString(), reader.LocalName));
+	          files.Add(new FileList(fileName, reader.ReadContentAsString(), reader.LocalName));
 	        }
 	        reader.ReadEndElement();
 	      }
 	      reader.ReadEndElement();
 	    }
 
-	    (page as Report).File = att;
+	    (page as Report).File = files;
 	  }
 	  //----------------------------------------------------------------------------
 	  private void DeserControls(XmlReader reader, Page page, List<BaseControl> controls)
@@ -362,7 +362,7 @@ namespace DeSerializer
 	  //----------------------------------------------------------------------------
 	  private void DeserComboBox(XmlReader reader, BaseControl editor)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != editor.SerializingTag)
@@ -370,7 +370,7 @@ namespace DeSerializer
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	    {
 	      editor.EditValue = null;
 	      return;
@@ -378,17 +378,17 @@ namespace DeSerializer
 
 	    DictionaryListItem item = ReadDictionaryListItem(reader);
 
-	    var i = (editor as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
-	    if (i == null) editor.EditValue = null;
+	    var sourceItem = (editor as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
+	    if (sourceItem == null) editor.EditValue = null;
 	    else
-	      editor.EditValue = new torbetraComboBoxItem { ID = i.Code, Name = i.Description };
+	      editor.EditValue = new torbetraComboBoxItem { ID = sourceItem.Code, Name = sourceItem.Description };
 
 	    reader.ReadEndElement();
 	  }
 
 	  private void DeserGridAddedPage(XmlReader reader, BaseControl editor)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != editor.SerializingTag)
@@ -396,25 +396,25 @@ namespace DeSerializer
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	      return;
 
-	    var gap = editor as GridAddedPage;
-	    int k = 1;
-	    var dt = new DataTable();
-	    foreach (var col in gap.Columns)
+	    var gridAddedPage = editor as GridAddedPage;
+	    int pageIndex = 1;
+	    var table = new DataTable();
+	    foreach (var col in gridAddedPage.Columns)
 	    {
-	      dt.Columns.Add(col.FieldName);
+	      table.Columns.Add(col.FieldName);
 	    }
-	    gap.Data = dt;
+	    gridAddedPage.Data = table;
 
-	    while (reader.IsStartElement() && reader.LocalName == gap.Children[0].SerializingTag)
+	    while (reader.IsStartElement() && reader.LocalName == gridAddedPage.Children[0].SerializingTag)
 	    {
-	      gap.NewPage(-1);
+	      gridAddedPage.NewPage(-1);
 
 	      // 1-я страница всегда создается при создании группы с динамическим ростом
-	      DeserPage(reader, gap.Children[k] as Page, gap.Children[k].Children);
-	      k++;
+	      DeserPage(reader, gridAddedPage.Children[pageIndex] as Page, gridAddedPage.Children[pageIndex].Children);
+	      pageIndex++;
 	    }
 
 	    reader.ReadEndElement();
@@ -422,14 +422,14 @@ namespace DeSerializer
 
 	  private  void DeserGridAddedRow(XmlReader reader, BaseControl ctrl)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != ctrl.SerializingTag)
 	      return;
 
 	    reader.ReadStartElement();
 
-	    if (!isEmptyPage)
+	    if (!isEmptyElement)
 	    {
 	      DeserGridAddedRowBody(reader, ctrl);
 	      reader.ReadEndElement();
@@ -469,10 +469,10 @@ namespace DeSerializer
 	      grid.Data.Rows.Add(newRow);
 
 
-	      var isEmptyPage = reader.IsEmptyElement;
+	      var isEmptyElement = reader.IsEmptyElement;
 	      reader.ReadStartElement(grid.SerializingRowTag, config.namespace_av);
 
-	      if (!isEmptyPage)
+	      if (!isEmptyElement)
 	      {
 	        foreach (var columnEditor in grid.Columns)
 	        {
@@ -507,9 +507,9 @@ namespace DeSerializer
 	              case GridCellType.Check:
                     if (columnEditor.boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        var cl = new YesNoClass(config.namespace_av);
-                        cl.ReadXml(reader);
-                        val = (bool) cl.EditValue;
+                        var yesNo = new YesNoClass(config.namespace_av);
+                        yesNo.ReadXml(reader);
+                        val = yesNo.EditValue;
                     }
                     else
                     {
@@ -554,14 +554,14 @@ namespace DeSerializer
 
 	  private void DeserGrid(XmlReader reader, BaseControl ctrl)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != getCorrectName(ctrl.SerializingTag))
 	      return;
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	    {
 	      return;
 	    }
@@ -575,7 +575,7 @@ namespace DeSerializer
 	  private void DeserGridBody(XmlReader reader, BaseControl ctrl)
 	  {
 	    var grid = ctrl as Grid;
-	    int row = 0;
+	    int rowIndex = 0;
 	    grid.Data = new DataTable();
 	    foreach (var columnEditor in grid.Columns)
 	    {
@@ -584,30 +584,30 @@ namespace DeSerializer
 
 	    foreach (var rowEditor in grid.Rows)
 	    {
-	      var isEmptyPage = reader.IsEmptyElement;
+	      var isEmptyElement = reader.IsEmptyElement;
 	      reader.ReadStartElement(rowEditor.SerializingTag, config.namespace_av);
 
-	      if (isEmptyPage)
+	      if (isEmptyElement)
 	      {
-	        foreach (var columnEditor in grid.Rows[row].Cells)
+	        foreach (var cell in grid.Rows[rowIndex].Cells)
 	        {
-                    if (columnEditor.Type == GridCellType.Label)
+                    if (cell.Type == GridCellType.Label)
                     {
-                        columnEditor.EditValue = columnEditor.Caption;
+                        cell.EditValue = cell.Caption;
                         continue;
                     }
-                    columnEditor.EditValue = null;
+                    cell.EditValue = null;
 	          }
-	          grid.Data.Rows.Add( grid.Rows[row].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : DBNull.Value ).ToArray());
-	          row++;
+	          grid.Data.Rows.Add( grid.Rows[rowIndex].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : DBNull.Value ).ToArray());
+	          rowIndex++;
 	       }
 	      else
 	      {
-	        int i = -1;
-	        foreach (var columnEditor in rowEditor.Cells)
+	        int cellIndex = -1;
+	        foreach (var cell in rowEditor.Cells)
 	        {
-	          ++i;
-	          if (reader.LocalName != columnEditor.SerializingTag)
+	          ++cellIndex;
+	          if (reader.LocalName != cell.SerializingTag)
 	          {
 	          
 	          }
@@ -616,18 +616,18 @@ namespace DeSerializer
 	            object val = null;
 	            if (!reader.IsEmptyElement)
 	            {
-	              switch (columnEditor.Type)
+	              switch (cell.Type)
 	              {
 	                case GridCellType.Label:
 	                case GridCellType.String:
 	                  val = reader.ReadElementContentAsString();
 	                  break;
 	                case GridCellType.Check:
-                    if (columnEditor.boolSerializationType == BoolSerializtionType.yesno)
+                    if (cell.boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        var cl = new YesNoClass(config.namespace_av);
-                        cl.ReadXml(reader);
-                        val = (bool) cl.EditValue;
+                        var yesNo = new YesNoClass(config.namespace_av);
+                        yesNo.ReadXml(reader);
+                        val = yesNo.EditValue;
                     } else
                     {
                         if (!reader.IsEmptyElement) val = reader.ReadElementContentAsBoolean();
@@ -672,19 +672,19 @@ namespace DeSerializer
 	            {
 	              reader.Read();
 	            }
-	            if (columnEditor.Type != GridCellType.Label)
+	            if (cell.Type != GridCellType.Label)
 	            {
-	              grid.Rows[row].Cells[i].EditValue = val;
+	              grid.Rows[rowIndex].Cells[cellIndex].EditValue = val;
 	            }
 	            else
 	            {
-                        grid.Rows[row].Cells[i].EditValue = grid.Rows[row].Cells[i].Caption;
+                        grid.Rows[rowIndex].Cells[cellIndex].EditValue = grid.Rows[rowIndex].Cells[cellIndex].Caption;
                     }
 
 	          }
 	        }
-	        grid.Data.Rows.Add(grid.Rows[row].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : x.EditValue).ToArray());
-	        row++;
+	        grid.Data.Rows.Add(grid.Rows[rowIndex].Cells.Select(x => x.Type == GridCellType.Label ? x.Caption : x.EditValue).ToArray());
+	        rowIndex++;
 	        reader.ReadEndElement();
 	      }
 
@@ -698,7 +698,7 @@ namespace DeSerializer
 
 	  private void DeserMetaGrid(XmlReader reader, BaseControl editor)
 	  {
-	    var isEmptyPage = reader.IsEmptyElement;
+	    var isEmptyElement = reader.IsEmptyElement;
 
 	    // Если мы встретились с тэгом не для этого редактора, то не пытаемся читать.
 	    if (reader.LocalName != editor.SerializingTag)
@@ -706,7 +706,7 @@ namespace DeSerializer
 
 	    reader.ReadStartElement();
 
-	    if (isEmptyPage)
+	    if (isEmptyElement)
 	    {
 	      return;
 	    }
@@ -730,20 +730,20 @@ namespace DeSerializer
 
 	  private void DeserSimpleEdit(XmlReader reader, BaseControl editor)
 	  {
-            cp = new ControlParents();
+            controlParents = new ControlParents();
 
-            var isEmptyPage = reader.IsEmptyElement;
+            var isEmptyElement = reader.IsEmptyElement;
 
-            cp.ControlName = editor.Name;
-            cp.ControlType = "SimpleEdit;" + (editor as SimpleEdit).DataType.ToString();
-            cp.DetermineParents(editor);
+            controlParents.ControlName = editor.Name;
+            controlParents.ControlType = "SimpleEdit;" + (editor as SimpleEdit).DataType.ToString();
+            controlParents.DetermineParents(editor);
 
-            if (isEmptyPage)
+            if (isEmptyElement)
 	    {
 	       editor.EditValue = null;
                 reader.Read();
-                cp.ControlEditValue = "";
-                lcp.Add(cp.GetParents);
+                controlParents.ControlEditValue = "";
+                controlParentsList.Add(controlParents.GetParents);
                 return;
 	    }
 	   
@@ -755,9 +755,9 @@ namespace DeSerializer
 	      case SimpleDataType.Bool:
                 if ((editor as SimpleEdit).boolSerializationType == BoolSerializtionType.yesno)
                 {
-                    var cl = new YesNoClass(config.namespace_av);
-                    cl.ReadXml(reader);
-                    editor.EditValue = (bool) cl.EditValue;
+                    var yesNo = new YesNoClass(config.namespace_av);
+                    yesNo.ReadXml(reader);
+                    editor.EditValue = yesNo.EditValue;
 	                }
 	                else
                 {
@@ -783,16 +783,16 @@ namespace DeSerializer
 	        editor.EditValue = reader.ReadElementContentAsLong();
 	        break;
 	    }
-            cp.ControlEditValue = editor.EditValue == null ? "" : editor.EditValue.ToString();
-            lcp.Add(cp.GetParents);
+            controlParents.ControlEditValue = editor.EditValue == null ? "" : editor.EditValue.ToString();
+            controlParentsList.Add(controlParents.GetParents);
 
         }
 
 	  private void DeserMemoEdit(XmlReader reader, Page page, BaseControl editor)
 	  {
-	      bool isEmptyPage = reader.IsEmptyElement;
+	      bool isEmptyElement = reader.IsEmptyElement;
 
-	      if (isEmptyPage)
+	      if (isEmptyElement)
 	      {
 	        editor.EditValue = null;
 	        reader.Read();
@@ -805,7 +805,6 @@ namespace DeSerializer
 	        }
 
 	        var str = reader.ReadElementContentAsString();
-	        var charArray = str.ToCharArray();
 	        var escValue = str.Replace("\n", "\r\n");
 	        editor.EditValue = escValue;
 	      }
@@ -815,14 +814,14 @@ namespace DeSerializer
 	    // черт его знает почему не делалось т.к. rtf, поэтому сделал отдельную десериализацию
 	    private void DeserSimpleRichEdit(XmlReader reader, SimpleRichEdit editor)
 	    {
-            if (cp == null) cp = new ControlParents();
-            cp.ControlName = editor.Name;
-            cp.ControlType = "SimpleRichEdit";
-            cp.DetermineParents(editor);
+            if (controlParents == null) controlParents = new ControlParents();
+            controlParents.ControlName = editor.Name;
+            controlParents.ControlType = "SimpleRichEdit";
+            controlParents.DetermineParents(editor);
 
-            var isEmptyPage = reader.IsEmptyElement;
+            var isEmptyElement = reader.IsEmptyElement;
 
-	        if (isEmptyPage)
+	        if (isEmptyElement)
 	        {
 	            editor.EditValue = null;
 	            reader.Read();
@@ -846,11 +845,11 @@ namespace DeSerializer
 	            fs.Write(buf, 0, buf.Length);
 	            fs.Close();
 
-	            RichEditControl richEditControl1 = new RichEditControl();
+	            RichEditControl richEditControl = new RichEditControl();
 
-	            richEditControl1.LoadDocument(filepath, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
-	            editor.EditValue = richEditControl1.Text;
-                cp.ControlEditValue = richEditControl1.Text;
+	            richEditControl.LoadDocument(filepath, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+	            editor.EditValue = richEditControl.Text;
+                controlParents.ControlEditValue = richEditControl.Text;
 
 	        }
 	    }
@@ -860,7 +859,7 @@ namespace DeSerializer
 	  {
 	    if ((!IsMandatoryToFill)) return;
 	  }
-        public static List<Dictionary<string, Dictionary<string, string>>> lcp = new List<Dictionary<string, Dictionary<string, string>>>();
+        public static List<Dictionary<string, Dictionary<string, string>>> controlParentsList = new List<Dictionary<string, Dictionary<string, string>>>();
     }
 
 

@@ -46,11 +46,11 @@ namespace torbetra.Common.Mediator
 
         public Report Deserialize(string FileName, EditorMediator editor)
         {
-            bool flag = true;
-            Report[] model = this.FindModel(new System.IO.FileInfo(FileName));
-            if (model != null && model.Count() != 0)
+            bool deserialized = true;
+            Report[] models = this.FindModel(new System.IO.FileInfo(FileName));
+            if (models != null && models.Count() != 0)
             {
-                foreach (Report report in model)
+                foreach (Report report in models)
                 {
                     report.InitSouceMetaControlHandler();
                     report.InitialDefaultValues();
@@ -60,13 +60,13 @@ namespace torbetra.Common.Mediator
                     config = report.SerialaizerConfig;
                     report.InitialDefaultValues();
 
-                    flag = this.Deserialize(this.CreateXmlReader(FileName), report, FileName);
-                    if (flag)
+                    deserialized = this.Deserialize(this.CreateXmlReader(FileName), report, FileName);
+                    if (deserialized)
                     {
                         return report;
                     }
                 }
-                if (!flag)
+                if (!deserialized)
                 {
                     MessageBox.Show("Данный документ не может быть открыт, так как модель данных не соответствует отчету", "Загрузка отчета", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
@@ -94,7 +94,7 @@ namespace torbetra.Common.Mediator
 
         public bool Deserialize(XmlReader reader, Page report, string fileName)
         {
-            bool flag = true;
+            bool deserialized = true;
             if (this.alternateSerializer == null)
             {
             }
@@ -105,10 +105,10 @@ namespace torbetra.Common.Mediator
             }
             catch (Exception)
             {
-                flag = false;
+                deserialized = false;
                 reader.Close();
             }
-            return flag;
+            return deserialized;
         }
         
         public void Deserialize(string fileName, Page report)
@@ -167,25 +167,24 @@ namespace torbetra.Common.Mediator
 
                 }
                         ).ToList();
-                var arr = new List<Report>();
+                var models = new List<Report>();
                 foreach (var item in lstModelInfo)
                 {
-                    using (XmlTextReader tempreader = new XmlTextReader(item.Path))
+                    using (XmlTextReader modelReader = new XmlTextReader(item.Path))
                     {
                         try
                         {
-                            FormSerializer fs = new FormSerializer();
-                            Report r = fs.Deserialize(tempreader, true);
-                            r.ModelVersionNumber = item.Version;
-                            arr.Add(r);
+                            FormSerializer serializer = new FormSerializer();
+                            Report model = serializer.Deserialize(modelReader, true);
+                            model.ModelVersionNumber = item.Version;
+                            models.Add(model);
                         }
                         catch
                         {
                         }
                     }
                 }
-                Report[] result = arr.ToArray();
-                return result;
+                return models.ToArray();
             }
         }
 
@@ -196,13 +195,13 @@ namespace torbetra.Common.Mediator
 
         public static string getCorrectName(string name)
         {
-            string tmp = name;
-            int pos = tmp.IndexOf('$');
+            string correctName = name;
+            int pos = correctName.IndexOf('$');
             if (pos != -1)
             {
-                tmp = tmp.Remove(pos);
+                correctName = correctName.Remove(pos);
             }
-            return tmp;
+            return correctName;
         }
 
         private void WriteStartElement(XmlWriter writer, string localName)
@@ -227,13 +226,13 @@ namespace torbetra.Common.Mediator
         {
 
             string code = reader.ReadElementContentAsString(DictionaryListItem.Code_tag, config.namespace_av);
-            string decript = "";
+            string description = "";
             if (reader.LocalName == DictionaryListItem.Description_tag)
-                decript = reader.ReadElementContentAsString(DictionaryListItem.Description_tag, config.namespace_av);
-            bool act = true;
+                description = reader.ReadElementContentAsString(DictionaryListItem.Description_tag, config.namespace_av);
+            bool active = true;
             if (reader.LocalName == DictionaryListItem.Active_tag)
-                act = reader.ReadElementContentAsBoolean(DictionaryListItem.Active_tag, config.namespace_av);
-            return new DictionaryListItem() { Code = code, Description = decript, Active = act };
+                active = reader.ReadElementContentAsBoolean(DictionaryListItem.Active_tag, config.namespace_av);
+            return new DictionaryListItem() { Code = code, Description = description, Active = active };
         }
 
         private void WriteLog(string s)
@@ -294,7 +293,7 @@ namespace torbetra.Common.Mediator
 
                 if (ctrl is SimpleEdit)
                 {
-                   this.SerSimpleEdit(((ctrl as SimpleEdit)), writer);
+                   this.SerSimpleEdit(ctrl as SimpleEdit, writer);
                 }
 
                 if (ctrl is MemoEdit)
@@ -321,45 +320,45 @@ namespace torbetra.Common.Mediator
 
         private void SerSimpleEdit(SimpleEdit ctrl, XmlWriter writer)
         {
-            if (((SimpleEdit)ctrl).IsMandatoryToFill)
+            if (ctrl.IsMandatoryToFill)
             {
                 ValidationCollection.AddProvider(ctrl, new DXErrorProvider());
             }
             
 
-            if (!((ctrl).EditValue == null || (ctrl).EditValue.ToString() == string.Empty))
+            if (!(ctrl.EditValue == null || ctrl.EditValue.ToString() == string.Empty))
             {
-                if (((SimpleEdit)ctrl).DataType == SimpleDataType.Bool)
+                if (ctrl.DataType == SimpleDataType.Bool)
                 {
-                    if ((ctrl).EditValue.Equals(1)) return; //костыль!!!
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
+                    if (ctrl.EditValue.Equals(1)) return; //костыль!!!
+                    WriteStartElement(writer, ctrl.SerializingTag);
                     if (ctrl.boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        YesNoClass y = new YesNoClass(config.namespace_av, (bool)ctrl.EditValue);
-                        y.WriteXml(writer);
+                        YesNoClass yesNo = new YesNoClass(config.namespace_av, (bool)ctrl.EditValue);
+                        yesNo.WriteXml(writer);
                     }
                     else
                     {
                         writer.WriteValue((bool)ctrl.EditValue);
                     }
                 }
-                else if (((SimpleEdit)ctrl).DataType == SimpleDataType.DateTime)
+                else if (ctrl.DataType == SimpleDataType.DateTime)
                 {
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
-                    writer.WriteValue(EditorViewSerializerHelper.DateToStr((ctrl).EditValue));
+                    WriteStartElement(writer, ctrl.SerializingTag);
+                    writer.WriteValue(EditorViewSerializerHelper.DateToStr(ctrl.EditValue));
                 }
                 else
                 {
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
-                    writer.WriteValue((ctrl).EditValue);
+                    WriteStartElement(writer, ctrl.SerializingTag);
+                    writer.WriteValue(ctrl.EditValue);
                 }
                 writer.WriteEndElement();
             }
             else
             {
-                if (((SimpleEdit)ctrl).IsMandatoryToFill)
+                if (ctrl.IsMandatoryToFill)
                 {
-                    WriteStartElement(writer, ((SimpleEdit)ctrl).SerializingTag);
+                    WriteStartElement(writer, ctrl.SerializingTag);
                     writer.WriteEndElement();
                 }
             }
@@ -384,10 +383,10 @@ namespace torbetra.Common.Mediator
                     System.IO.Directory.CreateDirectory(strPath);
 
                 string fName = System.IO.Path.Combine(strPath, @"RichEditData.rtf");
-                RichEditControl RTF = new DevExpress.XtraRichEdit.RichEditControl();
-                RTF.Text = ctrl.EditValue.ToString();
+                RichEditControl richEditControl = new DevExpress.XtraRichEdit.RichEditControl();
+                richEditControl.Text = ctrl.EditValue.ToString();
 
-                RTF.SaveDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+                richEditControl.SaveDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
 
                 FileStream fileStream = new FileStream(fName, FileMode.Open, FileAccess.Read);
 
@@ -409,32 +408,32 @@ namespace torbetra.Common.Mediator
 
         private void SerGrid(Grid grid, XmlWriter writer)
         {
-            if (( grid).IsMandatoryToFill)
+            if (grid.IsMandatoryToFill)
             {
                 ValidationCollection.AddProvider(grid, new DXErrorProvider());
             }
-            WriteStartElement(writer, ( grid).SerializingTag);
+            WriteStartElement(writer, grid.SerializingTag);
             SerGridBody(grid, writer);
             writer.WriteEndElement();
         }
 
         private void SerGridBody(Grid grid, XmlWriter writer)
         {
-            for (int RowId = 0; RowId < ( grid).Rows.Count; RowId++)
+            for (int RowId = 0; RowId < grid.Rows.Count; RowId++)
             {
 
-                WriteStartElement(writer, ( grid).Rows[RowId].SerializingTag);
-                for (int ColIndex = 0; ColIndex < ( grid).Columns.Count; ColIndex++)
+                WriteStartElement(writer, grid.Rows[RowId].SerializingTag);
+                for (int ColIndex = 0; ColIndex < grid.Columns.Count; ColIndex++)
                 {
                     object value = null;
-                    object o = (( grid).Data == null ? null : ( grid).Data.Rows[RowId][ColIndex]);
-                    string val = o != null ? o.ToString() : string.Empty;
+                    object cellData = (grid.Data == null ? null : grid.Data.Rows[RowId][ColIndex]);
+                    string val = cellData != null ? cellData.ToString() : string.Empty;
                     if (string.IsNullOrEmpty(val))
                     {
                         continue;
                     }
-                    WriteStartElement(writer, ( grid).Rows[RowId].Cells[ColIndex].SerializingTag);
-                    if (( grid).Rows[RowId].Cells[ColIndex].Type == GridCellType.List)
+                    WriteStartElement(writer, grid.Rows[RowId].Cells[ColIndex].SerializingTag);
+                    if (grid.Rows[RowId].Cells[ColIndex].Type == GridCellType.List)
                     {
                         
                          if (!string.IsNullOrEmpty(val))
@@ -449,18 +448,18 @@ namespace torbetra.Common.Mediator
                          continue;
                     }
 
-                    switch (( grid).Rows[RowId].Cells[ColIndex].Type)
+                    switch (grid.Rows[RowId].Cells[ColIndex].Type)
                     {
                         case GridCellType.Label:
                         case GridCellType.String:
                             value = val;
                             break;
                         case GridCellType.Check:
-                            if (( grid).Rows[RowId].Cells[ColIndex].boolSerializationType == BoolSerializtionType.yesno)
+                            if (grid.Rows[RowId].Cells[ColIndex].boolSerializationType == BoolSerializtionType.yesno)
                             {
 
-                                YesNoClass y = new YesNoClass(config.namespace_av, val == "True");
-                                y.WriteXml(writer);
+                                YesNoClass yesNo = new YesNoClass(config.namespace_av, val == "True");
+                                yesNo.WriteXml(writer);
                                 break;
                             }
                             else
@@ -491,7 +490,7 @@ namespace torbetra.Common.Mediator
                     }
 
 
-                    if (!((( grid).Rows[RowId].Cells[ColIndex].Type == GridCellType.Check) || (value == DBNull.Value) || (value == null))) writer.WriteValue(value);
+                    if (!((grid.Rows[RowId].Cells[ColIndex].Type == GridCellType.Check) || (value == DBNull.Value) || (value == null))) writer.WriteValue(value);
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
@@ -500,11 +499,11 @@ namespace torbetra.Common.Mediator
 
         private void SerGridAddedRow(GridAddedRow grid, XmlWriter writer)
         {
-            if (((GridAddedRow)grid).IsMandatoryToFill)
+            if (grid.IsMandatoryToFill)
             {
                 ValidationCollection.AddProvider(grid, new DXErrorProvider());
             }
-            WriteStartElement(writer, ((GridAddedRow)grid).SerializingTag);
+            WriteStartElement(writer, grid.SerializingTag);
 
             SerGridAddedRowBody(grid, writer);
 
@@ -513,17 +512,17 @@ namespace torbetra.Common.Mediator
 
         private void SerGridAddedRowBody(GridAddedRow grid, XmlWriter writer)
         {
-            if ((( grid)).Data == null) return;
-                for (int rowIndex = 0; rowIndex < (( grid)).Data.Rows.Count; rowIndex++)
+            if (grid.Data == null) return;
+                for (int rowIndex = 0; rowIndex < grid.Data.Rows.Count; rowIndex++)
                 {
-                WriteStartElement(writer, (( grid)).SerializingRowTag);
+                WriteStartElement(writer, grid.SerializingRowTag);
 
                     int columnIndex = 0;
-                    foreach (var column in ( grid).Columns)
+                    foreach (var column in grid.Columns)
                     {
                         object value = null;
-                        object o = (( grid)).Data.Rows[rowIndex][columnIndex];
-                        string val = o != null ? o.ToString() : string.Empty;
+                        object cellData = grid.Data.Rows[rowIndex][columnIndex];
+                        string val = cellData != null ? cellData.ToString() : string.Empty;
                         if (string.IsNullOrEmpty(val))
                         {
                             columnIndex++;
@@ -554,8 +553,8 @@ namespace torbetra.Common.Mediator
                             case GridCellType.Check:
                                 if (column.boolSerializationType == BoolSerializtionType.yesno)
                                 {
-                                    YesNoClass y = new YesNoClass(config.namespace_av, val == "True");
-                                    y.WriteXml(writer);
+                                    YesNoClass yesNo = new YesNoClass(config.namespace_av, val == "True");
+                                    yesNo.WriteXml(writer);
                                 }
                                 else
                                 {
@@ -659,15 +658,15 @@ namespace torbetra.Common.Mediator
         private void DeserPage(XmlReader reader, Page page, List<BaseControl> controls)
         {
             bool emptyElement = reader.IsEmptyElement;
-            string cName = getCorrectName(page.SerializingTag);
-            if (reader.LocalName != cName)
+            string tagName = getCorrectName(page.SerializingTag);
+            if (reader.LocalName != tagName)
             {
                 if(!page.IsMandatoryToFill)
                     page.IsShownPanel = false;
             }
             else
             {
-                reader.ReadStartElement(cName, config.namespace_av);
+                reader.ReadStartElement(tagName, config.namespace_av);
                 if (emptyElement)
                 {
                     if (!page.IsMandatoryToFill)
@@ -705,7 +704,7 @@ namespace torbetra.Common.Mediator
 
         private void DeserFile(XmlReader reader, Page page)
         {
-            List<torbetra.Common.ControlModel.FileList> fr = new List<FileList>();
+            List<torbetra.Common.ControlModel.FileList> files = new List<FileList>();
           
             bool emptyElement = reader.IsEmptyElement;
             if (reader.LocalName == "Files")
@@ -719,13 +718,13 @@ namespace torbetra.Common.Mediator
                     
                     if (!emptyElement)
                     {
-                        fr.Add(new FileList(fileName, reader.ReadContentAsString(), reader.LocalName));
+                        files.Add(new FileList(fileName, reader.ReadContentAsString(), reader.LocalName));
                     }
                     reader.ReadEndElement();
                 }
                 reader.ReadEndElement();
             }
-            (page as Report).File = fr;
+            (page as Report).File = files;
         }
 
         private void DeserControls(XmlReader reader, Page page, List<BaseControl> controls)
@@ -802,14 +801,14 @@ namespace torbetra.Common.Mediator
             else
             {
                 DictionaryListItem item = ReadDictionaryListItem(reader);
-                DictionaryListItem k = (ctrl as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
-                if (k == null)
+                DictionaryListItem sourceItem = (ctrl as ComboBox).Source.Items.Where(x => x.Code == item.Code).FirstOrDefault();
+                if (sourceItem == null)
                 {
                     ctrl.EditValue = null;
                 }
                 else
                 {
-                    ctrl.EditValue = new torbetraComboBoxItem() { ID = k.Code, Name = k.Description };
+                    ctrl.EditValue = new torbetraComboBoxItem() { ID = sourceItem.Code, Name = sourceItem.Description };
                 }
                 reader.ReadEndElement();
 
@@ -829,19 +828,19 @@ namespace torbetra.Common.Mediator
                 return;
             }
             GridAddedPage grid = editor as GridAddedPage;
-            int TableId = 1;
+            int pageIndex = 1;
             DataTable dt = new DataTable();
 
-            foreach (GridAddedPageColumn column in ((GridAddedPage)grid).Columns)
+            foreach (GridAddedPageColumn column in grid.Columns)
             {
                 dt.Columns.Add(column.FieldName);
             }
-           ((GridAddedPage)grid).Data = dt;
+           grid.Data = dt;
             while (reader.IsStartElement() && reader.LocalName == grid.Children[0].SerializingTag)
             {
                 grid.NewPage(-1);
-                DeserPage(reader, grid.Children[TableId] as Page, (grid.Children[TableId]).Children);
-                TableId++;
+                DeserPage(reader, grid.Children[pageIndex] as Page, (grid.Children[pageIndex]).Children);
+                pageIndex++;
             }
             reader.ReadEndElement();
         }
@@ -904,9 +903,9 @@ namespace torbetra.Common.Mediator
                 {
                   foreach (GridAddedRowColumn column in grid.Columns)
                     {
-                        if ((column).Type == GridCellType.Label)
+                        if (column.Type == GridCellType.Label)
                         {
-                            dr[column.Name] = ((GridAddedRowColumn)column).TextLabel;
+                            dr[column.Name] = column.TextLabel;
                 }
                         if (reader.LocalName != column.SerializingTag)
                         {
@@ -941,9 +940,9 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Check:
                                         if (column.boolSerializationType == BoolSerializtionType.yesno)
                                         {
-                                            YesNoClass y = new YesNoClass(config.namespace_av);
-                                            y.ReadXml(reader);
-                                            value =(bool)y.EditValue;
+                                            YesNoClass yesNo = new YesNoClass(config.namespace_av);
+                                            yesNo.ReadXml(reader);
+                                            value = yesNo.EditValue;
                                         }
                                         else
                                         {
@@ -966,13 +965,12 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Double:
                                         if (!reader.IsEmptyElement)
                                         {
-                                            string dt =
+                                            string text =
                                                 ((string)
                                                  (reader.ReadElementContentAs(typeof(string), null)));
                                             try
                                             {
-                                                double dbl;
-                                                value = dbl = Utils.Utils.ConvertToDoubleGl(dt);
+                                                value = Utils.Utils.ConvertToDoubleGl(text);
                                             }
                                             catch (FormatException)
                                             {
@@ -1071,9 +1069,9 @@ namespace torbetra.Common.Mediator
                             cell.EditValue = null;
                         }
                     }
-                    object[] arr = grid.Rows[rowId].Cells.Select(x=> 
+                    object[] rowValues = grid.Rows[rowId].Cells.Select(x=> 
                     { if (x.Type == GridCellType.Label) return x.Caption; else return DBNull.Value;}).ToArray();
-                    grid.Data.Rows.Add(arr);
+                    grid.Data.Rows.Add(rowValues);
                     rowId++;
                 }
                 else
@@ -1099,9 +1097,9 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Check:
                                         if (cell.boolSerializationType == BoolSerializtionType.yesno)
                                         {
-                                            YesNoClass y = new YesNoClass(config.namespace_av);
-                                            y.ReadXml(reader);
-                                            value = (bool)y.EditValue;
+                                            YesNoClass yesNo = new YesNoClass(config.namespace_av);
+                                            yesNo.ReadXml(reader);
+                                            value = yesNo.EditValue;
                                         }
                                         else
                                         {
@@ -1120,14 +1118,13 @@ namespace torbetra.Common.Mediator
                                     case GridCellType.Double:
                                         if (!reader.IsEmptyElement)
                                         {
-                                            string dt =
+                                            string text =
                                                 ((string)
                                                  (reader.ReadElementContentAs(typeof(string), null)));
 
                                             try
                                             {
-                                                double dbl;
-                                                value = dbl = Utils.Utils.ConvertToDoubleGl(dt);
+                                                value = Utils.Utils.ConvertToDoubleGl(text);
                                             }
                                             catch (FormatException)
                                             {
@@ -1169,11 +1166,11 @@ namespace torbetra.Common.Mediator
                             }
                         }
                     }
-                    object[] arr1 = grid.Rows[rowId].Cells.Select(x =>
+                    object[] rowValues = grid.Rows[rowId].Cells.Select(x =>
                     {
                         if (x.Type == GridCellType.Label) return x.Caption; else return x.EditValue;
                     }).ToArray();
-                    grid.Data.Rows.Add(arr1);
+                    grid.Data.Rows.Add(rowValues);
                     rowId++;
                     reader.ReadEndElement();
                 }
@@ -1194,12 +1191,12 @@ namespace torbetra.Common.Mediator
             {
                 editor.Parent.IsMandatoryToFill = true;
             }
-            foreach (BaseGrid c in (editor as MetaGrid).Tables)
+            foreach (BaseGrid table in (editor as MetaGrid).Tables)
             {
-                if (c is Grid)
-                    this.DeserGridBody(reader, c);
-                else if (c is GridAddedRow)
-                    this.DeserGridAddedRowBody(reader, c);
+                if (table is Grid)
+                    this.DeserGridBody(reader, table);
+                else if (table is GridAddedRow)
+                    this.DeserGridAddedRowBody(reader, table);
             }
             reader.ReadEndElement();
         }
@@ -1229,9 +1226,9 @@ namespace torbetra.Common.Mediator
                 case SimpleDataType.Bool:
                     if ((editor as SimpleEdit).boolSerializationType == BoolSerializtionType.yesno)
                     {
-                        YesNoClass y = new YesNoClass(config.namespace_av);
-                        y.ReadXml(reader);
-                        editor.EditValue = (bool)y.EditValue;
+                        YesNoClass yesNo = new YesNoClass(config.namespace_av);
+                        yesNo.ReadXml(reader);
+                        editor.EditValue = yesNo.EditValue;
                         
                     }
                     else
@@ -1283,8 +1280,6 @@ namespace torbetra.Common.Mediator
                 }
                 string str = reader.ReadElementContentAsString();
 
-                char[] chr = str.ToCharArray();
-                
                 //заменяем в строке перенос на два
                 string str1 = str.Replace("\n", "\r\n");                
 
@@ -1320,11 +1315,11 @@ namespace torbetra.Common.Mediator
                 fileStream.Write(bufferArray, 0, bufferArray.Length);
                 fileStream.Close();
 
-                RichEditControl RTF = new DevExpress.XtraRichEdit.RichEditControl();
+                RichEditControl richEditControl = new DevExpress.XtraRichEdit.RichEditControl();
                 
-                RTF.LoadDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+                richEditControl.LoadDocument(fName, DevExpress.XtraRichEdit.DocumentFormat.Rtf);
 
-                editor.EditValue = RTF.Text;
+                editor.EditValue = richEditControl.Text;
             }
         }
 

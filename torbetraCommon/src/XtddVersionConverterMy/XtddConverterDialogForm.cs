@@ -79,9 +79,9 @@ namespace XtddVersionConverterMy
             if (oldAffReport != null && currentAffreport != null) {
                 LoadOldReport(oldAffReport, oldReportPath);
                 ConvertNotDoAction(oldAffReport, currentAffreport);
-                string nr_xml = SerializeReport(currentAffreport, "");
-                string convertFileName3 = Path.Combine(Path.GetDirectoryName(newReportPath), Path.GetFileNameWithoutExtension(newReportPath) + "_конверт.xtdd");
-                File.WriteAllText(convertFileName3, nr_xml);
+                string convertedXml = SerializeReport(currentAffreport, "");
+                string convertedFileName = Path.Combine(Path.GetDirectoryName(newReportPath), Path.GetFileNameWithoutExtension(newReportPath) + "_конверт.xtdd");
+                File.WriteAllText(convertedFileName, convertedXml);
             } else {
                 throw new Exception(string.Format("Нет модели для отчета '{0}'", oldReportPath));
             }
@@ -101,16 +101,16 @@ namespace XtddVersionConverterMy
             nrflat.Clear();
             GetAllChildrenReport(or, orflat);
             GetAllChildrenReport(nr, nrflat);
-            UpdateChildrenMy(oldReport.Children);
+            UpdateChildren(oldReport.Children);
         }
         
-     	private void UpdateChildrenMy(List<BaseControl> ctrl, BaseControl newctrl = null) {
-            foreach (BaseControl bc in ctrl) {
+     	private void UpdateChildren(List<BaseControl> controls, BaseControl newctrl = null) {
+            foreach (BaseControl bc in controls) {
                 if (bc is Page) {
                     if (newctrl != null && newctrl is Page) {
-                        UpdateChildrenMy((bc as Page).Children, newctrl);
+                        UpdateChildren((bc as Page).Children, newctrl);
                     } else {
-                        UpdateChildrenMy((bc as Page).Children);
+                        UpdateChildren((bc as Page).Children);
                     }
                 } else if (bc is GridAddedPage) {
                     BaseControl np = null;
@@ -127,7 +127,7 @@ namespace XtddVersionConverterMy
                         npage = (np as GridAddedPage).NewPage();
                         nrflat.Clear();
                         GetAllChildrenReport(nr, nrflat);
-                        UpdateChildrenMy(pg.Children, npage);
+                        UpdateChildren(pg.Children, npage);
                     }
                 } else if (bc is GridAddedRow) {
                     BaseControl nc = null;
