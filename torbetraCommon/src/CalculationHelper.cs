@@ -495,7 +495,7 @@ namespace torbetra.Common
 
 
                             int iParenthesisStart = mRange.Index + mRange.Value.Length;
-                            int iParenthesisEny = iParenthesisStart;
+                            int iParenthesisEnd = iParenthesisStart;
 
                             //Вычисляем подформулу .ie -> CPOD:7:A10
                             FormulaRange = new Regex(@"[\(\)]+?");
@@ -507,12 +507,12 @@ namespace torbetra.Common
                             {
                                 if (match.Value != null && match.Value != "")
                                 {
-                                    if (match.Value[0] == ')') { iParenthesisEny = iParenthesisStart + match.Index; iLevel--; }
-                                    else if (match.Value[0] == '(') { iParenthesisEny += match.Index; iLevel++; }
+                                    if (match.Value[0] == ')') { iParenthesisEnd = iParenthesisStart + match.Index; iLevel--; }
+                                    else if (match.Value[0] == '(') { iParenthesisEnd += match.Index; iLevel++; }
                                     if (iLevel == 0) { break; }
                                 }
                             }
-                            string subformula = sFormula.Substring(iParenthesisStart + 1, iParenthesisEny - iParenthesisStart - 1);
+                            string subformula = sFormula.Substring(iParenthesisStart + 1, iParenthesisEnd - iParenthesisStart - 1);
 
 
                             //Обрабатываем встроенную функцию
@@ -618,7 +618,7 @@ namespace torbetra.Common
                         if (mRange.Success) //Если это функция
                         {
                             int iParenthesisStart = mRange.Index + mRange.Value.Length;
-                            int iParenthesisEny = iParenthesisStart;
+                            int iParenthesisEnd = iParenthesisStart;
 
                             //Вычисляем подформулу .ie -> CPOD:7:A10
                             FormulaRange = new Regex(@"[\(\)]+?");
@@ -630,12 +630,12 @@ namespace torbetra.Common
                             {
                                 if (match.Value != null && match.Value != "")
                                 {
-                                    if (match.Value[0] == ')') { iParenthesisEny = iParenthesisStart + match.Index; iLevel--; }
-                                    else if (match.Value[0] == '(') { iParenthesisEny += match.Index; iLevel++; }
+                                    if (match.Value[0] == ')') { iParenthesisEnd = iParenthesisStart + match.Index; iLevel--; }
+                                    else if (match.Value[0] == '(') { iParenthesisEnd += match.Index; iLevel++; }
                                     if (iLevel == 0) { break; }
                                 }
                             }
-                            string subformula = s.Substring(iParenthesisStart + 1, iParenthesisEny - iParenthesisStart - 1);
+                            string subformula = s.Substring(iParenthesisStart + 1, iParenthesisEnd - iParenthesisStart - 1);
 
                             //Обрабатываем встроенную функцию
                             string strResult = CalculateFormula(subformula, OnlyExpandFormula, iMaxFloatLength);
